@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty component with no fields or methods.
+/// </summary>
+public class BrickInfo_BrickImage : MonoBehaviour
+{
+}

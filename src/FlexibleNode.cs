@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class FlexibleNode : MonoBehaviour
+{
+	DrawableElement de;
+
+	void Start ()
+	{
+		de = GetComponent<DrawableElement> ();
+	}
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+
+/// <summary>
+/// Shows the tooltip on hover only; hiding is left to UITooltip.
+/// </summary>
+public class PopUpListForCamera_Back : MonoBehaviour {
+
+    private void OnTooltip(bool isShow)
+    {
+        if (isShow == true)
+        {
+            UITooltip.Show("Back view");
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+/// <summary>
+/// Shows the tooltip on hover only; hiding is left to UITooltip.
+/// </summary>
+public class PopUpListForCamera_Left : MonoBehaviour {
+    private void OnTooltip(bool isShow)
+    {
+        if (isShow == true)
+        {
+            UITooltip.Show("Left view");
+        }
+    }
+}
