@@ -125,7 +125,7 @@ public class LDrawFile
             {
                 try
                 {
-                    zip.Password = "ZIP_PASSWORD_PLACEHOLDER";
+                    zip.Password = "<zip-password>";
                     foreach (ZipEntry e in zip.Entries)
                     {
                         if (e.FileName.Equals("thumbnail.png"))

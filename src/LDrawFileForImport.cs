@@ -78,7 +78,7 @@ public class LDrawFileForImport
             try
             {
                 ZipFile zip = new ZipFile(m_filePath);
-                zip.Password = "ZIP_PASSWORD_PLACEHOLDER";
+                zip.Password = "<zip-password>";
                 ZipEntry infoData = null;
                 ZipEntry thumbnailData = null;
                 ZipEntry ldrData = null;

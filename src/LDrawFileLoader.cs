@@ -45,7 +45,7 @@ public class LDrawFileLoader {
             try
             {
                 ZipFile iofile = new ZipFile(path);
-                iofile.Password = "ARCHIVE_PASSWORD_PLACEHOLDER";
+                iofile.Password = "<zip-password>";
                 ZipEntry infoEntry = null;
 				ZipEntry thumbnailEntry = null;
 				ZipEntry modelEntry = null;

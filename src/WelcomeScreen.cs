@@ -250,7 +250,7 @@ public class WelcomeScreen : MonoBehaviour
 				// Zip errors are swallowed. The stream then stays empty, and the parse below falls
 				// back to "Old .io file".
 				try {
-					zip.Password = "ZIP_PASSWORD_PLACEHOLDER";
+					zip.Password = "<zip-password>";
 					foreach ( ZipEntry e in zip ) {
 						if ( e.FileName.Equals( ".info" ) ) {
 							e.Extract( ms );
