@@ -28,8 +28,8 @@ public class Ins_MainMenu : MonoBehaviour {
             // from page design. Any other entry falls back to the root submodel.
             if( InstructionModeUIManager.Current.PrevMode == InstructionModeUIManager.ModeT.PageDesign ) {
                 if( Ins_StepEditor.Current != null ) {
-                    Instruction_Model.LDrawStep currentStep = null;
-                    Instruction_Model.Ins_SerializedLDrawStep serializedStep = null;
+                    LDrawStep currentStep = null;
+                    Ins_SerializedLDrawStep serializedStep = null;
                     // With no step item selected, the first template slot that holds a step
                     // decides the step. If no slot holds one, currentStep stays null and the
                     // editor is left as it was.
@@ -54,7 +54,7 @@ public class Ins_MainMenu : MonoBehaviour {
                         if( currentStep.ParentModel != BelleMex.Instance.LoadedFile.SubModels[0] ) {
                             Ins_StepEditor_SubModelSelectionDropDown.SubModelInfo subModelInfo = new Ins_StepEditor_SubModelSelectionDropDown.SubModelInfo(null, null, BelleMex.Instance.LoadedFile.SubModels[0], -1);
 
-                            foreach( Instruction_Model.LDrawPart lDrawPart in serializedStep.AccessPath ) {
+                            foreach( LDrawPart lDrawPart in serializedStep.AccessPath ) {
                                 subModelInfo = new Ins_StepEditor_SubModelSelectionDropDown.SubModelInfo(subModelInfo, lDrawPart.ParentStep, lDrawPart.Model, subModelInfo.depth + 1);
                             }
 
