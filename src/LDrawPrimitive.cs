@@ -1,4 +1,3 @@
-using FileLibrary.IO.Ldraw.Ldconfig;
 using System;
 using System.Collections;
 using System.Collections.Generic;
