@@ -1,7 +1,7 @@
 #!/usr/bin/env python3
 """Rewrites src/Pending.props: builds src, moves every file with a compile error onto the
 pending list, and repeats until what is left builds. Run from the project's root."""
-import re, subprocess, sys
+import fcntl, re, subprocess, sys
 
 PROPS = 'src/Pending.props'
 ERR = re.compile(r'^(?:/.*?/src/)(.+?\.cs)\(\d+,\d+\): error ')
@@ -12,6 +12,8 @@ def write(pending):
     open(PROPS, 'w').write(f'<Project>\n  <ItemGroup>\n{lines}  </ItemGroup>\n</Project>\n')
 
 
+lock = open('/tmp/pending.lock', 'w')
+fcntl.flock(lock, fcntl.LOCK_EX)  # helpers append under the same lock
 pending = set()
 while True:
     write(pending)
