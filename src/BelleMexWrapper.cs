@@ -100,7 +100,7 @@ public class BelleMexWrapper
     public IEnumerator exportPOVModelToLocalFileSystem(PovConfig povConf)
     {
         PovExporter povExporter = new PovExporter(povConf);
-        yield return belleMex.exportPOVModelToLocalFileSystem(povExporter, belleMex.LoadedFile);
+        yield return belleMex.exportPOVModelToLocalFileSystem(povExporter, belleMex.LoadedFile, true);
     }
 
     public IEnumerator renderModelByPov(PovConfig povConf, bool isImmediate)
@@ -121,8 +121,8 @@ public class BelleMexWrapper
         {
             // The scene file must exist before the image step runs, so these two steps stay in
             // this order.
-            yield return belleMex.exportPOVModelToLocalFileSystem(povExporter, belleMex.LoadedFile);
-            yield return belleMex.exportImageToLocalFileSystem(povExporter, belleMex.LoadedFile);
+            yield return belleMex.exportPOVModelToLocalFileSystem(povExporter, belleMex.LoadedFile, isImmediate);
+            yield return belleMex.exportImageToLocalFileSystem(povExporter, belleMex.LoadedFile, isImmediate);
         } else
         {
             // A queued item holds only the exporter. Export and rendering happen later through the
@@ -165,7 +165,7 @@ public class BelleMexWrapper
         {
             // In the immediate path the DAE file is written first and the render runs only after
             // the export coroutine finishes. The queued path defers both.
-            yield return belleMex.exportModelAsCollada_Eyesight(daeFilePath, belleMex.LoadedFile, geometryData, conf, cameraInfo);
+            yield return belleMex.exportModelAsCollada_Eyesight(daeFilePath, belleMex.LoadedFile, geometryData, conf, cameraInfo, isImmediate);
             RenderManager.Instance.DoRender(renderInfo, !ColladaExporter.IS_FOR_CATALOG);
         }
         else

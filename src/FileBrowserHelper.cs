@@ -338,7 +338,7 @@ public class FileBrowserHelper : MonoBehaviour
         var cbg = new StringDelegator(filePath =>
         {
             var je = PovExporter.CheckDirectory(filePath);
-            if (je == PovExporter.PovError.NoError)
+            if (je == PovExporter.PovError.None)
             {
                 var pov = Preferences.Instance.PovrayPref;
                 //create PovConfig

@@ -44,7 +44,7 @@ public class Ins_CustomLayoutData
         try {
             id = xmlElement.GetAttribute ("Id");
             name = xmlElement.GetAttribute ("Name");
-            XmlNodeList rectNodes = xmlElement.SelectNodes ("Rect");
+            XmlNodeList rectNodes = xmlElement.SelectNodes ("Rects/Rect");
             for (int i = 0; i < rectNodes.Count; i++) {
                 XmlElement rectNode = rectNodes.Item (i) as XmlElement;
                 if (!string.IsNullOrEmpty (rectNode.InnerText)) {

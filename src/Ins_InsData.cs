@@ -201,7 +201,7 @@ public class Ins_InsData
                     }
                 }
 
-                XmlNodeList nodeList_CustomLayout = rootNode.SelectNodes("CustomLayout");
+                XmlNodeList nodeList_CustomLayout = rootNode.SelectNodes("CustomLayouts/CustomLayout");
                 for (int iter = 0; iter < nodeList_CustomLayout.Count; ++iter)
                 {
                     var customLayout = new Ins_CustomLayoutData(nodeList_CustomLayout.Item(iter) as XmlElement);
@@ -275,7 +275,7 @@ public class Ins_InsData
         var customLayoutIds = new HashSet<string>();
         for (int i = 0; i < m_pageDataList.Count; i++)
         {
-            if (m_pageDataList[i].Template == Ins_PageDesign_TemplateT.CustomLayout)
+            if (m_pageDataList[i].Template == Ins_PageDesign_TemplateT.Custom)
                 customLayoutIds.Add(m_pageDataList[i].CustomLayoutId);
         }
 

@@ -52,10 +52,10 @@ public class Ins_MainMenu : MonoBehaviour {
                     if( currentStep != null ) {
                         // 前回と異なるサブモデルなら、そのサブモデルと階層情報をセレクションに復元
                         if( currentStep.ParentModel != BelleMex.Instance.LoadedFile.SubModels[0] ) {
-                            Ins_StepEditor_SubModelSelectionDropDown.SubModelInfo subModelInfo = new Ins_StepEditor_SubModelSelectionDropDown.SubModelInfo(null, null, BelleMex.Instance.LoadedFile.SubModels[0], -1);
+                            SubModelInfo subModelInfo = new SubModelInfo(null, null, BelleMex.Instance.LoadedFile.SubModels[0], -1);
 
                             foreach( LDrawPart lDrawPart in serializedStep.AccessPath ) {
-                                subModelInfo = new Ins_StepEditor_SubModelSelectionDropDown.SubModelInfo(subModelInfo, lDrawPart.ParentStep, lDrawPart.Model, subModelInfo.depth + 1);
+                                subModelInfo = new SubModelInfo(subModelInfo, lDrawPart.ParentStep, lDrawPart.Model, subModelInfo.depth + 1);
                             }
 
                             Ins_StepEditor_SubModelSelectionDropDown.Current.m_CurrentSubModelInfo = subModelInfo;

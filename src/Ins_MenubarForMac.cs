@@ -293,7 +293,7 @@ public class Ins_MenubarForMac : MonoBehaviour
 		}
 		
 		// Bring Forward, Bring to Front, Send Backward, Send to Back
-		if (Ins_PageDesign_PageView.Current.SelectingComponentType == Ins_PageDesign_PageView.SelectingComponentT.Null)
+		if (Ins_PageDesign_PageView.Current.SelectingComponentType == Ins_PageDesign_PageView.SelectingComponentT.None)
 		{
 			disable("Bring Forward");
 			disable("Bring to Front");

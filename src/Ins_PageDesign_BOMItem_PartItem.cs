@@ -152,9 +152,9 @@ public class Ins_PageDesign_BOMItem_PartItem : MonoBehaviour {
             string bomCountString = m_countValue.ToString()+"x";
             m_count.text = bomCountString;
 
-            // Only Privinex-style items get a second line with the model name and colour id.
+            // Only ItemNo_ColorCode-style items get a second line with the model name and colour id.
             // m_part is dereferenced here, so a count change needs Part set first.
-            if(IdStyle != Ins_BOMItemData.IdStyleT.DoNotShow && m_part.Model.IsBLItem && IdStyle == Ins_BOMItemData.IdStyleT.PrivinexStyle)
+            if(IdStyle != Ins_BOMItemData.IdStyleT.DoNotShow && m_part.Model.IsBLItem && IdStyle == Ins_BOMItemData.IdStyleT.ItemNo_ColorCode)
                 bomCountString = m_countValue.ToString() + "x" + "\r\n" + m_part.Model.ModelName + ", " + m_part.LDrawColor.BLColorID;
 
             m_count.text = bomCountString ;

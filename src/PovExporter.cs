@@ -945,7 +945,7 @@ public class PovExporter
         }
         else	//Window
         {
-            process.StartInfo.FileName = "\"" + PovExporter.povBinPath + "\"";
+            process.StartInfo.FileName = PovExporter.povBinPath;
             // /EXIT makes the Windows renderer close after rendering, so HasExited below becomes
             // true.
             process.StartInfo.Arguments = "/EXIT \"" + iniFilePath + "\"";

@@ -343,7 +343,7 @@ public class RenderImageWindow : MonoBehaviour
 			// The format is read from the still-image preference even though the renderer type is
 			// animation.
 			RenderPref.ImageFormatT imgFormat = RenderPref.Instance.ImageFormat;
-			isTrans = (imgFormat == RenderPref.ImageFormatT.PNG || imgFormat == RenderPref.ImageFormatT.PNG_16_BIT_RGBA);
+			isTrans = (imgFormat == RenderPref.ImageFormatT.PNG_8_BIT_RGBA || imgFormat == RenderPref.ImageFormatT.PNG_16_BIT_RGBA);
 		}
 		else
 		{

@@ -1000,7 +1000,7 @@ public class RenderImage_Contents_Animation : MonoBehaviour
         RenderPref.LightT_Eyesight type = Pref.Eyesight_LightType;
         m_LightType.transform.Find("name").GetComponent<UILabel>().text = type.ToString();
 
-        bool isPresetType = (type == RenderPref.LightT_Eyesight.Stud || type == RenderPref.LightT_Eyesight.Mechanic);
+        bool isPresetType = (type == RenderPref.LightT_Eyesight.Building || type == RenderPref.LightT_Eyesight.Mechanic);
         m_LightPositionBlocked.gameObject.SetActive(!isPresetType);
 
         if (isPresetType)

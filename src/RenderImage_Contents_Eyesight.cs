@@ -946,7 +946,7 @@ public class RenderImage_Contents_Eyesight : MonoBehaviour
 			m_FloorTransShadowOnOff.IsChecked = RenderPref.Instance.Eyesight_IsFloorTransShadow;
 
 			// Floor Color
-			if (RenderPref.Instance.ImageFormat == RenderPref.ImageFormatT.PNG ||
+			if (RenderPref.Instance.ImageFormat == RenderPref.ImageFormatT.PNG_8_BIT_RGBA ||
 				RenderPref.Instance.ImageFormat == RenderPref.ImageFormatT.PNG_16_BIT_RGBA)
 			{
 				color = new Color(0, 0, 0, 0);
@@ -1004,7 +1004,7 @@ public class RenderImage_Contents_Eyesight : MonoBehaviour
 
 		// Drawing and Mechanic use their own position preset; other types show "-". The blocking
 		// sprite is active when the type is not one of these two.
-		bool isLightPositionBlocked = (lightType == RenderPref.LightT_Eyesight.Drawing || lightType == RenderPref.LightT_Eyesight.Mechanic);
+		bool isLightPositionBlocked = (lightType == RenderPref.LightT_Eyesight.Building || lightType == RenderPref.LightT_Eyesight.Mechanic);
 		m_LightPositionBlocked.gameObject.SetActive(!isLightPositionBlocked); // 라이트 기본 속성 (ENV) 프리셋을 선택하면 라이트 위치 & 라이트 각도 조정이 불가능.
 		if (isLightPositionBlocked)
 		{

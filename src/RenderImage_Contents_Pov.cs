@@ -210,9 +210,9 @@ public class RenderImage_Contents_Pov : MonoBehaviour
       // Transparent
       m_FloorColorTabControl.SetActiveTab(1, false);
 
-      // Only TGA and 16-bit RGBA PNG keep alpha, so a fully transparent floor is used for them.
+      // Only the PNG formats keep alpha, so a fully transparent floor is used for them.
       // Other formats preview the floor as gray.
-      if (RenderPref.Instance.ImageFormat == RenderPref.ImageFormatT.TGA || RenderPref.Instance.ImageFormat == RenderPref.ImageFormatT.PNG_16_BIT_RGBA)
+      if (RenderPref.Instance.ImageFormat == RenderPref.ImageFormatT.PNG_8_BIT_RGBA || RenderPref.Instance.ImageFormat == RenderPref.ImageFormatT.PNG_16_BIT_RGBA)
       {
         floorColor = new Color(0, 0, 0, 0);
       }

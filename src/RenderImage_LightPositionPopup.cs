@@ -220,9 +220,9 @@ public class RenderImage_LightTypePopup_Eyesight : MonoBehaviour
 
         List<RenderPref.LightT_Eyesight> lightTypes = new List<RenderPref.LightT_Eyesight>();
 
-        // The Simple background offers only Building and Mechanic; any other background offers
+        // The FloorOnly background offers only Building and Mechanic; any other background offers
         // every LightT_Eyesight value.
-        if (RenderPref.Instance.Eyesight_BackgroundType == RenderPref.BackgroundCategoryT.Simple)
+        if (RenderPref.Instance.Eyesight_BackgroundType == RenderPref.BackgroundT.FloorOnly)
         {
             lightTypes.Add(RenderPref.LightT_Eyesight.Building);
             lightTypes.Add(RenderPref.LightT_Eyesight.Mechanic);

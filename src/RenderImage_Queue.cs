@@ -223,7 +223,7 @@ public class RenderImage_Queue : MonoBehaviour
 	public bool IsSelectedDraggable() {
         bool isDraggable = true;
 		foreach (int index in m_selectedRowIndexes) {
-			if (m_queueuItemMetaList[index].RenderQueueItem.QueueItemStatus != RenderStatus.Waiting) {
+			if (m_queueuItemMetaList[index].RenderQueueItem.QueueItemStatus != RenderStatus.None) {
 				isDraggable = false;
 				break;
 			}
@@ -510,7 +510,7 @@ public class RenderImage_Queue : MonoBehaviour
 			var config = queueItem.RenderInfo.config;
 			// Animations in PNG formats are written as a set of frames, so their folder is opened
 			// instead of a single file.
-			bool isExportable = (config.ImageFormat == RenderPref.ImageFormatT.PNG || config.ImageFormat == RenderPref.ImageFormatT.PNG_16_BIT_RGBA);
+			bool isExportable = (config.ImageFormat == RenderPref.ImageFormatT.PNG_8_BIT_RGBA || config.ImageFormat == RenderPref.ImageFormatT.PNG_16_BIT_RGBA);
 			if (config.IsAnim && isExportable) {
 				string directory = Path.GetDirectoryName(queueItem.RenderInfo.targetFile);
 				if (Directory.Exists(directory)) {

@@ -262,8 +262,8 @@ public class RenderImage_QueueItem : MonoBehaviour
                     // PNG output of an animation is written as an image sequence into a folder, so
                     // the target is a directory, while other animation formats write a single
                     // file.
-                    bool willBeImageSequence = newFormat == RenderPref.ImageFormatT.PNG || newFormat == RenderPref.ImageFormatT.PNG_16_BIT_RGBA;
-                    bool isAlreadyImageSequence = existingFormat == RenderPref.ImageFormatT.PNG || existingFormat == RenderPref.ImageFormatT.PNG_16_BIT_RGBA;
+                    bool willBeImageSequence = newFormat == RenderPref.ImageFormatT.PNG_8_BIT_RGBA || newFormat == RenderPref.ImageFormatT.PNG_16_BIT_RGBA;
+                    bool isAlreadyImageSequence = existingFormat == RenderPref.ImageFormatT.PNG_8_BIT_RGBA || existingFormat == RenderPref.ImageFormatT.PNG_16_BIT_RGBA;
                     
                     string dir = Path.GetDirectoryName(oldTargetPath);
                     if (string.IsNullOrEmpty(dir))
@@ -361,7 +361,7 @@ public class RenderImage_QueueItem : MonoBehaviour
         // inside it. Every other case picks a single file.
         if (m_meta.RenderQueueItem.RenderInfo != null
             && m_meta.RenderQueueItem.RenderInfo.config.IsAnim
-            && (m_meta.RenderQueueItem.RenderInfo.config.ImageFormat == RenderPref.ImageFormatT.PNG
+            && (m_meta.RenderQueueItem.RenderInfo.config.ImageFormat == RenderPref.ImageFormatT.PNG_8_BIT_RGBA
                 || m_meta.RenderQueueItem.RenderInfo.config.ImageFormat == RenderPref.ImageFormatT.PNG_16_BIT_RGBA))
         {
             string imagePath = m_meta.RenderQueueItem.RenderInfo.targetFile;
@@ -471,7 +471,7 @@ public class RenderImage_QueueItem : MonoBehaviour
         // eyesight
         if (info != null)
         {
-            if (info.config.IsAnim && (info.config.ImageFormat == RenderPref.ImageFormatT.PNG || info.config.ImageFormat == RenderPref.ImageFormatT.PNG_16_BIT_RGBA))
+            if (info.config.IsAnim && (info.config.ImageFormat == RenderPref.ImageFormatT.PNG_8_BIT_RGBA || info.config.ImageFormat == RenderPref.ImageFormatT.PNG_16_BIT_RGBA))
             {
                 if (Directory.Exists(info.targetFile))
                 {

@@ -78,7 +78,7 @@ public class RenderInfo {
         converter ["Activity"] = "render image";
         converter ["Renderer"] = "Eyesight";
         converter ["Status"] = this.status.ToString();
-        if(this.errorCode != RenderErrorCode.Unspecific)
+        if(this.errorCode != RenderErrorCode.None)
             converter ["ErrorCode"] = this.errorCode.ToString();
         // Meaningful only after both times are set; defaults give zero.
         converter ["Elapsed time"] = this.finishedAt.Subtract (this.startedAt).ToString ();

@@ -104,7 +104,7 @@ public class RenderPrefAnim : KeyValuePreferences
     /// </summary>
     public RenderPrefAnim() : base("RenderAnim")
     {
-        m_Eyesight_RenderQuality = (RenderPref.RenderQualityT) GetPlayerPrefInt(AnimPrefT.ES_RenderQuality.ToString(), (int) RenderPref.RenderQualityT.Normal);
+        m_Eyesight_RenderQuality = (RenderPref.RenderQualityT) GetPlayerPrefInt(AnimPrefT.ES_RenderQuality.ToString(), (int) RenderPref.RenderQualityT.Medium);
         m_Eyesight_RenderSamplesCustom = GetPlayerPrefInt(AnimPrefT.ES_RenderSamplesCustom.ToString(), 256);
 
         // An unknown stored number still casts to the enum without error, which is why the value
@@ -161,7 +161,7 @@ public class RenderPrefAnim : KeyValuePreferences
     /// </summary>
     public bool IsTransPng()
     {
-        return Anim_ImageFormat == RenderPref.ImageFormatT.PNG_8_BIT_RGB || Anim_ImageFormat == RenderPref.ImageFormatT.PNG_16_BIT_RGBA;
+        return Anim_ImageFormat == RenderPref.ImageFormatT.PNG_8_BIT_RGBA || Anim_ImageFormat == RenderPref.ImageFormatT.PNG_16_BIT_RGBA;
     }
 
     /// <summary>

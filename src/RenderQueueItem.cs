@@ -96,7 +96,7 @@ public class RenderQueueItem
 	public RenderPref.RendererT RendererType {
 		get {
 			if (RenderInfo != null) {
-				return RenderInfo.config.IsAnim ? RenderPref.RendererT.Internal : RenderPref.RendererT.POVRay;
+				return RenderInfo.config.IsAnim ? RenderPref.RendererT.EyesightAnim : RenderPref.RendererT.POVRay;
 			} else {
 				return RenderPref.RendererT.POVRay;
 			}
