@@ -123,6 +123,29 @@ public struct Collaboration_PartData
         modelDataInBytes = ms.ToArray();
     }
 }
+
+/// <summary>
+/// A model (or submodel) sent between builders: its LDraw text and the ids of its steps and parts,
+/// in the order they stand in the text, so that both sides name them alike.
+/// </summary>
+[Serializable]
+public class Collaboration_ModelData
+{
+    public int uid;
+    public string fileName;
+    public string contents;
+    public Collaboration_StepData[] steps;
+}
+
+/// <summary>
+/// A step sent between builders: its id and the ids of its parts, in order.
+/// </summary>
+[Serializable]
+public class Collaboration_StepData
+{
+    public int uid;
+    public int[] partUids;
+}
 #endregion
 
 /// <summary>

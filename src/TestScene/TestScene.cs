@@ -553,13 +553,13 @@ namespace TestScene
         }
         private IEnumerator TestGameServer_CO()
         {
-            string uri = string.Format("http://{0}:{1}/register?hostname={2}&pwd={3}&ip={4}&port={5}", "203.0.113.17", CollaborationManager.GameServerPort, "devuser", "<password>", "203.0.113.17", 6010);
+            string uri = string.Format("http://{0}:{1}/register?hostname={2}&pwd={3}&ip={4}&port={5}", CollaborationManager.GameServerIP, CollaborationManager.GameServerPort, "devuser", "<password>", CollaborationManager.GameServerIP, 6010);
             string reqURI = string.Format("http://{0}:{1}/host?hostname={2}", CollaborationManager.GameServerIP, CollaborationManager.GameServerPort, "devuser");
 
             CollaborationWebClientHandler webClientHandlerForHost = new CollaborationWebClientHandler(uri, reqURI);
             yield return new WaitForSeconds(1);
 
-            string uri2 = string.Format("http://{0}:{1}/join?hostname={2}&pwd={3}", "203.0.113.17", CollaborationManager.GameServerPort, "devuser", "<password>");
+            string uri2 = string.Format("http://{0}:{1}/join?hostname={2}&pwd={3}", CollaborationManager.GameServerIP, CollaborationManager.GameServerPort, "devuser", "<password>");
             string reqURI2 = string.Format("http://{0}:{1}/client?hostname={2}", CollaborationManager.GameServerIP, CollaborationManager.GameServerPort, "devuser");
             CollaborationWebClientHandler webClientHandlerForMember = new CollaborationWebClientHandler(uri2, reqURI2);
             yield return new WaitForSeconds(1);
