@@ -99,6 +99,9 @@ public enum SelectionModeType
 	Connected,
 	Type,
 	ColorNType,
+	// single-brick selection, as some callers name Default
+	Brick = Default,
+	Multi = Default,
 }
 
 public enum TestResult
@@ -111,6 +114,8 @@ public enum TestResult
 public enum ToolModeT
 {
 	Select,
+	// the plain selecting tool, as some callers name Select
+	Normal = Select,
 	Hinge,
 	Clone,
 	Hide,
