@@ -62,6 +62,9 @@ public enum PhysicalT
 	Hole_Plate = 21,
 	Hole_TechPinSocket = 22,
 	Hole_Bar = 23,
+	Armature = 24,
+	It = 25,
+	Undefined = -1,
 }
 
 internal enum ProgressBoxStateT

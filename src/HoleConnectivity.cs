@@ -702,6 +702,14 @@ public class Hole : Connectivity
 /// </summary>
 public class MatrixItem : IConnectivity
 {
+    /// <summary>
+    /// OccupiedArea of a grid point whose whole area is taken (the least a stud needs to join).
+    /// </summary>
+    public enum OccupiedAreaType : uint
+    {
+        Full = 4,
+    }
+
     public MatrixItem()
     {
         altitude = 0;
