@@ -15,6 +15,9 @@ public enum MetaTypeT
 	StepItem,
 	AddStep,
 	EmptyStep,
+	// The step list calls part rows BrickItem, the step editor's part list Common.
+	BrickItem = PartItem,
+	Common = PartItem,
 }
 
 public enum NormalDirectionT
