@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 using UnityEngine;
-using Ookii.Dialogs;
 
 /// <summary>
 /// On-screen gizmo for the selected bricks: translation sliders, typed coordinates, arrow keys,

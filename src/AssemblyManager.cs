@@ -1,4 +1,3 @@
-using LPub3DExporter;
 using UnityEngine;
 
 /// <summary>

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
 using System.Threading;
-using Ookii.Dialogs;
 using System.Collections.Concurrent;
 using UnityEngine.UI;
 

@@ -1,4 +1,3 @@
-using JUTility;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using LPub3DExporter;
 
 /// <summary>
 /// Singleton that turns one flexible part at a time into a live MegaRope for dragging, and tears it

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using LDraw;
 
 /// <summary>
 /// Single-direction joint. Its direction and its front direction must both line up with the

@@ -1,4 +1,3 @@
-using LDraw;
 using System.IO;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Xml;
 using UnityEngine;
-using Ins_ObjectSys;
 
 /// <summary>
 /// data of arrow item

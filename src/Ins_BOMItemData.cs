@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Xml;
 using UnityEngine;
-using Ins_ObjectSys;
 
 /// <summary>
 /// bom item data

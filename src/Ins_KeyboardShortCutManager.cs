@@ -17,10 +17,8 @@ using Ionic.Zip;
 
 #if UNITY_STANDALONE_OSX
 #if !UNITY_EDITOR
-using AppKit;
 #endif
 #endif
-using Ookii.Dialogs;
 
 
 public class Ins_KeyboardShortCutManager : MonoBehaviour {

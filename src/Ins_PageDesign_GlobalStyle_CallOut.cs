@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using SBU;
 
 /// <summary>
 /// Settings panel for the global callout box style. Every edit ends in one call to

@@ -1,5 +1,3 @@
-using lx.gllib;
-using LxGLInspectorStudio;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using BLPublic;
 
 public partial class Ins_PageDesign_StepItem_StepPreview : MonoBehaviour
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Ookii.Dialogs;
 
 /// <summary>
 /// Instruction preferences window; its callbacks are static, so they apply to whichever instance is

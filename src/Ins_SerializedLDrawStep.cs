@@ -4,7 +4,6 @@ using UnityEngine;
 using Parabox.Stl;
 using UnityEngine.EventSystems;
 using System.Linq;
-using InstructionRendering;
 
 // AccessPath(LDrawStep 한 개에 대한)와 노드 모델(변경 가능성이 있는)을 캡슐화
 public class Ins_SerializedLDrawStep

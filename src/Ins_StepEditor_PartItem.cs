@@ -1,5 +1,4 @@
 using UnityEngine;
-using BSPGenerator;
 
 /// <summary>
 /// List row for one part. Changes only set flags, and Update applies them once the row has started.

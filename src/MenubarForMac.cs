@@ -2,7 +2,6 @@ using System.Runtime.InteropServices;
 using UnityEngine;
 
 using System.Collections.Generic;
-using Solrelia4.Modeling;
 
 /// <summary>
 /// Drives the macOS native menu bar through the MenuBar plugin. Each frame it handles the commands

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Ookii.Dialogs;
 
 /// <summary>
 /// Preferences window; same close and save-prompt rules as the instruction version, with static

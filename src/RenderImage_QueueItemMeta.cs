@@ -1,4 +1,3 @@
-using BELVORIX;
 
 /// <summary>
 /// Wraps one render queue item for the list view. Item status changes become onChanged, and

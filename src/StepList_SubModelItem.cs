@@ -1,8 +1,3 @@
-using AppUtil;
-using AppBoxAlias;
-using AppBoxDefine;
-using AppUIDefine;
-using UIAlias;
 using UnityEngine;
 
 using System;

@@ -1,4 +1,3 @@
-using AppUIDefine;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using UnityEngine ;
 
-using LDraw ;
 
 public class TestMain : MonoBehaviour 
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Solrelia4.Helper;
 using LitJson;
 
 /// <summary>

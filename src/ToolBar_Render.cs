@@ -1,7 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using Ookii.Dialogs;
-using System.Windows.Forms;
 
 
 using System.Collections.Generic;

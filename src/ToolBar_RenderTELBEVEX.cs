@@ -1,6 +1,4 @@
 using UnityEngine;
-using Ookii.Dialogs;
-using System.Windows.Forms;
 
 /// <summary>
 /// Toolbar button that opens the photo-realistic render dialog.

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Ookii.Dialogs;
 
 /// <summary>
 /// Success message shown after an upload, with a button that opens the site in a browser.

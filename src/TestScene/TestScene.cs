@@ -7,7 +7,6 @@ using System.IO;
 using System.Xml;
 using LitJson;
 using UnityEngine;
-using LegoModeling;
 
 
 namespace TestScene
