@@ -647,7 +647,7 @@ public class KeyboardShortCut : MonoBehaviour {
                 // Translation moves only SelectingList[0] by one grid unit. The wrapper is
                 // expected to move the rest of the selection with it, and it needs at least one
                 // selected part, which the earlier count check ensures.
-                if (Preferences.Instance.BelleMexConfig.KeysetForArrow == KeysetForArrowKeyT.Rotation)
+                if (Preferences.Instance.BelleMexConfig.KeysetForArrow == KeySetT.Rotate)
                     handleRotateBricks(SelectionManager.Instance.SelectingList, SubModelEditingManager.Instance.ParentCombinedTransformMatrix.inverse.MultiplyVector(getRelativeAxisForRotation(keyCode)), degree, SelectionManager.Instance.PointingPosInWorld);
                 else
                     BelleMexWrapper.Instance.translateSelectingBricks(SelectionManager.Instance.SelectingList[0], SelectionManager.Instance.SelectingList[0].Position + SubModelEditingManager.Instance.ParentCombinedTransformMatrix.inverse.MultiplyVector(getRelativeAxisForTranslation(keyCode)) * Extenstions.UnitValueXZ(Preferences.Instance.BelleMexConfig.GridType), false);
@@ -657,25 +657,25 @@ public class KeyboardShortCut : MonoBehaviour {
             // A, D, W and S reuse the arrow-key axes: A as Left, D as Right, W as Up and S as
             // Down.
             case KeyCode.A:
-                if (Preferences.Instance.BelleMexConfig.KeysetForAWSD == KeysetForAWSDKeyT.Rotation)
+                if (Preferences.Instance.BelleMexConfig.KeysetForAWSD == KeySetT.Rotate)
                     handleRotateBricks(SelectionManager.Instance.SelectingList, SubModelEditingManager.Instance.ParentCombinedTransformMatrix.inverse.MultiplyVector(getRelativeAxisForRotation(KeyCode.LeftArrow)), degree, SelectionManager.Instance.PointingPosInWorld);
                 else
                     BelleMexWrapper.Instance.translateSelectingBricks(SelectionManager.Instance.SelectingList[0], SelectionManager.Instance.SelectingList[0].Position + SubModelEditingManager.Instance.ParentCombinedTransformMatrix.inverse.MultiplyVector(getRelativeAxisForTranslation(KeyCode.LeftArrow)) * Extenstions.UnitValueXZ(Preferences.Instance.BelleMexConfig.GridType), false);
                 break;
             case KeyCode.D:
-                if (Preferences.Instance.BelleMexConfig.KeysetForAWSD == KeysetForAWSDKeyT.Rotation)
+                if (Preferences.Instance.BelleMexConfig.KeysetForAWSD == KeySetT.Rotate)
                     handleRotateBricks(SelectionManager.Instance.SelectingList, SubModelEditingManager.Instance.ParentCombinedTransformMatrix.inverse.MultiplyVector(getRelativeAxisForRotation(KeyCode.RightArrow)), degree, SelectionManager.Instance.PointingPosInWorld);
                 else
                     BelleMexWrapper.Instance.translateSelectingBricks(SelectionManager.Instance.SelectingList[0], SelectionManager.Instance.SelectingList[0].Position + SubModelEditingManager.Instance.ParentCombinedTransformMatrix.inverse.MultiplyVector(getRelativeAxisForTranslation(KeyCode.RightArrow)) * Extenstions.UnitValueXZ(Preferences.Instance.BelleMexConfig.GridType), false);
                 break;
             case KeyCode.W:
-                if (Preferences.Instance.BelleMexConfig.KeysetForAWSD == KeysetForAWSDKeyT.Rotation)
+                if (Preferences.Instance.BelleMexConfig.KeysetForAWSD == KeySetT.Rotate)
                     handleRotateBricks(SelectionManager.Instance.SelectingList, SubModelEditingManager.Instance.ParentCombinedTransformMatrix.inverse.MultiplyVector(getRelativeAxisForRotation(KeyCode.UpArrow)), degree, SelectionManager.Instance.PointingPosInWorld);
                 else
                     BelleMexWrapper.Instance.translateSelectingBricks(SelectionManager.Instance.SelectingList[0], SelectionManager.Instance.SelectingList[0].Position + SubModelEditingManager.Instance.ParentCombinedTransformMatrix.inverse.MultiplyVector(getRelativeAxisForTranslation(KeyCode.UpArrow)) * Extenstions.UnitValueXZ(Preferences.Instance.BelleMexConfig.GridType), false);
                 break;
             case KeyCode.S:
-                if (Preferences.Instance.BelleMexConfig.KeysetForAWSD == KeysetForAWSDKeyT.Rotation)
+                if (Preferences.Instance.BelleMexConfig.KeysetForAWSD == KeySetT.Rotate)
                     handleRotateBricks(SelectionManager.Instance.SelectingList, SubModelEditingManager.Instance.ParentCombinedTransformMatrix.inverse.MultiplyVector(getRelativeAxisForRotation(KeyCode.DownArrow)), degree, SelectionManager.Instance.PointingPosInWorld);
                 else
                     BelleMexWrapper.Instance.translateSelectingBricks(SelectionManager.Instance.SelectingList[0], SelectionManager.Instance.SelectingList[0].Position + SubModelEditingManager.Instance.ParentCombinedTransformMatrix.inverse.MultiplyVector(getRelativeAxisForTranslation(KeyCode.DownArrow)) * Extenstions.UnitValueXZ(Preferences.Instance.BelleMexConfig.GridType), false);

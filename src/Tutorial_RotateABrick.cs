@@ -26,16 +26,16 @@ public class Tutorial_RotateABrick
         // Keys pressed with no selection or a multiple selection do not count toward completion.
         if(SelectionManager.Instance.SelectingCount == 1)
         {
-            // Arrow keys count only while they are set to act on the viewport; with another keyset
-            // they are ignored.
-            if (Preferences.Instance.BelleMexConfig.KeysetForArrow == BelleMex_Config.Keyset.Viewport)
+            // Arrow keys count only while they are set to rotate bricks; with the Move keyset they
+            // are ignored.
+            if (Preferences.Instance.BelleMexConfig.KeysetForArrow == KeySetT.Rotate)
             {
                 if (keyCode == KeyCode.LeftArrow || keyCode == KeyCode.RightArrow || keyCode == KeyCode.UpArrow || keyCode == KeyCode.DownArrow)
                 {
                     isCompleted = true;
                 }
             }
-            if (Preferences.Instance.BelleMexConfig.KeysetForAWSD == BelleMex_Config.Keyset.Viewport)
+            if (Preferences.Instance.BelleMexConfig.KeysetForAWSD == KeySetT.Rotate)
             {
                 if (keyCode == KeyCode.A || keyCode == KeyCode.W || keyCode == KeyCode.S || keyCode == KeyCode.D)
                 {
