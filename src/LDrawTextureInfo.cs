@@ -265,7 +265,7 @@ public class LDrawTextureInfo
 
     private void CollectVerticesInBoxExtents(LDrawTextureMeshInfo meshInfo, bool isInverted, Dictionary<Vertex, Vector3> vertexToVectorDic, HashSet<Vertex> vertexSet, HashSet<Face> faceSet)
     {
-        foreach (var face in meshInfo.faceList)
+        foreach (Face face in meshInfo.faceList)
         {
             if (IsUVOfFaceAlreadyAssigned(meshInfo.vertexList, face)) continue;
 
