@@ -5,7 +5,7 @@ using LitJson;
 
 public class BLBrickMetaInfo
 {
-	public BLBrickColorInfo[] AvailableColors {get; set; }
+	public System.Collections.Generic.List<BLBrickColorInfo> AvailableColors {get; set; }
 	public String Weight {get; set;}
 	public String DimX {get; set;}
 	public String DimY {get; set;}
