@@ -74,7 +74,7 @@ public class BuildingPalette_CategoryItem : MonoBehaviour {
 					if(mBucket.IsMetaCategory) {
 						var subCategories = BucketLibrary.Instance.getSubCategories(mBucket.Index);
 						if(subCategories != null) {
-							foreach(var subCat in subCategories) {
+							foreach(Bucket subCat in subCategories) {
 								count+=subCat.CachedBucketItemList.Count;
 							}
 						}

@@ -385,7 +385,7 @@ public class KeyboardShortCut : MonoBehaviour {
                     }
 
                     if (ActionPalette.IsInstantiated) {
-                        if (ActionPalette.Instace.State != ActionPalette.ActionPaletteStateT.Idle) {
+                        if (ActionPalette.Instace.State != ActionPalette.ActionPaletteStateT.None) {
                             ViewportsManager.Instance.CurrentViewport.ViewportBrickControl.DestroyActionPalette();
                         }
                         else {
@@ -415,7 +415,7 @@ public class KeyboardShortCut : MonoBehaviour {
                     }
 
                     if (ActionPalette.IsInstantiated) {
-                        if (ActionPalette.Instace.State != ActionPalette.ActionPaletteStateT.Idle) {
+                        if (ActionPalette.Instace.State != ActionPalette.ActionPaletteStateT.None) {
                             ViewportsManager.Instance.CurrentViewport.ViewportBrickControl.DestroyActionPalette();
                         }
                         else {
@@ -969,7 +969,7 @@ public class KeyboardShortCut : MonoBehaviour {
                     }
 
                     if (ActionPalette.IsInstantiated) {
-                        if (ActionPalette.Instace.State != ActionPalette.ActionPaletteStateT.Idle) {
+                        if (ActionPalette.Instace.State != ActionPalette.ActionPaletteStateT.None) {
                             ViewportsManager.Instance.CurrentViewport.ViewportBrickControl.DestroyActionPalette();
                         }
                         else {
@@ -994,7 +994,7 @@ public class KeyboardShortCut : MonoBehaviour {
                     }
 
                     if (ActionPalette.IsInstantiated) {
-                        if (ActionPalette.Instace.State != ActionPalette.ActionPaletteStateT.Idle) {
+                        if (ActionPalette.Instace.State != ActionPalette.ActionPaletteStateT.None) {
                             ViewportsManager.Instance.CurrentViewport.ViewportBrickControl.DestroyActionPalette();
                         }
                         else {
