@@ -1115,29 +1115,104 @@ public class LDrawModel
 
 	/// <summary>
 	/// Builds the flat face, coloured face and edge arrays from the model's primitives and its
-	/// parts' arrays, then drops the meshes built from earlier arrays. typeFor3D queues the model
-	/// for the viewport's mesh building, which then frees the arrays; exporters pass false and keep
-	/// the arrays.
+	/// parts' arrays, with the decals of its "0 PE_TEX_INFO" lines in one atlas. typeFor3D also
+	/// builds the meshes the viewport draws; exporters pass false and read the arrays.
 	/// </summary>
 	public void optimize(bool useMainPool = true, bool typeFor3D = true)
 	{
 		LDrawTextureMeshInfo meshInfo = LDrawTextureMeshInfo.CollectModelMeshInfo(this, useMainPool);
+		this.Atlas = this.assignTextures(meshInfo, useMainPool);
 		meshInfo.ApplyMatrixAndIsInverted(Matrix4x4.identity, false);
 		meshInfo.Flatten();
 		meshInfo.AssignToModel(this);
-		VertexPool.GetPool(useMainPool).Reset();
-		EdgePool.GetPool(useMainPool).Reset();
-		FacePool.GetPool(useMainPool).Reset();
 		this.meshForFace = null;
 		this.meshForColoredFace = null;
 		this.meshForEdge = null;
 		this.isOptimized = true;
-		this.hasBounds = false;
-		if (typeFor3D && MeshGenerator.Current != null)
+		if (typeFor3D)
 		{
-			MeshGenerator.Current.Add(this);
+			Mesh mesh = this.MeshForFace;
+			mesh = this.MeshForColoredFace;
+			mesh = this.MeshForEdge;
 		}
 		EventDelegate.Execute(this.onMeshModified);
+	}
+
+	/// <summary>
+	/// Reads the decal lines in step order: "0 PE_TEX_PATH" picks the mesh node the next
+	/// "0 PE_TEX_INFO" applies to (-1 is the node itself, n its n-th placed part), then the images
+	/// go into one atlas and each decal projects its UVs onto its node. Null without decals.
+	/// </summary>
+	private LDrawTextureAtlas assignTextures(LDrawTextureMeshInfo meshInfo, bool useMainPool)
+	{
+		List<LDrawTextureInfo> textureInfos = new List<LDrawTextureInfo>();
+		List<LDrawTextureMeshInfo> targets = new List<LDrawTextureMeshInfo>();
+		List<Matrix4x4> targetMatrices = new List<Matrix4x4>();
+		List<bool> targetInversions = new List<bool>();
+		int[] path = null;
+		foreach (LDrawStep step in this.steps)
+		{
+			foreach (LDrawPrimitive primitive in step.SubPrimitives)
+			{
+				LDrawComment comment = primitive as LDrawComment;
+				if (comment == null)
+				{
+					continue;
+				}
+				string line = comment.StrValue;
+				if (line.StartsWith(LDrawTextureInfo.PE_TEX_PATH))
+				{
+					path = LDrawTextureInfo.ParsePath(line);
+				}
+				else if (line.StartsWith(LDrawTextureInfo.PE_TEX_INFO))
+				{
+					LDrawTextureMeshInfo target = meshInfo;
+					Matrix4x4 matrix = Matrix4x4.identity;
+					bool inverted = false;
+					if (path != null)
+					{
+						foreach (int index in path)
+						{
+							if (index < 0 || target == null)
+							{
+								continue;
+							}
+							target = (index < target.childList.Count) ? target.childList[index] : null;
+							if (target != null)
+							{
+								matrix = matrix * target.matrix;
+								inverted = inverted != target.isInverted;
+							}
+						}
+					}
+					path = null;
+					if (target == null)
+					{
+						continue;
+					}
+					textureInfos.Add(LDrawTextureInfo.Create(line));
+					targets.Add(target);
+					targetMatrices.Add(matrix);
+					targetInversions.Add(inverted);
+				}
+			}
+		}
+		if (textureInfos.Count == 0)
+		{
+			return null;
+		}
+		LDrawTextureAtlas atlas = LDrawTextureAtlas.Create(textureInfos);
+		if (atlas == null)
+		{
+			return null;
+		}
+		HashSet<LDrawTextureMeshInfo> textureAssignedUVMappedMeshInfoSet = new HashSet<LDrawTextureMeshInfo>();
+		for (int i = 0; i < textureInfos.Count; i++)
+		{
+			textureInfos[i].InitMatrixWithTargetPartMatrix(targetMatrices[i]);
+			textureInfos[i].AssignUVToMeshInfo(targets[i], targetInversions[i], textureAssignedUVMappedMeshInfoSet, useMainPool);
+		}
+		return atlas;
 	}
 
 	public Mesh MeshForFace
@@ -1152,9 +1227,10 @@ public class LDrawModel
 				{
 					mesh.normals = this.m_uvArray_face;
 				}
-				if (this.m_textureUVArray_face != null)
+				// Decal coordinates into the atlas go in the second UV set.
+				if (this.Atlas != null && this.m_textureUVArray_face != null)
 				{
-					mesh.uv = this.m_textureUVArray_face;
+					mesh.uv2 = this.m_textureUVArray_face;
 				}
 				mesh.triangles = this.m_indexArray_face;
 				mesh.RecalculateBounds();

@@ -222,7 +222,8 @@ public class ModelLibrary
 	}
 
 	/// <summary>
-	/// Loads and builds the model's meshes if needed; true once they are built.
+	/// Loads and builds the model's meshes if needed; true once they are built. A newly built model
+	/// is handed to the MeshGenerator, which drops its arrays once its meshes exist.
 	/// </summary>
 	public bool isModelOptimized(string fileName)
 	{
@@ -234,6 +235,10 @@ public class ModelLibrary
 		if (!model.isOptimized && !model.isNullModel)
 		{
 			model.optimize(true, true);
+			if (MeshGenerator.Current != null)
+			{
+				MeshGenerator.Current.Add(model);
+			}
 		}
 		return true;
 	}
