@@ -1,6 +1,10 @@
 using UnityEngine;
 
-public class Ins_StyleHelper {
+// The class is in the namespace Ins_StyleHelper (src/Ins_StyleHelper/), whose name it had, under
+// the name StyleHelper. Its own LengthUnitT, ArrowStyleT and StringFormatter stay nested here for
+// its tables; callers use the namespace's (Ins_StyleHelper.LengthUnitT and so on).
+namespace Ins_StyleHelper {
+public class StyleHelper {
 
 	// element anchor position. anchor to page? anchor to step? anchor to myself?
 	public enum AnchorTypeT {Parent, Page, Step, Myself}
@@ -102,6 +106,14 @@ public class Ins_StyleHelper {
 	}
 
 	/// <summary>
+	/// v in unit when tomilimeter is false; otherwise v turned from unit into millimetres, unrounded.
+	/// </summary>
+	static Vector3 Length3ToMili (Vector3 v, int unit, bool tomilimeter){
+		if(!tomilimeter) return v;
+		return LengthTransferLengthUnit(v, unit, (int)LengthUnitT.MilliMeter, 0);
+	}
+
+	/// <summary>
 	/// Unlike the overload above, this one never rounds and takes the target as an enum.
 	/// </summary>
 	public static Vector3 LengthTransferLengthUnit (LengthUnitT unit, Vector3 step, int orgUnit){
@@ -126,7 +138,7 @@ public class Ins_StyleHelper {
 
 		Vector3 pixelLength 		= new Vector3 (widthPixelLength, heightPixelLength, 1);
 		// z of the scale is 1, so only x and y carry page dimensions.
-		return Ins_StyleHelper.LengthTransferLengthUnit(pixelLength, orgUnit, (int)LengthUnitT.Pixels);
+		return StyleHelper.LengthTransferLengthUnit(pixelLength, orgUnit, (int)LengthUnitT.Pixels);
 
 	}
 
@@ -270,4 +282,5 @@ public class Ins_StyleHelper {
 		}
 	}
 
+}
 }
