@@ -53,7 +53,7 @@ public class Vertex
 	/// <summary>
 	/// True when a and b differ by less than threshold.
 	/// </summary>
-	public static bool FastApproximately(float a, float b, float threshold)
+	public static bool FastApproximately(float a, float b, float threshold = 0.001f)
 	{
 		return ((a - b) < 0 ? ((a - b) * -1) : (a - b)) < threshold;
 	}
@@ -86,6 +86,16 @@ public class Vertex
 			return ret;
 		}
 		return FastCompare(v.z, other.v.z, threshold);
+	}
+
+	/// <summary>
+	/// True when every coordinate of a and b differs by less than threshold.
+	/// </summary>
+	public static bool isEqual(Vector3 a, Vector3 b, float threshold)
+	{
+		return FastApproximately(a.x, b.x, threshold)
+			&& FastApproximately(a.y, b.y, threshold)
+			&& FastApproximately(a.z, b.z, threshold);
 	}
 
 	public bool isEqual(ref Vertex other, float threshold)
