@@ -359,7 +359,7 @@ public class GlobalConnectivityManager
     /// The connections that snap: all but the stud and hole fields, whose grid points snap one by
     /// one.
     /// </summary>
-    static List<IConnectivity> getConnectionsForSnapping(IEnumerable<IConnectivity> connectivityList, IEnumerable<MatrixItem> studItems, IEnumerable<MatrixItem> holeItems)
+    static List<IConnectivity> getConnectionsForSnapping(IEnumerable<IConnectivity> connectivityList, IEnumerable<IConnectivity> studItems, IEnumerable<IConnectivity> holeItems)
     {
         List<IConnectivity> conns = new List<IConnectivity>();
         foreach (IConnectivity conn in connectivityList)
@@ -372,11 +372,11 @@ public class GlobalConnectivityManager
         }
         if (studItems != null)
         {
-            foreach (MatrixItem item in studItems) conns.Add(item);
+            conns.AddRange(studItems);
         }
         if (holeItems != null)
         {
-            foreach (MatrixItem item in holeItems) conns.Add(item);
+            conns.AddRange(holeItems);
         }
         return conns;
     }
