@@ -1,7 +1,8 @@
 // Stand-in for the program's online services on this machine: the catalogue (part colours,
 // weights, price guides, set inventories, currencies), the account (sign in with the stand-in's
 // own test account from data.json; wanted lists and model uploads need a signed-in user), the
-// analytics sink, banners, and Sketchfab (token and model upload). Answers come from data.json.
+// analytics sink, banners, Sketchfab (token and model upload), and the update server (version
+// info, packages from the folder "updates"). Answers come from data.json.
 // Usage: mono OnlineServices.exe [port] [data.json]   (default 6030, the program's STUDIO_SERVICE_URL default)
 using System;
 using System.Collections.Generic;
@@ -17,12 +18,14 @@ static class Program
     static readonly HashSet<string> signedIn = new HashSet<string>();
     static readonly HashSet<string> tokens = new HashSet<string>();
     static int nextId = 1;
+    static string dataFolder;
 
     static void Main(string[] args)
     {
         int port = args.Length > 0 ? int.Parse(args[0]) : 6030;
         string dataPath = args.Length > 1 ? args[1] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data.json");
         data = JsonMapper.ToObject(File.ReadAllText(dataPath));
+        dataFolder = Path.GetDirectoryName(Path.GetFullPath(dataPath));
 
         HttpListener listener = new HttpListener();
         listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
@@ -57,6 +60,13 @@ static class Program
         }
 
         byte[] bytes = Encoding.UTF8.GetBytes(answer ?? "");
+        // Update packages are files in the folder "updates" beside data.json, named as asked.
+        string package = Path.Combine(dataFolder, "updates", Path.GetFileName(path));
+        if ((path.StartsWith("/update/allinone/") || path.StartsWith("/update/patch/")) && File.Exists(package))
+        {
+            status = 200;
+            bytes = File.ReadAllBytes(package);
+        }
         context.Response.StatusCode = status;
         context.Response.ContentType = "application/json";
         context.Response.OutputStream.Write(bytes, 0, bytes.Length);
@@ -75,6 +85,8 @@ static class Program
                 return data["currencies"].ToJson();
             case "/banners":
                 return data["banners"].ToJson();
+            case "/update/versioninfo":
+                return data["update"].ToJson();
             case "/items/price_guides":
                 {
                     JsonData asked = JsonMapper.ToObject(body);
