@@ -881,7 +881,7 @@ public class LDrawModel
 
 	/// <summary>
 	/// The model that starts at range.StartIndex: it runs up to the line before the next "0 FILE"
-	/// (or through a "0 NOFILE"), or to the end of range.
+	/// (or through a "0 NOFILE" and the blank lines after it), or to the end of range.
 	/// </summary>
 	public static Range getRangeOfModel(string[] lines, Range range)
 	{
@@ -901,7 +901,12 @@ public class LDrawModel
 			}
 			else if (line.StartsWith("0 NOFILE"))
 			{
+				// Blank lines after the terminator stay with this model, so they do not start one.
 				endIndex = i;
+				while (endIndex < range.EndIndex && lines[endIndex + 1].Trim().Length == 0)
+				{
+					endIndex++;
+				}
 				break;
 			}
 			if (line.Length > 0)
