@@ -125,7 +125,7 @@ public class BuildingPalette_MyFolders : MonoBehaviour {
 		}
 
 		BuildingPalette_FolderItem firstFolderItem = null;
-		foreach(var pal in BucketLibrary.Instance.Palettes) {
+		foreach(Bucket pal in BucketLibrary.Instance.Palettes) {
 			// These are already added above or must never show here. NewParts is skipped even
 			// though it is not added above.
 			if(pal == BucketLibrary.Instance.Recent) continue;
