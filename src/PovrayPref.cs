@@ -219,7 +219,7 @@ public class PovrayPref : KeyValuePreferences
 			int num = ((IntPtr.Size != 8) ? 32 : 64);
 			m_binaryPath = StudioPathInfoManager.POVRayDirectory + "win\\bin\\pvengine" + num + ".exe";
 		}
-		m_isFloorTrans = GetPlayerPrefBool(PovrayPrefType.IsFloorTrans.ToString(), defalut: false);
+		m_isFloorTrans = GetPlayerPrefBool(PovrayPrefType.IsFloorTrans.ToString(), defaultValue: false);
 		m_lightPositionType = (LightPositionT)GetPlayerPrefInt(PovrayPrefType.LightPositionType.ToString(), 0);
 		int playerPrefInt = GetPlayerPrefInt(PovrayPrefType.RenderQuality.ToString(), 1);
 		// Stored values above Custom fall back to High; negative values are not clamped.
@@ -228,8 +228,8 @@ public class PovrayPref : KeyValuePreferences
 			playerPrefInt = 2;
 		}
 		renderQuality = (RenderQualityT)playerPrefInt;
-		m_isUseLgeoCustom = GetPlayerPrefBool(PovrayPrefType.IsUseLgeo.ToString(), defalut: false);
-		m_isStudLogoCustom = GetPlayerPrefBool(PovrayPrefType.IsStudLogo.ToString(), defalut: false);
+		m_isUseLgeoCustom = GetPlayerPrefBool(PovrayPrefType.IsUseLgeo.ToString(), defaultValue: false);
+		m_isStudLogoCustom = GetPlayerPrefBool(PovrayPrefType.IsStudLogo.ToString(), defaultValue: false);
 		m_shadowSoftnessCustom = GetPlayerPrefInt(PovrayPrefType.ShadowSoftness.ToString(), 0);
 		m_maxTraceLevelCustom = GetPlayerPrefInt(PovrayPrefType.MaxTraceLevel.ToString(), 4);
 		// Runs after the custom values load, because Custom mode copies them into the live
