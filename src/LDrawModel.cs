@@ -132,7 +132,11 @@ public class LDrawModel
 		{
 			this.colliderList = new List<ICollider>(original.colliderList);
 		}
-		this.meshForFace = original.meshForFace;
+		// A generated mesh exists only as its mesh; other models build theirs from their steps.
+		if (this.IsModelForGeneratedMesh || this.IsModelForGeneratedString)
+		{
+			this.meshForFace = original.meshForFace;
+		}
 		foreach (LDrawStep step in original.steps)
 		{
 			LDrawStep copy = new LDrawStep(step);
@@ -652,7 +656,8 @@ public class LDrawModel
 	}
 
 	/// <summary>
-	/// Parts in the world that place this model.
+	/// Parts that place this model: those read from the model file and those added to the world.
+	/// Removing a part from the world marks it removed and leaves it here, so undo can put it back.
 	/// </summary>
 	public List<LDrawPart> AssignedParts
 	{
@@ -662,11 +667,24 @@ public class LDrawModel
 		}
 	}
 
+	private int countAssignedPartsInWorld()
+	{
+		int count = 0;
+		foreach (LDrawPart part in this.assignedParts)
+		{
+			if (!part.IsRemoved)
+			{
+				count++;
+			}
+		}
+		return count;
+	}
+
 	public bool IsHaveAssignedPartInWorld
 	{
 		get
 		{
-			return this.assignedParts.Count > 0;
+			return this.countAssignedPartsInWorld() > 0;
 		}
 	}
 
@@ -674,7 +692,7 @@ public class LDrawModel
 	{
 		get
 		{
-			return this.assignedParts.Count > 1;
+			return this.countAssignedPartsInWorld() > 1;
 		}
 	}
 
@@ -1292,10 +1310,25 @@ public class LDrawModel
 
 	/// <summary>
 	/// A generated model (a mesh made in code, such as a string) gets its face mesh as triangle
-	/// lines in one step, so writers that read primitives see its geometry.
+	/// lines in a step of their own, so writers that read primitives see its geometry. Other
+	/// models, and a model that already has the triangles, are left as they are.
 	/// </summary>
 	public void GenerateTriangleForGeneratedMesh()
 	{
+		if (!this.IsModelForGeneratedMesh && !this.IsModelForGeneratedString)
+		{
+			return;
+		}
+		foreach (LDrawStep existingStep in this.steps)
+		{
+			foreach (LDrawPrimitive primitive in existingStep.SubPrimitives)
+			{
+				if (primitive is LDrawTriangle)
+				{
+					return;
+				}
+			}
+		}
 		Mesh mesh = this.MeshForFace;
 		if (mesh == null)
 		{
@@ -1318,7 +1351,6 @@ public class LDrawModel
 			triangle.initWithLine(stringBuilder.ToString());
 			step.addSubPrimitive(triangle, false);
 		}
-		this.steps.Clear();
 		this.addStep(step);
 	}
 
