@@ -1327,7 +1327,7 @@ public class KeyboardShortCut : MonoBehaviour {
             return;
         }
         if (DragDropBrick.draggingDragDropBrick != null) {
-            DragDropBrick.draggingDragDropBrick.OnMouseClick(null, forceReleaseWithoutMatrix: true);
+            DragDropBrick.draggingDragDropBrick.OnMouseClick(null, ignoreCollisionCheck: true);
             ViewportsManager.Instance.CurrentViewport.ViewportBrickControl.DragEndBrickAction(true);
         }
         else {
