@@ -4,6 +4,10 @@ using UnityEngine;
 /// <summary>
 /// Connections between the parts in the world (the parts GameWorld shows for the model or
 /// submodel being edited), and snapping of dragged parts onto them.
+/// A part's connection lists (ConnectivityList, StudMatrixItemList, HoleMatrixItemList) are built
+/// here, when it is added or first met, from its model's connectivity (ConnectivityLibrary), or
+/// for a submodel from the parts inside it: copies placed in the part's space, whose ParentPart is
+/// the part and OriginalParentPart the part inside the submodel they come from.
 /// The connection graph is rebuilt with a ConnectivityTool of its own when it is next asked for
 /// after the world changed (parts added, removed or moved, another model or submodel opened).
 /// Snapping works on the screen: the world's connections are indexed by their screen position,
@@ -58,6 +62,11 @@ public class GlobalConnectivityManager
     private ConnectivityTool m_connectivityTool = new ConnectivityTool();
     private bool m_isConnectionDirty = true;
 
+    // Parts whose connection lists were built, with the model they were built from.
+    private Dictionary<LDrawPart, LDrawModel> m_builtPartToModelMap = new Dictionary<LDrawPart, LDrawModel>();
+    // Set when a part's model connectivity was still loading, so the lists are built again later.
+    private bool m_isWaitingForConnectivity = false;
+
     // What the screen index was built for.
     private bool m_isScreenIndexDirty = true;
     private Matrix4x4 m_indexedWorldToCamera;
@@ -104,16 +113,29 @@ public class GlobalConnectivityManager
 
     public void addPart(LDrawPart part)
     {
+        buildConnectivityOfPart(part);
         handleWorldChanged();
     }
 
     public void removePart(LDrawStep step, LDrawPart part)
     {
+        m_builtPartToModelMap.Remove(part);
+        part.ConnectivityList = null;
+        part.StudMatrixItemList = null;
+        part.HoleMatrixItemList = null;
         handleWorldChanged();
     }
 
     void handleTransformPrimitive(LDrawPrimitive primitive)
     {
+        // The moved part's connections are placed again at once, since they cache where they are.
+        LDrawPart part = primitive as LDrawPart;
+        if (part != null)
+        {
+            foreach (IConnectivity conn in part.ConnectivityList) conn.updateConnectivityOrientationInfo();
+            foreach (IConnectivity conn in part.StudMatrixItemList) conn.updateConnectivityOrientationInfo();
+            foreach (IConnectivity conn in part.HoleMatrixItemList) conn.updateConnectivityOrientationInfo();
+        }
         handleWorldChanged();
     }
 
@@ -131,7 +153,7 @@ public class GlobalConnectivityManager
     }
 
     /// <summary>
-    /// The parts of the world whose connections are known.
+    /// The parts of the world, with their connection lists built for their current models.
     /// </summary>
     List<LDrawPart> getPartsInWorld()
     {
@@ -141,15 +163,144 @@ public class GlobalConnectivityManager
             return parts;
         }
 
+        m_isWaitingForConnectivity = false;
         foreach (LDrawPart part in GameWorld.Current.LDrawPartToDrawableElementDic.Keys)
         {
-            if (part.ConnectivityList == null || part.StudMatrixItemList == null || part.HoleMatrixItemList == null)
+            LDrawModel builtModel;
+            if (!m_builtPartToModelMap.TryGetValue(part, out builtModel) || builtModel != part.Model)
             {
-                continue;
+                buildConnectivityOfPart(part);
             }
             parts.Add(part);
         }
         return parts;
+    }
+
+    /// <summary>
+    /// Fills the part's connection lists; a part whose connectivity is still loading gets what is
+    /// loaded, and is built again later.
+    /// </summary>
+    void buildConnectivityOfPart(LDrawPart part)
+    {
+        List<IConnectivity> conns = new List<IConnectivity>();
+        List<IConnectivity> studItems = new List<IConnectivity>();
+        List<IConnectivity> holeItems = new List<IConnectivity>();
+
+        bool isLoaded = collectConnectivity(part, part, Matrix4x4.identity, conns, studItems, holeItems);
+
+        part.ConnectivityList = conns;
+        part.StudMatrixItemList = studItems;
+        part.HoleMatrixItemList = holeItems;
+        foreach (IConnectivity conn in conns) conn.updateConnectivityOrientationInfo();
+        foreach (IConnectivity conn in studItems) conn.updateConnectivityOrientationInfo();
+        foreach (IConnectivity conn in holeItems) conn.updateConnectivityOrientationInfo();
+
+        if (isLoaded)
+        {
+            m_builtPartToModelMap[part] = part.Model;
+        }
+        else
+        {
+            m_builtPartToModelMap.Remove(part);
+            m_isWaitingForConnectivity = true;
+        }
+    }
+
+    /// <summary>
+    /// Adds copies of part's connections, placed by toTopPart in topPart's space. A part inside a
+    /// model that carries connections of its own (as flexible elements' parts do) gives those; a
+    /// submodel gives its parts'; a library part gives its model's, read through
+    /// ConnectivityLibrary. Returns false when some connectivity was still loading.
+    /// </summary>
+    bool collectConnectivity(LDrawPart topPart, LDrawPart part, Matrix4x4 toTopPart, List<IConnectivity> conns, List<IConnectivity> studItems, List<IConnectivity> holeItems)
+    {
+        LDrawModel model = part.Model;
+        List<IConnectivity> sources;
+        bool isOwnConnection = false;
+
+        if (part != topPart && part.ConnectivityList.Count != 0)
+        {
+            sources = part.ConnectivityList;
+            isOwnConnection = true;
+        }
+        else if (model == null)
+        {
+            return true;
+        }
+        else if (model.IsSubModel)
+        {
+            bool isLoaded = true;
+            foreach (LDrawPart subPart in model.SubLDrawPartsList)
+            {
+                isLoaded &= collectConnectivity(topPart, subPart, toTopPart * subPart.TransformMatrix, conns, studItems, holeItems);
+            }
+            return isLoaded;
+        }
+        else
+        {
+            if (model.ConnectivityList.Count == 0 && model.FileName != null)
+            {
+                if (!ConnectivityLibrary.Instance.isConnectivityForModelLoaded(model.FileName))
+                {
+                    return false;
+                }
+                List<IConnectivity> library = ConnectivityLibrary.Instance.getConnectivityForName(model.FileName);
+                if (library != null)
+                {
+                    model.ConnectivityList = new List<IConnectivity>(library);
+                }
+            }
+            sources = model.ConnectivityList;
+        }
+
+        foreach (IConnectivity source in sources)
+        {
+            Connectivity copy = copyConnectivity(source);
+            if (copy == null)
+            {
+                continue;
+            }
+            copy.TransformMatrix = toTopPart * source.TransformMatrix;
+            copy.ParentPart = topPart;
+            copy.OriginalParentPart = part;
+            if (isOwnConnection)
+            {
+                copy.OriginalConn = source;
+            }
+            conns.Add(copy);
+
+            if (copy is Stud)
+            {
+                foreach (MatrixItem item in ((Stud)copy).MatrixItems) studItems.Add(item);
+            }
+            else if (copy is Hole)
+            {
+                foreach (MatrixItem item in ((Hole)copy).MatrixItems) holeItems.Add(item);
+            }
+        }
+        return true;
+    }
+
+    static Connectivity copyConnectivity(IConnectivity source)
+    {
+        switch (source.ConnType)
+        {
+            case PhysicalT.Axle:
+                return new Axle((Axle)source);
+            case PhysicalT.Ball:
+                return new Ball((Ball)source);
+            case PhysicalT.Hole:
+                return new Hole((Hole)source);
+            case PhysicalT.Stud:
+                return new Stud((Stud)source);
+            case PhysicalT.Fixed:
+                return new Fixed((Fixed)source);
+            case PhysicalT.Hinge:
+                return new Hinge((Hinge)source);
+            case PhysicalT.Slider:
+                return new Slider((Slider)source);
+        }
+        return null;
     }
 
     void updateConnections()
@@ -158,9 +309,10 @@ public class GlobalConnectivityManager
         {
             return;
         }
-        m_isConnectionDirty = false;
 
         m_connectivityTool.RebuildAll(getPartsInWorld());
+        // Parts still loading their connectivity are taken in at the next request.
+        m_isConnectionDirty = m_isWaitingForConnectivity;
 
         if (onUpdated != null)
         {
@@ -353,6 +505,8 @@ public class GlobalConnectivityManager
                 infoSet.Add(new ConnectivityInfo(conn, screenPos));
             }
         }
+        // Parts still loading their connectivity are taken in at the next snapping try.
+        m_isScreenIndexDirty = m_isWaitingForConnectivity;
     }
 
     /// <summary>
