@@ -1,0 +1,32 @@
+using UnityEngine;
+
+/// <summary>
+/// The administrators' tools: opens the part manager.
+/// </summary>
+public class AdminWindow : MonoBehaviour
+{
+	public UIButton partManagerButton;
+	public UIButton closeButton;
+
+	public static AdminWindow Instantiate()
+	{
+		GameObject go = Instantiate(Resources.Load("UI Elements/AdminWindow")) as GameObject;
+		GameObject overlayObj = GameObject.Find("PanelForOverlay");
+		if (overlayObj != null)
+			go.transform.SetParent(overlayObj.transform);
+		go.transform.localScale = Vector3.one;
+		go.transform.localPosition = Vector3.zero;
+
+		AdminWindow window = go.GetComponent<AdminWindow>();
+		EventDelegate.Add(window.partManagerButton.onClick, window.OnClickPartManager);
+		EventDelegate.Add(window.closeButton.onClick, () => Destroy(window.gameObject));
+		return window;
+	}
+
+	void OnClickPartManager()
+	{
+		if (PartManagerUI.Current == null)
+			Instantiate(Resources.Load("Admin/PartManager"));
+		Destroy(gameObject);
+	}
+}
