@@ -102,8 +102,8 @@ public class LDrawModel
 	}
 
 	/// <summary>
-	/// A copy of original whose steps hold copies of its parts. Nested user-level submodels are
-	/// copied too and registered in targetFile when one is given.
+	/// A copy of original whose steps hold copies of its parts; the submodels they place are shared.
+	/// The copy is not added to targetFile, but takes a name that is free there.
 	/// </summary>
 	public LDrawModel(LDrawFile targetFile, LDrawModel original) : this()
 	{
@@ -141,18 +141,12 @@ public class LDrawModel
 		{
 			LDrawStep copy = new LDrawStep(step);
 			copy.ParentModel = this;
-			foreach (LDrawPart part in copy.SubParts)
-			{
-				if (part.Model != null && part.Model.IsUserLevelSubModel)
-				{
-					part.Model = new LDrawModel(targetFile, part.Model);
-					if (targetFile != null)
-					{
-						targetFile.addSubModel(part);
-					}
-				}
-			}
 			this.steps.Add(copy);
+		}
+		// In a file that already has the name, the copy is named "<name> Copy" (then "Copy 2", ...).
+		if (targetFile != null && this.fileName != null && !targetFile.isNewSubModel(this))
+		{
+			this.fileName = this.modelName = this.description = targetFile.newSubModelName(this.modelName ?? this.fileName);
 		}
 	}
 
