@@ -946,12 +946,14 @@ public class LDrawModel
 
 	/// <summary>
 	/// Reads the header lines before the first drawing line: "0 FILE name", the description (the
-	/// first plain comment), "0 Name: name" and "0 Author: name". The file name falls back to the
+	/// first line when it is a plain comment), "0 Name: name" and "0 Author: name". The file name falls back to the
 	/// Name: line, and the model name to the file name.
 	/// </summary>
 	public void initHeaderWithLines(string[] lines, Range range)
 	{
 		string nameLine = null;
+		// The description is the model's first line, after its "0 FILE" line if it has one.
+		bool isFirstLine = true;
 		for (int i = range.StartIndex; i <= range.EndIndex && i < lines.Length; i++)
 		{
 			string line = lines[i].Trim().Replace("\t", " ");
@@ -983,9 +985,14 @@ public class LDrawModel
 			{
 				break;
 			}
-			else if (this.description == null && line.Length > 2 && !line.StartsWith("0 !") && !line.StartsWith("0 //") && !line.StartsWith("0 BFC") && !line.StartsWith("0 STUDIO") && !line.StartsWith("0 PE_") && line.IndexOf(':') < 0)
+			else if (isFirstLine && this.description == null && line.Length > 2 && !line.StartsWith("0 !") && !line.StartsWith("0 //") && !line.StartsWith("0 BFC") && !line.StartsWith("0 STUDIO") && !line.StartsWith("0 PE_"))
 			{
-				this.description = line.Substring(2).Trim();
+				// Taken from the line as written, so runs of spaces ("Brick  2 x  4") stay.
+				this.description = lines[i].Trim().Substring(2).Trim();
+			}
+			if (!LDrawModel.isFileLine(line))
+			{
+				isFirstLine = false;
 			}
 		}
 		if (nameLine != null)
