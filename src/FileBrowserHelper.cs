@@ -91,7 +91,7 @@ public class FileBrowserHelper : MonoBehaviour
             callback(path);
         }
     }
-	public static void OpenFile(FileBrowserHelper.StringDelegator callback, ExtensionFilter[] extensionFilters)
+	public static void OpenFile(FileBrowserHelper.StringDelegator callback, params ExtensionFilter[] extensionFilters)
 	{
 		string[] path = StandaloneFileBrowser.OpenFilePanel("Open File", string.Empty, extensionFilters, false);
 		Input.ResetInputAxes();
