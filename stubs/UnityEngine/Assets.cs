@@ -326,6 +326,11 @@ namespace UnityEngine
 			if (x < 0 || y < 0 || x >= m_Width || y >= m_Height) return new Color32(0, 0, 0, 0);
 			return Buffer()[y * m_Width + x];
 		}
+		internal void SetPixelAt(int x, int y, Color32 c)
+		{
+			if (x < 0 || y < 0 || x >= m_Width || y >= m_Height) return;
+			Buffer()[y * m_Width + x] = c;
+		}
 		internal void CopyFrom(Texture source)
 		{
 			Color32[] dst = Buffer();

@@ -535,11 +535,46 @@ namespace UnityEngine
 				RenderTexture.active = prev;
 			}
 		}
+		public static void CopyTexture(Texture src, int srcElement, int srcMip, int srcX, int srcY, int srcWidth, int srcHeight, Texture dst, int dstElement, int dstMip, int dstX, int dstY)
+		{
+			for (int j = 0; j < srcHeight; j++)
+				for (int i = 0; i < srcWidth; i++)
+				{
+					Color32 c = src is Texture2D s ? (Color32)s.GetPixel(srcX + i, srcY + j) : src is RenderTexture r ? r.PixelAt(srcX + i, srcY + j) : new Color32();
+					if (dst is Texture2D d) d.SetPixel(dstX + i, dstY + j, c);
+					else if (dst is RenderTexture dr) dr.SetPixelAt(dstX + i, dstY + j, c);
+				}
+		}
 		public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Material material, int layer) { }
 		public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer) { }
 		public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer, Camera camera) { }
 		public static void DrawMeshNow(Mesh mesh, Matrix4x4 matrix) { }
 		public static void DrawMeshNow(Mesh mesh, Vector3 position, Quaternion rotation) { }
+	}
+
+	// Immediate-mode drawing: draws nothing, keeps the matrix stack balanced.
+	public static class GL
+	{
+		public const int LINES = 1;
+		public const int LINE_STRIP = 2;
+		public const int TRIANGLES = 4;
+		public const int TRIANGLE_STRIP = 5;
+		public const int QUADS = 7;
+		static int s_Depth;
+		public static void PushMatrix() => s_Depth++;
+		public static void PopMatrix() { if (s_Depth > 0) s_Depth--; }
+		public static void Begin(int mode) { }
+		public static void End() { }
+		public static void Color(Color c) { }
+		public static void Vertex(Vector3 v) { }
+		public static void Vertex3(float x, float y, float z) { }
+		public static void LoadOrtho() { }
+		public static void LoadIdentity() { }
+		public static void MultMatrix(Matrix4x4 m) { }
+		public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor)
+		{
+			if (clearColor && RenderTexture.active != null) RenderTexture.active.Clear(backgroundColor);
+		}
 	}
 
 	public static class RenderSettings
