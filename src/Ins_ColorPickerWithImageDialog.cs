@@ -75,7 +75,7 @@ public class Ins_ColorPickerWithImageDialog : MonoBehaviour
 
 	void OnClickChooseImage()
 	{
-		FileBrowserHelper.OpenDialog("Choose a background image", new string[] { "png", "jpg", "jpeg" }, "Open", setImage);
+		FileBrowserHelper.SelectInstructionBackgroundImage(setImage);
 	}
 
 	void setImage(string fileName)
