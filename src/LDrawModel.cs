@@ -703,6 +703,9 @@ public class LDrawModel
 		this.assignedParts.Remove(part);
 	}
 
+	/// <summary>
+	/// The model's connections; empty until the connectivity code fills it from ConnectivityLibrary.
+	/// </summary>
 	public List<IConnectivity> ConnectivityList
 	{
 		get
@@ -719,15 +722,19 @@ public class LDrawModel
 		}
 	}
 
+	/// <summary>
+	/// The colliders given to this model, else those ColliderLibrary holds for it (null when it
+	/// has none or has not read them yet).
+	/// </summary>
 	public List<ICollider> ColliderList
 	{
 		get
 		{
-			if (this.colliderList == null)
+			if (this.colliderList != null)
 			{
-				this.colliderList = new List<ICollider>();
+				return this.colliderList;
 			}
-			return this.colliderList;
+			return ColliderLibrary.Instance.getColliderForModel(this);
 		}
 		set
 		{
