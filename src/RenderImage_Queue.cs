@@ -5,6 +5,7 @@ using System.Linq;
 using System.Diagnostics;
 using System.Media;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 
 public class RenderImage_Queue : MonoBehaviour
 {

@@ -1,10 +1,8 @@
 /// <summary>
 /// The installed program's version, kept in version.txt in the application folder as the version's text.
 /// </summary>
-public class VersionInfoForClient
+public class VersionInfoForClient : VersionInfo
 {
-	public Version_Date version;
-
 	public bool parseString(string text)
 	{
 		Version_Date parsed = new Version_Date();
