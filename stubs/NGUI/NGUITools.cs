@@ -170,6 +170,29 @@ static public class NGUITools
 			rects[i].ParentHasChanged();
 	}
 
+	/// <summary>Gives go a trigger box collider (if it has none) fitted to its widget or to the widgets under it.</summary>
+	static public BoxCollider AddWidgetCollider (GameObject go) { return AddWidgetCollider(go, false); }
+
+	static public BoxCollider AddWidgetCollider (GameObject go, bool considerInactive)
+	{
+		if (go == null) return null;
+
+		BoxCollider box = go.GetComponent<BoxCollider>();
+		if (box == null) box = go.AddComponent<BoxCollider>();
+		box.isTrigger = true;
+
+		UIWidget w = go.GetComponent<UIWidget>();
+
+		if (w != null) w.ResizeCollider();
+		else
+		{
+			Bounds b = NGUIMath.CalculateRelativeWidgetBounds(go.transform, considerInactive);
+			box.center = b.center;
+			box.size = new Vector3(b.size.x, b.size.y, 0f);
+		}
+		return box;
+	}
+
 	/// <summary>Fits the box collider on go to its widget.</summary>
 	static public void UpdateWidgetCollider (GameObject go)
 	{

@@ -155,12 +155,19 @@ public class UIDragResize : MonoBehaviour
 	/// <summary>When set, the target's anchors are brought up to date after each resize.</summary>
 	public bool updateAnchors = false;
 
+	/// <summary>When set, the target keeps the width to height ratio it had when the drag started.</summary>
+	public bool maintainRatio = false;
+
 	[System.NonSerialized] bool mDragging = false;
+	[System.NonSerialized] float mRatio = 1f;
 
 	void OnDragStart ()
 	{
 		if (target != null)
+		{
 			mDragging = true;
+			mRatio = (float)target.width / Mathf.Max(1, target.height);
+		}
 	}
 
 	void OnDrag (Vector2 delta)
@@ -175,11 +182,60 @@ public class UIDragResize : MonoBehaviour
 		Transform parent = target.cachedTransform.parent;
 		if (root != null && parent != null) offset = parent.InverseTransformVector(root.transform.TransformVector(offset));
 
-		NGUIMath.ResizeWidget(target, pivot, offset.x, offset.y, minWidth, minHeight, maxWidth, maxHeight);
+		if (maintainRatio && mRatio > 0f) ResizeKeepingRatio(offset);
+		else NGUIMath.ResizeWidget(target, pivot, offset.x, offset.y, minWidth, minHeight, maxWidth, maxHeight);
 		if (updateAnchors) target.BroadcastMessage("UpdateAnchors", SendMessageOptions.DontRequireReceiver);
 	}
 
 	void OnDragEnd () { mDragging = false; }
+
+	/// <summary>
+	/// Resizes from the dragged side or corner and makes the other dimension follow the ratio: a side
+	/// keeps the top or the left edge where it is, a corner keeps the opposite corner.
+	/// </summary>
+	void ResizeKeepingRatio (Vector3 o)
+	{
+		float gw, gh;
+
+		switch (pivot)
+		{
+			case UIWidget.Pivot.Left:
+				gw = -o.x; gh = gw / mRatio;
+				NGUIMath.AdjustWidget(target, -gw, -gh, 0f, 0f, minWidth, minHeight, maxWidth, maxHeight);
+				break;
+			case UIWidget.Pivot.Right:
+				gw = o.x; gh = gw / mRatio;
+				NGUIMath.AdjustWidget(target, 0f, -gh, gw, 0f, minWidth, minHeight, maxWidth, maxHeight);
+				break;
+			case UIWidget.Pivot.Top:
+				gh = o.y; gw = gh * mRatio;
+				NGUIMath.AdjustWidget(target, 0f, 0f, gw, gh, minWidth, minHeight, maxWidth, maxHeight);
+				break;
+			case UIWidget.Pivot.Bottom:
+				gh = -o.y; gw = gh * mRatio;
+				NGUIMath.AdjustWidget(target, 0f, -gh, gw, 0f, minWidth, minHeight, maxWidth, maxHeight);
+				break;
+			case UIWidget.Pivot.Center:
+				NGUIMath.ResizeWidget(target, pivot, o.x, o.y, minWidth, minHeight, maxWidth, maxHeight);
+				break;
+			default:
+			{
+				float sx = (pivot == UIWidget.Pivot.TopLeft || pivot == UIWidget.Pivot.BottomLeft) ? -1f : 1f;
+				float sy = (pivot == UIWidget.Pivot.TopLeft || pivot == UIWidget.Pivot.TopRight) ? 1f : -1f;
+				gw = sx * o.x;
+				gh = sy * o.y;
+				if (Mathf.Abs(gw) >= Mathf.Abs(gh) * mRatio) gh = gw / mRatio;
+				else gw = gh * mRatio;
+
+				float left = (sx < 0f) ? -gw : 0f;
+				float right = (sx > 0f) ? gw : 0f;
+				float bottom = (sy < 0f) ? -gh : 0f;
+				float top = (sy > 0f) ? gh : 0f;
+				NGUIMath.AdjustWidget(target, left, bottom, right, top, minWidth, minHeight, maxWidth, maxHeight);
+				break;
+			}
+		}
+	}
 }
 
 public class UIDragDropRoot : MonoBehaviour

@@ -91,6 +91,11 @@ public abstract class UIRect : MonoBehaviour
 
 	public AnchorUpdate updateAnchors = AnchorUpdate.OnUpdate;
 
+	public delegate void OnUpdateParentAnchors ();
+
+	/// <summary>Called when following the anchors has moved or resized the rectangle.</summary>
+	public OnUpdateParentAnchors onUpdateParentAnchors;
+
 	[System.NonSerialized] protected bool mChanged = true;
 	[System.NonSerialized] protected bool mUpdateAnchors = true;
 	[System.NonSerialized] protected int mUpdateFrame = -1;
@@ -214,7 +219,15 @@ public abstract class UIRect : MonoBehaviour
 			UpdateTarget(rightAnchor);
 			UpdateTarget(bottomAnchor);
 			UpdateTarget(topAnchor);
+
+			Vector3 pos = cachedTransform.localPosition;
+			Vector3[] before = localCorners;
 			OnAnchor();
+			Vector3[] after = localCorners;
+
+			bool changed = (pos != cachedTransform.localPosition);
+			for (int i = 0; i < 4 && !changed; ++i) changed = (before[i] != after[i]);
+			if (changed && onUpdateParentAnchors != null) onUpdateParentAnchors();
 		}
 		finally
 		{
@@ -265,6 +278,30 @@ public abstract class UIRect : MonoBehaviour
 		rightAnchor.absolute = right;
 		bottomAnchor.absolute = bottom;
 		topAnchor.absolute = top;
+
+		ResetAnchors();
+		UpdateAnchors();
+	}
+
+	/// <summary>Anchors each side to go at a relative place (0 to 1 across go) plus a pixel offset.</summary>
+	public void SetAnchor (GameObject go, float left, int leftOffset, float bottom, int bottomOffset, float right, int rightOffset, float top, int topOffset)
+	{
+		Transform t = (go != null) ? go.transform : null;
+
+		leftAnchor.target = t;
+		rightAnchor.target = t;
+		topAnchor.target = t;
+		bottomAnchor.target = t;
+
+		leftAnchor.relative = left;
+		rightAnchor.relative = right;
+		bottomAnchor.relative = bottom;
+		topAnchor.relative = top;
+
+		leftAnchor.absolute = leftOffset;
+		rightAnchor.absolute = rightOffset;
+		bottomAnchor.absolute = bottomOffset;
+		topAnchor.absolute = topOffset;
 
 		ResetAnchors();
 		UpdateAnchors();
