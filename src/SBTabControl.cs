@@ -11,7 +11,7 @@ public class SBTabControl : MonoBehaviour
 	public delegate void IntDelegate(int index);
 
 	/// <summary>
-	/// Called with the tab index when a tab is activated by a click or by SetActiveTab(index, true).
+	/// Called with the tab index when a tab is activated by a click or by SetActiveTab with invokeEvent.
 	/// </summary>
 	public IntDelegate onActived;
 
@@ -57,9 +57,9 @@ public class SBTabControl : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Shows tab index; isNotify calls onActived as a click would.
+	/// Shows tab index; invokeEvent calls onActived as a click would.
 	/// </summary>
-	public void SetActiveTab(int index, bool isNotify)
+	public void SetActiveTab(int index, bool invokeEvent = true)
 	{
 		Init();
 		mActivedTabIndex = index;
@@ -79,7 +79,7 @@ public class SBTabControl : MonoBehaviour
 			}
 		}
 
-		if (isNotify && onActived != null)
+		if (invokeEvent && onActived != null)
 		{
 			onActived(index);
 		}

@@ -136,7 +136,7 @@ public class UIDragDropItem_BuildingPalette_Category_Item : UIDragDropItem
 		BucketLibrary.Instance.NotifyCategoryChanged();
 	}
 
-	private void OnDisable()
+	protected override void OnDisable()
 	{
 		if (mIsDragging && BuildingPalette_Category.current != null)
 		{

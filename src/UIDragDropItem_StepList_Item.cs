@@ -227,7 +227,7 @@ public class UIDragDropItem_StepList_Item : UIDragDropItem
 		}
 	}
 
-	private void OnDisable()
+	protected override void OnDisable()
 	{
 		if (mIsDragging && StepList.current != null)
 		{
