@@ -79,10 +79,10 @@ public static class Extenstions
         return Mathf.Round(value / unit) * unit;
     }
 
-    public static float CeilToGridUnitY(this GridType gridType, float value)
+    public static int CeilToGridUnitY(this GridType gridType, float value)
     {
         int unit = UnitValueY(gridType);
-        return Mathf.Ceil(value / unit) * unit;
+        return Mathf.CeilToInt(value / unit) * unit;
     }
 
     /// <summary>
