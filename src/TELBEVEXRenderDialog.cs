@@ -135,7 +135,9 @@ public class TELBEVEXRenderDialog : MonoBehaviour
 
     private static string settingFilePathForSoho = "../TELBEVEX Eyesight_0423/settings_soho.xml";
     
-    private static string frontServerAddr = "http://203.0.113.10:3002";
+    // The render servers are reached on the host STUDIO_RENDER_SERVER_HOST names (this machine by default).
+    private static string renderServerHost = Environment.GetEnvironmentVariable("STUDIO_RENDER_SERVER_HOST") ?? "127.0.0.1";
+    private static string frontServerAddr = "http://" + renderServerHost + ":3002";
 
 	public byte[] DaeData;
 	
@@ -1141,7 +1143,7 @@ public class TELBEVEXRenderDialog : MonoBehaviour
 		// The preview sample count comes from the saved config.
 		param = param + ",--samples," + Preferences.Instance.TELBEVEXRendererConfig.Samples;
 		string serverAddr = TELBEVEXRenderDialog.RequestAvailableServerAddr(true);
-		serverAddr = "http://192.168.100.6:3005";
+		serverAddr = "http://" + renderServerHost + ":3005";
 		string url = serverAddr + "/renderPreview?param=" + param;
 		url += "&garvedex=true";
 		string setting = string.Empty;
@@ -1195,7 +1197,7 @@ public class TELBEVEXRenderDialog : MonoBehaviour
 		param = param + ",--samples," + samples;
 		// Unlike the other two request builders, this one always attaches the settings file,
 		// whatever the catalog flag says.
-		string url = "http://192.168.100.6:3015/render_soho?filename=" + WWW.EscapeURL(modelName) + "&param=" + param;
+		string url = "http://" + renderServerHost + ":3015/render_soho?filename=" + WWW.EscapeURL(modelName) + "&param=" + param;
 		string setting = WWW.EscapeURL("../TELBEVEX Eyesight_0423/settings_soho.xml");
 		url = url + "&setting=" + setting;
 		Debug.Log(url);
