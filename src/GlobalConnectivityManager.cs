@@ -100,8 +100,8 @@ public class GlobalConnectivityManager
         BelleMex.Instance.onCompleteOpenModel += handleWorldChanged;
         BelleMex.Instance.onActiveModelChanged -= handleWorldChanged;
         BelleMex.Instance.onActiveModelChanged += handleWorldChanged;
-        BelleMex.Instance.onCloseAll -= handleWorldChanged;
-        BelleMex.Instance.onCloseAll += handleWorldChanged;
+        BelleMex.Instance.onCloseAll -= handleCloseAll;
+        BelleMex.Instance.onCloseAll += handleCloseAll;
         SubModelEditingManager.Instance.onPostEditingSubModelChanged -= handleWorldChanged;
         SubModelEditingManager.Instance.onPostEditingSubModelChanged += handleWorldChanged;
 
@@ -136,6 +136,13 @@ public class GlobalConnectivityManager
             foreach (IConnectivity conn in part.StudMatrixItemList) conn.updateConnectivityOrientationInfo();
             foreach (IConnectivity conn in part.HoleMatrixItemList) conn.updateConnectivityOrientationInfo();
         }
+        handleWorldChanged();
+    }
+
+    void handleCloseAll()
+    {
+        // The closed files' parts are let go.
+        m_builtPartToModelMap.Clear();
         handleWorldChanged();
     }
 
