@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 
 /// <summary>
 /// Static section timers with 1024 slots, indexed 0 to 1023. An index outside that range throws.
