@@ -648,6 +648,23 @@ namespace UnityEngine
 					foreach (System.Drawing.FontFamily f in fonts.Families) names.Add(f.Name);
 			}
 			catch (Exception) { }
+			if (names.Count == 0)
+			{
+				// No GDI+ here: ask fontconfig.
+				try
+				{
+					System.Diagnostics.ProcessStartInfo psi = new System.Diagnostics.ProcessStartInfo("fc-list", ": family") { RedirectStandardOutput = true, UseShellExecute = false, CreateNoWindow = true };
+					using (System.Diagnostics.Process p = System.Diagnostics.Process.Start(psi))
+					{
+						string line;
+						while ((line = p.StandardOutput.ReadLine()) != null)
+							foreach (string n in line.Split(','))
+								if (n.Trim().Length > 0) names.Add(n.Trim());
+						p.WaitForExit();
+					}
+				}
+				catch (Exception) { }
+			}
 			return names.ToArray();
 		}
 

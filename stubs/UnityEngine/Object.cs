@@ -392,6 +392,9 @@ namespace UnityEngine
 		internal Component AddComponent(Type componentType, List<Type> chain)
 		{
 			if (componentType == typeof(Transform)) return m_Transform;
+			foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+				foreach (Type rt in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
+					if (rt != null && rt != componentType && GetComponent(rt) == null && !rt.IsAbstract) AddComponent(rt, chain);
 			Component c;
 			try { c = (Component)Activator.CreateInstance(componentType, true); }
 			catch (TargetInvocationException e) { throw e.InnerException ?? e; }

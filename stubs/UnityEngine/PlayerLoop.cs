@@ -87,6 +87,7 @@ namespace UnityEngine
 		internal float m_WaitUntil;
 		internal bool m_EndOfFrame;
 		internal Coroutine m_Child;
+		internal int m_YieldFrame;
 	}
 
 	public static class PlayerLoopHost
@@ -222,6 +223,7 @@ namespace UnityEngine
 		static void Step(Coroutine c)
 		{
 			c.m_Wait = null; c.m_EndOfFrame = false; c.m_Child = null;
+			c.m_YieldFrame = Time.frameCount;
 			bool more;
 			try { more = c.m_Routine.MoveNext(); }
 			catch (Exception e) { Debug.LogException(e, c.m_Owner); more = false; }
@@ -250,7 +252,7 @@ namespace UnityEngine
 			{
 				case WaitForSeconds _: return Time.time >= c.m_WaitUntil;
 				case AsyncOperation op: return op.isDone;
-				default: return true;
+				default: return Time.frameCount > c.m_YieldFrame;
 			}
 		}
 
