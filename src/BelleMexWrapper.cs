@@ -1891,11 +1891,11 @@ public class BelleMexWrapper
         pageData.IsUseGlobalStyle = newUseGlobalStyle;
     }
 
-    public void Ins_PageDesign_Style_Page_Colors(Ins_StyleData styleData, Ins_PageItemData pageData, bool newUseColor, Color newColor, string newImage, Ins_ImageDisplayT newDisplayType, float newScale, bool newUseBorder, Color newBordercolor, int newBorderThickness, int newBorderRadius, bool newUseLineSeparator_Columns, bool newUseLineSeparator_Rows, int newLineSeparatorThickness, Color newLineSeparatorColor, Vector2 newSlotSpacing, Ins_StyleHelper.LengthUnitT newUnit, bool useUndo = true)
+    public void Ins_PageDesign_Style_Page_Colors(Ins_StyleData styleData, Ins_PageItemData pageData, bool isPageUseBgColor, Color pageBgColor, string pageBgImage, Ins_ImageDisplayT pageBgImageType, float pageBgScale, bool isPageUseBorder, Color pageBorderColor, int pageBorderThickness, int pageBorderRadius, bool isPageUseLineSeparator_Columns, bool isPageUseLineSeparator_Rows, int pageLineSeparatorThickness, Color pageLineSeparatorColor, Vector2 pageSlotSpacingInMili, Ins_StyleHelper.LengthUnitT pageSlotSpacingUnit, bool isByUserAction = true)
     {
-        if(useUndo)
+        if(isByUserAction)
         {
-            Change_Ins_PageDesign_PageStyleAction action = new Change_Ins_PageDesign_PageStyleAction(styleData, pageData, newUseColor, newColor, newImage, newDisplayType, newScale, newUseBorder, newBordercolor, newBorderThickness, newBorderRadius, newUseLineSeparator_Columns, newUseLineSeparator_Rows, newLineSeparatorThickness, newLineSeparatorColor, newSlotSpacing, newUnit);
+            Change_Ins_PageDesign_PageStyleAction action = new Change_Ins_PageDesign_PageStyleAction(styleData, pageData, isPageUseBgColor, pageBgColor, pageBgImage, pageBgImageType, pageBgScale, isPageUseBorder, pageBorderColor, pageBorderThickness, pageBorderRadius, isPageUseLineSeparator_Columns, isPageUseLineSeparator_Rows, pageLineSeparatorThickness, pageLineSeparatorColor, pageSlotSpacingInMili, pageSlotSpacingUnit);
             UndoRedoManager.Instance.addAction(action); // add a new action
         }
 
@@ -1903,21 +1903,21 @@ public class BelleMexWrapper
         styleData.IsModified = true;
 
         // Change Page Data
-        styleData.IsPageUseBgColor = newUseColor;
-        styleData.PageBgColor = newColor;
-        styleData.PageBgImage = newImage;
-        styleData.PageBgImageDisplayType = newDisplayType;
-        styleData.PageBgImageScale = newScale;
-        styleData.IsPageUseBorder = newUseBorder;
-        styleData.PageBorderColor = newBordercolor;
-        styleData.PageBorderThickness = newBorderThickness;
-        styleData.PageBorderRadius = newBorderRadius;
-        styleData.IsPageUseLineSeparator_Columns = newUseLineSeparator_Columns;
-        styleData.IsPageUseLineSeparator_Rows = newUseLineSeparator_Rows;
-        styleData.PageLineSeparatorThickness = newLineSeparatorThickness;
-        styleData.PageLineSeparatorColor = newLineSeparatorColor;
-        styleData.PageSlotSpacingInMili = newSlotSpacing;
-        styleData.PaddingUnit = newUnit;
+        styleData.IsPageUseBgColor = isPageUseBgColor;
+        styleData.PageBgColor = pageBgColor;
+        styleData.PageBgImage = pageBgImage;
+        styleData.PageBgImageDisplayType = pageBgImageType;
+        styleData.PageBgImageScale = pageBgScale;
+        styleData.IsPageUseBorder = isPageUseBorder;
+        styleData.PageBorderColor = pageBorderColor;
+        styleData.PageBorderThickness = pageBorderThickness;
+        styleData.PageBorderRadius = pageBorderRadius;
+        styleData.IsPageUseLineSeparator_Columns = isPageUseLineSeparator_Columns;
+        styleData.IsPageUseLineSeparator_Rows = isPageUseLineSeparator_Rows;
+        styleData.PageLineSeparatorThickness = pageLineSeparatorThickness;
+        styleData.PageLineSeparatorColor = pageLineSeparatorColor;
+        styleData.PageSlotSpacingInMili = pageSlotSpacingInMili;
+        styleData.PaddingUnit = pageSlotSpacingUnit;
 
         // A page passed in is switched to the global style so the new values apply to it.
         if(pageData!=null)
@@ -2190,60 +2190,60 @@ public class BelleMexWrapper
         styleData.HighlightNewPartColor = newColor;
     }
 
-    public void Ins_PageDesign_StepItem_ChangeSubModelPreview(Ins_StepItemData stepData, bool newUseGlobalStyle, bool newUseBGColor, Color newBGColor, bool newUseBorder, Color newBordercolor, int newBorderThickness, int newBorderRadius, bool newShowMultiplier, Vector2 newMultiplierPos, string newFontFamily, FontStyle newFontStyle, int newFontSize, Color newFontColor, Vector4 newPadding, Ins_StyleHelper.LengthUnitT newPaddingUnit, bool useUndo = true)
+    public void Ins_PageDesign_StepItem_ChangeSubModelPreview(Ins_StepItemData stepItem, bool isUseGlobal, bool isUseBackground, Color bgColor, bool isUseBorder, Color borderColor, int borderThickness, int borderRadius, bool isShowMultiplier, Vector2 multiplierPos, string fontFamily, FontStyle fontStyle, int fontSize, Color fontColor, Vector4 paddingInMili, Ins_StyleHelper.LengthUnitT paddingUnit, bool isRecord = true)
     {
-        if (useUndo)
+        if (isRecord)
         {
-            Change_Ins_PageDesign_StepItem_SubModelPreviewAction action = new Change_Ins_PageDesign_StepItem_SubModelPreviewAction(stepData, newUseGlobalStyle, newUseBGColor, newBGColor, newUseBorder, newBordercolor, newBorderThickness, newBorderRadius, newShowMultiplier, newMultiplierPos, newFontFamily, newFontStyle, newFontSize, newFontColor, newPadding, newPaddingUnit); ;
+            Change_Ins_PageDesign_StepItem_SubModelPreviewAction action = new Change_Ins_PageDesign_StepItem_SubModelPreviewAction(stepItem, isUseGlobal, isUseBackground, bgColor, isUseBorder, borderColor, borderThickness, borderRadius, isShowMultiplier, multiplierPos, fontFamily, fontStyle, fontSize, fontColor, paddingInMili, paddingUnit); ;
             UndoRedoManager.Instance.addAction(action); // add a new action
         }
 
-        stepData.IsSubModelUseBackground = newUseBGColor;
-        stepData.SubmodelPreviewBgColor = newBGColor;
-        stepData.IsSubModelUseBorder = newUseBorder;
-        stepData.SubmodelPreviewBorderColor = newBordercolor;
-        stepData.SubmodelPreviewBorderThickness = newBorderThickness;
-        stepData.SubmodelPreviewBorderRadius = newBorderRadius;
-        stepData.IsShowSubmodelPreviewMultiplier = newShowMultiplier;
-        stepData.SubModelPreviewMultiplierPos = newMultiplierPos;
-        stepData.SubModelPreviewFontFamily = newFontFamily;
-        stepData.SubModelPreviewFontStyle = newFontStyle;
-        stepData.SubModelPreviewFontSize = newFontSize;
-        stepData.SubModelPreviewFontColor = newFontColor;
-        stepData.SubmodelPreviewPaddingInMili = newPadding;
-        stepData.PaddingUnit = newPaddingUnit;
+        stepItem.IsSubModelUseBackground = isUseBackground;
+        stepItem.SubmodelPreviewBgColor = bgColor;
+        stepItem.IsSubModelUseBorder = isUseBorder;
+        stepItem.SubmodelPreviewBorderColor = borderColor;
+        stepItem.SubmodelPreviewBorderThickness = borderThickness;
+        stepItem.SubmodelPreviewBorderRadius = borderRadius;
+        stepItem.IsShowSubmodelPreviewMultiplier = isShowMultiplier;
+        stepItem.SubModelPreviewMultiplierPos = multiplierPos;
+        stepItem.SubModelPreviewFontFamily = fontFamily;
+        stepItem.SubModelPreviewFontStyle = fontStyle;
+        stepItem.SubModelPreviewFontSize = fontSize;
+        stepItem.SubModelPreviewFontColor = fontColor;
+        stepItem.SubmodelPreviewPaddingInMili = paddingInMili;
+        stepItem.PaddingUnit = paddingUnit;
 
-        stepData.IsSubModelPreviewUseGlobalStyle = newUseGlobalStyle;
+        stepItem.IsSubModelPreviewUseGlobalStyle = isUseGlobal;
     }
 
-    public void Ins_PageDesign_Style_SubModelPreview(Ins_StyleData styleData, Ins_StepItemData stepData, bool newVisible, bool newUseBGColor, Color newBGColor, bool newUseBorder, Color newBordercolor, int newBorderThickness, int newBorderRadius, bool newShowMultiplier, string newFontFamily, FontStyle newFontStyle, int newFontSize, Color newFontColor, Vector4 newPadding, Ins_StyleHelper.LengthUnitT newPaddingUnit, bool useUndo = true)
+    public void Ins_PageDesign_Style_SubModelPreview(Ins_StyleData data, Ins_StepItemData stepItem, bool isShowPreview, bool isUseBackground, Color bgColor, bool isUseBorder, Color borderColor, int borderThickness, int borderRadius, bool isShowMultiplier, string fontFamily, FontStyle fontStyle, int fontSize, Color fontColor, Vector4 paddingInMili, Ins_StyleHelper.LengthUnitT paddingUnit, bool isRecord = true)
     {
-        if (useUndo)
+        if (isRecord)
         {
-            Change_Ins_PageDesign_SubModelPreviewStyleAction action = new Change_Ins_PageDesign_SubModelPreviewStyleAction(styleData, stepData, newVisible, newUseBGColor, newBGColor, newUseBorder, newBordercolor, newBorderThickness, newBorderRadius, newShowMultiplier, newFontFamily, newFontStyle, newFontSize, newFontColor, newPadding, newPaddingUnit);
+            Change_Ins_PageDesign_SubModelPreviewStyleAction action = new Change_Ins_PageDesign_SubModelPreviewStyleAction(data, stepItem, isShowPreview, isUseBackground, bgColor, isUseBorder, borderColor, borderThickness, borderRadius, isShowMultiplier, fontFamily, fontStyle, fontSize, fontColor, paddingInMili, paddingUnit);
             UndoRedoManager.Instance.addAction(action); // add a new action
         }
 
-        styleData.IsModified = true;
+        data.IsModified = true;
 
-        styleData.IsVisibleSubmodelPreview = newVisible;
-        styleData.IsSubmodelPreviewUseBgColor = newUseBGColor;
-        styleData.SubmodelPreviewBgColor = newBGColor;
-        styleData.IsSubmodelPreviewUseBorderColor = newUseBorder;
-        styleData.SubmodelPreviewBorderColor = newBordercolor;
-        styleData.SubmodelPreviewBorderThickness = newBorderThickness;
-        styleData.SubmodelPreviewBorderRadius = newBorderRadius;
-        styleData.IsVisibleSubmodelPreviewMultiplier = newShowMultiplier;
-        styleData.SubModelPreviewFontFamily = newFontFamily;
-        styleData.SubModelPreviewFontStyle = newFontStyle;
-        styleData.SubModelPreviewFontSize = newFontSize;
-        styleData.SubModelPreviewFontColor = newFontColor;
-        styleData.SubmodelPreviewPaddingInMili = newPadding;
-        styleData.PaddingUnit = newPaddingUnit;
+        data.IsVisibleSubmodelPreview = isShowPreview;
+        data.IsSubmodelPreviewUseBgColor = isUseBackground;
+        data.SubmodelPreviewBgColor = bgColor;
+        data.IsSubmodelPreviewUseBorderColor = isUseBorder;
+        data.SubmodelPreviewBorderColor = borderColor;
+        data.SubmodelPreviewBorderThickness = borderThickness;
+        data.SubmodelPreviewBorderRadius = borderRadius;
+        data.IsVisibleSubmodelPreviewMultiplier = isShowMultiplier;
+        data.SubModelPreviewFontFamily = fontFamily;
+        data.SubModelPreviewFontStyle = fontStyle;
+        data.SubModelPreviewFontSize = fontSize;
+        data.SubModelPreviewFontColor = fontColor;
+        data.SubmodelPreviewPaddingInMili = paddingInMili;
+        data.PaddingUnit = paddingUnit;
 
-        if (stepData != null)
+        if (stepItem != null)
         {
-            stepData.IsSubModelPreviewUseGlobalStyle = true;
+            stepItem.IsSubModelPreviewUseGlobalStyle = true;
         }
     }
 

@@ -65,7 +65,7 @@ public class Ins_PageDesign_GlobalStyle_Page : MonoBehaviour {
 		EventDelegate.Add (m_Button_Colors_Fill_CheckBox.onClick			, delegate {
 			BelleMexWrapper.Instance.Ins_PageDesign_Style_Page_Colors(
 				styleData										: CurrentStyleData,
-				textColor										: null,
+				pageData										: null,
 				isPageUseBgColor								: !CurrentStyleData.IsPageUseBgColor, 
 				pageBgColor 									: CurrentStyleData.PageBgColor,
 				pageBgImage 									: CurrentStyleData.PageBgImage, 
@@ -89,7 +89,7 @@ public class Ins_PageDesign_GlobalStyle_Page : MonoBehaviour {
 		EventDelegate.Add (m_Button_Colors_Border_CheckBox.onClick		, delegate {
 			BelleMexWrapper.Instance.Ins_PageDesign_Style_Page_Colors(
 				styleData										: CurrentStyleData,
-				textColor										: null,
+				pageData										: null,
 				isPageUseBgColor								: CurrentStyleData.IsPageUseBgColor, 
 				pageBgColor 									: CurrentStyleData.PageBgColor,
 				pageBgImage 									: CurrentStyleData.PageBgImage, 
@@ -133,7 +133,7 @@ public class Ins_PageDesign_GlobalStyle_Page : MonoBehaviour {
 				CurrentStyleData.IsPageUseBorder = prevUseBorder;
 				BelleMexWrapper.Instance.Ins_PageDesign_Style_Page_Colors(
 					styleData										: CurrentStyleData,
-					textColor										: null,
+					pageData										: null,
 					isPageUseBgColor								: CurrentStyleData.IsPageUseBgColor, 
 					pageBgColor 									: CurrentStyleData.PageBgColor,
 					pageBgImage 									: CurrentStyleData.PageBgImage, 
@@ -159,7 +159,7 @@ public class Ins_PageDesign_GlobalStyle_Page : MonoBehaviour {
 		m_PopUpRoot_Colors_Border.onSelectMenuItem += delegate(SBMenuItem item) {
 			BelleMexWrapper.Instance.Ins_PageDesign_Style_Page_Colors(
 				styleData										: CurrentStyleData,
-				textColor										: null,
+				pageData										: null,
 				isPageUseBgColor								: CurrentStyleData.IsPageUseBgColor, 
 				pageBgColor 									: CurrentStyleData.PageBgColor,
 				pageBgImage 									: CurrentStyleData.PageBgImage, 
@@ -211,7 +211,7 @@ public class Ins_PageDesign_GlobalStyle_Page : MonoBehaviour {
 			CurrentStyleData.IsPageUseBorder = prevBoolValue;
 			BelleMexWrapper.Instance.Ins_PageDesign_Style_Page_Colors(
 				styleData										: CurrentStyleData,
-				textColor										: null,
+				pageData										: null,
 				isPageUseBgColor								: CurrentStyleData.IsPageUseBgColor, 
 				pageBgColor 									: CurrentStyleData.PageBgColor,
 				pageBgImage 									: CurrentStyleData.PageBgImage, 
@@ -235,7 +235,7 @@ public class Ins_PageDesign_GlobalStyle_Page : MonoBehaviour {
 		m_PopUpRoot_Colors_Border_Radius.onSelectMenuItem += delegate(SBMenuItem item) {
 			BelleMexWrapper.Instance.Ins_PageDesign_Style_Page_Colors(
 				styleData										: CurrentStyleData,
-				textColor										: null,
+				pageData										: null,
 				isPageUseBgColor								: CurrentStyleData.IsPageUseBgColor, 
 				pageBgColor 									: CurrentStyleData.PageBgColor,
 				pageBgImage 									: CurrentStyleData.PageBgImage, 
@@ -275,7 +275,7 @@ public class Ins_PageDesign_GlobalStyle_Page : MonoBehaviour {
 			CurrentStyleData.PageBorderRadius = prevIntValue;
 			BelleMexWrapper.Instance.Ins_PageDesign_Style_Page_Colors(
 				styleData										: CurrentStyleData,
-				textColor										: null,
+				pageData										: null,
 				isPageUseBgColor								: CurrentStyleData.IsPageUseBgColor, 
 				pageBgColor 									: CurrentStyleData.PageBgColor,
 				pageBgImage 									: CurrentStyleData.PageBgImage, 
@@ -297,7 +297,7 @@ public class Ins_PageDesign_GlobalStyle_Page : MonoBehaviour {
 		EventDelegate.Add (m_Button_LineSeparator_Columns.onClick		, delegate {
 			BelleMexWrapper.Instance.Ins_PageDesign_Style_Page_Colors(
 				styleData										: CurrentStyleData,
-				textColor										: null,
+				pageData										: null,
 				isPageUseBgColor								: CurrentStyleData.IsPageUseBgColor, 
 				pageBgColor 									: CurrentStyleData.PageBgColor,
 				pageBgImage 									: CurrentStyleData.PageBgImage, 
@@ -319,7 +319,7 @@ public class Ins_PageDesign_GlobalStyle_Page : MonoBehaviour {
 		EventDelegate.Add (m_Button_LineSeparator_Rows.onClick			, delegate {
 			BelleMexWrapper.Instance.Ins_PageDesign_Style_Page_Colors(
 				styleData										: CurrentStyleData,
-				textColor										: null,
+				pageData										: null,
 				isPageUseBgColor								: CurrentStyleData.IsPageUseBgColor, 
 				pageBgColor 									: CurrentStyleData.PageBgColor,
 				pageBgImage 									: CurrentStyleData.PageBgImage, 
@@ -357,7 +357,7 @@ public class Ins_PageDesign_GlobalStyle_Page : MonoBehaviour {
 				CurrentStyleData.PageLineSeparatorColor = prevColor;
 				BelleMexWrapper.Instance.Ins_PageDesign_Style_Page_Colors(
 					styleData										: CurrentStyleData,
-					textColor										: null,
+					pageData										: null,
 					isPageUseBgColor								: CurrentStyleData.IsPageUseBgColor, 
 					pageBgColor 									: CurrentStyleData.PageBgColor,
 					pageBgImage 									: CurrentStyleData.PageBgImage, 
@@ -382,7 +382,7 @@ public class Ins_PageDesign_GlobalStyle_Page : MonoBehaviour {
 		m_PopUpRoot_LineSeparator.onSelectMenuItem += delegate(SBMenuItem item) {
 			BelleMexWrapper.Instance.Ins_PageDesign_Style_Page_Colors(
 				styleData										: CurrentStyleData,
-				textColor										: null,
+				pageData										: null,
 				isPageUseBgColor								: CurrentStyleData.IsPageUseBgColor, 
 				pageBgColor 									: CurrentStyleData.PageBgColor,
 				pageBgImage 									: CurrentStyleData.PageBgImage, 
@@ -421,7 +421,7 @@ public class Ins_PageDesign_GlobalStyle_Page : MonoBehaviour {
 			CurrentStyleData.PageLineSeparatorThickness = prevIntValue;
 			BelleMexWrapper.Instance.Ins_PageDesign_Style_Page_Colors(
 				styleData										: CurrentStyleData,
-				textColor										: null,
+				pageData										: null,
 				isPageUseBgColor								: CurrentStyleData.IsPageUseBgColor, 
 				pageBgColor 									: CurrentStyleData.PageBgColor,
 				pageBgImage 									: CurrentStyleData.PageBgImage, 
@@ -471,7 +471,7 @@ public class Ins_PageDesign_GlobalStyle_Page : MonoBehaviour {
 			CurrentStyleData.PageSlotSpacingInMili = prevVector2;
 			BelleMexWrapper.Instance.Ins_PageDesign_Style_Page_Colors(
 				styleData										: CurrentStyleData,
-				textColor										: null,
+				pageData										: null,
 				isPageUseBgColor								: CurrentStyleData.IsPageUseBgColor, 
 				pageBgColor 									: CurrentStyleData.PageBgColor,
 				pageBgImage 									: CurrentStyleData.PageBgImage, 
@@ -512,7 +512,7 @@ public class Ins_PageDesign_GlobalStyle_Page : MonoBehaviour {
 			CurrentStyleData.PageSlotSpacingInMili = prevVector2;
 			BelleMexWrapper.Instance.Ins_PageDesign_Style_Page_Colors(
 				styleData										: CurrentStyleData,
-				textColor										: null,
+				pageData										: null,
 				isPageUseBgColor								: CurrentStyleData.IsPageUseBgColor, 
 				pageBgColor 									: CurrentStyleData.PageBgColor,
 				pageBgImage 									: CurrentStyleData.PageBgImage, 
@@ -534,7 +534,7 @@ public class Ins_PageDesign_GlobalStyle_Page : MonoBehaviour {
 		m_PopUpRoot_SlotSpacingUnit.onSelectMenuItem += delegate(SBMenuItem item) {
 			BelleMexWrapper.Instance.Ins_PageDesign_Style_Page_Colors(
 				styleData										: CurrentStyleData,
-				textColor										: null,
+				pageData										: null,
 				isPageUseBgColor								: CurrentStyleData.IsPageUseBgColor, 
 				pageBgColor 									: CurrentStyleData.PageBgColor,
 				pageBgImage 									: CurrentStyleData.PageBgImage, 
@@ -655,7 +655,7 @@ public class Ins_PageDesign_GlobalStyle_Page : MonoBehaviour {
 			// record the action!
 			BelleMexWrapper.Instance.Ins_PageDesign_Style_Page_Colors(
 				styleData										: CurrentStyleData,
-				textColor										: null,
+				pageData										: null,
 				isPageUseBgColor								: true, 
 				pageBgColor 									: nextColor,
 				pageBgImage 									: nextImage, 
