@@ -144,7 +144,7 @@ public partial class Ins_PageDesign_StepItem_StepPreview : MonoBehaviour
                     Dictionary<string, object> optionPairs = new Dictionary<string, object>();
                     optionPairs.Add("DisplacementDiff", direction * (float)GridType.CoarseX2.UnitValueXZ());
                     optionPairs.Add("IsShowArrow", true);
-                    BelleMexWrapper.Instance.Ins_PageDesign_ChangeBufferExchanges(Ins_PageDesign_PageView.Current.SelectingBufferExchangeItemDataList, optionPairs, false, IsUsingMirror: true);
+                    BelleMexWrapper.Instance.Ins_PageDesign_ChangeBufferExchanges(Ins_PageDesign_PageView.Current.SelectingBufferExchangeItemDataList, optionPairs, false, useUndo: true);
                 }
                 else
                 {
@@ -255,7 +255,7 @@ public partial class Ins_PageDesign_StepItem_StepPreview : MonoBehaviour
                 {
                     targetPosDiff = stepData.TargetPosOffset + RenderTextureWorld.current.GetWorldPosDiffFromScreenPos(cameraInfo, (Vector2)m_Widget.transform.localPosition * Screen.height / StepItemMeta.CachedStepItemData.ParentInsData.PageSetupData.GetPaperSize(Ins_StyleHelper.LengthUnitT.Pixels).y, Vector2.zero);
                 }
-                BelleMexWrapper.Instance.Ins_PageDesign_StepItem_MoveStepPreview(stepData, targetPosDiff, IsKeepingAbsPos, IsUsingMirror: true);
+                BelleMexWrapper.Instance.Ins_PageDesign_StepItem_MoveStepPreview(stepData, targetPosDiff, IsKeepingAbsPos, useUndo: true);
                 Ins_PageDesign_PageView.Current.SetSelectedComponent(this.StepItemMeta, Ins_PageDesign_PageView.SelectingComponentT.StepPrview);
             };
 
@@ -264,10 +264,10 @@ public partial class Ins_PageDesign_StepItem_StepPreview : MonoBehaviour
                 switch (itemData.OriginalText)
                 {
                     case "Align to Previous Step Image":
-                        BelleMexWrapper.Instance.Ins_PageDesign_StepItem_MoveStepPreview(StepItemMeta.CachedStepItemData, SnapToPrevStep_TargetPosOffset(), IsKeepingAbsPos: true, IsUsingMirror: true);
+                        BelleMexWrapper.Instance.Ins_PageDesign_StepItem_MoveStepPreview(StepItemMeta.CachedStepItemData, SnapToPrevStep_TargetPosOffset(), newIsForced: true, useUndo: true);
                         break;
                     case "Align to Current Step Center":
-                        BelleMexWrapper.Instance.Ins_PageDesign_StepItem_MoveStepPreview(StepItemMeta.CachedStepItemData, SnapToCenter_TargetPosOffset(), IsKeepingAbsPos: true, IsUsingMirror: true);
+                        BelleMexWrapper.Instance.Ins_PageDesign_StepItem_MoveStepPreview(StepItemMeta.CachedStepItemData, SnapToCenter_TargetPosOffset(), newIsForced: true, useUndo: true);
                         break;
                     case "Apply Current Camera to the Followings":
                         ApplyCurrentCameraToFollowings();
@@ -280,11 +280,11 @@ public partial class Ins_PageDesign_StepItem_StepPreview : MonoBehaviour
                         int newDepth = StepItemMeta.CachedStepItemData.StepPreviewDepth;
                         if (newDepth > oldDepth)
                         {
-                            BelleMexWrapper.Instance.Ins_PageDesign_StepItem_ChangeComponentDepth(StepItemMeta.CachedStepItemData, Ins_StepItem_ComponentT.StepPreview, oldDepth - 1, newDepth + 1, IsUsingMirror: true);
+                            BelleMexWrapper.Instance.Ins_PageDesign_StepItem_ChangeComponentDepth(StepItemMeta.CachedStepItemData, Ins_StepItem_ComponentT.StepPreview, oldDepth - 1, newDepth + 1, useUndo: true);
                         }
                         else
                         {
-                            BelleMexWrapper.Instance.Ins_PageDesign_StepItem_ChangeComponentDepth(StepItemMeta.CachedStepItemData, Ins_StepItem_ComponentT.StepPreview, oldDepth + 1, newDepth - 1, IsUsingMirror: true);
+                            BelleMexWrapper.Instance.Ins_PageDesign_StepItem_ChangeComponentDepth(StepItemMeta.CachedStepItemData, Ins_StepItem_ComponentT.StepPreview, oldDepth + 1, newDepth - 1, useUndo: true);
                         }
                         break;
                 }
@@ -778,7 +778,7 @@ public partial class Ins_PageDesign_StepItem_StepPreview : MonoBehaviour
         Vector2 partStart = RenderTextureWorld.current.GetScreenSpacePosFromWorldPos(cameraControlInfo, bufferExchangeData.CachedTargetPart.getBottomCenter()) - (Vector2)screenCenter;
         Vector2 partEnd = RenderTextureWorld.current.GetScreenSpacePosFromWorldPos(cameraControlInfo, bufferExchangeData.CachedTargetPart.getBottomCenter() + bufferExchangeData.Displacement) - (Vector2)screenCenter;
         float screenToPixel = Screen.height / StepItemMeta.CachedStepItemData.ParentInsData.PageSetupData.GetPaperSize(Ins_StyleHelper.LengthUnitT.Pixels).y;
-        Vector2 offset = (Vector2)UICamera.mainCamera.WorldToScreenPoint(m_texture.cachedTransform.TransformPoint(m_texture.localCenter) - StepItemMeta.GetComponentInParent<Ins_PageDesign_StepItem>().ParentSlot.ParentPageItem.transform.position) - (Vector2)screenCenter;
+        Vector2 offset = (Vector2)UICamera.mainCamera.WorldToScreenPoint(m_texture.cachedTransform.TransformPoint(m_texture.localCenter) - GetComponentInParent<Ins_PageDesign_StepItem>().ParentSlot.ParentPageItem.transform.position) - (Vector2)screenCenter;
         if (!IsForRendering)
         {
             // The page zoom is removed only in the editor. Render output has no page view zoom.

@@ -631,7 +631,7 @@ public class RenderTextureWorld : MonoBehaviour {
     /// </summary>
     /// <returns>The camera control info.</returns>
     /// <param name="step">Step.</param>
-    public static CameraControlInfo GetCameraControlInfo(Ins_SerializedLDrawStep serializedStep, int canvasWidth, int canvasHeight, int componentScale,  bool adjustCameraToShowAllNewBricks, bool useCrop) {
+    public static CameraControlInfo GetCameraControlInfo(Ins_SerializedLDrawStep serializedStep, int canvasWidth, int canvasHeight, int componentScale,  bool adjustCameraToShowAllNewBricks, bool useCrop = true) {
         Ins_StepItemData stepItemData = Ins_StepItemDataManager.Instance.GetStepItemData(serializedStep);
         if (stepItemData != null) {
             CameraControlInfo usedInfo = stepItemData.GetUsedCameraControlInfo();
