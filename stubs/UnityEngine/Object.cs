@@ -3,8 +3,8 @@
 // removes it at once. A destroyed object compares equal to null, as in Unity.
 // AddComponent fills each public or [SerializeField] field of a Component or GameObject type that is still
 // null after construction with a new blank child GameObject (named after the field) holding that type, so
-// that code written for fields wired in the editor runs; a type already being built up the chain, or a chain
-// deeper than 8, is left null.
+// that code written for fields wired in the editor runs; a type already being built up the chain, a chain
+// deeper than 8, and fields typed plainly Component, Behaviour or MonoBehaviour are left null.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -419,6 +419,7 @@ namespace UnityEngine
 				Type ft = f.FieldType;
 				bool isGo = ft == typeof(GameObject);
 				if (!isGo && (!typeof(Component).IsAssignableFrom(ft) || ft.IsAbstract || ft.ContainsGenericParameters)) continue;
+				if (ft == typeof(Component) || ft == typeof(Behaviour) || ft == typeof(MonoBehaviour)) continue;
 				if (!isGo && chain.Contains(ft)) continue;
 				if (f.GetValue(c) is Object existing && existing != null) continue;
 				GameObject child = new GameObject(f.Name, true);
@@ -531,7 +532,7 @@ namespace UnityEngine
 		public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
 		public void SendMessage(string methodName, object value, SendMessageOptions options)
 		{
-			if (!Messaging.Send(this, methodName, value) && options == SendMessageOptions.RequireReceiver)
+			if (!(activeInHierarchy && Messaging.Send(this, methodName, value)) && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
 		}
 		public void SendMessageUpwards(string methodName) => SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver);
@@ -541,7 +542,7 @@ namespace UnityEngine
 		{
 			bool any = false;
 			for (Transform t = m_Transform; t != null; t = t.m_Parent)
-				any |= Messaging.Send(t.gameObject, methodName, value);
+				if (t.gameObject.activeInHierarchy) any |= Messaging.Send(t.gameObject, methodName, value);
 			if (!any && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
 		}
@@ -846,19 +847,21 @@ namespace UnityEngine
 		{
 			bool any = false;
 			foreach (Component c in go.m_Components.ToArray())
-			{
-				if (!(c is MonoBehaviour mb) || mb.m_Destroyed) continue;
-				MethodInfo m = FindMethod(c.GetType(), methodName, value);
-				if (m == null) continue;
-				any = true;
-				try
-				{
-					object r = m.Invoke(c, m.GetParameters().Length == 1 ? new[] { value } : null);
-					if (r is IEnumerator e && go.activeInHierarchy) mb.StartCoroutine(e);
-				}
-				catch (TargetInvocationException ex) { Debug.LogException(ex.InnerException ?? ex, c); }
-			}
+				if (c is MonoBehaviour mb && !mb.m_Destroyed) any |= Send(mb, methodName, value);
 			return any;
+		}
+
+		internal static bool Send(MonoBehaviour mb, string methodName, object value)
+		{
+			MethodInfo m = FindMethod(mb.GetType(), methodName, value);
+			if (m == null) return false;
+			try
+			{
+				object r = m.Invoke(mb, m.GetParameters().Length == 1 ? new[] { value } : null);
+				if (r is IEnumerator e && mb.m_GameObject != null && mb.m_GameObject.activeInHierarchy) mb.StartCoroutine(e);
+			}
+			catch (TargetInvocationException ex) { Debug.LogException(ex.InnerException ?? ex, mb); }
+			return true;
 		}
 	}
 }

@@ -7,6 +7,9 @@
 //                                        Application.targetFrameRate, 60 when unset), then Quit()
 //   PlayerLoopHost.Quit()                OnApplicationQuit on every behaviour, then destroys the scene
 //   PlayerLoopHost.QuitRequested         true once Application.Quit() was called
+//   PlayerLoopHost.SetApplicationFocus(b) OnApplicationFocus(b) to every live behaviour (the first frame
+//                                        sends true by itself)
+//   PlayerLoopHost.ProcessDestroyed()    removes the objects Destroy marked (RunFrame does it at its end)
 // A frame: pending Start calls (behaviours that are awake, active and enabled and have not started),
 // Update, Invoke/InvokeRepeating timers, coroutines waiting on null / WaitForSeconds / a nested routine,
 // LateUpdate, coroutines waiting on WaitForEndOfFrame, then the objects Destroy marked are removed.
@@ -109,6 +112,18 @@ namespace UnityEngine
 		}
 
 		public static bool QuitRequested { get; internal set; }
+		static bool s_FocusSent;
+		internal static bool s_Focused = true;
+
+		// OnApplicationFocus(focus) to every live behaviour (the first frame sends true after the Start calls).
+		public static void SetApplicationFocus(bool focus)
+		{
+			s_Focused = focus;
+			MonoBehaviour[] all;
+			lock (s_Behaviours) all = s_Behaviours.ToArray();
+			foreach (MonoBehaviour mb in all)
+				if (Live(mb)) Messaging.Send(mb, "OnApplicationFocus", focus);
+		}
 
 		internal static float RealTime => (float)s_Clock.Elapsed.TotalSeconds;
 
@@ -149,6 +164,7 @@ namespace UnityEngine
 						mb.m_Started = true;
 						mb.CallMessage("Start");
 					}
+				if (!s_FocusSent) { s_FocusSent = true; SetApplicationFocus(true); }
 				foreach (MonoBehaviour mb in all)
 					if (mb.m_Started && Live(mb)) mb.CallMessage("Update");
 				RunInvokes();

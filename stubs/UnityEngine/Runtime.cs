@@ -103,7 +103,7 @@ namespace UnityEngine
 		public static bool isEditor => platform == RuntimePlatform.WindowsEditor || platform == RuntimePlatform.OSXEditor || platform == RuntimePlatform.LinuxEditor;
 		public static bool isPlaying => true;
 		public static bool isMobilePlatform => platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer;
-		public static bool isFocused => true;
+		public static bool isFocused => PlayerLoopHost.s_Focused;
 		public static bool runInBackground { get; set; }
 		public static int targetFrameRate { get; set; } = -1;
 		public static string productName => "Studio";
