@@ -42,7 +42,8 @@ public class CollapsableWidget : MonoBehaviour
 			if (mWidget == null)
 			{
 				mWidget = GetComponent<UIWidget>();
-				if (goTitle == null)
+				// A title without a widget (a field left unset) means the child named "Title".
+				if (goTitle == null || goTitle.GetComponent<UIWidget>() == null)
 				{
 					Transform title = transform.Find("Title");
 					if (title != null) goTitle = title.gameObject;
@@ -78,6 +79,15 @@ public class CollapsableWidget : MonoBehaviour
 		{
 			UIWidget title = (goTitle != null) ? goTitle.GetComponent<UIWidget>() : null;
 			return (title != null) ? title.height : 0;
+		}
+	}
+
+	void Awake()
+	{
+		// Resolves the title and the expanded height before anyone reads them.
+		if (Widget == null)
+		{
+			return;
 		}
 	}
 

@@ -12,19 +12,27 @@ public class DepthControlRoot : MonoBehaviour
 	/// </summary>
 	public int m_baseDepth = 0;
 
+	List<DepthController> m_controllers = new List<DepthController>();
+
 	/// <summary>
-	/// The controllers that belong to this root, in hierarchy order.
+	/// The live controllers that belong to this root, in the order they joined.
 	/// </summary>
 	public List<DepthController> GetControllers()
 	{
-		List<DepthController> list = new List<DepthController>();
-		foreach (DepthController controller in GetComponentsInChildren<DepthController>(true))
+		m_controllers.RemoveAll(c => c == null || c.m_root != this);
+		return new List<DepthController>(m_controllers);
+	}
+
+	public void Register(DepthController controller)
+	{
+		if (!m_controllers.Contains(controller))
 		{
-			if (controller.m_root == this)
-			{
-				list.Add(controller);
-			}
+			m_controllers.Add(controller);
 		}
-		return list;
+	}
+
+	public void Unregister(DepthController controller)
+	{
+		m_controllers.Remove(controller);
 	}
 }

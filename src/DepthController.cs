@@ -24,7 +24,32 @@ public class DepthController : MonoBehaviour
 	const int NESTED_BAND = 50;
 
 	public int m_depth = 0;
-	public DepthControlRoot m_root = null;
+
+	DepthControlRoot m_depthRoot = null;
+
+	/// <summary>
+	/// The page whose contents this one stacks with; null for a group of siblings.
+	/// </summary>
+	public DepthControlRoot m_root
+	{
+		get { return m_depthRoot; }
+		set
+		{
+			if (m_depthRoot == value)
+			{
+				return;
+			}
+			if (m_depthRoot != null)
+			{
+				m_depthRoot.Unregister(this);
+			}
+			m_depthRoot = value;
+			if (m_depthRoot != null)
+			{
+				m_depthRoot.Register(this);
+			}
+		}
+	}
 
 	/// <summary>
 	/// Each widget's depth as the prefab made it, taken the first time this controller sees it.
@@ -261,6 +286,14 @@ public class DepthController : MonoBehaviour
 		if (nested.Count > 0)
 		{
 			nested[0].RecaulateDepth();
+		}
+	}
+
+	void OnDestroy()
+	{
+		if (m_depthRoot != null)
+		{
+			m_depthRoot.Unregister(this);
 		}
 	}
 

@@ -83,7 +83,8 @@ public class SBButtonColor : MonoBehaviour
 	protected virtual void OnInit()
 	{
 		mInitDone = true;
-		if (tweenTarget == null) tweenTarget = gameObject;
+		// A target without a widget (a field left unset) means this object.
+		if (tweenTarget == null || tweenTarget.GetComponent<UIWidget>() == null) tweenTarget = gameObject;
 		mWidget = tweenTarget.GetComponent<UIWidget>();
 		if (mWidget != null)
 		{

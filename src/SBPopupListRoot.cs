@@ -57,7 +57,7 @@ public class SBPopupListRoot : MonoBehaviour
 	/// Panel that the list is moved under once placed; when null, a list built from subItems goes
 	/// under "PanelForOverlay" and a custom prefab stays under this object.
 	/// </summary>
-	public GameObject ParentPanelGo;
+	public GameObject ParentPanelGo { get; set; }
 
 	protected string defaultPrefabName = "UI Elements/PopUpList/PopUpList";
 	protected string defaultPrefabName_NewPanel = "UI Elements/PopUpList/PopUpListWithPanel";

@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Search field of the step list. The text typed (trimmed) is the list's filter keyword; the list
-/// listens to onChanged.
+/// Search field of the step list (on the UIInput). The text typed (trimmed) is the list's filter
+/// keyword; the list listens to onChanged.
 /// </summary>
 public class StepList_SearchBox : MonoBehaviour
 {
@@ -11,7 +11,7 @@ public class StepList_SearchBox : MonoBehaviour
 
 	private static string s_searchKeyword = string.Empty;
 
-	public UIInput m_Input;
+	private UIInput m_Input;
 
 	public static string SearchKeyword
 	{
@@ -38,10 +38,7 @@ public class StepList_SearchBox : MonoBehaviour
 
 	private void Start()
 	{
-		if (m_Input == null)
-		{
-			m_Input = GetComponent<UIInput>();
-		}
+		m_Input = GetComponent<UIInput>();
 		EventDelegate.Add(m_Input.onChange, OnChangeInput);
 	}
 

@@ -1,19 +1,16 @@
 using UnityEngine;
 
 /// <summary>
-/// Lets the mouse wheel over this object scroll a scroll view (the one it sits in when none is
-/// set). Unlike a drag-scroll area it leaves press and drag alone, so rows inside can be dragged.
+/// Lets the mouse wheel over this object scroll the scroll view it sits in. Unlike a drag-scroll
+/// area it leaves press and drag alone, so rows inside can be dragged.
 /// </summary>
 public class UIDragScrollViewModified : MonoBehaviour
 {
-	public UIScrollView scrollView;
+	UIScrollView scrollView;
 
 	void Start()
 	{
-		if (scrollView == null)
-		{
-			scrollView = NGUITools.FindInParents<UIScrollView>(gameObject);
-		}
+		scrollView = NGUITools.FindInParents<UIScrollView>(gameObject);
 	}
 
 	void OnScroll(float delta)
