@@ -269,7 +269,11 @@ public class UICamera : MonoBehaviour
 		if (currentCamera == cachedCamera) currentCamera = (current != null) ? current.cachedCamera : null;
 	}
 
-	/// <summary>Tells onScreenResize when the screen's size changes.</summary>
+	/// <summary>
+	/// The first interface camera handles the input of the frame, read from Input: the object under the
+	/// mouse (by raycast), the buttons (press, drag, release, click), the wheel and the keys. It also tells
+	/// onScreenResize when the screen's size changes.
+	/// </summary>
 	protected virtual void Update ()
 	{
 		if (list.Count == 0 || list[0] != this) return;
@@ -282,16 +286,143 @@ public class UICamera : MonoBehaviour
 			if (!first && onScreenResize != null) onScreenResize();
 		}
 
+		if (!ignoreAllEvents)
+		{
+			if (useMouse) ProcessMouse();
+			if (useKeyboard) ProcessKeyboard();
+		}
+
 		if (onCustomInput != null) onCustomInput();
 	}
 
-	// ---- Input sent by a caller, handled as NGUI handles the mouse ----
+	static Vector2 mLastInputPos = Vector2.zero;
+
+	/// <summary>Acts only on what Input says changed this frame, so that input sent by a caller stays.</summary>
+	static void ProcessMouse ()
+	{
+		Vector2 pos = Input.mousePosition;
+		bool moved = (pos != mLastInputPos);
+		mLastInputPos = pos;
+
+		bool buttons = false;
+		for (int i = 0; i < 3; ++i)
+			buttons |= Input.GetMouseButtonDown(i) || Input.GetMouseButtonUp(i);
+
+		float wheel = Input.GetAxis("Mouse ScrollWheel");
+		if (!moved && !buttons && wheel == 0f) return;
+
+		GameObject over = Raycast(pos) ? lastHit.collider.gameObject : fallThrough;
+
+		if (moved || (buttons && over != mHover)) MoveMouse(over, pos);
+
+		for (int i = 0; i < 3; ++i)
+		{
+			if (Input.GetMouseButtonDown(i)) Press(over, i);
+			if (Input.GetMouseButtonUp(i)) ReleaseOver(over, i);
+		}
+
+		if (wheel != 0f) Scroll(wheel, over);
+	}
+
+	static System.Array mKeys;
+
+	static void ProcessKeyboard ()
+	{
+		if (!Input.anyKeyDown) return;
+		if (mKeys == null) mKeys = System.Enum.GetValues(typeof(KeyCode));
+
+		foreach (KeyCode key in mKeys)
+		{
+			if (key >= KeyCode.Mouse0 && key <= KeyCode.Mouse6) continue;
+			if (Input.GetKeyDown(key)) Key(key);
+		}
+	}
+
+	/// <summary>
+	/// Finds the interface object under the screen position: of the colliders the ray meets, the one whose
+	/// widget is drawn on top (panel depth, then widget depth) and not clipped away. Sets lastHit.
+	/// </summary>
+	static public bool Raycast (Vector3 inPos)
+	{
+		for (int i = 0; i < list.Count; ++i)
+		{
+			UICamera cam = list[i];
+			if (cam == null || !cam.enabled || !cam.gameObject.activeInHierarchy) continue;
+
+			Camera c = cam.cachedCamera;
+			if (c == null) continue;
+
+			Vector3 vp = c.ScreenToViewportPoint(inPos);
+			if (vp.x < 0f || vp.x > 1f || vp.y < 0f || vp.y > 1f) continue;
+
+			Ray ray = c.ScreenPointToRay(inPos);
+			float dist = c.farClipPlane - c.nearClipPlane;
+			RaycastHit[] hits = Physics.RaycastAll(ray, dist, c.cullingMask);
+
+			int bestDepth = int.MinValue;
+			int best = -1;
+
+			for (int b = 0; b < hits.Length; ++b)
+			{
+				GameObject go = hits[b].collider.gameObject;
+				UIWidget w = go.GetComponent<UIWidget>();
+				if (w != null && !w.isVisible) continue;
+				if (!IsVisible(hits[b].point, go)) continue;
+
+				int depth = RaycastDepth(go);
+
+				if (depth > bestDepth)
+				{
+					bestDepth = depth;
+					best = b;
+				}
+			}
+
+			if (best >= 0)
+			{
+				lastHit = hits[best];
+				lastWorldPosition = hits[best].point;
+				current = cam;
+				currentCamera = c;
+				return true;
+			}
+		}
+		return false;
+	}
+
+	/// <summary>Whether every clipping panel above go lets the world point show.</summary>
+	static bool IsVisible (Vector3 worldPoint, GameObject go)
+	{
+		for (UIPanel panel = NGUITools.FindInParents<UIPanel>(go); panel != null; )
+		{
+			if (!panel.IsVisible(worldPoint)) return false;
+			Transform up = panel.cachedTransform.parent;
+			panel = (up != null) ? NGUITools.FindInParents<UIPanel>(up) : null;
+		}
+		return true;
+	}
+
+	static int RaycastDepth (GameObject go)
+	{
+		UIWidget w = go.GetComponent<UIWidget>();
+		if (w != null) return w.raycastDepth;
+
+		UIWidget[] widgets = go.GetComponentsInChildren<UIWidget>();
+		if (widgets.Length == 0) return 0;
+
+		int depth = int.MaxValue;
+		for (int i = 0; i < widgets.Length; ++i)
+			if (widgets[i].enabled) depth = Mathf.Min(depth, widgets[i].raycastDepth);
+		return (depth == int.MaxValue) ? 0 : depth;
+	}
+
+	// ---- Input, from Update or sent by a caller, handled as NGUI handles the mouse ----
 
 	static bool BeginEvent (int button)
 	{
 		if (ignoreAllEvents) return false;
-		current = eventHandler;
-		currentCamera = (current != null) ? current.cachedCamera : currentCamera;
+		if (current == null) current = eventHandler;
+		if (current != null && currentCamera == null) currentCamera = current.cachedCamera;
 		currentScheme = ControlScheme.Mouse;
 		currentTouchID = -1 - button;
 		currentTouch = mMouse[button];
@@ -304,39 +435,103 @@ public class UICamera : MonoBehaviour
 		currentTouchID = -100;
 	}
 
-	/// <summary>Moves the mouse over go (null: over nothing) at the screen position pos.</summary>
+	static bool anyPressed { get { return mMouse[0].pressed != null || mMouse[1].pressed != null || mMouse[2].pressed != null; } }
+
+	/// <summary>
+	/// Moves the mouse to the screen position pos, over go (null: over nothing). A held button drags
+	/// (OnDragStart once past the threshold, then OnDrag, OnDragOver and OnDragOut); otherwise the hovered
+	/// object changes.
+	/// </summary>
 	static public void MoveMouse (GameObject go, Vector2 pos)
 	{
-		if (ignoreAllEvents) return;
+		if (!BeginEvent(0)) return;
 
 		Vector2 delta = pos - lastEventPosition;
 		lastEventPosition = pos;
+		bool moved = delta.sqrMagnitude > 0.001f;
+
+		if (moved && onMouseMove != null) onMouseMove(delta);
 
 		for (int i = 0; i < 3; ++i)
 		{
-			mMouse[i].lastPos = mMouse[i].pos;
-			mMouse[i].pos = pos;
-			mMouse[i].delta = delta;
-			mMouse[i].last = mMouse[i].current;
-			mMouse[i].current = go;
+			MouseOrTouch touch = mMouse[i];
+			currentTouchID = -1 - i;
+			currentTouch = touch;
+
+			touch.lastPos = touch.pos;
+			touch.pos = pos;
+			touch.delta = delta;
+
+			if (touch.pressed != null)
+			{
+				if (moved) DragStep(touch, delta);
+
+				if (touch.dragStarted)
+				{
+					DragOverStep(touch, go);
+					continue;
+				}
+			}
+			touch.last = touch.current;
+			touch.current = go;
 		}
 
-		if (delta.sqrMagnitude > 0.001f && onMouseMove != null)
+		currentTouchID = -1;
+		currentTouch = mMouse[0];
+
+		// While a button is held, the hovered object does not change.
+		if (!anyPressed) hoveredObject = go;
+
+		EndEvent();
+	}
+
+	static void DragStep (MouseOrTouch touch, Vector2 delta)
+	{
+		touch.totalDelta += delta;
+
+		if (!touch.dragStarted && touch.totalDelta.magnitude >= dragThreshold)
 		{
-			currentTouch = mMouse[0];
-			onMouseMove(delta);
-			currentTouch = null;
+			touch.dragStarted = true;
+			touch.dragged = touch.pressed;
+			if (onDragStart != null) onDragStart(touch.dragged);
+			Notify(touch.dragged, "OnDragStart", null);
 		}
 
-		// While a button is held and dragging, the hovered object does not change.
-		if (!mMouse[0].dragStarted && !mMouse[1].dragStarted && !mMouse[2].dragStarted)
-			hoveredObject = go;
+		if (touch.dragStarted)
+		{
+			if (touch.totalDelta.magnitude > mouseClickThreshold) touch.clickNotification = ClickNotification.None;
+			if (onDrag != null) onDrag(touch.dragged, delta);
+			Notify(touch.dragged, "OnDrag", delta);
+		}
+	}
+
+	static void DragOverStep (MouseOrTouch touch, GameObject go)
+	{
+		if (touch.current == go) return;
+
+		if (touch.current != null)
+		{
+			if (onDragOut != null) onDragOut(touch.current, touch.dragged);
+			Notify(touch.current, "OnDragOut", touch.dragged);
+		}
+
+		touch.last = touch.current;
+		touch.current = go;
+
+		if (go != null)
+		{
+			if (onDragOver != null) onDragOver(go, touch.dragged);
+			Notify(go, "OnDragOver", touch.dragged);
+		}
 	}
 
 	/// <summary>Presses a mouse button (0 left, 1 right, 2 middle) on go.</summary>
 	static public void Press (GameObject go, int button = 0)
 	{
 		if (!BeginEvent(button)) return;
+
+		// The mouse is over what it presses.
+		if (!anyPressed) hoveredObject = go;
 
 		MouseOrTouch touch = currentTouch;
 		touch.current = go;
@@ -361,77 +556,34 @@ public class UICamera : MonoBehaviour
 		EndEvent();
 	}
 
-	/// <summary>Drags with the held button by delta screen pixels; the first drag sends OnDragStart.</summary>
+	/// <summary>Drags with the held button by delta screen pixels (the first drag past the threshold sends OnDragStart).</summary>
 	static public void Drag (Vector2 delta, int button = 0)
 	{
-		if (!BeginEvent(button)) return;
-
-		MouseOrTouch touch = currentTouch;
-
-		if (touch.pressed != null)
-		{
-			touch.lastPos = touch.pos;
-			touch.pos += delta;
-			touch.delta = delta;
-			touch.totalDelta += delta;
-			lastEventPosition = touch.pos;
-
-			if (!touch.dragStarted)
-			{
-				if (touch.totalDelta.magnitude >= dragThreshold || touch.clickNotification == ClickNotification.None)
-				{
-					touch.dragStarted = true;
-					touch.dragged = touch.pressed;
-					if (onDragStart != null) onDragStart(touch.dragged);
-					Notify(touch.dragged, "OnDragStart", null);
-				}
-			}
-
-			if (touch.dragStarted)
-			{
-				if (touch.totalDelta.magnitude > mouseClickThreshold) touch.clickNotification = ClickNotification.None;
-				if (onDrag != null) onDrag(touch.dragged, delta);
-				Notify(touch.dragged, "OnDrag", delta);
-			}
-		}
-		EndEvent();
+		MoveMouse(mMouse[button].current, lastEventPosition + delta);
 	}
 
 	/// <summary>Moves a drag over go: OnDragOut to the object it leaves, OnDragOver to go.</summary>
 	static public void DragOver (GameObject go, int button = 0)
 	{
-		if (!BeginEvent(button)) return;
-
-		MouseOrTouch touch = currentTouch;
-
-		if (touch.dragStarted && touch.current != go)
-		{
-			if (touch.current != null)
-			{
-				if (onDragOut != null) onDragOut(touch.current, touch.dragged);
-				Notify(touch.current, "OnDragOut", touch.dragged);
-			}
-
-			touch.last = touch.current;
-			touch.current = go;
-
-			if (go != null)
-			{
-				if (onDragOver != null) onDragOver(go, touch.dragged);
-				Notify(go, "OnDragOver", touch.dragged);
-			}
-		}
-		EndEvent();
+		MoveMouse(go, lastEventPosition);
 	}
 
-	/// <summary>Lets go of the button over go (null: where it was pressed): OnPress(false), then OnClick or the drag's end and drop.</summary>
+	/// <summary>
+	/// Lets go of the button over go (null: where it was pressed, when not dragging): OnPress(false), then
+	/// OnClick (and OnDoubleClick) when released on the pressed object, or the drag's end and OnDrop.
+	/// </summary>
 	static public void Release (GameObject go = null, int button = 0)
+	{
+		if (go == null && !mMouse[button].dragStarted) go = mMouse[button].pressed;
+		ReleaseOver(go, button);
+	}
+
+	static void ReleaseOver (GameObject go, int button)
 	{
 		if (!BeginEvent(button)) return;
 
 		MouseOrTouch touch = currentTouch;
 		GameObject pressed = touch.pressed;
-		if (go == null && !touch.dragStarted) go = pressed;
 		touch.current = go;
 
 		if (pressed != null)
@@ -441,8 +593,11 @@ public class UICamera : MonoBehaviour
 
 			if (touch.dragStarted)
 			{
-				if (onDragOut != null && go != null) onDragOut(go, touch.dragged);
-				Notify(go, "OnDragOut", touch.dragged);
+				if (go != null)
+				{
+					if (onDragOut != null) onDragOut(go, touch.dragged);
+					Notify(go, "OnDragOut", touch.dragged);
+				}
 				if (onDragEnd != null) onDragEnd(touch.dragged);
 				Notify(touch.dragged, "OnDragEnd", null);
 			}
@@ -472,6 +627,8 @@ public class UICamera : MonoBehaviour
 		touch.dragStarted = false;
 		touch.pressed = null;
 		touch.dragged = null;
+
+		if (!anyPressed && go != null) hoveredObject = go;
 		EndEvent();
 	}
 
@@ -496,7 +653,7 @@ public class UICamera : MonoBehaviour
 	static public void Key (KeyCode key)
 	{
 		if (ignoreAllEvents) return;
-		current = eventHandler;
+		if (current == null) current = eventHandler;
 		currentKey = key;
 
 		GameObject go = (selectedObject != null) ? selectedObject : hoveredObject;

@@ -305,6 +305,21 @@ public class UIInput : MonoBehaviour
 		if (isSelected) UICamera.selectedObject = null;
 	}
 
+	/// <summary>While selected, types the characters Input received this frame (keys such as Return come through OnKey).</summary>
+	protected virtual void Update ()
+	{
+		if (!isSelected) return;
+
+		string typed = Input.inputString;
+		if (string.IsNullOrEmpty(typed)) return;
+
+		StringBuilder sb = new StringBuilder(typed.Length);
+		for (int i = 0; i < typed.Length; ++i)
+			if (typed[i] >= ' ' && typed[i] != (char)127) sb.Append(typed[i]);
+
+		if (sb.Length > 0) Insert(sb.ToString());
+	}
+
 	/// <summary>UICamera's selection: the field takes or gives up the keyboard.</summary>
 	protected virtual void OnSelect (bool isSelected)
 	{

@@ -137,6 +137,16 @@ public class UIWidget : UIRect
 
 	public UIPanel panel { get { return NGUITools.FindInParents<UIPanel>(gameObject); } }
 
+	/// <summary>The depth that decides which widget takes the mouse: the panel's depth first, then the widget's.</summary>
+	public int raycastDepth
+	{
+		get
+		{
+			UIPanel p = panel;
+			return (p != null) ? mDepth + p.depth * 1000 : mDepth;
+		}
+	}
+
 	public Vector2 pivotOffset { get { return NGUIMath.GetPivotOffset(mPivot); } }
 
 	public virtual int minWidth { get { return 2; } }
