@@ -4,8 +4,8 @@
 /// </summary>
 public class PatchWorker : UnzipWorker
 {
-	public PatchWorker(string zipPath, string targetFolder, BoolCallback onComplete)
-		: base(zipPath, targetFolder, onComplete)
+	public PatchWorker(string zipPath, string targetFolder, BoolCallback onComplete, bool deleteZipWhenDone = true)
+		: base(zipPath, targetFolder, onComplete, deleteZipWhenDone)
 	{
 	}
 }

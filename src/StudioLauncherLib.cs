@@ -49,7 +49,7 @@ public static class StudioLauncherLib
 	public static void Launch(bool patcherUpdate)
 	{
 		if (patcherUpdate)
-			new UnzipWorker(AppFolderPath + "patcherUpdate.zip", AppFolderPath, null).doWork();
+			new UnzipWorker(AppFolderPath + "patcherUpdate.zip", AppFolderPath, null, true).doWork();
 
 		start(ExecutableName);
 		Application.Quit();

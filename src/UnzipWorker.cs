@@ -4,7 +4,8 @@ using Ionic.Zip;
 /// <summary>
 /// Installs a downloaded package: extracts the zip over the application folder, telling its
 /// progress, then whether it succeeded. A file it replaces is first moved aside as name.old
-/// (StudioLauncherLib.removeOldTmp deletes those), so files in use can be replaced.
+/// (StudioLauncherLib.removeOldTmp deletes those), so files in use can be replaced. With
+/// deleteZipFile, the package is deleted once installed.
 /// </summary>
 public class UnzipWorker
 {
@@ -15,12 +16,14 @@ public class UnzipWorker
 	readonly string zipPath;
 	readonly string targetFolder;
 	readonly BoolCallback onComplete;
+	readonly bool deleteZipWhenDone;
 
-	public UnzipWorker(string zipPath, string targetFolder, BoolCallback onComplete)
+	public UnzipWorker(string zipPath, string targetFolder, BoolCallback onComplete, bool deleteZipWhenDone = true)
 	{
 		this.zipPath = zipPath;
 		this.targetFolder = targetFolder;
 		this.onComplete = onComplete;
+		this.deleteZipWhenDone = deleteZipWhenDone;
 	}
 
 	public void doWork()
@@ -46,7 +49,9 @@ public class UnzipWorker
 						onProgressChanged((float)done / zip.Count);
 				}
 			}
-			File.Delete(zipPath);
+			if (deleteZipWhenDone)
+				if (deleteZipFile)
+				File.Delete(zipPath);
 		}
 		catch (System.Exception e)
 		{
