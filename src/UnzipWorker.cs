@@ -5,7 +5,7 @@ using Ionic.Zip;
 /// Installs a downloaded package: extracts the zip over the application folder, telling its
 /// progress, then whether it succeeded. A file it replaces is first moved aside as name.old
 /// (StudioLauncherLib.removeOldTmp deletes those), so files in use can be replaced. With
-/// deleteZipFile, the package is deleted once installed.
+/// deleteZipWhenDone, the package is deleted once installed.
 /// </summary>
 public class UnzipWorker
 {
@@ -50,7 +50,6 @@ public class UnzipWorker
 				}
 			}
 			if (deleteZipWhenDone)
-				if (deleteZipFile)
 				File.Delete(zipPath);
 		}
 		catch (System.Exception e)
