@@ -131,7 +131,7 @@ public class BuildingPalette_CategoryItem : MonoBehaviour {
 	/// Repositions the flow before refreshing the collapsible height, so the height is measured
 	/// from the new layout. Passing true also lets the parent relayout through onUpdateSize.
 	/// </summary>
-	public void updateLayout(bool propagateToParent) {
+	public void updateLayout(bool propagateToParent = false) {
 		flowLayout.Reposition();
 		collapsableWidget.updateOriginalHeight();
 
