@@ -1157,7 +1157,7 @@ public class FileDialogWindow : MonoBehaviour
         return modelInfos;
     }
 
-    public static List<string> getSubFoldersPath(string folderPath, string searchingKeyword)
+    public static List<string> getSubFoldersPath(string folderPath, string searchingKeyword = null)
     {
         return getSubFoldersPath (folderPath, searchingKeyword, false);
     }
