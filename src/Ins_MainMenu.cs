@@ -234,7 +234,7 @@ public class Ins_MainMenu : MonoBehaviour {
             InstructionMakerPref pref = Preferences.Instance.InstructionMakerPref;
             // The export size is capped by the largest size allowed for the current paper. For
             // example, ExportSize 4096 with a cap of 2048 renders at 2048.
-            float renderTextureSize = Mathf.Min(pref.ExportSize, pref.MaxExportSizeForCurrentPaperSize);
+            int renderTextureSize = Mathf.Min(pref.ExportSize, pref.MaxExportSizeForCurrentPaperSize);
 
             System.Collections.Generic.List<Ins_PageDesign_PageItemMeta> pageItemMetaList;
             // A null set means every page. Otherwise pages are taken in the HashSet's enumeration
