@@ -351,7 +351,7 @@ public class Ins_PageDesign_ImageItem : MonoBehaviour
 		{
 			var height = 0f;
 			// The width is at least 50 px, and the height follows the image's aspect ratio.
-			var width = Mathf.Max(50, m_Texture.mainTexture.width);
+			float width = Mathf.Max(50, m_Texture.mainTexture.width);
 			
 			var ratio = (float)m_Texture.mainTexture.height/m_Texture.mainTexture.width;
 			height = width * ratio;
