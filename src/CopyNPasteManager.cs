@@ -75,7 +75,7 @@ public class CopyNPasteManager
         }
     }
 
-    public void Copy(bool ignoreEvent = false)
+    public bool Copy(bool ignoreEvent = false)
     {
         pasteOffsetX = pasteOffsetY = 0;
 
@@ -151,13 +151,14 @@ public class CopyNPasteManager
 
         if (ignoreEvent)
         {
-            return;
+            return isCopy;
         }
 
         if (isCopy && onChanged != null)
         {
             onChanged();
         }
+        return isCopy;
     }
 
     public void Cut() //copy and remove
