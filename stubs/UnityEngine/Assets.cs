@@ -504,7 +504,7 @@ namespace UnityEngine
 		public int[] triangles
 		{
 			get { List<int> all = new List<int>(); for (int i = 0; i < m_SubMeshes.Count; i++) if (m_Topologies[i] == MeshTopology.Triangles) all.AddRange(m_SubMeshes[i]); return all.ToArray(); }
-			set { m_SubMeshes = new List<int[]> { value == null ? new int[0] : (int[])value.Clone() }; m_Topologies = new List<MeshTopology> { MeshTopology.Triangles }; }
+			set { m_SubMeshes = new List<int[]> { value == null ? new int[0] : (int[])value.Clone() }; m_Topologies = new List<MeshTopology> { MeshTopology.Triangles }; RecalculateBounds(); }
 		}
 		public int subMeshCount
 		{

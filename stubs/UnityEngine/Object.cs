@@ -277,7 +277,7 @@ namespace UnityEngine
 
 	public sealed class GameObject : Object
 	{
-		static readonly List<GameObject> s_All = new List<GameObject>();
+		static readonly HashSet<GameObject> s_All = new HashSet<GameObject>();
 
 		internal readonly List<Component> m_Components = new List<Component>();
 		internal bool m_ActiveSelf = true;
@@ -301,7 +301,7 @@ namespace UnityEngine
 
 		internal static IEnumerable<GameObject> SceneObjects()
 		{
-			foreach (GameObject go in s_All.ToArray())
+			foreach (GameObject go in new List<GameObject>(s_All))
 				if (!go.m_Destroyed && !go.isAsset) yield return go;
 		}
 
@@ -826,7 +826,21 @@ namespace UnityEngine
 			}
 		}
 
+		static readonly Dictionary<(Type, string, Type), MethodInfo> s_Methods = new Dictionary<(Type, string, Type), MethodInfo>();
+
 		internal static MethodInfo FindMethod(Type type, string name, object value)
+		{
+			(Type, string, Type) key = (type, name, value?.GetType());
+			lock (s_Methods)
+			{
+				if (s_Methods.TryGetValue(key, out MethodInfo cached)) return cached;
+				MethodInfo m = FindMethodUncached(type, name, value);
+				s_Methods[key] = m;
+				return m;
+			}
+		}
+
+		static MethodInfo FindMethodUncached(Type type, string name, object value)
 		{
 			for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
 			{
