@@ -389,9 +389,9 @@ static public class NGUIMath
 	}
 }
 
-/// <summary>Stands in for NGUI's RealTime: time that runs whatever the time scale.</summary>
+/// <summary>Stands in for NGUI's RealTime: the frame clock unaffected by the time scale.</summary>
 public class RealTime : MonoBehaviour
 {
-	static public float time { get { return Time.realtimeSinceStartup; } }
+	static public float time { get { return Time.unscaledTime; } }
 	static public float deltaTime { get { return Time.unscaledDeltaTime; } }
 }

@@ -117,6 +117,10 @@ public class UICamera : MonoBehaviour
 	static public GameObject genericEventHandler;
 	static public GameObject fallThrough;
 
+	/// <summary>Seconds the mouse rests on an object before it is sent OnTooltip(true).</summary>
+	public float tooltipDelay = 1f;
+	public bool showTooltips = true;
+
 	static public float mouseClickThreshold = 10f;
 	static public float dragThreshold = 4f;
 
@@ -133,6 +137,8 @@ public class UICamera : MonoBehaviour
 
 	Camera mCam;
 	static GameObject mHover;
+	static GameObject mTooltip;
+	static float mTooltipTime = 0f;
 	static GameObject mSelected;
 	static int mNotifying = 0;
 	static int mWidth = 0;
@@ -169,8 +175,12 @@ public class UICamera : MonoBehaviour
 		{
 			if (mHover == value) return;
 
+			ShowTooltip(null);
+
 			GameObject old = mHover;
 			mHover = value;
+			UICamera cam = eventHandler;
+			mTooltipTime = (mHover != null && cam != null && cam.showTooltips) ? RealTime.time + cam.tooltipDelay : 0f;
 
 			if (old != null)
 			{
@@ -292,8 +302,36 @@ public class UICamera : MonoBehaviour
 			if (useKeyboard) ProcessKeyboard();
 		}
 
+		if (mTooltipTime != 0f && mTooltipTime < RealTime.time && mHover != null)
+		{
+			mTooltipTime = 0f;
+			ShowTooltip(mHover);
+		}
+
 		if (onCustomInput != null) onCustomInput();
 	}
+
+	/// <summary>Sends OnTooltip(false) to the object showing a tooltip and OnTooltip(true) to go (null: none).</summary>
+	static public bool ShowTooltip (GameObject go)
+	{
+		if (mTooltip == go) return go != null;
+
+		if (mTooltip != null)
+		{
+			if (onTooltip != null) onTooltip(mTooltip, false);
+			Notify(mTooltip, "OnTooltip", false);
+		}
+
+		mTooltip = go;
+		if (go == null) return false;
+
+		mTooltipTime = 0f;
+		if (onTooltip != null) onTooltip(go, true);
+		Notify(go, "OnTooltip", true);
+		return true;
+	}
+
+	static public bool HideTooltip () { return ShowTooltip(null); }
 
 	static Vector2 mLastInputPos = Vector2.zero;
 
@@ -532,6 +570,9 @@ public class UICamera : MonoBehaviour
 
 		// The mouse is over what it presses.
 		if (!anyPressed) hoveredObject = go;
+
+		ShowTooltip(null);
+		mTooltipTime = 0f;
 
 		MouseOrTouch touch = currentTouch;
 		touch.current = go;
