@@ -272,7 +272,6 @@ namespace UnityEngine
 			}
 			return r.ToArray();
 		}
-		public static Object[] FindObjectsOfTypeAll(Type type) => FindObjectsOfType(type);
 	}
 
 	public sealed class GameObject : Object
@@ -325,7 +324,6 @@ namespace UnityEngine
 				return true;
 			}
 		}
-		public GameObject scene => null;
 
 		public bool CompareTag(string tag) => this.tag == tag;
 
