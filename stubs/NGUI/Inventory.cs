@@ -571,9 +571,10 @@ public class UIItemStorage : MonoBehaviour
 	public int maxColumns = 4;
 
 	/// <summary>The slot copied for each place (its slot component takes this storage and its index).</summary>
-	public GameObject template;
+	// Not serialized here, so that AddComponent leaves it null: NGUI reads null as no slots and no background.
+	[System.NonSerialized] public GameObject template;
 
-	public UIWidget background;
+	[System.NonSerialized] public UIWidget background;
 	public int spacing = 128;
 	public int padding = 10;
 

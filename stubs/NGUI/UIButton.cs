@@ -14,7 +14,8 @@ public class UIButtonColor : MonoBehaviour
 	}
 
 	/// <summary>The object whose widget takes the state's colour (this object when not set).</summary>
-	public GameObject tweenTarget;
+	// Not serialized here, so that AddComponent leaves it null: NGUI reads null as this object.
+	[System.NonSerialized] public GameObject tweenTarget;
 	public Color hover = new Color(225f / 255f, 200f / 255f, 150f / 255f, 1f);
 	public Color pressed = new Color(183f / 255f, 163f / 255f, 123f / 255f, 1f);
 	public Color disabledColor = Color.grey;
@@ -262,7 +263,8 @@ public class UIToggle : MonoBehaviour
 
 	/// <summary>Toggles of the same group (other than 0) are exclusive: turning one on turns the others off.</summary>
 	public int group = 0;
-	public UIWidget activeSprite;
+	// Not serialized here, so that AddComponent leaves it null: NGUI reads null as no sprite.
+	[System.NonSerialized] public UIWidget activeSprite;
 	public bool startsActive = false;
 	public bool optionCanBeNone = false;
 

@@ -13,14 +13,17 @@ public class UIDragObject : MonoBehaviour
 		MomentumAndSpring,
 	}
 
+	// These are not serialized here, so that AddComponent leaves them null: NGUI reads null as this
+	// object (target) or no region.
+
 	/// <summary>What is moved (this object when not set).</summary>
-	public Transform target;
+	[System.NonSerialized] public Transform target;
 
 	/// <summary>The panel the content is kept in when restrictWithinPanel is set.</summary>
-	public UIPanel panelRegion;
+	[System.NonSerialized] public UIPanel panelRegion;
 
 	/// <summary>When set, the content is kept within this widget instead of the panel.</summary>
-	public UIWidget widgetRegion;
+	[System.NonSerialized] public UIWidget widgetRegion;
 
 	public Vector3 scrollMomentum = Vector3.zero;
 	public bool restrictWithinPanel = false;
@@ -142,7 +145,8 @@ public class UIDragObject : MonoBehaviour
 public class UIDragResize : MonoBehaviour
 {
 	/// <summary>The widget resized.</summary>
-	public UIWidget target;
+	// Not serialized here, so that AddComponent leaves it null: NGUI reads null as nothing to resize.
+	[System.NonSerialized] public UIWidget target;
 
 	/// <summary>The side or corner of the target that this handle drags.</summary>
 	public UIWidget.Pivot pivot = UIWidget.Pivot.BottomRight;

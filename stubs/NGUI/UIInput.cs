@@ -61,7 +61,8 @@ public class UIInput : MonoBehaviour
 	public Validation validation = Validation.None;
 	public int characterLimit = 0;
 	public string savedAs;
-	public GameObject selectOnTab;
+	// Not serialized here, so that AddComponent leaves it null: NGUI reads null as none.
+	[System.NonSerialized] public GameObject selectOnTab;
 	public Color activeTextColor = Color.white;
 	public Color caretColor = new Color(1f, 1f, 1f, 0.8f);
 	public Color selectionColor = new Color(1f, 223f / 255f, 141f / 255f, 0.5f);

@@ -8,7 +8,8 @@ public class UITooltip : MonoBehaviour
 {
 	static protected UITooltip mInstance;
 
-	public Camera uiCamera;
+	// Not serialized here, so that AddComponent leaves it null: NGUI reads null as the interface camera.
+	[System.NonSerialized] public Camera uiCamera;
 	public UILabel text;
 	public GameObject tooltipRoot;
 	public UISprite background;
@@ -55,7 +56,8 @@ public class UIViewport : MonoBehaviour
 	public delegate void OnViewportUpdated ();
 
 	/// <summary>The interface camera that sees the corner objects.</summary>
-	public Camera sourceCamera;
+	// Not serialized here, so that AddComponent leaves it null: NGUI reads null as the main camera.
+	[System.NonSerialized] public Camera sourceCamera;
 	public Transform topLeft;
 	public Transform bottomRight;
 
@@ -86,6 +88,9 @@ public class UIViewport : MonoBehaviour
 
 			Rect rect = new Rect(tl.x / Screen.width, br.y / Screen.height,
 				(br.x - tl.x) / Screen.width, (tl.y - br.y) / Screen.height);
+
+			// Corners that do not span an area (not placed yet) leave the camera as it is.
+			if (rect.width <= 0f || rect.height <= 0f) return;
 
 			float size = fullSize * rect.height;
 			bool changed = false;

@@ -19,10 +19,11 @@ public class UIProgressBar : MonoBehaviour
 	public delegate void OnDragFinished ();
 	public OnDragFinished onDragFinished;
 
-	public Transform thumb;
+	// Not serialized here, so that AddComponent leaves it null: NGUI reads null as no thumb and no bar widgets.
+	[System.NonSerialized] public Transform thumb;
 
-	[SerializeField] protected UIWidget mBG;
-	[SerializeField] protected UIWidget mFG;
+	[System.NonSerialized] protected UIWidget mBG;
+	[System.NonSerialized] protected UIWidget mFG;
 	[SerializeField] protected float mValue = 1f;
 	[SerializeField] protected FillDirection mFill = FillDirection.LeftToRight;
 
