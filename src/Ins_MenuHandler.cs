@@ -1,6 +1,393 @@
+using System.Collections.Generic;
+using System.IO;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
+/// <summary>
+/// The instruction maker's command hub, as MenuHandler is the builder's: the menus send the text of
+/// the chosen entry to handleMenuSelection, the shortcuts and the page items call the Handle*
+/// methods. One lives in the instruction maker's scene; Current is set in Awake.
+/// </summary>
 public class Ins_MenuHandler : MonoBehaviour
 {
 	public static Ins_MenuHandler Current;
+
+	/// <summary>
+	/// The builder's scene, loaded again by HandleExitInstMaker.
+	/// </summary>
+	public static string BuilderSceneName = "Main";
+
+	void Awake()
+	{
+		Current = this;
+	}
+
+	void OnDestroy()
+	{
+		if (Current == this)
+			Current = null;
+	}
+
+	/// <summary>
+	/// Runs the command named by a menu entry's text; case, surrounding spaces and a trailing "..."
+	/// do not matter. callback runs once the command has done its work where the command takes one
+	/// (opening a file). isFromMenu marks a click in a menu.
+	/// </summary>
+	public void handleMenuSelection(string menuText, FileBrowserHelper.VoidDelegator callback = null, bool isFromMenu = false)
+	{
+		if (menuText == null)
+			return;
+
+		string command = menuText.Trim().TrimEnd('.', '\u2026').Trim().ToLower();
+		switch (command)
+		{
+		// File
+		case "open":
+		case "open file":
+			HandleOpen(callback);
+			break;
+		case "open io file":
+			FileBrowserHelper.OpenModelIO(callback);
+			break;
+		case "clear recent list":
+			Preferences.Instance.RecentlyOpenedModels.Clear();
+			break;
+		case "save":
+			HandleSaveModel();
+			break;
+		case "save as":
+			HandleSaveAsModel();
+			break;
+		case "export":
+		case "export as":
+			if (Ins_MainMenu.Current != null)
+				Ins_MainMenu.Current.OnClickExport();
+			break;
+		case "preferences":
+			Ins_PreferencesWindow.Instantiate();
+			break;
+		case "exit instruction maker":
+		case "build mode":
+		case "return to build mode":
+			HandleExitInstMaker();
+			break;
+		case "quit":
+		case "exit":
+			HandleExit(callback);
+			break;
+
+		// Edit
+		case "undo":
+			HandleUndo(callback);
+			break;
+		case "redo":
+			HandleRedo(callback);
+			break;
+		case "cut":
+			HandleCut(callback);
+			break;
+		case "copy":
+			HandleCopy(callback);
+			break;
+		case "paste":
+			HandlePaste(callback);
+			break;
+		case "delete":
+			HandleDelete(callback);
+			break;
+		case "invert selection":
+			InvertSelection();
+			break;
+
+		// Arrange
+		case "bring forward":
+		case "bring to front":
+		case "send backward":
+		case "send to back":
+			HandleDepthCommand(command);
+			break;
+
+		// View
+		case "hide navigator":
+		case "show navigator":
+			HandleToggleNavigatorPanel();
+			break;
+		case "hide inspector":
+		case "show inspector":
+			HandleToggleInspectorPanel();
+			break;
+		case "enter full screen":
+			HandleEnterFullScreen(callback);
+			break;
+		case "exit full screen":
+			HandleExitFullScreen(callback);
+			break;
+
+		// Online
+		case "log in":
+		case "sign in":
+			if (Toolbar_LogIntoPriviNex.Current != null)
+				Toolbar_LogIntoPriviNex.Current.ShowLoginPanel();
+			break;
+		case "log out":
+		case "sign out":
+			PriviNexManager.Instance.logOut();
+			break;
+
+		default:
+			Debug.Log("Ins_MenuHandler: no command for \"" + menuText + "\"");
+			break;
+		}
+	}
+
+	/// <summary>
+	/// Moves the selected page item one step or all the way to the front or the back.
+	/// </summary>
+	void HandleDepthCommand(string command)
+	{
+		if (Ins_PageDesign_PageView.Current == null || Ins_PageDesign_PageView.Current.SelectingComponentDepthController == null)
+			return;
+
+		switch (command)
+		{
+		case "bring forward":
+			Ins_PageDesign_PageView.Current.SelectingComponentDepthController.HandleDepthControlCmd(DepthController.CMD_BRING_FORWARD);
+			break;
+		case "bring to front":
+			Ins_PageDesign_PageView.Current.SelectingComponentDepthController.HandleDepthControlCmd(DepthController.CMD_BRING_TO_FRONT);
+			break;
+		case "send backward":
+			Ins_PageDesign_PageView.Current.SelectingComponentDepthController.HandleDepthControlCmd(DepthController.CMD_SEND_BACKWARD);
+			break;
+		case "send to back":
+			Ins_PageDesign_PageView.Current.SelectingComponentDepthController.HandleDepthControlCmd(DepthController.CMD_SEND_TO_BACK);
+			break;
+		}
+	}
+
+	#region File
+
+	public void HandleOpen(FileBrowserHelper.VoidDelegator callback = null)
+	{
+		FileBrowserHelper.OpenModel(callback);
+	}
+
+	/// <summary>
+	/// Saves in place when the model has a path ending in ".io" that still exists; otherwise asks
+	/// for one.
+	/// </summary>
+	public void HandleSaveModel()
+	{
+		string filePath = BelleMex.Instance.LoadedFile.FilePath;
+		if (filePath == null || !filePath.ToLower().EndsWith(".io") || !File.Exists(filePath))
+		{
+			FileBrowserHelper.SaveModel();
+		}
+		else
+		{
+			BelleMexWrapper.Instance.saveModelToLocalFileSystem();
+		}
+	}
+
+	public void HandleSaveAsModel()
+	{
+		FileBrowserHelper.SaveModel();
+	}
+
+	/// <summary>
+	/// Quits; with unsaved changes it first asks whether to save them.
+	/// </summary>
+	public void HandleExit(FileBrowserHelper.VoidDelegator callback = null)
+	{
+		if (!BelleMex.Instance.IsLoadedFileChanged)
+		{
+			Application.Quit();
+			if (callback != null)
+				callback();
+			return;
+		}
+
+		YesNoWindow window = YesNoWindow.Instantiate("The model has unsaved changes. Save them before quitting?", "Quit", "Save", "Don't Save", true);
+		window.onSubmit += delegate (bool isSave)
+		{
+			if (isSave)
+				HandleSaveModel();
+			Application.Quit();
+			if (callback != null)
+				callback();
+		};
+	}
+
+	/// <summary>
+	/// Goes back to the builder's scene; the model goes along (BelleMex lives on).
+	/// </summary>
+	public void HandleExitInstMaker()
+	{
+		SelectionManager.Instance.clearSelection();
+		UndoRedoManager.Instance.clear();
+		SceneManager.LoadScene(BuilderSceneName);
+	}
+
+	#endregion
+
+	#region Edit
+
+	public void HandleUndo(FileBrowserHelper.VoidDelegator callback = null)
+	{
+		UndoRedoManager.Instance.Undo();
+		if (callback != null)
+			callback();
+	}
+
+	public void HandleRedo(FileBrowserHelper.VoidDelegator callback = null)
+	{
+		UndoRedoManager.Instance.Redo();
+		if (callback != null)
+			callback();
+	}
+
+	public void HandleCut(FileBrowserHelper.VoidDelegator callback = null)
+	{
+		if (Ins_PageDesign_PageView.Current != null)
+			CopyNPasteManager.Instance.Cut();
+		if (callback != null)
+			callback();
+	}
+
+	public void HandleCopy(FileBrowserHelper.VoidDelegator callback = null)
+	{
+		CopyNPasteManager.Instance.Copy(false);
+		if (callback != null)
+			callback();
+	}
+
+	public void HandlePaste(FileBrowserHelper.VoidDelegator callback = null)
+	{
+		CopyNPasteManager.Instance.Paste(true);
+		if (callback != null)
+			callback();
+	}
+
+	/// <summary>
+	/// Deletes the selected page item (image, text, arrow, size guide, colour guide or parts list)
+	/// from its slot, and clears the selection.
+	/// </summary>
+	public void HandleDelete(FileBrowserHelper.VoidDelegator callback = null)
+	{
+		Ins_PageDesign_PageView pageView = Ins_PageDesign_PageView.Current;
+		if (pageView != null)
+		{
+			Ins_IPageDesign_ContentItemMeta meta = null;
+			switch (pageView.SelectingComponentType)
+			{
+			case Ins_PageDesign_PageView.SelectingComponentT.Image:
+				meta = pageView.SelectingImageItemMeta;
+				break;
+			case Ins_PageDesign_PageView.SelectingComponentT.Text:
+				meta = pageView.SelectingTextItemMeta;
+				break;
+			case Ins_PageDesign_PageView.SelectingComponentT.Arrow:
+				meta = pageView.SelectingArrowItemMeta;
+				break;
+			case Ins_PageDesign_PageView.SelectingComponentT.SizeGuide:
+				meta = pageView.SelectingSizeGuideItemMeta;
+				break;
+			case Ins_PageDesign_PageView.SelectingComponentT.ColorGuide:
+				meta = pageView.SelectingColorGuideItemMeta;
+				break;
+			case Ins_PageDesign_PageView.SelectingComponentT.BOM:
+				meta = pageView.SelectingBOMItemMeta;
+				break;
+			}
+
+			if (meta != null && meta.ParentSlotMeta != null)
+			{
+				pageView.SetSelectedComponent(null, Ins_PageDesign_PageView.SelectingComponentT.None);
+				meta.ParentSlotMeta.RemoveContent(meta);
+			}
+		}
+		if (callback != null)
+			callback();
+	}
+
+	/// <summary>
+	/// In the step editor, selects the parts of the current step that are not selected and drops
+	/// the ones that were.
+	/// </summary>
+	public void InvertSelection()
+	{
+		if (Ins_StepEditor.Current == null || Ins_StepEditor.Current.CurrentStep == null)
+			return;
+
+		List<LDrawPart> inverted = new List<LDrawPart>();
+		foreach (LDrawPrimitive primitive in Ins_StepEditor.Current.CurrentStep.SubPrimitives)
+		{
+			LDrawPart part = primitive as LDrawPart;
+			if (part != null && !SelectionManager.Instance.isAlreadySelecting(part))
+				inverted.Add(part);
+		}
+		SelectionManager.Instance.clearSelection();
+		SelectionManager.Instance.addToSelection(inverted);
+	}
+
+	#endregion
+
+	#region View
+
+	public void HandleEnterFullScreen(FileBrowserHelper.VoidDelegator callback = null)
+	{
+		Screen.fullScreen = true;
+		if (callback != null)
+			callback();
+	}
+
+	public void HandleExitFullScreen(FileBrowserHelper.VoidDelegator callback = null)
+	{
+		Screen.fullScreen = false;
+		if (callback != null)
+			callback();
+	}
+
+	/// <summary>
+	/// Shows or hides the page design's navigator; the page view takes the room.
+	/// </summary>
+	public void HandleToggleNavigatorPanel()
+	{
+		Ins_PageDesign_Navigator navigator = Ins_PageDesign_Navigator.Current;
+		if (navigator == null)
+			return;
+
+		if (navigator.IsHide)
+			navigator.Show();
+		else
+			navigator.Hide();
+		UpdatePageViewPanels();
+	}
+
+	/// <summary>
+	/// Shows or hides the page design's inspector; the page view takes the room.
+	/// </summary>
+	public void HandleToggleInspectorPanel()
+	{
+		Ins_PageDesign_Properties inspector = Ins_PageDesign_Properties.current;
+		if (inspector == null)
+			return;
+
+		if (inspector.IsHide)
+			inspector.Show();
+		else
+			inspector.Hide();
+		UpdatePageViewPanels();
+	}
+
+	void UpdatePageViewPanels()
+	{
+		if (Ins_PageDesign_PageView.Current == null)
+			return;
+		bool isShowNavigator = Ins_PageDesign_Navigator.Current != null && !Ins_PageDesign_Navigator.Current.IsHide;
+		bool isShowInspector = Ins_PageDesign_Properties.current != null && !Ins_PageDesign_Properties.current.IsHide;
+		Ins_PageDesign_PageView.Current.SetPanelVisibility(isShowNavigator, isShowInspector);
+	}
+
+	#endregion
 }
