@@ -378,10 +378,13 @@ public class UICamera : MonoBehaviour
 
 	/// <summary>
 	/// Finds the interface object under the screen position: of the colliders the ray meets, the one whose
-	/// widget is drawn on top (panel depth, then widget depth) and not clipped away. Sets lastHit.
+	/// widget is drawn on top (panel depth, then widget depth) and not clipped away. Sets lastHit (empty
+	/// when nothing is hit).
 	/// </summary>
 	static public bool Raycast (Vector3 inPos)
 	{
+		lastHit = new RaycastHit();
+
 		for (int i = 0; i < list.Count; ++i)
 		{
 			UICamera cam = list[i];
@@ -690,17 +693,23 @@ public class UICamera : MonoBehaviour
 		EndEvent();
 	}
 
-	/// <summary>A key press, sent to the selected object (or the hovered one when none is selected).</summary>
+	/// <summary>The touch that stands for the keyboard and controller.</summary>
+	static public MouseOrTouch controller = new MouseOrTouch();
+
+	/// <summary>A key press: onKey hears it with the selected object (or null), which is sent OnKey.</summary>
 	static public void Key (KeyCode key)
 	{
 		if (ignoreAllEvents) return;
 		if (current == null) current = eventHandler;
+		currentTouchID = -100;
+		currentTouch = controller;
 		currentKey = key;
 
-		GameObject go = (selectedObject != null) ? selectedObject : hoveredObject;
+		GameObject go = selectedObject;
 		if (onKey != null) onKey(go, key);
 		Notify(go, "OnKey", key);
 
 		currentKey = KeyCode.None;
+		currentTouch = null;
 	}
 }
