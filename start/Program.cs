@@ -1,0 +1,109 @@
+// The start: does the part Unity does for the program. It creates the scene's objects with the
+// UnityEngine stand-in (the scene below: a path of named objects and the components each holds),
+// wakes them, and runs the player loop until the program quits. The command line is left as it is:
+// GameWorld reads the files to open from Environment.GetCommandLineArgs (StudioLauncherLib).
+// Ctrl+C (or a closed terminal) asks the program to quit, as closing the window does in a player.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+
+static class Program
+{
+	// The scene: one row an object, "Parent/Child" paths (parents come first), then its components by
+	// class name (looked up in the program, NGUI and UnityEngine). Component and GameObject fields a
+	// component leaves null get blank children (the stand-in's AddComponent); children that code
+	// finds by name are listed here.
+	static readonly string[,] Scene =
+	{
+		{ "Main Camera", "Camera" },
+		{ "BasePlatePlane", "MeshFilter MeshRenderer" },
+		{ "GameWorld", "GameWorld CollaborationManager KeyboardShortCutManager MouseCursorManager MeshGenerator RenderTextureWorld" },
+		{ "UI Root", "UIRoot UIPanel" },
+		{ "UI Root/Camera_UI", "Camera UICamera" },
+		{ "UI Root/Viewports", "UIWidget ViewportsPanel" },
+		{ "UI Root/Menu", "UIWidget MenubarForWindow MenuHandler" },
+		{ "UI Root/Tabbar", "UIWidget Tabbar" },
+		{ "UI Root/Tabbar/Navigation", "UIWidget" },
+		{ "UI Root/Tabbar/Navigation/PrevTab", "UIWidget" },
+		{ "UI Root/Tabbar/Navigation/NextTab", "UIWidget" },
+		{ "UI Root/Tabbar/ScrollView", "UIPanel UIScrollView" },
+		{ "UI Root/Tabbar/ScrollView/flowlayout", "UIWidget" },
+		{ "UI Root/Toolbar", "UIWidget ToolBar_SnapTool ToolBar_Hinge ToolBar_Clone ToolBar_Hide ToolBar_Render" },
+		{ "UI Root/Toolbar/SearchBox", "UIWidget SearchBox" },
+		{ "UI Root/Toolbar/LogIntoPriviNex", "UIWidget Toolbar_LogIntoPriviNex" },
+		{ "UI Root/PanelForOverlay", "UIPanel PanelForOverlay" },
+		{ "UI Root/PanelForOverlayDepth1", "UIPanel" },
+	};
+
+	static int Main(string[] args)
+	{
+		List<GameObject> roots = new List<GameObject>();
+		Dictionary<string, GameObject> made = new Dictionary<string, GameObject>();
+		for (int i = 0; i < Scene.GetLength(0); i++)
+		{
+			string path = Scene[i, 0];
+			int slash = path.LastIndexOf('/');
+			GameObject go = new GameObject(path.Substring(slash + 1));
+			if (slash < 0)
+			{
+				go.SetActive(false);	// woken together below, after every object exists
+				roots.Add(go);
+			}
+			else
+				go.transform.SetParent(made[path.Substring(0, slash)].transform, false);
+			made[path] = go;
+			foreach (string name in Scene[i, 1].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+			{
+				Type type = FindType(name);
+				if (type == null)
+					Debug.LogError("Start: no component class " + name + " for " + path);
+				else
+					go.AddComponent(type);
+			}
+		}
+		foreach (GameObject root in roots)
+			root.SetActive(true);
+
+		Console.CancelKeyPress += delegate(object sender, ConsoleCancelEventArgs e) {
+			e.Cancel = true;
+			Application.Quit();
+		};
+
+		// As in a player, a behaviour's OnApplicationQuit may call Application.CancelQuit and quit
+		// later itself (GameWorld closes the open files first).
+		for (;;)
+		{
+			while (!PlayerLoopHost.QuitRequested)
+			{
+				DateTime start = DateTime.UtcNow;
+				PlayerLoopHost.RunFrame();
+				int fps = Application.targetFrameRate > 0 ? Application.targetFrameRate : 60;
+				double wait = 1.0 / fps - (DateTime.UtcNow - start).TotalSeconds;
+				if (wait > 0) System.Threading.Thread.Sleep(TimeSpan.FromSeconds(wait));
+			}
+			foreach (MonoBehaviour mb in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>())
+			{
+				MethodInfo m = mb.GetType().GetMethod("OnApplicationQuit", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+				if (m == null || m.GetParameters().Length != 0) continue;
+				try { m.Invoke(mb, null); }
+				catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
+			}
+			if (PlayerLoopHost.QuitRequested) break;
+		}
+		foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<GameObject>())
+			if (go != null && go.transform.parent == null) UnityEngine.Object.DestroyImmediate(go);
+		PlayerLoopHost.Quit();
+		return 0;
+	}
+
+	static Type FindType(string name)
+	{
+		foreach (string assembly in new[] { "Studio", "NGUI", "UnityEngine" })
+		{
+			Type t = Type.GetType(name + ", " + assembly) ?? Type.GetType("UnityEngine." + name + ", " + assembly);
+			if (t != null) return t;
+		}
+		return null;
+	}
+}
