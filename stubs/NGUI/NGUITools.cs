@@ -27,11 +27,29 @@ static public class NGUITools
 
 	static public void SetActive (GameObject go, bool state) { SetActive(go, state, true); }
 
+	/// <summary>
+	/// Activates or deactivates go. In compatibility mode, activating an object whose children are all
+	/// inactive activates them too, down the tree.
+	/// </summary>
 	static public void SetActive (GameObject go, bool state, bool compatibilityMode)
 	{
 		if (go == null) return;
-		if (state) go.SetActive(true);
+		if (state) Activate(go.transform, compatibilityMode);
 		else go.SetActive(false);
+	}
+
+	static void Activate (Transform t, bool compatibilityMode)
+	{
+		SetActiveSelf(t.gameObject, true);
+
+		if (compatibilityMode)
+		{
+			for (int i = 0, imax = t.childCount; i < imax; ++i)
+				if (t.GetChild(i).gameObject.activeSelf) return;
+
+			for (int i = 0, imax = t.childCount; i < imax; ++i)
+				Activate(t.GetChild(i), true);
+		}
 	}
 
 	static public void SetActiveSelf (GameObject go, bool state)
