@@ -1163,6 +1163,119 @@ public class MenuHandler : MonoBehaviour
 		StartCoroutine(BelleMexWrapper.Instance.renderModelByEyesight(fileName, geometryData, conf, cameraInfo, false));
 	}
 
+	/// <summary>
+	/// Catalogue renders, one image a part. Each row of the tab-separated input file after its
+	/// header names a part: catalogue item number, then optionally the LDraw file name (looked up
+	/// from the item number when empty) and an LDraw colour code (the building palette's colour
+	/// when missing). The part, turned by its render angle offset, is framed so that its diagonal
+	/// covers diagonalBase pixels for a 1x1 brick and diagonalIncr more for each further 1x1
+	/// diagonal of its size, within the image less the padding. The images go as
+	/// "&lt;item&gt;_&lt;colour&gt;.png" into a folder named after the input file, beside it.
+	/// </summary>
+	public void OnHandleRenderForSoho(string inputFilePath, int sampleNum, int width, int height, int paddingX, int paddingY, int diagonalBase, int diagonalIncr, bool showLogo, bool isOrthographic, Color floorColor)
+	{
+		StartCoroutine(RenderForSoho_CO(inputFilePath, sampleNum, width, height, paddingX, paddingY, diagonalBase, diagonalIncr, showLogo, isOrthographic, floorColor));
+	}
+
+	IEnumerator RenderForSoho_CO(string inputFilePath, int sampleNum, int width, int height, int paddingX, int paddingY, int diagonalBase, int diagonalIncr, bool showLogo, bool isOrthographic, Color floorColor)
+	{
+		Viewport viewport = ViewportsManager.Instance.CurrentViewport;
+		if (viewport == null)
+			yield break;
+
+		string[] lines = File.ReadAllLines(inputFilePath);
+		string outputDirectory = Path.Combine(Path.GetDirectoryName(inputFilePath), Path.GetFileNameWithoutExtension(inputFilePath) + "_renders");
+		Directory.CreateDirectory(outputDirectory);
+		if (!Directory.Exists(StudioPathInfoManager.PhotoRealisticRendererCachedDataDirectory))
+			Directory.CreateDirectory(StudioPathInfoManager.PhotoRealisticRendererCachedDataDirectory);
+		string daeFilePath = StudioPathInfoManager.GetTempFilePath(StudioPathInfoManager.PhotoRealisticRendererCachedDataDirectory, ".dae");
+
+		TELBEVEXRendererConfig conf = new TELBEVEXRendererConfig();
+		conf.ImageWidth = width;
+		conf.ImageHeight = height;
+		conf.Samples = sampleNum;
+		conf.IsUsingLegoLogoOnStud = showLogo;
+		conf.IsTransBg = floorColor.a == 0f;
+		conf.IsShowGround = floorColor.a != 0f;
+		conf.GroundColor = floorColor;
+
+		// The viewport's camera frames each part and is put back afterwards.
+		CameraControlInfo savedCamera = new CameraControlInfo();
+		viewport.OrbitControl.exportTo(savedCamera);
+		bool savedOrthographic = viewport.IsOrthogonalViewMode;
+		Camera camera = viewport.ViewportCamera_go.GetComponent<Camera>();
+		float savedOrthographicSize = camera.orthographicSize;
+
+		float diagonal1x1 = ModelLibrary.Instance.getModelForFileName("3005.dat").Bounds.size.magnitude;
+		float usableDiagonal = new Vector2(width - 2 * paddingX, height - 2 * paddingY).magnitude;
+
+		ProgressBox.Instance(true, true);
+		ProgressBox.current.Text = "Rendering for catalog...";
+		for (int i = 1; i < lines.Length && ProgressBox.current != null && !ProgressBox.current.IsAborted; i++)
+		{
+			ProgressBox.current.setProgressInfo(i, lines.Length - 1);
+			string[] tokens = lines[i].Split('\t');
+			string itemNo = tokens[0].Trim();
+			if (itemNo.Length == 0)
+				continue;
+			string ldrawName = tokens.Length > 1 ? tokens[1].Trim() : string.Empty;
+			if (ldrawName.Length == 0)
+				ldrawName = PartIdInfoManager.Instance.GetLDrawItemNoFromBL(itemNo);
+			if (string.IsNullOrEmpty(ldrawName))
+			{
+				Debug.Log("Catalog render: no LDraw part for " + itemNo);
+				continue;
+			}
+			if (!ldrawName.ToLower().EndsWith(".dat"))
+				ldrawName += ".dat";
+			int colorCode;
+			if (tokens.Length < 3 || !int.TryParse(tokens[2].Trim(), out colorCode))
+				colorCode = BelleMex.Instance.BuildingPaletteColor.LDrawColorCode;
+
+			LDrawModel partModel = ModelLibrary.Instance.getModelForFileName(ldrawName);
+			Vector3 angle = (partModel.PartInfo != null) ? partModel.PartInfo.renderAngleOffset : Vector3.zero;
+			Matrix4x4 m = Matrix4x4.TRS(Vector3.zero, Quaternion.Euler(angle), Vector3.one);
+			LDrawFile catalogFile = new LDrawFile();
+			catalogFile.initWithLines(new string[] {
+				"0 FILE catalog_render.ldr",
+				"0 catalog_render",
+				"0 Name: catalog_render.ldr",
+				string.Format(System.Globalization.CultureInfo.InvariantCulture, "1 {0} 0 0 0 {1} {2} {3} {4} {5} {6} {7} {8} {9} {10}",
+					colorCode, m.m00, m.m01, m.m02, m.m10, m.m11, m.m12, m.m20, m.m21, m.m22, ldrawName)
+			});
+			Bounds bounds = catalogFile.ActiveModel.Bounds;
+
+			float sizeRatio = diagonal1x1 > 0f ? bounds.size.magnitude / diagonal1x1 : 1f;
+			float pixelDiagonal = Mathf.Min(diagonalBase + diagonalIncr * Mathf.Max(0f, sizeRatio - 1f), usableDiagonal);
+			// World units per pixel, so the part's diagonal covers pixelDiagonal pixels.
+			float unitsPerPixel = bounds.size.magnitude / Mathf.Max(1f, pixelDiagonal);
+
+			CameraControlInfo cameraControl = new CameraControlInfo();
+			cameraControl.targetPos = bounds.center;
+			cameraControl.zoomDistance = (height * unitsPerPixel / 2f) / Mathf.Tan(camera.fieldOfView * Mathf.Deg2Rad / 2f);
+			viewport.OrbitControl.apply(cameraControl, false, true);
+			viewport.IsOrthogonalViewMode = isOrthographic;
+			camera.orthographicSize = height * unitsPerPixel / 2f;
+			yield return null;
+
+			TELBEVEXCameraInfo cameraInfo = new TELBEVEXCameraInfo(camera);
+			byte[] image = null;
+			string name = itemNo + "_" + colorCode;
+			yield return BelleMex.Instance.exportModelAsCollada_Eyesight(daeFilePath, catalogFile, null, conf, cameraInfo, delegate (byte[] data)
+			{
+				image = TELBEVEXRenderDialog.RequestRenderForSoho(name, null, data, width, sampleNum, conf);
+			});
+			if (image != null)
+				File.WriteAllBytes(Path.Combine(outputDirectory, SafeFileName(name) + ".png"), image);
+		}
+		if (ProgressBox.current != null)
+			ProgressBox.current.Complete();
+
+		viewport.OrbitControl.apply(savedCamera, false, true);
+		viewport.IsOrthogonalViewMode = savedOrthographic;
+		camera.orthographicSize = savedOrthographicSize;
+	}
+
 	#endregion
 
 	#region Online
