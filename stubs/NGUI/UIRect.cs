@@ -207,7 +207,7 @@ public abstract class UIRect : MonoBehaviour
 
 	protected virtual void OnUpdate () { }
 
-	/// <summary>Moves and resizes the rectangle after its anchor targets (which are brought up to date first).</summary>
+	/// <summary>Moves and resizes the rectangle after its anchor targets.</summary>
 	public void UpdateAnchors ()
 	{
 		if (!isAnchored || mAnchoring) return;
@@ -235,10 +235,11 @@ public abstract class UIRect : MonoBehaviour
 		}
 	}
 
+	/// <summary>Brings the target rectangle up to date for this frame first (once a frame, as its own Update would).</summary>
 	void UpdateTarget (AnchorPoint ap)
 	{
 		UIRect r = ap.rect;
-		if (r != null && r != this && r.isAnchored) r.UpdateAnchors();
+		if (r != null && r != this && r.mUpdateFrame != Time.frameCount) r.Update();
 	}
 
 	protected abstract void OnAnchor ();
