@@ -437,7 +437,10 @@ public class MenuHandler : MonoBehaviour
 				OkayWindow.Instantiate("The file \"" + Path.GetFileName(filePath) + "\" holds no model.", "Import Model");
 				return;
 			}
-			importedModel.IsSubModel = true;
+			// Every model of the file becomes a submodel of the current one, so the nested ones
+			// are registered with it when the part is added.
+			foreach (LDrawModel model in importFile.SubModels)
+				model.IsSubModel = true;
 
 			LDrawPart part = new LDrawPart();
 			part.Model = importedModel;
@@ -700,17 +703,13 @@ public class MenuHandler : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Removes the selected bricks; with no brick selected, the steps selected in the step list.
+	/// Removes the selected bricks.
 	/// </summary>
 	public void HandleDelete(FileBrowserHelper.VoidDelegator callback = null)
 	{
 		if (SelectionManager.Instance.SelectingCount != 0)
 		{
 			BelleMexWrapper.Instance.removeBricks(new List<LDrawPart>(SelectionManager.Instance.SelectingList));
-		}
-		else if (StepList.current != null && StepList.current.SelectedStepItemSetCount() != 0)
-		{
-			HandleRemoveStep(null);
 		}
 		if (callback != null)
 			callback();
@@ -1316,7 +1315,7 @@ public class MenuHandler : MonoBehaviour
 	{
 		if (!IsLoggedInOrAsk())
 			return;
-		Application.OpenURL(PriviNexAPIClient.ServiceURL + "/mymodels?user=" + WWW.EscapeURL(PriviNexManager.Instance.UserId));
+		Application.OpenURL(PriviNexAPIClient.ServiceURL + "/mymodels");
 	}
 
 	/// <summary>
@@ -1345,12 +1344,13 @@ public class MenuHandler : MonoBehaviour
 
 	/// <summary>
 	/// With a session open, offers to leave it. Otherwise asks whether to host the current model or
-	/// join another builder, then for the host name and the session's password.
+	/// join another builder, then for the host name and the session's password. Building together
+	/// needs a signed-in user, as the menus show.
 	/// </summary>
 	public void HandleBuildTogether()
 	{
 		CollaborationManager collaboration = CollaborationManager.current;
-		if (collaboration == null)
+		if (collaboration == null || !IsLoggedInOrAsk())
 			return;
 
 		if (collaboration.TargetFile != null)
