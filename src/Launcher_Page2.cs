@@ -144,8 +144,8 @@ public class Launcher_Page2 : MonoBehaviour
                 if (localVersion == null)
                     localVersion = localRepository.getVersionInfo();
 
-                localVersion.allInOneVersion = serverVersion.allInOneVersion;
-                localVersion.version = serverVersion.allInOneVersion;
+                localVersion.allInOneVersion = serverVersion.VersionOfAllInOne;
+                localVersion.version = serverVersion.VersionOfAllInOne;
                 localRepository.UpdateVersionInfo(localVersion);
 
                 // Reloaded from the repository so later patches start from what was actually
