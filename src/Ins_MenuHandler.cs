@@ -133,6 +133,11 @@ public class Ins_MenuHandler : MonoBehaviour
 		case "sign out":
 			PriviNexManager.Instance.logOut();
 			break;
+		case "upload to my baseplate":
+		case "upload to my studio":
+			if (PriviNexManager.Instance.IsLoggedIn)
+				UploadToMyModelsDialog.Instantiate();
+			break;
 
 		default:
 			Debug.Log("Ins_MenuHandler: no command for \"" + menuText + "\"");

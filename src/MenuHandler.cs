@@ -356,9 +356,53 @@ public class MenuHandler : MonoBehaviour
 			break;
 
 		default:
-			Debug.Log("MenuHandler: no command for \"" + menuText + "\"");
+			if (!HandleExportOrImportByKeyword(NormalizeMenuText(menuText), callback))
+				Debug.Log("MenuHandler: no command for \"" + menuText + "\"");
 			break;
 		}
+	}
+
+	/// <summary>
+	/// Export and import entries worded otherwise ("Export as LDraw File...", "Import LDD
+	/// Model...") are told apart by the format they name. False when the text names none.
+	/// </summary>
+	bool HandleExportOrImportByKeyword(string command, FileBrowserHelper.VoidDelegator callback)
+	{
+		if (command.StartsWith("export"))
+		{
+			if (command.Contains("sketchfab"))
+				HandleExportToSketchFab();
+			else if (command.Contains("csv"))
+				HandleExportAsCSV();
+			else if (command.Contains("xml") || command.Contains("wanted"))
+				HandleExportAsWantedListXML();
+			else if (command.Contains("ldraw"))
+				HandleExportAsLDraw();
+			else if (command.Contains("lxf") || command.Contains("ldd"))
+				HandleExportAsLxf();
+			else if (command.Contains("collada") || command.Contains("dae"))
+				HandleExportAsCollada();
+			else if (command.Contains("pov"))
+				HandleExportAsPovRay();
+			else if (command.Contains("mosaic") || command.Contains("mosick"))
+				HandleExportAsMosick();
+			else
+				return false;
+			return true;
+		}
+		if (command.StartsWith("import"))
+		{
+			if (command.Contains("lego set") || command.Contains("official"))
+				HandleImportLegoSet(callback);
+			else if (command.Contains("3d"))
+				HandleImport3DModel(callback);
+			else if (command.Contains("mosaic"))
+				HandleImportMosaic();
+			else
+				HandleImportModel(callback);
+			return true;
+		}
+		return false;
 	}
 
 	/// <summary>
