@@ -309,6 +309,7 @@ public class Ins_MenuHandler : MonoBehaviour
 			{
 				pageView.SetSelectedComponent(null, Ins_PageDesign_PageView.SelectingComponentT.None);
 				meta.ParentSlotMeta.RemoveContent(meta);
+				meta.Destroy();
 			}
 		}
 		if (callback != null)
