@@ -146,28 +146,86 @@ public class Ins_MenuHandler : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Moves the selected page item one step or all the way to the front or the back.
+	/// Moves the selected page item one step or all the way to the front or the back. For images,
+	/// texts, arrows, size and colour guides and parts lists the change is recorded for undo the
+	/// way their own context menus record it.
 	/// </summary>
 	void HandleDepthCommand(string command)
 	{
-		if (Ins_PageDesign_PageView.Current == null || Ins_PageDesign_PageView.Current.SelectingComponentDepthController == null)
+		Ins_PageDesign_PageView pageView = Ins_PageDesign_PageView.Current;
+		if (pageView == null || pageView.SelectingComponentDepthController == null)
 			return;
 
+		string cmd;
 		switch (command)
 		{
 		case "bring forward":
-			Ins_PageDesign_PageView.Current.SelectingComponentDepthController.HandleDepthControlCmd(DepthController.CMD_BRING_FORWARD);
+			cmd = DepthController.CMD_BRING_FORWARD;
 			break;
 		case "bring to front":
-			Ins_PageDesign_PageView.Current.SelectingComponentDepthController.HandleDepthControlCmd(DepthController.CMD_BRING_TO_FRONT);
+			cmd = DepthController.CMD_BRING_TO_FRONT;
 			break;
 		case "send backward":
-			Ins_PageDesign_PageView.Current.SelectingComponentDepthController.HandleDepthControlCmd(DepthController.CMD_SEND_BACKWARD);
+			cmd = DepthController.CMD_SEND_BACKWARD;
 			break;
 		case "send to back":
-			Ins_PageDesign_PageView.Current.SelectingComponentDepthController.HandleDepthControlCmd(DepthController.CMD_SEND_TO_BACK);
+			cmd = DepthController.CMD_SEND_TO_BACK;
+			break;
+		default:
+			return;
+		}
+
+		System.Func<int> depthOf = null;
+		System.Action<int, int> recordDepth = null;
+		switch (pageView.SelectingComponentType)
+		{
+		case Ins_PageDesign_PageView.SelectingComponentT.Image:
+			Ins_ImageItemData imageData = pageView.SelectingImageItemMeta.ItemData;
+			depthOf = () => imageData.Depth;
+			recordDepth = (oldDepth, newDepth) => BelleMexWrapper.Instance.Ins_PageDesign_ImageItem_ChangeDepth(imageData, oldDepth, newDepth, true);
+			break;
+		case Ins_PageDesign_PageView.SelectingComponentT.Text:
+			Ins_TextItemData textData = pageView.SelectingTextItemMeta.ItemData;
+			depthOf = () => textData.Depth;
+			recordDepth = (oldDepth, newDepth) => BelleMexWrapper.Instance.Ins_PageDesign_TextItem_ChangeDepth(textData, oldDepth, newDepth, true);
+			break;
+		case Ins_PageDesign_PageView.SelectingComponentT.Arrow:
+			Ins_ArrowItemData arrowData = pageView.SelectingArrowItemMeta.ItemData;
+			depthOf = () => arrowData.Depth;
+			recordDepth = (oldDepth, newDepth) => BelleMexWrapper.Instance.Ins_PageDesign_ArrowItem_ChangeDepth(arrowData, oldDepth, newDepth, true);
+			break;
+		case Ins_PageDesign_PageView.SelectingComponentT.SizeGuide:
+			Ins_SizeGuideItemData sizeGuideData = pageView.SelectingSizeGuideItemMeta.ItemData;
+			depthOf = () => sizeGuideData.Depth;
+			recordDepth = (oldDepth, newDepth) => BelleMexWrapper.Instance.Ins_PageDesign_SizeGuide_ChangeDepth(sizeGuideData, oldDepth, newDepth, true);
+			break;
+		case Ins_PageDesign_PageView.SelectingComponentT.ColorGuide:
+			Ins_ColorGuideItemData colorGuideData = pageView.SelectingColorGuideItemMeta.ItemData;
+			depthOf = () => colorGuideData.Depth;
+			recordDepth = (oldDepth, newDepth) => BelleMexWrapper.Instance.Ins_PageDesign_ColorGuide_ChangeDepth(colorGuideData, oldDepth, newDepth, true);
+			break;
+		case Ins_PageDesign_PageView.SelectingComponentT.BOM:
+			Ins_BOMItemData bomData = pageView.SelectingBOMItemMeta.ItemData;
+			depthOf = () => bomData.Depth;
+			recordDepth = (oldDepth, newDepth) => BelleMexWrapper.Instance.Ins_PageDesign_BOMItem_ChangeDepth(bomData, oldDepth, newDepth, true);
 			break;
 		}
+
+		if (depthOf == null)
+		{
+			pageView.SelectingComponentDepthController.HandleDepthControlCmd(cmd);
+			return;
+		}
+
+		int prevDepth = depthOf();
+		pageView.SelectingComponentDepthController.HandleDepthControlCmd(cmd);
+		int nextDepth = depthOf();
+		// As the items' context menus do: each depth is passed one further in the direction of
+		// the move, so 3 to 5 records 2 and 6.
+		if (nextDepth > prevDepth)
+			recordDepth(prevDepth - 1, nextDepth + 1);
+		else
+			recordDepth(prevDepth + 1, nextDepth - 1);
 	}
 
 	#region File
