@@ -12,12 +12,7 @@ public class ADPWindow : MonoBehaviour
 
 	public static ADPWindow Instantiate()
 	{
-		GameObject go = Instantiate(Resources.Load("UI Elements/ADPWindow")) as GameObject;
-		GameObject overlayObj = GameObject.Find("PanelForOverlay");
-		if (overlayObj != null)
-			go.transform.SetParent(overlayObj.transform);
-		go.transform.localScale = Vector3.one;
-		go.transform.localPosition = Vector3.zero;
+		GameObject go = PanelForOverlay.InstantiateWindow("UI Elements/ADPWindow");
 
 		ADPWindow window = go.GetComponent<ADPWindow>();
 		window.dontShowAgainToggle.value = Preferences.Instance.ContestConfig.DontShowADPDialog;

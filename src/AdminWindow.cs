@@ -10,12 +10,7 @@ public class AdminWindow : MonoBehaviour
 
 	public static AdminWindow Instantiate()
 	{
-		GameObject go = Instantiate(Resources.Load("UI Elements/AdminWindow")) as GameObject;
-		GameObject overlayObj = GameObject.Find("PanelForOverlay");
-		if (overlayObj != null)
-			go.transform.SetParent(overlayObj.transform);
-		go.transform.localScale = Vector3.one;
-		go.transform.localPosition = Vector3.zero;
+		GameObject go = PanelForOverlay.InstantiateWindow("UI Elements/AdminWindow");
 
 		AdminWindow window = go.GetComponent<AdminWindow>();
 		EventDelegate.Add(window.partManagerButton.onClick, window.OnClickPartManager);

@@ -18,12 +18,7 @@ public class AlertWindowWithCheckBox : MonoBehaviour
 
 	public static AlertWindowWithCheckBox Instantiate(string msg, string title, string checkBoxText, bool isChecked)
 	{
-		GameObject go = Instantiate(Resources.Load("UI Elements/AlertWindowWithCheckBox")) as GameObject;
-		GameObject overlayObj = GameObject.Find("PanelForOverlay");
-		if (overlayObj != null)
-			go.transform.SetParent(overlayObj.transform);
-		go.transform.localScale = Vector3.one;
-		go.transform.localPosition = Vector3.zero;
+		GameObject go = PanelForOverlay.InstantiateWindow("UI Elements/AlertWindowWithCheckBox");
 
 		AlertWindowWithCheckBox window = go.GetComponent<AlertWindowWithCheckBox>();
 		window.messageLabel.text = msg;

@@ -24,12 +24,7 @@ public class CreateNewPaletteWindow : MonoBehaviour
 
 	public static CreateNewPaletteWindow Instantiate(string message, string title, string defaultText)
 	{
-		GameObject go = Instantiate(Resources.Load("UI Elements/CreateNewPaletteWindow")) as GameObject;
-		GameObject overlayObj = GameObject.Find("PanelForOverlay");
-		if (overlayObj != null)
-			go.transform.SetParent(overlayObj.transform);
-		go.transform.localScale = Vector3.one;
-		go.transform.localPosition = Vector3.zero;
+		GameObject go = PanelForOverlay.InstantiateWindow("UI Elements/CreateNewPaletteWindow");
 
 		CreateNewPaletteWindow window = go.GetComponent<CreateNewPaletteWindow>();
 		window.messageLabel.text = message;

@@ -14,12 +14,7 @@ public class ImportLegoSetResultWindow : MonoBehaviour
 
 	public static ImportLegoSetResultWindow Instantiate()
 	{
-		GameObject go = Instantiate(Resources.Load("UI Elements/ImportLegoSetResultWindow")) as GameObject;
-		GameObject overlayObj = GameObject.Find("PanelForOverlay");
-		if (overlayObj != null)
-			go.transform.SetParent(overlayObj.transform);
-		go.transform.localScale = Vector3.one;
-		go.transform.localPosition = Vector3.zero;
+		GameObject go = PanelForOverlay.InstantiateWindow("UI Elements/ImportLegoSetResultWindow");
 
 		ImportLegoSetResultWindow window = go.GetComponent<ImportLegoSetResultWindow>();
 		EventDelegate.Add(window.okButton.onClick, () => Destroy(window.gameObject));

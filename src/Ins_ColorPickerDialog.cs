@@ -18,11 +18,7 @@ public class Ins_ColorPickerDialog : MonoBehaviour
 
 	public static Ins_ColorPickerDialog Instantiate(UIWidget anchor, Color color, bool useAlpha = true)
 	{
-		GameObject go = Instantiate(Resources.Load("UI Elements/Ins_ColorPickerDialog")) as GameObject;
-		GameObject overlayObj = GameObject.Find("PanelForOverlay");
-		if (overlayObj != null)
-			go.transform.SetParent(overlayObj.transform);
-		go.transform.localScale = Vector3.one;
+		GameObject go = PanelForOverlay.InstantiateWindow("UI Elements/Ins_ColorPickerDialog");
 		// Opens just right of the widget.
 		go.transform.position = anchor.transform.position;
 		go.transform.localPosition += new Vector3(anchor.width, 0, 0);

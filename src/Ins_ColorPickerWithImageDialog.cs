@@ -34,11 +34,7 @@ public class Ins_ColorPickerWithImageDialog : MonoBehaviour
 
 	public static Ins_ColorPickerWithImageDialog Instantiate(UIWidget anchor, Color color, string image)
 	{
-		GameObject go = Instantiate(Resources.Load("UI Elements/Ins_ColorPickerWithImageDialog")) as GameObject;
-		GameObject overlayObj = GameObject.Find("PanelForOverlay");
-		if (overlayObj != null)
-			go.transform.SetParent(overlayObj.transform);
-		go.transform.localScale = Vector3.one;
+		GameObject go = PanelForOverlay.InstantiateWindow("UI Elements/Ins_ColorPickerWithImageDialog");
 		go.transform.position = anchor.transform.position;
 		go.transform.localPosition += new Vector3(anchor.width, 0, 0);
 

@@ -22,12 +22,7 @@ public class Ins_ExportDialog : MonoBehaviour
 
 	public static Ins_ExportDialog Instantiate()
 	{
-		GameObject go = Instantiate(Resources.Load("UI Elements/Ins_ExportDialog")) as GameObject;
-		GameObject overlayObj = GameObject.Find("PanelForOverlay");
-		if (overlayObj != null)
-			go.transform.SetParent(overlayObj.transform);
-		go.transform.localScale = Vector3.one;
-		go.transform.localPosition = Vector3.zero;
+		GameObject go = PanelForOverlay.InstantiateWindow("UI Elements/Ins_ExportDialog");
 
 		Ins_ExportDialog dialog = go.GetComponent<Ins_ExportDialog>();
 		InstructionMakerPref pref = Preferences.Instance.InstructionMakerPref;

@@ -18,12 +18,7 @@ public class Ins_PageDesign_ColorGuideSelectionDialog : MonoBehaviour
 
 	public static Ins_PageDesign_ColorGuideSelectionDialog Instantiate()
 	{
-		GameObject go = Instantiate(Resources.Load("UI Elements/Ins_PageDesign_ColorGuideSelectionDialog")) as GameObject;
-		GameObject overlayObj = GameObject.Find("PanelForOverlay");
-		if (overlayObj != null)
-			go.transform.SetParent(overlayObj.transform);
-		go.transform.localScale = Vector3.one;
-		go.transform.localPosition = Vector3.zero;
+		GameObject go = PanelForOverlay.InstantiateWindow("UI Elements/Ins_PageDesign_ColorGuideSelectionDialog");
 
 		Ins_PageDesign_ColorGuideSelectionDialog dialog = go.GetComponent<Ins_PageDesign_ColorGuideSelectionDialog>();
 		HashSet<string> keys = new HashSet<string>();

@@ -21,12 +21,7 @@ public class Ins_PageDesign_PageLayoutDialog : MonoBehaviour
 
 	public static Ins_PageDesign_PageLayoutDialog Instantiate(Ins_PageDesign_TemplateT template, string customLayoutId)
 	{
-		GameObject go = Instantiate(Resources.Load("UI Elements/Ins_PageDesign_PageLayoutDialog")) as GameObject;
-		GameObject overlayObj = GameObject.Find("PanelForOverlay");
-		if (overlayObj != null)
-			go.transform.SetParent(overlayObj.transform);
-		go.transform.localScale = Vector3.one;
-		go.transform.localPosition = Vector3.zero;
+		GameObject go = PanelForOverlay.InstantiateWindow("UI Elements/Ins_PageDesign_PageLayoutDialog");
 
 		Ins_PageDesign_PageLayoutDialog dialog = go.GetComponent<Ins_PageDesign_PageLayoutDialog>();
 		foreach (Ins_PageDesign_TemplateT type in Enum.GetValues(typeof(Ins_PageDesign_TemplateT)))

@@ -18,12 +18,7 @@ public class Ins_PageDesign_SizeGuideSelectionDialog : MonoBehaviour
 
 	public static Ins_PageDesign_SizeGuideSelectionDialog Instantiate()
 	{
-		GameObject go = Instantiate(Resources.Load("UI Elements/Ins_PageDesign_SizeGuideSelectionDialog")) as GameObject;
-		GameObject overlayObj = GameObject.Find("PanelForOverlay");
-		if (overlayObj != null)
-			go.transform.SetParent(overlayObj.transform);
-		go.transform.localScale = Vector3.one;
-		go.transform.localPosition = Vector3.zero;
+		GameObject go = PanelForOverlay.InstantiateWindow("UI Elements/Ins_PageDesign_SizeGuideSelectionDialog");
 
 		Ins_PageDesign_SizeGuideSelectionDialog dialog = go.GetComponent<Ins_PageDesign_SizeGuideSelectionDialog>();
 		HashSet<string> names = new HashSet<string>();

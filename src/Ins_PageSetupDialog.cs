@@ -25,12 +25,7 @@ public class Ins_PageSetupDialog : MonoBehaviour
 
 	public static Ins_PageSetupDialog Instantiate()
 	{
-		GameObject go = Instantiate(Resources.Load("UI Elements/Ins_PageSetupDialog")) as GameObject;
-		GameObject overlayObj = GameObject.Find("PanelForOverlay");
-		if (overlayObj != null)
-			go.transform.SetParent(overlayObj.transform);
-		go.transform.localScale = Vector3.one;
-		go.transform.localPosition = Vector3.zero;
+		GameObject go = PanelForOverlay.InstantiateWindow("UI Elements/Ins_PageSetupDialog");
 
 		Ins_PageSetupDialog dialog = go.GetComponent<Ins_PageSetupDialog>();
 		Ins_PageSetupData data = Ins_InsData.Current.PageSetupData;

@@ -19,12 +19,7 @@ public class LinkSubModelWindow : MonoBehaviour
 
 	public static LinkSubModelWindow Instantiate()
 	{
-		GameObject go = Instantiate(Resources.Load("UI Elements/LinkSubModelWindow")) as GameObject;
-		GameObject overlayObj = GameObject.Find("PanelForOverlay");
-		if (overlayObj != null)
-			go.transform.SetParent(overlayObj.transform);
-		go.transform.localScale = Vector3.one;
-		go.transform.localPosition = Vector3.zero;
+		GameObject go = PanelForOverlay.InstantiateWindow("UI Elements/LinkSubModelWindow");
 
 		LinkSubModelWindow window = go.GetComponent<LinkSubModelWindow>();
 		foreach (LDrawPart part in SelectionManager.Instance.SelectingList)

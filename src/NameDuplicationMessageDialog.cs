@@ -19,12 +19,7 @@ public class NameDuplicationMessageDialog : MonoBehaviour
 
 	public static NameDuplicationMessageDialog Instantiate()
 	{
-		GameObject go = Instantiate(Resources.Load("UI Elements/NameDuplicationMessageDialog")) as GameObject;
-		GameObject overlayObj = GameObject.Find("PanelForOverlay");
-		if (overlayObj != null)
-			go.transform.SetParent(overlayObj.transform);
-		go.transform.localScale = Vector3.one;
-		go.transform.localPosition = Vector3.zero;
+		GameObject go = PanelForOverlay.InstantiateWindow("UI Elements/NameDuplicationMessageDialog");
 
 		NameDuplicationMessageDialog dialog = go.GetComponent<NameDuplicationMessageDialog>();
 		EventDelegate.Add(dialog.renameButton.onClick, dialog.OnClickRename);

@@ -35,6 +35,21 @@ public class PanelForOverlay : MonoBehaviour
         Current = null;
     }
 
+    /// <summary>
+    /// Makes a window from its prefab under the overlay panel, when there is one, at the panel's
+    /// centre and scale.
+    /// </summary>
+    public static GameObject InstantiateWindow(string prefabPath)
+    {
+        GameObject go = Instantiate(Resources.Load(prefabPath)) as GameObject;
+        GameObject overlayObj = GameObject.Find("PanelForOverlay");
+        if (overlayObj != null)
+            go.transform.SetParent(overlayObj.transform);
+        go.transform.localScale = Vector3.one;
+        go.transform.localPosition = Vector3.zero;
+        return go;
+    }
+
     public static void ShowShadow()
     {
         if (Current == null)

@@ -16,12 +16,7 @@ public class SaveNoCancelMessageDialog : MonoBehaviour
 
 	public static SaveNoCancelMessageDialog Instantiate()
 	{
-		GameObject go = Instantiate(Resources.Load("UI Elements/SaveNoCancelMessageDialog")) as GameObject;
-		GameObject overlayObj = GameObject.Find("PanelForOverlay");
-		if (overlayObj != null)
-			go.transform.SetParent(overlayObj.transform);
-		go.transform.localScale = Vector3.one;
-		go.transform.localPosition = Vector3.zero;
+		GameObject go = PanelForOverlay.InstantiateWindow("UI Elements/SaveNoCancelMessageDialog");
 
 		SaveNoCancelMessageDialog dialog = go.GetComponent<SaveNoCancelMessageDialog>();
 		EventDelegate.Add(dialog.saveButton.onClick, () => dialog.close(true));

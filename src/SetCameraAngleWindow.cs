@@ -15,12 +15,7 @@ public class SetCameraAngleWindow : MonoBehaviour
 
 	public static SetCameraAngleWindow Instantiate(LDrawStep step)
 	{
-		GameObject go = Instantiate(Resources.Load("UI Elements/SetCameraAngleWindow")) as GameObject;
-		GameObject overlayObj = GameObject.Find("PanelForOverlay");
-		if (overlayObj != null)
-			go.transform.SetParent(overlayObj.transform);
-		go.transform.localScale = Vector3.one;
-		go.transform.localPosition = Vector3.zero;
+		GameObject go = PanelForOverlay.InstantiateWindow("UI Elements/SetCameraAngleWindow");
 
 		SetCameraAngleWindow window = go.GetComponent<SetCameraAngleWindow>();
 		window.step = step;

@@ -18,12 +18,7 @@ public class UpdateCancelWindow : MonoBehaviour
 
 	public static UpdateCancelWindow Instantiate(string msg, string title)
 	{
-		GameObject go = Instantiate(Resources.Load("UI Elements/UpdateCancelWindow")) as GameObject;
-		GameObject overlayObj = GameObject.Find("PanelForOverlay");
-		if (overlayObj != null)
-			go.transform.SetParent(overlayObj.transform);
-		go.transform.localScale = Vector3.one;
-		go.transform.localPosition = Vector3.zero;
+		GameObject go = PanelForOverlay.InstantiateWindow("UI Elements/UpdateCancelWindow");
 
 		UpdateCancelWindow window = go.GetComponent<UpdateCancelWindow>();
 		window.messageLabel.text = msg;
