@@ -51,12 +51,9 @@ public class CollaborationManager : MonoBehaviour
     readonly Queue<CollaborationClientHandler> disconnectedQueue = new Queue<CollaborationClientHandler>();
     readonly Dictionary<CollaborationClientHandler, string> handlerToId = new Dictionary<CollaborationClientHandler, string>();
 
-    readonly Dictionary<int, LDrawPart> uidToPart = new Dictionary<int, LDrawPart>();
-    readonly Dictionary<LDrawPart, int> partToUid = new Dictionary<LDrawPart, int>();
-    readonly Dictionary<int, LDrawStep> uidToStep = new Dictionary<int, LDrawStep>();
-    readonly Dictionary<LDrawStep, int> stepToUid = new Dictionary<LDrawStep, int>();
-    readonly Dictionary<int, LDrawModel> uidToModel = new Dictionary<int, LDrawModel>();
-    readonly Dictionary<LDrawModel, int> modelToUid = new Dictionary<LDrawModel, int>();
+    // Ids of the target file's parts, steps and models, one numbering for all three.
+    readonly Dictionary<int, object> uidToObject = new Dictionary<int, object>();
+    readonly Dictionary<object, int> objectToUid = new Dictionary<object, int>();
 
     readonly Dictionary<int, List<IUndoAction>> undoActionsByMsg = new Dictionary<int, List<IUndoAction>>();
     readonly Dictionary<string, List<LDrawPart>> editingPathByBuilders = new Dictionary<string, List<LDrawPart>>();
@@ -324,80 +321,38 @@ public class CollaborationManager : MonoBehaviour
 
     void clearIds()
     {
-        uidToPart.Clear();
-        partToUid.Clear();
-        uidToStep.Clear();
-        stepToUid.Clear();
-        uidToModel.Clear();
-        modelToUid.Clear();
+        uidToObject.Clear();
+        objectToUid.Clear();
     }
 
-    int newUid()
+    int getUid(object obj)
     {
         int uid;
-        do
+        if (!objectToUid.TryGetValue(obj, out uid))
         {
-            uid = random.Next(1, int.MaxValue);
-        } while (uidToPart.ContainsKey(uid) || uidToStep.ContainsKey(uid) || uidToModel.ContainsKey(uid));
-        return uid;
-    }
-
-    int getUid(LDrawPart part)
-    {
-        int uid;
-        if (!partToUid.TryGetValue(part, out uid))
-        {
-            uid = newUid();
-            setUid(part, uid);
+            do
+            {
+                uid = random.Next(1, int.MaxValue);
+            } while (uidToObject.ContainsKey(uid));
+            setUid(obj, uid);
         }
         return uid;
     }
 
-    void setUid(LDrawPart part, int uid)
+    void setUid(object obj, int uid)
     {
-        uidToPart[uid] = part;
-        partToUid[part] = uid;
+        uidToObject[uid] = obj;
+        objectToUid[obj] = uid;
     }
 
-    int getUid(LDrawStep step)
+    /// <summary>
+    /// The part, step or model of an id; null when there is none of that kind.
+    /// </summary>
+    T find<T>(int uid) where T : class
     {
-        int uid;
-        if (!stepToUid.TryGetValue(step, out uid))
-        {
-            uid = newUid();
-            setUid(step, uid);
-        }
-        return uid;
-    }
-
-    void setUid(LDrawStep step, int uid)
-    {
-        uidToStep[uid] = step;
-        stepToUid[step] = uid;
-    }
-
-    int getUid(LDrawModel model)
-    {
-        int uid;
-        if (!modelToUid.TryGetValue(model, out uid))
-        {
-            uid = newUid();
-            setUid(model, uid);
-        }
-        return uid;
-    }
-
-    void setUid(LDrawModel model, int uid)
-    {
-        uidToModel[uid] = model;
-        modelToUid[model] = uid;
-    }
-
-    LDrawPart findPart(int uid)
-    {
-        LDrawPart part;
-        uidToPart.TryGetValue(uid, out part);
-        return part;
+        object obj;
+        uidToObject.TryGetValue(uid, out obj);
+        return obj as T;
     }
 
     List<LDrawPart> findParts(int[] uids)
@@ -405,7 +360,7 @@ public class CollaborationManager : MonoBehaviour
         List<LDrawPart> parts = new List<LDrawPart>();
         foreach (int uid in uids)
         {
-            LDrawPart part = findPart(uid);
+            LDrawPart part = find<LDrawPart>(uid);
             if (part != null)
                 parts.Add(part);
         }
@@ -417,8 +372,8 @@ public class CollaborationManager : MonoBehaviour
         List<LDrawStep> steps = new List<LDrawStep>();
         foreach (int uid in uids)
         {
-            LDrawStep step;
-            if (uidToStep.TryGetValue(uid, out step))
+            LDrawStep step = find<LDrawStep>(uid);
+            if (step != null)
                 steps.Add(step);
         }
         return steps;
@@ -486,18 +441,15 @@ public class CollaborationManager : MonoBehaviour
         part.TransformMatrix = data.transformMatrix.getMatrix4x4();
         setUid(part, data.uid);
 
-        LDrawModel subModel;
-        if (data.isSubModel && uidToModel.TryGetValue(data.luid, out subModel))
+        LDrawModel subModel = data.isSubModel ? find<LDrawModel>(data.luid) : null;
+        if (subModel != null)
             BelleMex.Instance.linkAPartToSubModel(part, subModel);
         return part;
     }
 
     LDrawStep stepForPart(Collaboration_PartData data)
     {
-        LDrawStep step;
-        if (data.parentStepUid != 0 && uidToStep.TryGetValue(data.parentStepUid, out step))
-            return step;
-        return targetFile.ActiveModel.LastStep;
+        return find<LDrawStep>(data.parentStepUid) ?? targetFile.ActiveModel.LastStep;
     }
 
     #endregion
@@ -552,7 +504,7 @@ public class CollaborationManager : MonoBehaviour
     public Collaboration_MessageA deleteBricks(List<LDrawPart> partList, IUndoAction action)
     {
         Collaboration_DeleteBricks msg = new Collaboration_DeleteBricks();
-        msg.uid = partList.ConvertAll(getUid).ToArray();
+        msg.uid = partList.ConvertAll(item => getUid(item)).ToArray();
         send(msg);
         if (action != null)
             AddUndoAction(msg, action);
@@ -585,21 +537,21 @@ public class CollaborationManager : MonoBehaviour
     public void deleteSteps(ICollection<LDrawStep> steps)
     {
         Collaboration_DeleteSteps msg = new Collaboration_DeleteSteps();
-        msg.uids = new List<LDrawStep>(steps).ConvertAll(getUid).ToArray();
+        msg.uids = new List<LDrawStep>(steps).ConvertAll(step => getUid(step)).ToArray();
         send(msg);
     }
 
     public void mergeSteps(List<LDrawStep> stepList)
     {
         Collaboration_MergeSteps msg = new Collaboration_MergeSteps();
-        msg.guid = stepList.ConvertAll(getUid).ToArray();
+        msg.guid = stepList.ConvertAll(item => getUid(item)).ToArray();
         send(msg);
     }
 
     public void updateBricksTransform(List<LDrawPart> partList)
     {
         Collaboration_TransformUpdatedBricks msg = new Collaboration_TransformUpdatedBricks();
-        msg.uids = partList.ConvertAll(getUid).ToArray();
+        msg.uids = partList.ConvertAll(item => getUid(item)).ToArray();
         msg.newTransforms = partList.ConvertAll(part => new Collaboration_Matrix4x4(part.TransformMatrix)).ToArray();
         send(msg);
     }
@@ -608,14 +560,14 @@ public class CollaborationManager : MonoBehaviour
     {
         Collaboration_UpdateStepInfo msg = new Collaboration_UpdateStepInfo();
         msg.stepGuid = getUid(step);
-        msg.partGuids = partList.ConvertAll(getUid).ToArray();
+        msg.partGuids = partList.ConvertAll(item => getUid(item)).ToArray();
         send(msg);
     }
 
     public void changeBricksColor(List<LDrawPart> partList, int colorCode)
     {
         Collaboration_ChangeBricksColor msg = new Collaboration_ChangeBricksColor();
-        msg.uids = partList.ConvertAll(getUid).ToArray();
+        msg.uids = partList.ConvertAll(item => getUid(item)).ToArray();
         msg.colorCode = colorCode;
         send(msg);
     }
@@ -655,7 +607,7 @@ public class CollaborationManager : MonoBehaviour
     public void editSubModel(List<LDrawPart> partPath)
     {
         Collaboration_EditSubModel msg = new Collaboration_EditSubModel();
-        msg.guids = partPath.ConvertAll(getUid).ToArray();
+        msg.guids = partPath.ConvertAll(item => getUid(item)).ToArray();
         send(msg);
     }
 
@@ -669,7 +621,7 @@ public class CollaborationManager : MonoBehaviour
         Collaboration_CreateSubModel msg = new Collaboration_CreateSubModel();
         Collaboration_ModelData data = modelData(newPart.Model);
         data.steps = new Collaboration_StepData[] { new Collaboration_StepData() };
-        data.steps[0].partUids = partList.ConvertAll(getUid).ToArray();
+        data.steps[0].partUids = partList.ConvertAll(item => getUid(item)).ToArray();
         msg.newPart = toPartData(newPart);
         msg.newPart.setModelData(data);
         send(msg);
@@ -691,7 +643,7 @@ public class CollaborationManager : MonoBehaviour
     {
         Collaboration_StepData data = new Collaboration_StepData();
         data.uid = getUid(step);
-        data.partUids = step.SubParts.ConvertAll(getUid).ToArray();
+        data.partUids = step.SubParts.ConvertAll(item => getUid(item)).ToArray();
         return data;
     }
 
@@ -735,7 +687,7 @@ public class CollaborationManager : MonoBehaviour
 
         lastSentSelection = new HashSet<LDrawPart>(selecting);
         Collaboration_SelectingBricks msg = new Collaboration_SelectingBricks();
-        msg.guid = selecting.ConvertAll(getUid).ToArray();
+        msg.guid = selecting.ConvertAll(item => getUid(item)).ToArray();
         send(msg);
     }
 
@@ -791,7 +743,7 @@ public class CollaborationManager : MonoBehaviour
                 continue;
             foreach (int uid in uids)
             {
-                LDrawPart part = findPart(uid);
+                LDrawPart part = find<LDrawPart>(uid);
                 if (part != null && pair.Value.Contains(part))
                     return true;
             }
@@ -800,7 +752,7 @@ public class CollaborationManager : MonoBehaviour
         {
             foreach (int uid in uids)
             {
-                LDrawPart part = findPart(uid);
+                LDrawPart part = find<LDrawPart>(uid);
                 if (part != null && targetFile == BelleMex.Instance.LoadedFile && SelectionManager.Instance.SelectingList.Contains(part))
                     return true;
             }
@@ -859,7 +811,7 @@ public class CollaborationManager : MonoBehaviour
             case CollaborationMsgT.AddBricks:
                 foreach (Collaboration_PartData data in ((Collaboration_AddBricks)msg).parts)
                 {
-                    if (findPart(data.uid) == null)
+                    if (find<LDrawPart>(data.uid) == null)
                         belleMex.addBrick(targetFile, stepForPart(data), fromPartData(data));
                 }
                 break;
@@ -889,7 +841,7 @@ public class CollaborationManager : MonoBehaviour
                     Collaboration_TransformUpdatedBricks transform = (Collaboration_TransformUpdatedBricks)msg;
                     for (int i = 0; i < transform.uids.Length; i++)
                     {
-                        LDrawPart part = findPart(transform.uids[i]);
+                        LDrawPart part = find<LDrawPart>(transform.uids[i]);
                         if (part != null)
                             belleMex.translateABrick(targetFile, part, transform.newTransforms[i].getMatrix4x4());
                     }
@@ -898,8 +850,8 @@ public class CollaborationManager : MonoBehaviour
             case CollaborationMsgT.InsertStep:
                 {
                     Collaboration_InsertStep insert = (Collaboration_InsertStep)msg;
-                    LDrawModel model;
-                    if (uidToStep.ContainsKey(insert.uid) || !uidToModel.TryGetValue(insert.parentModelUid, out model))
+                    LDrawModel model = find<LDrawModel>(insert.parentModelUid);
+                    if (find<LDrawStep>(insert.uid) != null || model == null)
                         break;
                     LDrawStep step = new LDrawStep();
                     setUid(step, insert.uid);
@@ -915,26 +867,24 @@ public class CollaborationManager : MonoBehaviour
             case CollaborationMsgT.UpdateStepInfo:
                 {
                     Collaboration_UpdateStepInfo info = (Collaboration_UpdateStepInfo)msg;
-                    LDrawStep step;
-                    if (uidToStep.TryGetValue(info.stepGuid, out step))
+                    LDrawStep step = find<LDrawStep>(info.stepGuid);
+                    if (step != null)
                         belleMex.updateStepInfo(targetFile, step, findParts(info.partGuids));
                 }
                 break;
             case CollaborationMsgT.RenameSubModel:
                 {
                     Collaboration_RenameSubModel rename = (Collaboration_RenameSubModel)msg;
-                    LDrawModel model;
-                    if (uidToModel.TryGetValue(rename.modelGuid, out model))
+                    LDrawModel model = find<LDrawModel>(rename.modelGuid);
+                    if (model != null)
                         belleMex.renameModel(targetFile, model, rename.newModelName);
                 }
                 break;
             case CollaborationMsgT.LinkSubModel:
                 {
                     Collaboration_LinkSubModel link = (Collaboration_LinkSubModel)msg;
-                    LDrawPart part = findPart(link.partUid);
-                    LDrawModel model;
-                    if (!uidToModel.TryGetValue(link.newModelUid, out model))
-                        model = targetFile.getSubModelForModelFileName(link.newModelFileName);
+                    LDrawPart part = find<LDrawPart>(link.partUid);
+                    LDrawModel model = find<LDrawModel>(link.newModelUid) ?? targetFile.getSubModelForModelFileName(link.newModelFileName);
                     if (part != null && model != null)
                         belleMex.linkAPartToSubModel(part, model);
                 }
@@ -942,7 +892,7 @@ public class CollaborationManager : MonoBehaviour
             case CollaborationMsgT.UnlinkSubModel:
                 {
                     Collaboration_UnLinkSubModel unlink = (Collaboration_UnLinkSubModel)msg;
-                    LDrawPart part = findPart(unlink.partGuid);
+                    LDrawPart part = find<LDrawPart>(unlink.partGuid);
                     if (part != null)
                         indexModel(belleMex.unlinkFromSubModel(targetFile, part), unlink.newModelData);
                 }
@@ -953,7 +903,7 @@ public class CollaborationManager : MonoBehaviour
             case CollaborationMsgT.PartsOutSubModel:
                 {
                     Collaboration_PartsOutSubModel partsOut = (Collaboration_PartsOutSubModel)msg;
-                    LDrawPart part = findPart(partsOut.targetPart.uid);
+                    LDrawPart part = find<LDrawPart>(partsOut.targetPart.uid);
                     if (part == null)
                         break;
                     List<LDrawStep> steps = belleMex.partsOutSubmodel(targetFile, part, partsOut.preserveSteps, partsOut.isReleaseRecursively);
@@ -989,7 +939,7 @@ public class CollaborationManager : MonoBehaviour
                 {
                     Collaboration_EndEditFlexibleElement end = (Collaboration_EndEditFlexibleElement)msg;
                     editingPathByBuilders.Remove(msg.initiatorId);
-                    LDrawPart part = findPart(end.uid);
+                    LDrawPart part = find<LDrawPart>(end.uid);
                     if (part != null && part.Model != null)
                         part.Model.initWithLines(end.modelData.Split('\n'));
                 }
@@ -1000,10 +950,10 @@ public class CollaborationManager : MonoBehaviour
     void forget(LDrawPart part)
     {
         int uid;
-        if (partToUid.TryGetValue(part, out uid))
+        if (objectToUid.TryGetValue(part, out uid))
         {
-            partToUid.Remove(part);
-            uidToPart.Remove(uid);
+            objectToUid.Remove(part);
+            uidToObject.Remove(uid);
         }
     }
 
