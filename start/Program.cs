@@ -18,17 +18,19 @@ static class Program
 	{
 		{ "Main Camera", "Camera" },
 		{ "BasePlatePlane", "MeshFilter MeshRenderer" },
-		{ "GameWorld", "GameWorld CollaborationManager KeyboardShortCutManager MouseCursorManager MeshGenerator RenderTextureWorld" },
+		{ "GameWorld", "GameWorld CollaborationManager KeyboardShortCutManager MouseCursorManager MeshGenerator" },
+		{ "RenderTextureWorld", "RenderTextureWorld" },
+		{ "RenderTextureWorld/RenderTextureCamera", "Camera" },
 		{ "UI Root", "UIRoot UIPanel" },
 		{ "UI Root/Camera_UI", "Camera UICamera" },
 		{ "UI Root/Viewports", "UIWidget ViewportsPanel" },
 		{ "UI Root/Menu", "UIWidget MenubarForWindow MenuHandler" },
 		{ "UI Root/Tabbar", "UIWidget Tabbar" },
 		{ "UI Root/Tabbar/Navigation", "UIWidget" },
-		{ "UI Root/Tabbar/Navigation/PrevTab", "UIWidget" },
-		{ "UI Root/Tabbar/Navigation/NextTab", "UIWidget" },
+		{ "UI Root/Tabbar/Navigation/PrevTab", "UIWidget TabBar_PrevTab" },
+		{ "UI Root/Tabbar/Navigation/NextTab", "UIWidget TabBar_NextTab" },
 		{ "UI Root/Tabbar/ScrollView", "UIPanel UIScrollView" },
-		{ "UI Root/Tabbar/ScrollView/flowlayout", "UIWidget" },
+		{ "UI Root/Tabbar/ScrollView/flowlayout", "UIWidget UIFlow" },
 		{ "UI Root/Toolbar", "UIWidget ToolBar_SnapTool ToolBar_Hinge ToolBar_Clone ToolBar_Hide ToolBar_Render" },
 		{ "UI Root/Toolbar/SearchBox", "UIWidget SearchBox" },
 		{ "UI Root/Toolbar/LogIntoPriviNex", "UIWidget Toolbar_LogIntoPriviNex" },
@@ -38,6 +40,8 @@ static class Program
 
 	static int Main(string[] args)
 	{
+		// Every named object first, then the components (so that the blank children AddComponent gives
+		// to fields left null come after the named ones, which transform.Find then finds).
 		List<GameObject> roots = new List<GameObject>();
 		Dictionary<string, GameObject> made = new Dictionary<string, GameObject>();
 		for (int i = 0; i < Scene.GetLength(0); i++)
@@ -47,21 +51,22 @@ static class Program
 			GameObject go = new GameObject(path.Substring(slash + 1));
 			if (slash < 0)
 			{
-				go.SetActive(false);	// woken together below, after every object exists
+				go.SetActive(false);	// woken together below, after every object has its components
 				roots.Add(go);
 			}
 			else
 				go.transform.SetParent(made[path.Substring(0, slash)].transform, false);
 			made[path] = go;
+		}
+		for (int i = 0; i < Scene.GetLength(0); i++)
 			foreach (string name in Scene[i, 1].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
 			{
 				Type type = FindType(name);
 				if (type == null)
-					Debug.LogError("Start: no component class " + name + " for " + path);
+					Debug.LogError("Start: no component class " + name + " for " + Scene[i, 0]);
 				else
-					go.AddComponent(type);
+					made[Scene[i, 0]].AddComponent(type);
 			}
-		}
 		foreach (GameObject root in roots)
 			root.SetActive(true);
 
@@ -94,6 +99,8 @@ static class Program
 		foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<GameObject>())
 			if (go != null && go.transform.parent == null) UnityEngine.Object.DestroyImmediate(go);
 		PlayerLoopHost.Quit();
+		// A player's process ends with it, with the program's loader threads.
+		Environment.Exit(0);
 		return 0;
 	}
 
