@@ -292,6 +292,9 @@ public class LDrawFileForImport
                 rangeOfSubModel = LDrawModel.getRangeOfModel(lines, new Range(idx1, lines.Length - idx1));
                 subModel = new LDrawModel();
                 subModel.initHeaderWithLines(lines, rangeOfSubModel);
+                // A model with no name lines is named after its file, as LDrawFile names it.
+                if (string.IsNullOrEmpty(subModel.FileName))
+                    subModel.FileName = Path.GetFileName(m_filePath);
                 addSubModel(subModel);
 
                 idx1 = (rangeOfSubModel.EndIndex + 1);
