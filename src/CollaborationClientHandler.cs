@@ -150,6 +150,11 @@ public class CollaborationClientHandler
 
         int size = 0;
 
+        // The owner sets onReceiveMsg after the constructor started this thread; a message that
+        // is already waiting (a builder's hello) must not be read before.
+        while (onReceiveMsg == null && !isTerminated)
+            Thread.Sleep(10);
+
         try
         {
             while (!isTerminated)

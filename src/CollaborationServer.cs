@@ -140,7 +140,10 @@ public class CollaborationServer
         while (isTerminated == false)
         {
             if (serverSocket.Pending() == false)
+            {
                 Thread.Sleep(100);
+                continue;
+            }
 
             TcpClient clientSocket = serverSocket.AcceptTcpClient();
 
@@ -168,7 +171,7 @@ public class CollaborationServer
             {
                 HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(pingQueryUrl);
                 webRequest.Method = "GET";
-                webRequest.GetResponse();
+                webRequest.GetResponse().Close();
             }
             catch (System.Exception e)
             {

@@ -105,6 +105,7 @@ public class CollaborationWebClientHandler : CollaborationClientHandler
             retStream.ReadTimeout = int.MaxValue;
 
             int tmp = retStream.ReadByte();
+            retStream.Close();
         }
         catch (System.Exception e)
         {

@@ -99,10 +99,14 @@ static class Program
         }
     }
 
+    // HttpListener sends the headers only with the first bytes of the body, and the program waits
+    // for the headers before it sends anything: one byte that starts no frame (the program's reader
+    // skips bytes before a frame's marker) opens the stream at once.
     static Stream OpenStream(HttpListenerResponse response)
     {
         response.SendChunked = true;
         response.ContentType = "application/octet-stream";
+        response.OutputStream.WriteByte(0);
         response.OutputStream.Flush();
         return response.OutputStream;
     }

@@ -1,0 +1,98 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+// A host and a builder in one process: each manager has its own id; BelleMex holds one loaded
+// file at a time, so the host's file is brought back (as a tab switch does) before it edits.
+public class CollaborationTests : IDisposable
+{
+	readonly StandIn relay = new StandIn("GameServer");
+	readonly CollaborationManager host;
+	readonly CollaborationManager builder;
+	readonly LDrawFile hostFile;
+
+	public CollaborationTests()
+	{
+		// Two programs, each with its own two connections to the relay, in one process.
+		System.Net.ServicePointManager.DefaultConnectionLimit = 4;
+		CollaborationManager.GameServerIP = "127.0.0.1";
+		CollaborationManager.GameServerPort = relay.Port;
+		BelleMexWrapper.Instance.newEmptyModel();
+		hostFile = BelleMex.Instance.LoadedFile;
+		host = NewManager("host");
+		builder = NewManager("builder");
+	}
+
+	static CollaborationManager NewManager(string id)
+	{
+		CollaborationManager manager = new GameObject(id).AddComponent<CollaborationManager>();
+		manager.myId = id;
+		return manager;
+	}
+
+	public void Dispose()
+	{
+		UnityEngine.Object.DestroyImmediate(builder.gameObject);
+		UnityEngine.Object.DestroyImmediate(host.gameObject);
+		relay.Dispose();
+		System.Net.ServicePointManager.DefaultConnectionLimit = 2;
+	}
+
+	static void RunFramesUntil(Func<bool> done)
+	{
+		for (DateTime end = DateTime.Now.AddSeconds(20); !done() && DateTime.Now < end; )
+		{
+			PlayerLoopHost.RunFrame();
+			System.Threading.Thread.Sleep(20);
+		}
+		Assert.True(done());
+	}
+
+	[Fact]
+	public void BrickAddedOnHostAppearsAtBuilderAndChatArrives()
+	{
+		int port = StandIn.FreePort();
+		CollaborationManager.current = host;
+		host.host(port, "pw");
+		// The host starts listening on its own thread.
+		RunFramesUntil(() => Array.Exists(System.Net.NetworkInformation.IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpListeners(), e => e.Port == port));
+		builder.join("127.0.0.1", port);
+		RunFramesUntil(() => builder.isConnected && host.idToBuilderNameDic.ContainsKey("builder"));
+
+		BelleMex.Instance.openModelByLDrawFile(hostFile);
+		CollaborationManager.current = host;
+		LDrawPart brick = new LDrawPart("3001.dat");
+		brick.ColorCode = 4;
+		BelleMexWrapper.Instance.addBrick(brick);
+		host.sendChatMessage("hello");
+
+		RunFramesUntil(() => builder.chatMsgList.Count == 1 && builder.TargetFile.ActiveModel.LastStep.SubParts.Count == 1);
+		LDrawPart received = builder.TargetFile.ActiveModel.LastStep.SubParts[0];
+		Assert.Equal("3001.dat 4", received.PartName + " " + received.ColorCode);
+		Assert.Equal("hello", builder.chatMsgList[0].chatString);
+	}
+
+	[Fact]
+	public void RelayJoinsWithThePasswordAndRefusesAWrongOne()
+	{
+		CollaborationManager.current = host;
+		host.host(StandIn.FreePort(), "pw");
+		builder.join(PriviNexManager.Instance.UserId, "pw");
+		RunFramesUntil(() => builder.isConnected);
+
+		CollaborationManager intruder = NewManager("intruder");
+		try
+		{
+			bool closed = false;
+			intruder.onClosed += () => closed = true;
+			intruder.join(PriviNexManager.Instance.UserId, "wrong");
+			RunFramesUntil(() => closed);
+			Assert.False(intruder.isConnected);
+			Assert.Equal(new[] { "host", "builder" }, host.idToBuilderNameDic.Keys);
+		}
+		finally
+		{
+			UnityEngine.Object.DestroyImmediate(intruder.gameObject);
+		}
+	}
+}

@@ -1,0 +1,191 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using LitJson;
+using UnityEngine;
+using Xunit;
+
+// A services stand-in (stubs/<name>/bin/Debug/net48/<name>.exe) run under Mono on a free port of this machine.
+sealed class StandIn : IDisposable
+{
+	public readonly int Port = FreePort();
+	readonly Process process;
+
+	public static string Folder(string name)
+	{
+		string dir = AppDomain.CurrentDomain.BaseDirectory;
+		while (!Directory.Exists(Path.Combine(dir, "stubs")))
+			dir = Path.GetDirectoryName(dir.TrimEnd('/'));
+		return Path.Combine(dir, "stubs", name);
+	}
+
+	public StandIn(string name, params string[] args)
+	{
+		string exe = Path.Combine(Folder(name), "bin", "Debug", "net48", name + ".exe");
+		process = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + Port + " " + string.Join(" ", args)) { UseShellExecute = false, RedirectStandardOutput = true });
+		for (int i = 0; i < 100; i++)
+		{
+			try { using (new TcpClient("127.0.0.1", Port)) return; }
+			catch (SocketException) { System.Threading.Thread.Sleep(100); }
+		}
+		throw new TimeoutException(name + " did not start");
+	}
+
+	public static int FreePort()
+	{
+		TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+		listener.Start();
+		int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+		listener.Stop();
+		return port;
+	}
+
+	public void Dispose()
+	{
+		process.Kill();
+		process.WaitForExit();
+	}
+}
+
+public class OnlineTests : IDisposable
+{
+	readonly StandIn services;
+
+	public OnlineTests()
+	{
+		services = new StandIn("OnlineServices");
+		PriviNexAPIClient.ServiceURL = NetworkRepository.UpdateURL = "http://127.0.0.1:" + services.Port;
+	}
+
+	public void Dispose()
+	{
+		PriviNexManager.Instance.logOut();
+		services.Dispose();
+	}
+
+	[Fact]
+	public void SetImportGetsTheSetsPartsAndColours()
+	{
+		SimpleBLSubsetsResDT[] sets = PriviNexAPIForStudio.Instance.requestSubsets(BLItemType.SET, "1000-1");
+
+		Assert.Equal("Small Test Set", sets[0].name);
+		List<string> parts = new List<string>();
+		foreach (BLSubsetsDT subset in sets[0].parts)
+			foreach (SimpleBLSubsetEntryDT entry in subset.entries)
+				parts.Add(PartIdInfoManager.Instance.GetLDrawItemNoFromBL(entry.item.no) + " " + ColorLibrary.Instance.GetLDrawColorCodeFromBLId(entry.color_id) + " x" + entry.quantity + "+" + entry.extra_quantity);
+		Assert.Equal(new[] { "3001.dat 4 x2+0", "3023.dat 15 x4+1" }, parts);
+	}
+
+	// GameWorld warns on an unknown set (empty answer) and on a service it cannot reach (null).
+	[Fact]
+	public void UnknownSetIsEmptyAndUnreachableServiceIsNull()
+	{
+		Assert.Empty(PriviNexAPIForStudio.Instance.requestSubsets(BLItemType.SET, "9999-1"));
+		PriviNexAPIClient.ServiceURL = "http://127.0.0.1:" + StandIn.FreePort();
+		Assert.Null(PriviNexAPIForStudio.Instance.requestSubsets(BLItemType.SET, "1000-1"));
+	}
+
+	[Fact]
+	public void WantedListWrittenAndParsedKeepsItsItems()
+	{
+		LDrawPart brick = new LDrawPart("3001.dat");
+		brick.ColorCode = 4;
+		LDrawPart plate = new LDrawPart("3023.dat");
+		plate.ColorCode = 15;
+		string xml = PriviNexManager.GetWantedListString(new Dictionary<LDrawPart, int> { { brick, 2 }, { plate, 5 } });
+
+		List<string> items = new List<string>();
+		foreach (KeyValuePair<LDrawPart, int> item in PriviNexManager.ParseWantedListXMLString(xml))
+			items.Add(item.Key.PartName + " " + item.Key.ColorCode + " x" + item.Value);
+		Assert.Equal(new[] { "3001.dat 4 x2", "3023.dat 15 x5" }, items);
+		Assert.Null(PriviNexManager.ParseWantedListXMLString("<BSX/>"));
+		Assert.Null(PriviNexManager.ParseWantedListXMLString("not xml"));
+	}
+
+	[Fact]
+	public void SignInRefusesWrongPasswordAndWantedListsNeedIt()
+	{
+		PriviNexManager manager = PriviNexManager.Instance;
+		Dictionary<LDrawPart, int> list = new Dictionary<LDrawPart, int> { { new LDrawPart("3001.dat"), 1 } };
+
+		Assert.False(manager.logIn("tester", "wrong"));
+		Assert.False(manager.IsLoggedIn);
+		Assert.False(manager.AddToWantedList("list", list));
+
+		Assert.True(manager.logIn("tester", "tester-pass"));
+		Assert.Equal("Test Builder", manager.UserName);
+		Assert.True(manager.AddToWantedList("list", list));
+
+		manager.logOut();
+		Assert.False(manager.IsLoggedIn);
+		Assert.False(manager.AddToWantedList("list", list));
+	}
+
+	static Version_Date Version(string text)
+	{
+		Version_Date version = new Version_Date();
+		version.SetVersion(text);
+		return version;
+	}
+
+	// The launcher's rules: only a newer mandatory patch forces the update, a newer plain one is
+	// offered, and an installation older than the minimum needs the full package.
+	[Fact]
+	public void UpdateRulesOfTheServersVersionInfo()
+	{
+		VersionInfoForServer info = VersionInfoForServer.parse("{\"allInOne\": \"2.1.0\", \"minimumVersion\": \"2.1.0_0\", \"patches\": [" +
+			"{\"version\": \"2.1.10_1\", \"mandatory\": false}, {\"version\": \"2.1.3_2\", \"mandatory\": true}, {\"version\": \"2.1.4_1\", \"mandatory\": false}]}");
+
+		Assert.Equal(new[] { "2.1.4_1", "2.1.10_1" }, info.getNewVersionDates(Version("2.1.3_2")).ConvertAll(v => v.ToString()));
+		Assert.False(info.isHaveMandatory(Version("2.1.3_2")));
+		Assert.True(info.isHaveMandatory(Version("2.1.3_1")));
+		Assert.True(info.isMyVersionIsValid(Version("2.1.0")));
+		Assert.False(info.isMyVersionIsValid(Version("2.0.9_9")));
+	}
+
+	static GameObject Child(Transform parent, string name)
+	{
+		GameObject go = new GameObject(name);
+		go.transform.SetParent(parent);
+		return go;
+	}
+
+	// The launcher against an update server whose newer patch is mandatory: the update is
+	// required and "Cancel" quits instead of starting the program.
+	[Fact]
+	public void LauncherForcesMandatoryUpdate()
+	{
+		string dataFile = Path.GetTempFileName();
+		JsonData data = JsonMapper.ToObject(File.ReadAllText(Path.Combine(StandIn.Folder("OnlineServices"), "data.json")));
+		data["update"] = JsonMapper.ToObject("{\"allInOne\": \"2.1.3_2\", \"minimumVersion\": \"2.1.0_0\", \"patches\": [{\"version\": \"2.1.4_1\", \"mandatory\": true}]}");
+		File.WriteAllText(dataFile, data.ToJson());
+		using (StandIn updates = new StandIn("OnlineServices", dataFile))
+		{
+			NetworkRepository.UpdateURL = "http://127.0.0.1:" + updates.Port;
+			GameObject page = new GameObject("Launcher_Page1");
+			Transform contents = Child(page.transform, "Contents").transform;
+			foreach (string button in new[] { "Not Now", "Update Now" })
+				Child(Child(contents, button).AddComponent<UIButton>().transform, "Label").AddComponent<UILabel>();
+			UILabel message = Child(contents, "msgText1").AddComponent<UILabel>();
+			Child(contents, "msgText2").AddComponent<UILabel>();
+			page.AddComponent<Launcher_Page1>();
+			PlayerLoopHost.RunFrame();
+
+			Assert.Contains("2.1.4_1 has been released and is required to run.", message.text);
+			try
+			{
+				EventDelegate.Execute(contents.Find("Not Now").GetComponent<UIButton>().onClick);
+				Assert.True(PlayerLoopHost.QuitRequested);
+			}
+			finally
+			{
+				Application.CancelQuit();
+				UnityEngine.Object.DestroyImmediate(page);
+				File.Delete(dataFile);
+			}
+		}
+	}
+}
