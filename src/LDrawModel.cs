@@ -963,7 +963,8 @@ public class LDrawModel
 		bool isFirstLine = true;
 		for (int i = range.StartIndex; i <= range.EndIndex && i < lines.Length; i++)
 		{
-			string line = lines[i].Trim().Replace("\t", " ");
+			// Text read from an archive entry starts with the byte-order mark that its UTF-8 writer put there.
+			string line = lines[i].Trim().TrimStart('\uFEFF').Replace("\t", " ");
 			while (line.Contains("  "))
 			{
 				line = line.Replace("  ", " ");

@@ -1,0 +1,120 @@
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+public class ModelTests
+{
+	// A main model of two steps, a brick and a turned submodel, and the submodel holding a plate.
+	static readonly string[] Lines =
+	{
+		"0 FILE main.ldr", "0 Main", "0 Name: main.ldr", "0 Author: tester",
+		"1 4 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat", "0 STEP",
+		"1 14 20 -8 10 0 0 1 0 1 0 -1 0 0 sub.ldr", "0 STEP",
+		"0 FILE sub.ldr", "0 Sub", "0 Name: sub.ldr", "0 Author: tester",
+		"1 1 0 0 0 1 0 0 0 1 0 0 0 1 3023.dat", "0 STEP",
+	};
+
+	static string Text { get { return string.Join("\r\n", Lines) + "\r\n"; } }
+
+	static LDrawFile Open(string path)
+	{
+		// As BelleMex opens a model: the last model's submodels leave the library first.
+		ModelLibrary.Instance.clearSubModelLibrary();
+		LDrawFile opened = null;
+		LDrawFileLoader loader = new LDrawFileLoader();
+		loader.set(path, f => opened = f);
+		loader.doWork();
+		return opened;
+	}
+
+	static string TempPath(string name)
+	{
+		string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+		Directory.CreateDirectory(dir);
+		return Path.Combine(dir, name);
+	}
+
+	[Fact]
+	public void ModelWithStepsAndSubmodelWritesBackItsLines()
+	{
+		string path = TempPath("main.ldr");
+		File.WriteAllText(path, Text);
+		LDrawFile file = Open(path);
+
+		Assert.Equal(Text, file.write(false));
+		LDrawPart sub = (LDrawPart)file.SubModels[0].Steps[1].SubPrimitives[0];
+		Assert.Same(file.SubModels[1], sub.Model);
+		Assert.Equal("3023.dat", file.SubModels[1].SubLDrawPartsList[0].PartName);
+	}
+
+	[Fact]
+	public void PartMatrixAndColourSurviveWritingAndReading()
+	{
+		LDrawFile file = new LDrawFile();
+		file.initWithLines(Lines);
+		LDrawPart brick = file.SubModels[0].SubLDrawPartsList[0];
+		brick.ColorCode = 2;
+		brick.TransformMatrix = Matrix4x4.TRS(new Vector3(12.5f, -32f, 40f), Quaternion.Euler(30f, 45f, 0f), Vector3.one);
+
+		LDrawFile again = new LDrawFile();
+		again.initWithLines(file.write(false).Split('\n'));
+		LDrawPart read = again.SubModels[0].SubLDrawPartsList[0];
+		Assert.Equal(2, read.ColorCode);
+		for (int i = 0; i < 16; i++)
+			Assert.Equal(brick.TransformMatrix[i], read.TransformMatrix[i], 4);
+	}
+
+	[Fact]
+	public void SavedArchiveOpensAgainWithItsParts()
+	{
+		LDrawFile file = new LDrawFile();
+		file.initWithLines(Lines);
+		string path = TempPath("saved.io");
+
+		BelleMex.Instance.saveModelToLocalFileSystem(path, file);
+		LDrawFile opened = Open(path);
+
+		// Saving names the main model after the archive.
+		Assert.Equal(Text.Replace("main.ldr", "saved.io"), opened.write(false));
+		Assert.False(opened.SubModels[0].SubLDrawPartsList[0].Model.isNullModel);
+	}
+
+	[Fact]
+	public void SavingOverAnArchiveReplacesIt()
+	{
+		LDrawFile file = new LDrawFile();
+		file.initWithLines(Lines);
+		string path = TempPath("saved.io");
+		BelleMex.Instance.saveModelToLocalFileSystem(path, file);
+		file.SubModels[0].SubLDrawPartsList[0].ColorCode = 2;
+
+		BelleMex.Instance.saveModelToLocalFileSystem(path, file);
+
+		Assert.Equal(2, Open(path).SubModels[0].SubLDrawPartsList[0].ColorCode);
+		Assert.False(File.Exists(path + ".backup"));
+	}
+
+	[Fact]
+	public void OtherFileFormsKeepTheirLines()
+	{
+		// Models ended by "0 NOFILE" (written without it), an inverted part, a direct colour and
+		// a turned step; and a file of one model, written without "0 FILE".
+		string[] nofile =
+		{
+			"0 FILE main.ldr", "0 Main", "0 Name: main.ldr", "0 Author: ",
+			"0 BFC INVERTNEXT", "1 0x2FF0000 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat", "0 ROTSTEP 30.000 45.000 0.000 ABS",
+			"1 16 0 0 0 1 0 0 0 1 0 0 0 1 sub.ldr", "0 STEP", "0 NOFILE", "",
+			"0 FILE sub.ldr", "0 Sub", "0 Name: sub.ldr", "0 Author: ",
+			"1 1 0 0 0 1 0 0 0 1 0 0 0 1 3023.dat", "0 STEP", "0 NOFILE",
+		};
+		string[] single = { "0 Plate", "0 Name: single.ldr", "0 Author: tester", "1 1 0 0 0 1 0 0 0 1 0 0 0 1 3023.dat", "0 STEP" };
+
+		foreach (string[] lines in new[] { nofile, single })
+		{
+			LDrawFile file = new LDrawFile();
+			file.initWithLines(lines);
+			string expected = string.Join("\r\n", System.Array.FindAll(lines, l => l != "0 NOFILE" && l != "")) + "\r\n";
+			Assert.Equal(expected, file.write(false));
+		}
+	}
+}
