@@ -1253,7 +1253,7 @@ public class GameWorld : MonoBehaviour {
         RenderManager.Instance.terminate();
 
         Debug.Log("Quit");
-        string[] autoSaveFilePaths = Directory.GetFiles(StudioPathInfoManager.AutoSaveModelDirectory, "*.ldr");
+        string[] autoSaveFilePaths = Directory.Exists(StudioPathInfoManager.AutoSaveModelDirectory) ? Directory.GetFiles(StudioPathInfoManager.AutoSaveModelDirectory, "*.ldr") : new string[0];
         foreach(string filePath in autoSaveFilePaths) {
             try {
                 File.Delete(filePath);
@@ -1463,6 +1463,7 @@ public class GameWorld : MonoBehaviour {
             };
         }
         else {
+            waitToOpenFile = false;
             isReadyToShowWelcomeScreen = true;
         }
 	}

@@ -2,7 +2,8 @@
 // UnityEngine stand-in (the scene below: a path of named objects and the components each holds),
 // wakes them, and runs the player loop until the program quits. The command line is left as it is:
 // GameWorld reads the files to open from Environment.GetCommandLineArgs (StudioLauncherLib).
-// Ctrl+C (or a closed terminal) asks the program to quit, as closing the window does in a player.
+// Ctrl+C, or the line "quit" on the standard input, asks the program to quit, as closing the window
+// does in a player.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -27,8 +28,8 @@ static class Program
 		{ "UI Root/Menu", "UIWidget MenubarForWindow MenuHandler" },
 		{ "UI Root/Tabbar", "UIWidget Tabbar" },
 		{ "UI Root/Tabbar/Navigation", "UIWidget" },
-		{ "UI Root/Tabbar/Navigation/PrevTab", "UIWidget TabBar_PrevTab" },
-		{ "UI Root/Tabbar/Navigation/NextTab", "UIWidget TabBar_NextTab" },
+		{ "UI Root/Tabbar/Navigation/PrevTab", "UIWidget BoxCollider SBButtonColor TabBar_PrevTab" },
+		{ "UI Root/Tabbar/Navigation/NextTab", "UIWidget BoxCollider SBButtonColor TabBar_NextTab" },
 		{ "UI Root/Tabbar/ScrollView", "UIPanel UIScrollView" },
 		{ "UI Root/Tabbar/ScrollView/flowlayout", "UIWidget UIFlow" },
 		{ "UI Root/Toolbar", "UIWidget ToolBar_SnapTool ToolBar_Hinge ToolBar_Clone ToolBar_Hide ToolBar_Render" },
@@ -74,6 +75,15 @@ static class Program
 			e.Cancel = true;
 			Application.Quit();
 		};
+		// Without a terminal (Ctrl+C reaches Mono only through one), the line "quit" on the standard
+		// input does the same.
+		System.Threading.Thread input = new System.Threading.Thread(delegate() {
+			string line;
+			while ((line = Console.In.ReadLine()) != null)
+				if (line.Trim() == "quit") Application.Quit();
+		});
+		input.IsBackground = true;
+		input.Start();
 
 		// As in a player, a behaviour's OnApplicationQuit may call Application.CancelQuit and quit
 		// later itself (GameWorld closes the open files first).
