@@ -537,7 +537,7 @@ public class Ins_InsData
             }
             else
             {
-                int numSubItems = referenceOldPageData.Template.NumSubItems();
+                int numSubItems = referenceOldPageData.GetNumSlotsOfTemplate;
 
                 // 先填补reference页中的空白Slot
                 if (referenceOldPageData.GetNumSlotsNonEmpty != 0 && newStepListForPage.Count != 0)

@@ -1,0 +1,161 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The exports (POV-Ray scene, LDraw, Collada, parts list) and the instruction data saved in a
+/// model. Models are opened as the program opens them: LDrawFileLoader, then BelleMex.
+/// </summary>
+public class ExportTests
+{
+	// A red brick at the origin and a blue plate turned a quarter about y and moved; a submodel
+	// placed once, holding a yellow plate and a red brick.
+	const string Model =
+		"0 FILE m.ldr\n0 Name: m.ldr\n" +
+		"1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n" +
+		"1 1 10 -24 20 0 0 1 0 1 0 -1 0 0 3023.dat\n0 STEP\n" +
+		"1 1 10 -48 20 0 0 1 0 1 0 -1 0 0 sub\n0 STEP\n0 NOFILE\n" +
+		"0 FILE sub\n0 Name: sub\n" +
+		"1 14 0 0 0 1 0 0 0 1 0 0 0 1 3023.dat\n" +
+		"1 4 0 -8 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 NOFILE\n";
+
+	readonly string dir = Path.Combine(Path.GetTempPath(), "export-" + Guid.NewGuid().ToString("N")) + "/";
+
+	public ExportTests()
+	{
+		Directory.CreateDirectory(dir);
+	}
+
+	LDrawFile Open(string ldr, string name = "m.ldr")
+	{
+		File.WriteAllText(dir + name, ldr);
+		return Load(dir + name, true);
+	}
+
+	static LDrawFile Load(string path, bool open)
+	{
+		LDrawFile file = null;
+		var loader = new LDrawFileLoader();
+		loader.set(path, f => file = f);
+		loader.doWork();
+		if (open)
+			BelleMex.Instance.openModelByLDrawFile(file);
+		return file;
+	}
+
+	// Runs a coroutine to its end, nested routines first, as the engine does.
+	static void Run(IEnumerator routine)
+	{
+		var stack = new Stack<IEnumerator>();
+		stack.Push(routine);
+		while (stack.Count > 0)
+		{
+			if (!stack.Peek().MoveNext())
+				stack.Pop();
+			else if (stack.Peek().Current is IEnumerator nested)
+				stack.Push(nested);
+		}
+	}
+
+	// The scene for a model, written as Export > POV-Ray does (the program's own colours).
+	string Pov(string ldr)
+	{
+		Open(ldr);
+		var conf = new PovConfig();
+		conf.povPath = dir + "scene";
+		conf.ImageFormat = ".pov";
+		conf.m_useLgeo = PovConfig.UseLgeoT.None;
+		conf.cameraControlInfo = new CameraControlInfo();
+		Run(BelleMexWrapper.Instance.exportPOVModelToLocalFileSystem(conf));
+		return File.ReadAllText(dir + "scene.pov").Replace("\r\n", "\n");
+	}
+
+	[Fact]
+	public void PovSceneHoldsPartsWithTheirColoursAndMatrices()
+	{
+		string pov = Pov(Model);
+
+		Assert.Contains("#declare LDX_3001_dot_dat = union {", pov);
+		Assert.Contains("#declare LDX_3023_dot_dat = union {", pov);
+		// The scene is in the program's space, where z is negated against the file.
+		Assert.Contains("\t\tLDX_3023_dot_dat\n\t\tLDXSeamMatrix(40,12,20,0,2,0)\n\t\tmatrix <0,0,1,0,1,0,-1,0,0,10,-24,-20>\n\t\ttexture { LDXColor1 }\n", pov);
+		Assert.Contains("\t\tLDX_3001_dot_dat\n\t\tLDXSeamMatrix(80,28,40,0,10,0)\n\t\tmatrix <1,0,0,0,1,0,0,0,1,0,0,0>\n\t\ttexture { LDXColor4 }\n", pov);
+		Assert.Contains("\t\tLDX_sub\n\t\tmatrix <0,0,1,0,1,0,-1,0,0,10,-48,-20>\n\t\ttexture { LDXColor1 }\n", pov);
+		Assert.Contains("#declare LDXColor1 = texture {\n\tpigment { srgb <0,0.333333,0.74902> }", pov);
+		Assert.Contains("#declare LDXColor14 = texture {\n\tpigment { srgb <0.94902,0.803922,0.215686> }", pov);
+		Assert.Contains("object {\n\tstudio_root\n", pov);
+	}
+
+	[Fact]
+	public void InstructionsSavedInAModelKeepTheirPagesAndCustomLayout()
+	{
+		LDrawFile file = Open(Model);
+		file.InsData = new Ins_InsData();
+		file.InsData.InitWithLDrawFile(file);
+		Ins_StepItemDataManager.Instance.Rebuild(file, null);
+		var pref = Preferences.Instance.InstructionMakerPref;
+		string id = pref.AddCustomLayout("Single", new List<Vector4> { new Vector4(-1, -1, -1, -1) });
+		file.InsData.PageDataList[1].Template = Ins_PageDesign_TemplateT.Custom;
+		file.InsData.PageDataList[1].CustomLayoutId = id;
+
+		BelleMexWrapper.Instance.saveModelToLocalFileSystem(dir + "m.io");
+		// Opened where the layout is not among the preferences: the file brings it along.
+		pref.RemoveCustomLayout(id);
+		Ins_InsData read = Load(dir + "m.io", false).InsData;
+
+		Assert.Equal(new[] { "OneByOne ", "Custom " + id, "OneByOne " },
+			read.PageDataList.ConvertAll(p => p.Template + " " + p.CustomLayoutId));
+		Assert.Equal(new[] { 0, 1, 2 }, read.PageDataList.ConvertAll(p => p.SlotDataList[0].StepItemData.SerializedStepIndex));
+		Assert.Contains("<CustomLayouts><CustomLayout Id=\"" + id + "\" Name=\"Single\"><Rects><Rect>-1 -1 -1 -1</Rect></Rects></CustomLayout></CustomLayouts>", read.write());
+	}
+
+	[Fact]
+	public void LDrawExportWritesTheModelAndItsSubmodel()
+	{
+		Open(Model);
+		BelleMexWrapper.Instance.exportModelToLocalFileSystemAsLDraw(dir + "out");
+
+		string ldr = File.ReadAllText(dir + "out.ldr").Replace("\r\n", "\n");
+		Assert.Contains("1 1 10 -24 20 0 0 1 0 1 0 -1 0 0 3023.dat\n", ldr);
+		Assert.Contains("1 1 10 -48 20 0 0 1 0 1 0 -1 0 0 sub\n", ldr);
+		Assert.Contains("0 FILE sub\n", ldr);
+		Assert.Contains("1 4 0 -8 0 1 0 0 0 1 0 0 0 1 3001.dat\n", ldr);
+	}
+
+	[Fact]
+	public void ColladaExportHoldsPartsWithTheirMaterialsAndPlacements()
+	{
+		LDrawFile file = Open(Model);
+		// As BelleMex.exportModelToLocalFileSystemAsCollada, with a camera of its own in place of
+		// the viewport's.
+		ColladaExporter exporter = ColladaExporter.Instantiate(dir + "m.dae", file, false, null, true);
+		exporter.IsForEyeSight = false;
+		Run(exporter.DoExport(null, new TELBEVEXCameraInfo(new GameObject("camera").AddComponent<Camera>())));
+
+		string dae = File.ReadAllText(dir + "m.dae");
+		Assert.Contains("<geometry id=\"Part-3001_dot_dat\"", dae);
+		Assert.Contains("<geometry id=\"Part-3023_dot_dat\"", dae);
+		Assert.Contains("<material id=\"material_id_14\" name=\"SOLID-YELLOW\">", dae);
+		Assert.Contains("<diffuse><color sid=\"diffuse\"> 0.7882353 0.1019608 0.03529412 1 </color></diffuse>", dae);
+		Assert.Contains("<matrix>0 0 -1 10 0 1 0 -48 1 0 0 -20 0 0 0 1</matrix>\n\t\t\t<instance_node url=\"#Node-sub\"/>", dae.Replace("\r\n", "\n"));
+		Assert.Contains("<instance_node url=\"#Node-m_dot_ldr\"/>", dae);
+	}
+
+	[Fact]
+	public void PartsListCountsEachPartAndColourThroughSubmodels()
+	{
+		Open(Model);
+		BelleMexWrapper.Instance.exportPartsListToLocalFileSystemAsCSV(dir + "parts");
+
+		string csv = File.ReadAllText(dir + "parts.csv");
+		Assert.StartsWith("BLItemNo,ElementId,LdrawId,PartName,BLColorId,LDrawColorId,ColorName,ColorCategory,Qty,Weight\n", csv);
+		Assert.Contains(",3001.dat,Brick  2 x  4,5,4,Red,Solid Colors,2,", csv);
+		Assert.Contains(",3023.dat,Plate  1 x  2,7,1,Blue,Solid Colors,1,", csv);
+		Assert.Contains(",3023.dat,Plate  1 x  2,3,14,Yellow,Solid Colors,1,", csv);
+		// The weights come from the parts' metadata.
+		Assert.Contains("\nTotal qty,Total Weight,,,,,,,,\n4,", csv);
+	}
+}
