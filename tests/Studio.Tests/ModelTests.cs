@@ -95,6 +95,27 @@ public class ModelTests
 	}
 
 	[Fact]
+	public void PlainArchiveOpensAndOneWithoutAModelDoesNot()
+	{
+		// Older archives carry the model without a password; one holding no model opens as nothing.
+		string plain = TempPath("plain.io");
+		string empty = TempPath("empty.io");
+		using (Ionic.Zip.ZipFile zip = new Ionic.Zip.ZipFile())
+		{
+			zip.AddEntry("model.ldr", Text);
+			zip.Save(plain);
+		}
+		using (Ionic.Zip.ZipFile zip = new Ionic.Zip.ZipFile())
+		{
+			zip.AddEntry("notes.txt", "none");
+			zip.Save(empty);
+		}
+
+		Assert.Equal(Text, Open(plain).write(false));
+		Assert.Null(Open(empty));
+	}
+
+	[Fact]
 	public void OtherFileFormsKeepTheirLines()
 	{
 		// Models ended by "0 NOFILE" (written without it), an inverted part, a direct colour and
