@@ -61,9 +61,10 @@ public class ExportTests
 	}
 
 	// The scene for a model, written as Export > POV-Ray does (the program's own colours).
-	string Pov(string ldr)
+	string Pov(string ldr, Action<LDrawFile> before = null)
 	{
-		Open(ldr);
+		LDrawFile file = Open(ldr);
+		before?.Invoke(file);
 		var conf = new PovConfig();
 		conf.povPath = dir + "scene";
 		conf.ImageFormat = ".pov";
@@ -157,5 +158,47 @@ public class ExportTests
 		Assert.Contains(",3023.dat,Plate  1 x  2,3,14,Yellow,Solid Colors,1,", csv);
 		// The weights come from the parts' metadata.
 		Assert.Contains("\nTotal qty,Total Weight,,,,,,,,\n4,", csv);
+	}
+
+	[Fact]
+	public void PovSceneDeclaresEachModelOnceUnderAFreeNameAndLeavesHiddenPartsOut()
+	{
+		// A submodel named as the scene's root, placed twice; one named outside ASCII; a hidden brick.
+		string pov = Pov("0 FILE m.ldr\n0 Name: m.ldr\n" +
+			"1 4 0 0 0 1 0 0 0 1 0 0 0 1 studio_root\n1 4 0 -8 0 1 0 0 0 1 0 0 0 1 studio_root\n" +
+			"1 14 0 -16 0 1 0 0 0 1 0 0 0 1 br\u00fccke\n1 1 0 -40 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 NOFILE\n" +
+			"0 FILE studio_root\n0 Name: studio_root\n1 16 0 0 0 1 0 0 0 1 0 0 0 1 3023.dat\n0 NOFILE\n" +
+			"0 FILE br\u00fccke\n0 Name: br\u00fccke\n1 16 0 0 0 1 0 0 0 1 0 0 0 1 3023.dat\n0 NOFILE\n",
+			file => BelleMex.Instance.hideBrick(file.ActiveModel.SubLDrawPartsList[3]));
+		Assert.Single(System.Text.RegularExpressions.Regex.Matches(pov, "#declare LDX_studio_root = union"));
+		Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(pov, "\t\tLDX_studio_root\n").Count);
+		Assert.Contains("#declare LDX2_submodel_not_in_ascii_0 = union", pov);
+		Assert.Contains("#declare studio_root1 = union", pov);
+		Assert.Contains("object {\n\tstudio_root1\n", pov);
+		Assert.DoesNotContain("LDX_3001_dot_dat", pov);
+	}
+
+	[Fact]
+	public void MpdExportWritesEachSubmodelAsAFileBesideTheModel()
+	{
+		LDrawFile file = Open(Model);
+		BelleMexWrapper.Instance.exportModelToLocalFileSystemAsLDraw(dir + "out.mpd");
+
+		// The submodel's name lacks .ldr: it is written under sub.ldr, and keeps its name after.
+		Assert.Contains("1 1 10 -48 20 0 0 1 0 1 0 -1 0 0 sub.ldr", File.ReadAllText(dir + "out.mpd"));
+		Assert.Contains("1 14 0 0 0 1 0 0 0 1 0 0 0 1 3023.dat", File.ReadAllText(dir + "sub.ldr"));
+		Assert.Equal("sub", file.SubModels[1].FileName);
+	}
+
+	[Fact]
+	public void PartsListAsTsvSeparatesWithTabs()
+	{
+		Open(Model);
+		BelleMexWrapper.Instance.exportPartsListToLocalFileSystemAsCSV(dir + "parts.tsv");
+
+		string tsv = File.ReadAllText(dir + "parts.tsv");
+		Assert.StartsWith("BLItemNo\tElementId\tLdrawId\tPartName\tBLColorId\tLDrawColorId\tColorName\tColorCategory\tQty\tWeight\n", tsv);
+		Assert.Contains("\t3001.dat\tBrick  2 x  4\t5\t4\tRed\tSolid Colors\t2\t", tsv);
+		Assert.Contains("\nTotal qty\tTotal Weight\t\t\t\t\t\t\t\t\n4\t", tsv);
 	}
 }
