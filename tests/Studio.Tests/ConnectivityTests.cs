@@ -93,8 +93,8 @@ public class ConnectivityTests : System.IDisposable
 	[Fact]
 	public void PartMovedAwayNoLongerMeets()
 	{
-		PlaceBrickAndPlates();
 		BelleMex.Instance.newEmptyModel();
+		PlaceBrickAndPlates();
 		Assert.Contains(m_parts[1], GlobalConnectivityManager.Instance.getConnectedParts(m_parts[0]));
 
 		BelleMex.Instance.translateABrick(m_parts[1], new Vector3(20f, -16f, -10f));
@@ -138,8 +138,13 @@ public class ConnectivityTests : System.IDisposable
 			stream.Write(bytes, 0, bytes.Length);
 		}
 
-		stream.Position = 0;
-		List<IPhysics> read = new List<IPhysics>(Connectivity.parseConnectivities(new BinaryReader(stream)));
+		// Read as the library reads a part's .conn file from the custom connectivity folder.
+		Directory.CreateDirectory(StudioPathInfoManager.CustomConnectivityDir);
+		File.WriteAllBytes(StudioPathInfoManager.CustomConnectivityDir + "eachkind.conn", stream.ToArray());
+		ConnectivityLibrary.Instance.LoadCustomConnectivity();
+		for (int wait = 0; !ConnectivityLibrary.Instance.isConnectivityForModelLoaded("eachkind.dat") && wait < 500; wait++)
+			System.Threading.Thread.Sleep(10);
+		List<IConnectivity> read = ConnectivityLibrary.Instance.getConnectivityForName("eachkind.dat");
 
 		Assert.Equal(EachKind.Length, read.Count);
 		for (int i = 0; i < EachKind.Length; i++)
