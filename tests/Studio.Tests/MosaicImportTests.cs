@@ -1,0 +1,226 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+// Issue 14: the mosaic maker, the 3D-model import and the LDD import, with the mosaic settings
+// kept among the recently opened mosaics.
+public class MosaicImportTests
+{
+	static string TempFile(string name, string text)
+	{
+		string dir = Path.Combine(Path.GetTempPath(), "mosaic-import-tests");
+		Directory.CreateDirectory(dir);
+		string path = Path.Combine(dir, name);
+		File.WriteAllText(path, text);
+		return path;
+	}
+
+	[Fact]
+	public void LxfmlOfTwoBricksOpensAsLDrawModelOfThoseParts()
+	{
+		string path = TempFile("two.lxfml", "<?xml version=\"1.0\"?><LXFML versionMajor=\"5\"><Bricks>" +
+			"<Brick refID=\"0\" designID=\"3001\"><Part refID=\"0\" designID=\"3001\" materials=\"21\"><Bone refID=\"0\" transformation=\"1,0,0,0,1,0,0,0,1,0,0,0\"/></Part></Brick>" +
+			"<Brick refID=\"1\" designID=\"3023\"><Part refID=\"1\" designID=\"3023\" materials=\"1\"><Bone refID=\"1\" transformation=\"0,0,-1,0,1,0,1,0,0,0.8,0.96,0\"/></Part></Brick>" +
+			"</Bricks></LXFML>");
+
+		LDrawFile file = null;
+		LDrawFileLoader loader = new LDrawFileLoader();
+		loader.set(path, f => file = f);
+		loader.doWork();
+
+		List<LDrawPart> parts = file.ActiveModel.SubLDrawPartsList;
+		Assert.Equal(2, parts.Count);
+		Assert.Equal("3001.dat", parts[0].PartName);
+		Assert.Equal(4, parts[0].ColorCode);
+		Assert.Equal(Vector3.zero, parts[0].Position);
+		Assert.Equal("3023.dat", parts[1].PartName);
+		Assert.Equal(15, parts[1].ColorCode);
+		// LDD's y up and 0.8 a stud become LDraw's y down and 20 LDU a stud: one stud over, one brick up.
+		Assert.Equal(new Vector3(20, -24, 0), parts[1].Position);
+		// A quarter turn about the vertical axis stays one.
+		Assert.Equal(90f, Quaternion.Angle(Quaternion.identity, parts[1].Rotation), 1);
+	}
+
+	[Fact]
+	public void MosaicSettingsSurviveTheRecentListsText()
+	{
+		MosaicConfig config = new MosaicConfig();
+		config.Width = 32; config.Height = 20;
+		config.BrickType = MosaicConfig.BrickTypeT.Tile;
+		config.ColorPalette = MosaicConfig.ColorPaletteT.Custom;
+		config.CustomColorPaletteName = "Basic";
+		config.H = 0.5f; config.S = 1.25f; config.V = 0.75f; config.Contrast = 1.5f;
+		config.ColorSmoothing_Threshold = 0.1f; config.ColorSmoothing_Range = 0.02f; config.CheapestColor = 0.5f;
+		config.IsCrop = true; config.IsCustomRatio = true; config.CropRect = new Vector4(-10.5f, 4, 100, 60);
+		config.GenerateABase = true; config.UseBaseplate = true; config.OptimizeParts = false;
+
+		RecentlyOpenedMosaics recent = new RecentlyOpenedMosaics();
+		recent.addMosaic("/images/a.png");
+		recent.addMosaic("/images/b.png", config);
+		RecentlyOpenedMosaics read = new RecentlyOpenedMosaics(recent.ToString());
+
+		Assert.Equal(new List<string> { "/images/a.png", "/images/b.png" }, read.RecentlyOpenedMosaicPathList);
+		Assert.Equal(new MosaicConfig().WriteToString(), read.RecentlyOpenedMosaicConfigList[0].WriteToString());
+		MosaicConfig back = read.RecentlyOpenedMosaicConfigList[1];
+		Assert.Equal(config.WriteToString(), back.WriteToString());
+		Assert.Equal(MosaicConfig.BrickTypeT.Tile, back.BrickType);
+		Assert.Equal("Basic", back.CustomColorPaletteName);
+		Assert.Equal(new Vector4(-10.5f, 4, 100, 60), back.CropRect);
+		Assert.False(back.OptimizeParts);
+	}
+
+	/// <summary>
+	/// The catalogue stand-in serving every part the mosaic maker may lay: the plates 1x1 (3024) and
+	/// 1x2 (3023) in yellow (BL 3) and white (BL 1), the 1x2 cheaper a stud; the rest in no colour.
+	/// </summary>
+	static Process StartCatalogue()
+	{
+		MosaicCreator.Init();
+		List<string> items = new List<string>();
+		foreach (FieldInfo f in typeof(MosaicCreator).GetFields(BindingFlags.NonPublic | BindingFlags.Static))
+			if (f.Name.StartsWith("candidate") && f.Name.EndsWith("InfoList") && f.Name != "candidateInfoList")
+				foreach (object info in (IEnumerable)f.GetValue(null))
+					items.Add(((string)info.GetType().GetProperty("partName").GetValue(info, null)).Replace(".dat", ""));
+		string price = "{{\"new_sold\":{0},\"new_stock\":{0},\"used_sold\":{0},\"used_stock\":{0},\"currency\":\"USD\"}}";
+		string json = "{\"currencies\":[{\"id\":1,\"code\":\"USD\",\"name\":\"US Dollar\",\"exRate\":1.0}],\"items\":{" +
+			string.Join(",", items.Select(no => "\"" + no + "\":{\"weight\":\"1\",\"dimX\":\"1\",\"dimY\":\"1\",\"dimZ\":\"1\",\"colors\":" + (no == "3024" || no == "3023" ? "[3,1]" : "[]") + "}")) +
+			"},\"priceGuides\":{\"3024_3\":" + string.Format(price, 0.04) + ",\"3024_1\":" + string.Format(price, 0.04) +
+			",\"3023_3\":" + string.Format(price, 0.06) + ",\"3023_1\":" + string.Format(price, 0.06) + "}}";
+		string data = TempFile("catalogue.json", json);
+
+		TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+		free.Start();
+		int port = ((IPEndPoint)free.LocalEndpoint).Port;
+		free.Stop();
+		string exe = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/OnlineServices/bin/Debug/net48/OnlineServices.exe"));
+		Process service = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + port + " \"" + data + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
+		service.StandardOutput.ReadLine();	// listening
+		PriviNexAPIClient.ServiceURL = "http://127.0.0.1:" + port;
+		return service;
+	}
+
+	[Fact]
+	public void SmallImageMadeIntoMosaicGivesThePlatesAndColoursOfItsPixels()
+	{
+		// 4x4, bottom up: two rows of three yellow and one white, then two white rows.
+		Texture2D image = new Texture2D(4, 4);
+		Color yellow = new Color(0.95f, 0.8f, 0.2f), white = new Color(0.97f, 0.97f, 0.97f);
+		for (int x = 0; x < 4; x++)
+			for (int y = 0; y < 4; y++)
+				image.SetPixel(x, y, y < 2 && x < 3 ? yellow : white);
+		string path = Path.Combine(Path.GetTempPath(), "mosaic-import-tests", "small.png");
+		File.WriteAllBytes(path, image.EncodeToPNG());
+
+		Process service = StartCatalogue();
+		try
+		{
+			// As MosaicWindow: it opens once the parts' colours and prices are in.
+			for (int i = 0; i < 30 && !MosaicCreator.IsBrickInfoReady; i++)
+				Thread.Sleep(1000);
+			Assert.True(MosaicCreator.IsBrickInfoReady);
+
+			// A palette of the user's own: yellow and white 1x2 plates.
+			Bucket palette = BucketLibrary.Instance.createNewPalette("Mosaic plates");
+			foreach (int colorCode in new[] { 14, 15 })
+				palette.addItem(new BucketItem { ModelFileName = "3023.dat", ColorCode = colorCode });
+			MosaicConfig config = new MosaicConfig();
+			config.Width = 4; config.Height = 4;
+			config.ColorPalette = MosaicConfig.ColorPaletteT.Custom;
+			config.CustomColorPaletteName = "Mosaic plates";
+			Texture2D original = MosaicCreator.LoadImage(path);
+			MosaicCreator creator = new MosaicCreator(original, MosaicCreator.ResizeImage(original, 400), config);
+			creator.createCroppedImage();
+			creator.updateMosaic(config);
+			creator.createMosaic();
+
+			List<string> laid = new List<string>();
+			for (int x = 0; x < 4; x++)
+				for (int y = 0; y < 4; y++)
+				{
+					BrickPixel p = creator.brickMap[x, y];
+					if (p.isPartTopLeft && !string.IsNullOrEmpty(p.partName))
+						laid.Add(p.partName + " " + p.ldrawColorCodeCIE + (p.IsRotated ? " turned" : ""));
+				}
+			laid.Sort();
+			// Rows of two plates; the yellow column's end and the white column beside it turned.
+			Assert.Equal(new List<string> { "3023.dat 14", "3023.dat 14", "3023.dat 14 turned", "3023.dat 15", "3023.dat 15",
+				"3023.dat 15", "3023.dat 15", "3023.dat 15 turned" }, laid);
+			// 16 studs at 0.04 apiece as 1x1 plates; as 1x2 plates 0.03.
+			Assert.Equal(0.64, creator.OriginalPrice, 6);
+			Assert.Equal(0.48, creator.OptimizedPrice, 6);
+		}
+		finally
+		{
+			service.Kill();
+		}
+	}
+
+	[Fact]
+	public void CubeObjImportedGivesBricksThatFillItsVolume()
+	{
+		// A box 5 wide and deep, 6 high: at 6 studs across and stud-up (heights shrunk by 1.2) a
+		// cube of 6 x 6 x 6 cells.
+		string cube = TempFile("cube.obj", "v 0 0 0\nv 5 0 0\nv 5 0 5\nv 0 0 5\nv 0 6 0\nv 5 6 0\nv 5 6 5\nv 0 6 5\n" +
+			"f 1 2 3 4\nf 5 8 7 6\nf 1 5 6 2\nf 2 6 7 3\nf 3 7 8 4\nf 4 8 5 1\n");
+		if (CollaborationManager.current == null)
+			new GameObject("CollaborationManager").AddComponent<CollaborationManager>();
+		BelleMexWrapper.Instance.newEmptyModel();
+		Preferences.Instance.Import3DModelConfig.m_resultSize = 6;
+
+		GameObject window = new GameObject("Import3DModelWindow");
+		window.AddComponent<UIWidget>();
+		Import3DModelDialog dialog = window.AddComponent<Import3DModelDialog>();
+		dialog.m_Camera.gameObject.AddComponent<OrbitControl>();
+		List<LDrawPart> parts = null;
+		dialog.onSubmit += (imported, list) => parts = list;
+		Environment.SetEnvironmentVariable("STUDIO_FILE_DIALOG", "");
+		PlayerLoopHost.RunFrame();	// opens, its file dialog cancelled
+		Environment.SetEnvironmentVariable("STUDIO_FILE_DIALOG", cube);
+		try
+		{
+			EventDelegate.Execute(dialog.m_Button_Import.onClick);
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("STUDIO_FILE_DIALOG", null);
+		}
+		for (int i = 0; i < 1000 && parts == null; i++)
+			PlayerLoopHost.RunFrame(0.02f);
+
+		// Each brick's studs, turned a quarter or not about its centre, cover each cell of the
+		// cube once; the layers stack 24 LDU down.
+		Dictionary<string, int[]> sizes = new Dictionary<string, int[]> {
+			{ "3005.dat", new[] { 1, 1 } }, { "3004.dat", new[] { 2, 1 } }, { "3622.dat", new[] { 3, 1 } }, { "3010.dat", new[] { 4, 1 } },
+			{ "3009.dat", new[] { 6, 1 } }, { "3008.dat", new[] { 8, 1 } }, { "3003.dat", new[] { 2, 2 } }, { "3002.dat", new[] { 3, 2 } },
+			{ "3001.dat", new[] { 4, 2 } }, { "2456.dat", new[] { 6, 2 } }, { "3007.dat", new[] { 8, 2 } } };
+		HashSet<string> cells = new HashSet<string>();
+		int studs = 0;
+		foreach (LDrawPart part in parts)
+		{
+			int[] size = sizes[part.PartName];
+			bool turned = Mathf.RoundToInt(part.Rotation.eulerAngles.y) % 180 != 0;
+			int w = turned ? size[1] : size[0], d = turned ? size[0] : size[1];
+			Vector3 p = part.Position;
+			for (int dx = 0; dx < w; dx++)
+				for (int dz = 0; dz < d; dz++)
+					cells.Add(Mathf.RoundToInt(p.x / 20 - (w - 1) / 2f + dx) + " " + Mathf.RoundToInt(-p.y / 24 - 1) + " " + Mathf.RoundToInt(p.z / 20 - (d - 1) / 2f + dz));
+			studs += w * d;
+		}
+		Assert.Equal(216, studs);
+		Assert.Equal(216, cells.Count);
+		Assert.Equal(6, cells.Select(c => c.Split(' ')[0]).Distinct().Count());
+		Assert.Equal(6, cells.Select(c => c.Split(' ')[1]).Distinct().Count());
+		Assert.Equal(6, cells.Select(c => c.Split(' ')[2]).Distinct().Count());
+		Assert.True(parts.Count < 216 / 2, parts.Count + " bricks: merged");
+		Assert.Equal(parts.Count, BelleMex.Instance.LoadedFile.ActiveModel.LastStep.SubParts.Count);
+	}
+}
