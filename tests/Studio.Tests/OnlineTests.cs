@@ -66,17 +66,48 @@ public class OnlineTests : IDisposable
 		services.Dispose();
 	}
 
+	// Import a set "into my folder" (the branch that needs no 3D scene), with its extra parts,
+	// as the menu calls it: the new palette holds the set's parts in their colours.
 	[Fact]
-	public void SetImportGetsTheSetsPartsAndColours()
+	public void GameWorldImportsASetsPartsAndColours()
 	{
-		SimpleBLSubsetsResDT[] sets = PriviNexAPIForStudio.Instance.requestSubsets(BLItemType.SET, "1000-1");
+		BelleMexWrapper.Instance.newEmptyModel();
+		GameWorld world = new GameObject("GameWorld").AddComponent<GameWorld>();
+		world.enabled = false;
+		GameObject root = new GameObject("UI Root");
+		root.AddComponent<UIRoot>();
+		root.AddComponent<UIPanel>();
+		GameObject overlay = new GameObject("PanelForOverlay");
+		BelleMexConfig config = Preferences.Instance.BelleMexConfig;
+		bool toScene = config.IsImportLegoSetToScene, extra = config.IsImportExtraParts;
+		config.IsImportLegoSetToScene = false;
+		config.IsImportExtraParts = true;
+		try
+		{
+			world.importLegoSet();
+			PlayerLoopHost.RunFrame();
+			SetImportWindow.Current.transform.Find("Contents/SetNumber").GetComponent<UIInput>().value = "1000";
+			SetImportWindow.Current.transform.Find("Contents/SetSeq").GetComponent<UIInput>().value = "1";
+			SetImportWindow.Current.onClickImport();
+			for (int i = 0; i < 5; i++)
+				PlayerLoopHost.RunFrame();
 
-		Assert.Equal("Small Test Set", sets[0].name);
-		List<string> parts = new List<string>();
-		foreach (BLSubsetsDT subset in sets[0].parts)
-			foreach (SimpleBLSubsetEntryDT entry in subset.entries)
-				parts.Add(PartIdInfoManager.Instance.GetLDrawItemNoFromBL(entry.item.no) + " " + ColorLibrary.Instance.GetLDrawColorCodeFromBLId(entry.color_id) + " x" + entry.quantity + "+" + entry.extra_quantity);
-		Assert.Equal(new[] { "3001.dat 4 x2+0", "3023.dat 15 x4+1" }, parts);
+			Bucket palette = BucketLibrary.Instance.CurrentPalette;
+			Assert.Equal("1000-1 Small Test Set", palette.BucketName);
+			Assert.Equal(new[] { "3001.dat 4 x2", "3023.dat 15 x5" }, palette.AllBucketItemList.ConvertAll(item => item.ModelFileName + " " + item.ColorCode + " x" + item.qty));
+			BucketLibrary.Instance.removePalette(palette);
+		}
+		finally
+		{
+			config.IsImportLegoSetToScene = toScene;
+			config.IsImportExtraParts = extra;
+			UnityEngine.Object.DestroyImmediate(world.gameObject);
+			UnityEngine.Object.DestroyImmediate(root);
+			UnityEngine.Object.DestroyImmediate(overlay);
+			foreach (ImportLegoSetResultWindow result in UnityEngine.Object.FindObjectsOfType<ImportLegoSetResultWindow>())
+				UnityEngine.Object.DestroyImmediate(result.gameObject);
+			GameWorld.Current = null;
+		}
 	}
 
 	// GameWorld warns on an unknown set (empty answer) and on a service it cannot reach (null).
