@@ -9,7 +9,7 @@ using Xunit;
 /// The exports (POV-Ray scene, LDraw, Collada, parts list) and the instruction data saved in a
 /// model. Models are opened as the program opens them: LDrawFileLoader, then BelleMex.
 /// </summary>
-public class ExportTests
+public class ExportTests : IDisposable
 {
 	// A red brick at the origin and a blue plate turned a quarter about y and moved; a submodel
 	// placed once, holding a yellow plate and a red brick.
@@ -27,6 +27,11 @@ public class ExportTests
 	public ExportTests()
 	{
 		Directory.CreateDirectory(dir);
+	}
+
+	public void Dispose()
+	{
+		Directory.Delete(dir, true);
 	}
 
 	LDrawFile Open(string ldr, string name = "m.ldr")
