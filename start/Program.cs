@@ -11,7 +11,7 @@ using UnityEngine;
 
 static class Program
 {
-	// The scene: one row an object, "Parent/Child" paths (parents come first), then its components by
+	// The scene: one row an object, "Parent/Child" paths, then its components by
 	// class name (looked up in the program, NGUI and UnityEngine). Component and GameObject fields a
 	// component leaves null get blank children (the stand-in's AddComponent); children that code
 	// finds by name are listed here.
@@ -46,19 +46,7 @@ static class Program
 		List<GameObject> roots = new List<GameObject>();
 		Dictionary<string, GameObject> made = new Dictionary<string, GameObject>();
 		for (int i = 0; i < Scene.GetLength(0); i++)
-		{
-			string path = Scene[i, 0];
-			int slash = path.LastIndexOf('/');
-			GameObject go = new GameObject(path.Substring(slash + 1));
-			if (slash < 0)
-			{
-				go.SetActive(false);	// woken together below, after every object has its components
-				roots.Add(go);
-			}
-			else
-				go.transform.SetParent(made[path.Substring(0, slash)].transform, false);
-			made[path] = go;
-		}
+			Make(Scene[i, 0], made, roots);
 		for (int i = 0; i < Scene.GetLength(0); i++)
 			foreach (string name in Scene[i, 1].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
 			{
@@ -112,6 +100,25 @@ static class Program
 		// A player's process ends with it, with the program's loader threads.
 		Environment.Exit(0);
 		return 0;
+	}
+
+	// The object at path, made (with blank objects on the way that have no row of their own) when not
+	// yet there. Roots start inactive: they are woken together once every object has its components.
+	static GameObject Make(string path, Dictionary<string, GameObject> made, List<GameObject> roots)
+	{
+		GameObject go;
+		if (made.TryGetValue(path, out go)) return go;
+		int slash = path.LastIndexOf('/');
+		go = new GameObject(path.Substring(slash + 1));
+		if (slash < 0)
+		{
+			go.SetActive(false);
+			roots.Add(go);
+		}
+		else
+			go.transform.SetParent(Make(path.Substring(0, slash), made, roots).transform, false);
+		made[path] = go;
+		return go;
 	}
 
 	static Type FindType(string name)
