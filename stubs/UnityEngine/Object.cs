@@ -159,7 +159,7 @@ namespace UnityEngine
 			foreach (Component c in src.m_Components)
 			{
 				if (c is Transform) continue;
-				Component n = (Component)Activator.CreateInstance(c.GetType(), true);
+				Component n = GameObject.NewComponent(c.GetType());
 				dst.AttachComponent(n);
 				map[c] = n;
 				if (c is Behaviour b) ((Behaviour)n).m_Enabled = b.m_Enabled;
@@ -387,6 +387,15 @@ namespace UnityEngine
 		public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 		public Component AddComponent(Type componentType) => AddComponent(componentType, new List<Type>());
 
+		// The engine makes a component without calling a constructor with arguments; one that has
+		// only such constructors is made uninitialized, as the engine would leave it.
+		internal static Component NewComponent(Type type)
+		{
+			if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null)
+				return (Component)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(type);
+			return (Component)Activator.CreateInstance(type, true);
+		}
+
 		internal Component AddComponent(Type componentType, List<Type> chain)
 		{
 			if (componentType == typeof(Transform)) return m_Transform;
@@ -394,7 +403,7 @@ namespace UnityEngine
 				foreach (Type rt in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
 					if (rt != null && rt != componentType && GetComponent(rt) == null && !rt.IsAbstract) AddComponent(rt, chain);
 			Component c;
-			try { c = (Component)Activator.CreateInstance(componentType, true); }
+			try { c = NewComponent(componentType); }
 			catch (TargetInvocationException e) { throw e.InnerException ?? e; }
 			AttachComponent(c);
 			chain.Add(componentType);
