@@ -125,7 +125,19 @@ public class CollaborationClientHandler
                 }
             }
 
-            if (!sendImmediate(messages))
+            // A write on a closed connection throws; it counts as a failed send, as the web
+            // handler's sendImmediate reports one.
+            bool isSent;
+            try
+            {
+                isSent = sendImmediate(messages);
+            }
+            catch (System.Exception)
+            {
+                isSent = false;
+            }
+
+            if (!isSent)
             {
                 m_sendFailCount++;
                 if (m_sendFailCount > 10 && onFailToSendMsg != null)

@@ -48,8 +48,7 @@ public class CollaborationTests : IDisposable
 		Assert.True(done());
 	}
 
-	[Fact]
-	public void BrickAddedOnHostAppearsAtBuilderAndChatArrives()
+	void JoinOnLoopback()
 	{
 		int port = StandIn.FreePort();
 		CollaborationManager.current = host;
@@ -58,18 +57,46 @@ public class CollaborationTests : IDisposable
 		RunFramesUntil(() => Array.Exists(System.Net.NetworkInformation.IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpListeners(), e => e.Port == port));
 		builder.join("127.0.0.1", port);
 		RunFramesUntil(() => builder.isConnected && host.idToBuilderNameDic.ContainsKey("builder"));
+	}
 
-		BelleMex.Instance.openModelByLDrawFile(hostFile);
-		CollaborationManager.current = host;
+	// Edits go through BelleMexWrapper on the loaded file of the manager that is current.
+	void Edit(CollaborationManager manager, LDrawFile file, Action edit)
+	{
+		BelleMex.Instance.openModelByLDrawFile(file);
+		CollaborationManager.current = manager;
+		edit();
+	}
+
+	[Fact]
+	public void BrickAddedOnHostAppearsAtBuilderAndChatArrives()
+	{
+		JoinOnLoopback();
+
 		LDrawPart brick = new LDrawPart("3001.dat");
 		brick.ColorCode = 4;
-		BelleMexWrapper.Instance.addBrick(brick);
+		Edit(host, hostFile, () => BelleMexWrapper.Instance.addBrick(brick));
 		host.sendChatMessage("hello");
 
 		RunFramesUntil(() => builder.chatMsgList.Count == 1 && builder.TargetFile.ActiveModel.LastStep.SubParts.Count == 1);
 		LDrawPart received = builder.TargetFile.ActiveModel.LastStep.SubParts[0];
 		Assert.Equal("3001.dat 4", received.PartName + " " + received.ColorCode);
 		Assert.Equal("hello", builder.chatMsgList[0].chatString);
+	}
+
+	// The other way: the host applies a builder's change (and passes it on); a builder who leaves
+	// is dropped from the host's list.
+	[Fact]
+	public void BuildersDeletionReachesHostAndLeavingDropsHim()
+	{
+		Edit(host, hostFile, () => BelleMexWrapper.Instance.addBrick(new LDrawPart("3001.dat")));
+		JoinOnLoopback();
+
+		LDrawFile builderFile = builder.TargetFile;
+		Edit(builder, builderFile, () => BelleMexWrapper.Instance.removeBrick(builderFile.ActiveModel.LastStep.SubParts[0]));
+		RunFramesUntil(() => hostFile.ActiveModel.LastStep.SubParts.Count == 0);
+
+		builder.Close();
+		RunFramesUntil(() => !host.idToBuilderNameDic.ContainsKey("builder"));
 	}
 
 	[Fact]
