@@ -79,11 +79,22 @@ public class MosaicImportTests
 	}
 
 	/// <summary>
+	/// The program asks the catalogue once a run for each part: this test starts from a run that has
+	/// asked nothing yet and leaves none of its answers behind.
+	/// </summary>
+	static void ForgetCatalogue()
+	{
+		BLBrickMetaInfoManager.Instacne.terminate();
+		typeof(BLBrickMetaInfoManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+	}
+
+	/// <summary>
 	/// The catalogue stand-in serving every part the mosaic maker may lay: the plates 1x1 (3024) and
 	/// 1x2 (3023) in yellow (BL 3) and white (BL 1), the 1x2 cheaper a stud; the rest in no colour.
 	/// </summary>
 	static Process StartCatalogue()
 	{
+		ForgetCatalogue();
 		MosaicCreator.Init();
 		List<string> items = new List<string>();
 		foreach (FieldInfo f in typeof(MosaicCreator).GetFields(BindingFlags.NonPublic | BindingFlags.Static))
@@ -111,15 +122,18 @@ public class MosaicImportTests
 	[Fact]
 	public void SmallImageMadeIntoMosaicGivesThePlatesAndColoursOfItsPixels()
 	{
-		// 4x4, bottom up: two rows of three yellow and one white, then two white rows.
+		// 4x4, bottom up: two rows of three yellow and one white, then two white rows, the last
+		// pixel clear.
 		Texture2D image = new Texture2D(4, 4);
 		Color yellow = new Color(0.95f, 0.8f, 0.2f), white = new Color(0.97f, 0.97f, 0.97f);
 		for (int x = 0; x < 4; x++)
 			for (int y = 0; y < 4; y++)
 				image.SetPixel(x, y, y < 2 && x < 3 ? yellow : white);
+		image.SetPixel(3, 3, Color.clear);
 		string path = Path.Combine(Path.GetTempPath(), "mosaic-import-tests", "small.png");
 		File.WriteAllBytes(path, image.EncodeToPNG());
 
+		string serviceURL = PriviNexAPIClient.ServiceURL;
 		Process service = StartCatalogue();
 		try
 		{
@@ -151,16 +165,20 @@ public class MosaicImportTests
 						laid.Add(p.partName + " " + p.ldrawColorCodeCIE + (p.IsRotated ? " turned" : ""));
 				}
 			laid.Sort();
-			// Rows of two plates; the yellow column's end and the white column beside it turned.
+			// Rows of two plates; the yellow column's end and the white column beside it turned; a
+			// 1x1 plate where no 1x2 fits beside the clear pixel, which gets none.
 			Assert.Equal(new List<string> { "3023.dat 14", "3023.dat 14", "3023.dat 14 turned", "3023.dat 15", "3023.dat 15",
-				"3023.dat 15", "3023.dat 15", "3023.dat 15 turned" }, laid);
-			// 16 studs at 0.04 apiece as 1x1 plates; as 1x2 plates 0.03.
-			Assert.Equal(0.64, creator.OriginalPrice, 6);
-			Assert.Equal(0.48, creator.OptimizedPrice, 6);
+				"3023.dat 15", "3023.dat 15 turned", "3024.dat 15" }, laid);
+			Assert.True(creator.brickMap[3, 3].isTransparent);
+			// 15 studs at 0.04 apiece as 1x1 plates; as 1x2 plates 0.03.
+			Assert.Equal(0.60, creator.OriginalPrice, 6);
+			Assert.Equal(0.46, creator.OptimizedPrice, 6);
 		}
 		finally
 		{
 			service.Kill();
+			ForgetCatalogue();
+			PriviNexAPIClient.ServiceURL = serviceURL;
 		}
 	}
 
@@ -222,5 +240,66 @@ public class MosaicImportTests
 		Assert.Equal(6, cells.Select(c => c.Split(' ')[2]).Distinct().Count());
 		Assert.True(parts.Count < 216 / 2, parts.Count + " bricks: merged");
 		Assert.Equal(parts.Count, BelleMex.Instance.LoadedFile.ActiveModel.LastStep.SubParts.Count);
+	}
+
+	// An .lxf is a zip holding the .lxfml. An open aborted at its first part gives no parts, and
+	// the abort does not outlast it; a part or colour the mapping lacks keeps its design number and
+	// takes colour 16 (the main colour).
+	[Fact]
+	public void LxfArchiveConvertsUnmappedPartsAndAnAbortEndsOnlyItsOwnOpen()
+	{
+		string path = Path.Combine(Path.GetTempPath(), "mosaic-import-tests", "one.lxf");
+		using (Ionic.Zip.ZipFile zip = new Ionic.Zip.ZipFile())
+		{
+			zip.AddEntry("IMAGE100.PNG", new byte[] { 0 });
+			zip.AddEntry("IMAGE100.LXFML", "<LXFML><Bricks><Brick designID=\"3622\"><Part designID=\"3622\" materials=\"999\">" +
+				"<Bone transformation=\"1,0,0,0,1,0,0,0,1,-0.8,0,0\"/></Part></Brick><Brick designID=\"3001\"><Part designID=\"3001\" materials=\"1\">" +
+				"<Bone transformation=\"1,0,0,0,1,0,0,0,1,0,0,0\"/></Part></Brick></Bricks></LXFML>");
+			zip.Save(path);
+		}
+
+		LDrawFile file = null;
+		LDrawFileLoader aborted = new LDrawFileLoader();
+		aborted.onProgressChanged = (text, current, total) => { aborted.onProgressChanged = null; aborted.Terminate(); };
+		aborted.set(path, f => file = f);
+		aborted.doWork();
+		Assert.Empty(file.ActiveModel.SubLDrawPartsList);
+
+		LDrawFileLoader loader = new LDrawFileLoader();
+		loader.set(path, f => file = f);
+		loader.doWork();
+		Assert.Equal(2, file.ActiveModel.SubLDrawPartsList.Count);
+		LDrawPart part = file.ActiveModel.SubLDrawPartsList[0];
+		Assert.Equal("3622.dat", part.PartName);
+		Assert.Equal(16, part.ColorCode);
+		Assert.Equal(new Vector3(-20, 0, 0), part.Position);
+	}
+
+	// The voxel grid the dialog builds from: the model's surface, a skin as thick as asked inside it,
+	// the floor layers filled, the rest of the inside hollow and the outside marked outside.
+	[Fact]
+	public void VoxelGridIsHollowInsideItsSkinAboveTheFloor()
+	{
+		// 11 wide and deep, 13.2 high: at 12 studs across a cube of 12 x 12 x 12 cells from cell 1.
+		string box = TempFile("box.obj", "v 0 0 0\nv 11 0 0\nv 11 0 11\nv 0 0 11\nv 0 13.2 0\nv 11 13.2 0\nv 11 13.2 11\nv 0 13.2 11\n" +
+			"f 1 2 3 4\nf 5 8 7 6\nf 1 5 6 2\nf 2 6 7 3\nf 3 7 8 4\nf 4 8 5 1\n");
+		WorldInfo[,,] world = Import3DModel.Voxelize(box, 12, 1, 4, true, 1);
+
+		List<int> filledByLayer = new List<int>();
+		for (int y = 0; y < world.GetLength(1); y++)
+		{
+			int filled = 0;
+			for (int x = 0; x < world.GetLength(0); x++)
+				for (int z = 0; z < world.GetLength(2); z++)
+					if (world[x, y, z] != null && (world[x, y, z].state == WorldStateT.Surface || world[x, y, z].state == WorldStateT.ESurface))
+						filled++;
+			filledByLayer.Add(filled);
+		}
+		// Floor layers 1 to 4 whole; above them the 8 x 8 inside within the one-cell skin is empty.
+		Assert.Equal(new List<int> { 0, 144, 144, 144, 144, 80, 80, 80, 80, 80, 80, 144, 144, 0 }, filledByLayer);
+		Assert.Null(world[6, 6, 6]);
+		Assert.Equal(WorldStateT.Surface, world[1, 6, 6].state);
+		Assert.Equal(WorldStateT.ESurface, world[2, 6, 6].state);
+		Assert.Equal(WorldStateT.Outside, world[0, 6, 6].state);
 	}
 }
