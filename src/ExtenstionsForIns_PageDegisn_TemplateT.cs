@@ -1,7 +1,8 @@
 /// <summary>
-/// Number of slots a page template holds. A custom layout counts its own slot rectangles; its id
-/// may carry the device id first ("deviceId layoutId"), and a layout made on another device, or
-/// one that is not found, has no slots.
+/// Number of slots a page template holds. A custom layout counts its own slot rectangles, found
+/// among the user's layouts or those read with the open instruction; its id may carry the device
+/// id first ("deviceId layoutId"), and a layout made on another device, or one that is not found,
+/// has no slots.
 /// </summary>
 public static class ExtenstionsForIns_PageDegisn_TemplateT
 {
@@ -32,11 +33,11 @@ public static class ExtenstionsForIns_PageDegisn_TemplateT
                     if (strTok.Length > 1)
                     {
                         if (UnityEngine.SystemInfo.deviceUniqueIdentifier.Equals(strTok[0]))
-                            data = Preferences.Instance.InstructionMakerPref.GetCustomLayoutData(strTok[1]);
+                            data = findCustomLayout(strTok[1]);
                     }
                     else
                     {
-                        data = Preferences.Instance.InstructionMakerPref.GetCustomLayoutData(customLayoutId);
+                        data = findCustomLayout(customLayoutId);
                     }
                     if (data == null || data.slotRectList == null)
                         return 0;
@@ -45,5 +46,12 @@ public static class ExtenstionsForIns_PageDegisn_TemplateT
             default:
                 return 0;
         }
+    }
+
+    static Ins_CustomLayoutData findCustomLayout(string layoutId)
+    {
+        if (Ins_InsData.Current != null)
+            return Ins_InsData.Current.GetCustomLayoutData(layoutId);
+        return Preferences.Instance.InstructionMakerPref.GetCustomLayoutData(layoutId);
     }
 }

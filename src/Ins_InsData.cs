@@ -282,12 +282,23 @@ public class Ins_InsData
         foreach (var layoutId in customLayoutIds)
         {
             Debug.Log(layoutId);
-            var customLayout = Preferences.Instance.InstructionMakerPref.GetCustomLayoutData(layoutId);
-            if (customLayout == null && !m_customLayoutIdToData.TryGetValue(layoutId, out customLayout))
+            var customLayout = GetCustomLayoutData(layoutId);
+            if (customLayout == null)
                 continue;
 
             customLayout.WriteToXML(xmlDoc, pagesElem);
         }
+    }
+
+    /// <summary>
+    /// A custom layout by id: the user's own, else the one read with this instruction.
+    /// </summary>
+    public Ins_CustomLayoutData GetCustomLayoutData(string layoutId)
+    {
+        var customLayout = Preferences.Instance.InstructionMakerPref.GetCustomLayoutData(layoutId);
+        if (customLayout == null)
+            m_customLayoutIdToData.TryGetValue(layoutId, out customLayout);
+        return customLayout;
     }
 
     void writeGlobalSettingToXMLDocument(XmlDocument xmlDoc, XmlNode parentNode)
