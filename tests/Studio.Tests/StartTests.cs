@@ -1,0 +1,113 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using System.Threading;
+using Xunit;
+
+// Starts the program the way start/run.sh does (start/bin/Debug/net48/Start.exe under Mono, with a copy
+// of data/ as its application folder), opens a model given on the command line, and quits it through
+// its standard input.
+public class StartTests
+{
+	static string RepoRoot()
+	{
+		for (DirectoryInfo d = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); d != null; d = d.Parent)
+			if (File.Exists(Path.Combine(d.FullName, "Studio.sln"))) return d.FullName;
+		throw new DirectoryNotFoundException("Studio.sln");
+	}
+
+	static void Copy(string from, string to)
+	{
+		Directory.CreateDirectory(to);
+		foreach (string f in Directory.GetFiles(from)) File.Copy(f, Path.Combine(to, Path.GetFileName(f)));
+		foreach (string d in Directory.GetDirectories(from))
+		{
+			string name = Path.GetFileName(d);
+			if (name == "PersistentData" || name == "TemporaryCache" || name == "Studio_Data") continue;
+			Copy(d, Path.Combine(to, name));
+		}
+	}
+
+	// Runs the program until its output shows `until`, then a little longer, then asks it to quit;
+	// returns the exit code and the whole output.
+	static int Run(string appDir, string args, string until, out string output)
+	{
+		string exe = Path.Combine(RepoRoot(), "start", "bin", "Debug", "net48", "Start.exe");
+		Assert.True(File.Exists(exe), "build start/Start.csproj first: " + exe);
+		ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + exe + "\" " + args);
+		info.UseShellExecute = false;
+		info.RedirectStandardInput = true;
+		info.RedirectStandardOutput = true;
+		info.RedirectStandardError = true;
+		info.WorkingDirectory = appDir;
+		info.EnvironmentVariables["STUDIO_APP_DIR"] = appDir;
+		info.EnvironmentVariables["STUDIO_PLAYERPREFS"] = Path.Combine(appDir, "PersistentData", "PlayerPrefs.txt");
+		info.EnvironmentVariables["XDG_DATA_HOME"] = Path.Combine(appDir, "PersistentData", "LocalAppData");
+		info.EnvironmentVariables["ALLUSERSPROFILE"] = Path.Combine(appDir, "PersistentData", "AllUsers");
+		info.EnvironmentVariables["HOME"] = Path.Combine(appDir, "PersistentData", "Home");
+		info.EnvironmentVariables["MONO_IOMAP"] = "all";
+		Directory.CreateDirectory(info.EnvironmentVariables["XDG_DATA_HOME"]);
+		Directory.CreateDirectory(info.EnvironmentVariables["ALLUSERSPROFILE"]);
+		Directory.CreateDirectory(info.EnvironmentVariables["HOME"]);
+
+		StringBuilder sb = new StringBuilder();
+		using (Process p = new Process { StartInfo = info })
+		{
+			p.OutputDataReceived += (s, e) => { if (e.Data != null) lock (sb) sb.AppendLine(e.Data); };
+			p.ErrorDataReceived += (s, e) => { if (e.Data != null) lock (sb) sb.AppendLine(e.Data); };
+			p.Start();
+			p.BeginOutputReadLine();
+			p.BeginErrorReadLine();
+			DateTime end = DateTime.UtcNow.AddSeconds(60);
+			while (DateTime.UtcNow < end && !p.HasExited)
+			{
+				lock (sb) if (sb.ToString().Contains(until)) break;
+				Thread.Sleep(100);
+			}
+			Thread.Sleep(2000);
+			if (!p.HasExited)
+			{
+				p.StandardInput.WriteLine("quit");
+				p.StandardInput.Flush();
+			}
+			if (!p.WaitForExit(30000))
+			{
+				p.Kill();
+				lock (sb) output = sb.ToString();
+				Assert.Fail("the program did not quit:\n" + output);
+			}
+			p.WaitForExit();
+			lock (sb) output = sb.ToString();
+			return p.ExitCode;
+		}
+	}
+
+	[Fact]
+	public void StartsOpensAModelFromTheCommandLineAndQuits()
+	{
+		string appDir = Path.Combine(Path.GetTempPath(), "studio-start-" + Guid.NewGuid().ToString("N"));
+		Copy(Path.Combine(RepoRoot(), "data"), appDir);
+		string model = Path.Combine(appDir, "two bricks.ldr");
+		File.WriteAllText(model, "0 Two bricks\r\n0 Name: two bricks.ldr\r\n" +
+			"1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\r\n1 14 0 -24 0 1 0 0 0 1 0 0 0 1 3023.dat\r\n");
+		try
+		{
+			string output;
+			int rc = Run(appDir, "\"" + model + "\"", model, out output);
+			Assert.True(output.Contains("Ready to Build!"), output);
+			Assert.True(output.Contains(model), output);
+			Assert.True(output.Contains("Quit"), output);
+			Assert.False(output.Contains("Exception"), output);
+			Assert.Equal(0, rc);
+			// The opened model is recorded among the recently opened ones, which the program saves
+			// with its settings on quitting.
+			string prefs = File.ReadAllText(Path.Combine(appDir, "PersistentData", "PlayerPrefs.txt"));
+			Assert.Contains("two bricks.ldr", prefs);
+		}
+		finally
+		{
+			try { Directory.Delete(appDir, true); } catch (Exception) { }
+		}
+	}
+}
