@@ -24,6 +24,14 @@ public class MosaicImportTests
 		return path;
 	}
 
+	// The builder's model, which the program always has open.
+	static void NewModel()
+	{
+		if (CollaborationManager.current == null)
+			new GameObject("CollaborationManager").AddComponent<CollaborationManager>();
+		BelleMexWrapper.Instance.newEmptyModel();
+	}
+
 	[Fact]
 	public void LxfmlOfTwoBricksOpensAsLDrawModelOfThoseParts()
 	{
@@ -78,6 +86,28 @@ public class MosaicImportTests
 		Assert.False(back.OptimizeParts);
 	}
 
+	// A setting changed in the mosaic's panels is undone and redone, each time asking the window to
+	// rebuild its preview.
+	[Fact]
+	public void MosaicSettingChangeIsUndoneAndRedone()
+	{
+		NewModel();
+		MosaicConfig config = new MosaicConfig();
+		List<bool> rebuilds = new List<bool>();
+		config.onChanged += needUpdatePreview => rebuilds.Add(needUpdatePreview);
+		string old = config.WriteToString();
+		config.Width = 64;
+		config.BrickType = MosaicConfig.BrickTypeT.Brick;
+		config.NotifyChanged(true, old);
+
+		UndoRedoManager.Instance.Undo();
+		Assert.Equal(old, config.WriteToString());
+		UndoRedoManager.Instance.Redo();
+		Assert.Equal(64, config.Width);
+		Assert.Equal(MosaicConfig.BrickTypeT.Brick, config.BrickType);
+		Assert.Equal(new List<bool> { true, true, true }, rebuilds);
+	}
+
 	/// <summary>
 	/// The program asks the catalogue once a run for each part: this test starts from a run that has
 	/// asked nothing yet and leaves none of its answers behind.
@@ -119,67 +149,90 @@ public class MosaicImportTests
 		return service;
 	}
 
-	[Fact]
-	public void SmallImageMadeIntoMosaicGivesThePlatesAndColoursOfItsPixels()
+	/// <summary>
+	/// A 4x4 picture made into a mosaic of a palette of the user's own (yellow and white 1x2 plates)
+	/// as MosaicWindow makes it: once the parts' colours and prices are in, the picture loaded and
+	/// shrunk as the left panel caches it, the original tab's update, then the mosaic tab's. The
+	/// picture, bottom up: two rows of three yellow and one white, then two white rows, the last
+	/// pixel clear. Gives the parts laid, by their top left cells.
+	/// </summary>
+	static List<string> MakeMosaic(MosaicConfig config, out MosaicCreator creator)
 	{
-		// 4x4, bottom up: two rows of three yellow and one white, then two white rows, the last
-		// pixel clear.
 		Texture2D image = new Texture2D(4, 4);
 		Color yellow = new Color(0.95f, 0.8f, 0.2f), white = new Color(0.97f, 0.97f, 0.97f);
 		for (int x = 0; x < 4; x++)
 			for (int y = 0; y < 4; y++)
 				image.SetPixel(x, y, y < 2 && x < 3 ? yellow : white);
 		image.SetPixel(3, 3, Color.clear);
-		string path = Path.Combine(Path.GetTempPath(), "mosaic-import-tests", "small.png");
+		string path = TempFile("small.png", "");
 		File.WriteAllBytes(path, image.EncodeToPNG());
 
 		string serviceURL = PriviNexAPIClient.ServiceURL;
 		Process service = StartCatalogue();
+		Bucket palette = BucketLibrary.Instance.createNewPalette("Mosaic plates");
 		try
 		{
-			// As MosaicWindow: it opens once the parts' colours and prices are in.
 			for (int i = 0; i < 30 && !MosaicCreator.IsBrickInfoReady; i++)
 				Thread.Sleep(1000);
 			Assert.True(MosaicCreator.IsBrickInfoReady);
 
-			// A palette of the user's own: yellow and white 1x2 plates.
-			Bucket palette = BucketLibrary.Instance.createNewPalette("Mosaic plates");
 			foreach (int colorCode in new[] { 14, 15 })
 				palette.addItem(new BucketItem { ModelFileName = "3023.dat", ColorCode = colorCode });
-			MosaicConfig config = new MosaicConfig();
-			config.Width = 4; config.Height = 4;
 			config.ColorPalette = MosaicConfig.ColorPaletteT.Custom;
-			config.CustomColorPaletteName = "Mosaic plates";
+			config.CustomColorPaletteName = palette.BucketName;
 			Texture2D original = MosaicCreator.LoadImage(path);
-			MosaicCreator creator = new MosaicCreator(original, MosaicCreator.ResizeImage(original, 400), config);
+			Texture2D resized = MosaicCreator.ResizeImage(original, 400);
+			creator = new MosaicCreator(original, resized, config);
+			creator.updateMosaic(config, original, resized);
+			creator.createPreProcessedImage();
 			creator.createCroppedImage();
 			creator.updateMosaic(config);
 			creator.createMosaic();
 
 			List<string> laid = new List<string>();
-			for (int x = 0; x < 4; x++)
-				for (int y = 0; y < 4; y++)
+			for (int x = 0; x < config.Width; x++)
+				for (int y = 0; y < config.Height; y++)
 				{
 					BrickPixel p = creator.brickMap[x, y];
 					if (p.isPartTopLeft && !string.IsNullOrEmpty(p.partName))
 						laid.Add(p.partName + " " + p.ldrawColorCodeCIE + (p.IsRotated ? " turned" : ""));
 				}
 			laid.Sort();
-			// Rows of two plates; the yellow column's end and the white column beside it turned; a
-			// 1x1 plate where no 1x2 fits beside the clear pixel, which gets none.
-			Assert.Equal(new List<string> { "3023.dat 14", "3023.dat 14", "3023.dat 14 turned", "3023.dat 15", "3023.dat 15",
-				"3023.dat 15", "3023.dat 15 turned", "3024.dat 15" }, laid);
-			Assert.True(creator.brickMap[3, 3].isTransparent);
-			// 15 studs at 0.04 apiece as 1x1 plates; as 1x2 plates 0.03.
-			Assert.Equal(0.60, creator.OriginalPrice, 6);
-			Assert.Equal(0.46, creator.OptimizedPrice, 6);
+			return laid;
 		}
 		finally
 		{
+			BucketLibrary.Instance.removePalette(palette);
 			service.Kill();
 			ForgetCatalogue();
 			PriviNexAPIClient.ServiceURL = serviceURL;
 		}
+	}
+
+	[Fact]
+	public void SmallImageMadeIntoMosaicGivesThePlatesAndColoursOfItsPixels()
+	{
+		MosaicCreator creator;
+		List<string> laid = MakeMosaic(new MosaicConfig { Width = 4, Height = 4 }, out creator);
+
+		// Rows of two plates; the yellow column's end and the white column beside it turned; a
+		// 1x1 plate where no 1x2 fits beside the clear pixel, which gets none.
+		Assert.Equal(new List<string> { "3023.dat 14", "3023.dat 14", "3023.dat 14 turned", "3023.dat 15", "3023.dat 15",
+			"3023.dat 15", "3023.dat 15 turned", "3024.dat 15" }, laid);
+		Assert.True(creator.brickMap[3, 3].isTransparent);
+		// 15 studs at 0.04 apiece as 1x1 plates; as 1x2 plates 0.03.
+		Assert.Equal(0.60, creator.OriginalPrice, 6);
+		Assert.Equal(0.46, creator.OptimizedPrice, 6);
+	}
+
+	// The crop box, in the preview's units about the picture's centre (a 4x4 picture shows 390
+	// wide), picks the pixels the mosaic is made of: here the right half.
+	[Fact]
+	public void CroppedMosaicIsMadeOfThePixelsInTheCropBox()
+	{
+		MosaicConfig config = new MosaicConfig { Width = 2, Height = 4, IsCrop = true, CropRect = new Vector4(97.5f, 0, 195, 390) };
+		MosaicCreator creator;
+		Assert.Equal(new List<string> { "3023.dat 14 turned", "3023.dat 15", "3023.dat 15 turned", "3024.dat 15" }, MakeMosaic(config, out creator));
 	}
 
 	[Fact]
@@ -189,9 +242,7 @@ public class MosaicImportTests
 		// cube of 6 x 6 x 6 cells.
 		string cube = TempFile("cube.obj", "v 0 0 0\nv 5 0 0\nv 5 0 5\nv 0 0 5\nv 0 6 0\nv 5 6 0\nv 5 6 5\nv 0 6 5\n" +
 			"f 1 2 3 4\nf 5 8 7 6\nf 1 5 6 2\nf 2 6 7 3\nf 3 7 8 4\nf 4 8 5 1\n");
-		if (CollaborationManager.current == null)
-			new GameObject("CollaborationManager").AddComponent<CollaborationManager>();
-		BelleMexWrapper.Instance.newEmptyModel();
+		NewModel();
 		Preferences.Instance.Import3DModelConfig.m_resultSize = 6;
 
 		GameObject window = new GameObject("Import3DModelWindow");
@@ -248,7 +299,7 @@ public class MosaicImportTests
 	[Fact]
 	public void LxfArchiveConvertsUnmappedPartsAndAnAbortEndsOnlyItsOwnOpen()
 	{
-		string path = Path.Combine(Path.GetTempPath(), "mosaic-import-tests", "one.lxf");
+		string path = TempFile("one.lxf", "");
 		using (Ionic.Zip.ZipFile zip = new Ionic.Zip.ZipFile())
 		{
 			zip.AddEntry("IMAGE100.PNG", new byte[] { 0 });
