@@ -245,25 +245,28 @@ public class MosaicImportTests
 		NewModel();
 		Preferences.Instance.Import3DModelConfig.m_resultSize = 6;
 
-		GameObject window = new GameObject("Import3DModelWindow");
-		window.AddComponent<UIWidget>();
-		Import3DModelDialog dialog = window.AddComponent<Import3DModelDialog>();
-		dialog.m_Camera.gameObject.AddComponent<OrbitControl>();
+		// Opened as the menu opens it, over the UI root; the file dialog cancelled at first, then
+		// answering the cube when Import is clicked.
+		GameObject root = new GameObject("UI Root");
+		root.AddComponent<UIPanel>();
+		root.AddComponent<UIRoot>();
 		List<LDrawPart> parts = null;
-		dialog.onSubmit += (imported, list) => parts = list;
-		Environment.SetEnvironmentVariable("STUDIO_FILE_DIALOG", "");
-		PlayerLoopHost.RunFrame();	// opens, its file dialog cancelled
-		Environment.SetEnvironmentVariable("STUDIO_FILE_DIALOG", cube);
 		try
 		{
+			Environment.SetEnvironmentVariable("STUDIO_FILE_DIALOG", "");
+			Import3DModelDialog dialog = Import3DModelDialog.Instantiate();
+			dialog.onSubmit += (imported, list) => parts = list;
+			PlayerLoopHost.RunFrame();
+			Environment.SetEnvironmentVariable("STUDIO_FILE_DIALOG", cube);
 			EventDelegate.Execute(dialog.m_Button_Import.onClick);
+			for (int i = 0; i < 1000 && parts == null; i++)
+				PlayerLoopHost.RunFrame(0.02f);
 		}
 		finally
 		{
 			Environment.SetEnvironmentVariable("STUDIO_FILE_DIALOG", null);
+			UnityEngine.Object.DestroyImmediate(root);
 		}
-		for (int i = 0; i < 1000 && parts == null; i++)
-			PlayerLoopHost.RunFrame(0.02f);
 
 		// Each brick's studs, turned a quarter or not about its centre, cover each cell of the
 		// cube once; the layers stack 24 LDU down.
