@@ -5,7 +5,8 @@ using System.Threading;
 /// <summary>
 /// Catalogue facts of parts for the palette, model info and mosaic: the colours each part is known
 /// in, its weight and size, and price guides per colour. Asked of the online service on a worker
-/// thread as callers look them up; a lookup answers what has arrived so far (null before that).
+/// thread as callers look them up; a lookup answers what has arrived so far (null before that),
+/// and asks again for what the service could not be reached for.
 /// Callers name parts by catalogue number or by LDraw file name.
 /// </summary>
 public class BLBrickMetaInfoManager
@@ -25,6 +26,8 @@ public class BLBrickMetaInfoManager
 	readonly Dictionary<string, BLBrickMetaInfo> metaInfoDic = new Dictionary<string, BLBrickMetaInfo>();
 	readonly HashSet<string> requestedItems = new HashSet<string>();
 	readonly HashSet<string> answeredItems = new HashSet<string>();
+	// Asked while the service could not be reached: asked again at the next lookup.
+	readonly HashSet<string> unansweredItems = new HashSet<string>();
 	readonly Queue<string> metaInfoQueue = new Queue<string>();
 	readonly Queue<KeyValuePair<string, int>> priceQueue = new Queue<KeyValuePair<string, int>>();
 	readonly HashSet<KeyValuePair<string, int>> pricePending = new HashSet<KeyValuePair<string, int>>();
@@ -54,7 +57,7 @@ public class BLBrickMetaInfoManager
 				return info;
 
 			bool isStale = info != null && answeredItems.Contains(itemNo);
-			if (requestedItems.Add(itemNo) || isStale)
+			if (requestedItems.Add(itemNo) || isStale || unansweredItems.Remove(itemNo))
 			{
 				answeredItems.Remove(itemNo);
 				metaInfoQueue.Enqueue(itemNo);
@@ -167,7 +170,12 @@ public class BLBrickMetaInfoManager
 			foreach (SimpleBLItemDT item in items)
 			{
 				BLBrickMetaInfo info;
-				if (answer != null && answer.TryGetValue(item.id, out info))
+				if (answer == null)
+				{
+					unansweredItems.Add(item.id);
+					continue;
+				}
+				if (answer.TryGetValue(item.id, out info))
 					metaInfoDic[item.id] = info;
 				answeredItems.Add(item.id);
 			}
