@@ -35,6 +35,27 @@ static class Program
 		{ "UI Root/Toolbar", "UIWidget ToolBar_SnapTool ToolBar_Hinge ToolBar_Clone ToolBar_Hide ToolBar_Render" },
 		{ "UI Root/Toolbar/SearchBox", "UIWidget SearchBox" },
 		{ "UI Root/Toolbar/LogIntoPriviNex", "UIWidget Toolbar_LogIntoPriviNex" },
+		{ "UI Root/BuildingPalette", "UIWidget BuildingPalettePanel" },
+		{ "UI Root/BuildingPalette/resizeBar", "UIWidget BoxCollider UIDragResize" },
+		{ "UI Root/BuildingPalette/StatusBar", "UIWidget" },
+		{ "UI Root/BuildingPalette/Title", "UIWidget" },
+		{ "UI Root/BuildingPalette/category_Widget", "UIWidget" },
+		{ "UI Root/BuildingPalette/category_Widget/Icon_Collapse", "UISprite" },
+		{ "UI Root/BuildingPalette/category_Widget/CategoryPanel", "UIWidget" },
+		{ "UI Root/BuildingPalette/category_Widget/OverlayPanelForScrollBar", "UIPanel" },
+		{ "UI Root/BuildingPalette/category_Widget/collapsingCategory_Sprite", "UISprite BoxCollider UIEventListener" },
+		{ "UI Root/BuildingPalette/Container", "UIWidget" },
+		{ "UI Root/BuildingPalette/Container/galleryView_Widget", "UIWidget" },
+		{ "UI Root/BuildingPalette/Container/galleryView_Widget/Gallery", "UIPanel UIScrollView GalleryPanel" },
+		{ "UI Root/BuildingPalette/Container/galleryView_Widget/Gallery/Grid", "UIWidget UIGrid" },
+		{ "UI Root/BuildingPalette/Container/galleryView_Widget/Gallery/CategoryTitleContainer", "UIWidget UIGrid" },
+		{ "UI Root/BuildingPalette/Container/galleryView_Widget/Gallery/DescriptionArea", "UIWidget" },
+		{ "UI Root/BuildingPalette/Container/galleryView_Widget/Gallery/DescriptionArea/Description", "UILabel" },
+		{ "UI Root/BuildingPalette/Container/galleryView_Widget/Gallery/DescriptionArea/Title", "UILabel" },
+		{ "UI Root/BuildingPalette/Container/galleryView_Widget/Gallery/DescriptionArea/Icon", "UISprite" },
+		{ "UI Root/BuildingPalette/Container/galleryView_Widget/Gallery/PartDesigner", "UIWidget" },
+		{ "UI Root/BuildingPalette/Container/galleryView_Widget/Gallery/PartDesigner/Button", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/BuildingPalette/Container/galleryView_Widget/OverlayPanelForScrollBar/Scrollbar", "UIScrollBar" },
 		{ "UI Root/PanelForOverlay", "UIPanel PanelForOverlay" },
 		{ "UI Root/PanelForOverlayDepth1", "UIPanel" },
 	};
@@ -47,14 +68,18 @@ static class Program
 		Dictionary<string, GameObject> made = new Dictionary<string, GameObject>();
 		for (int i = 0; i < Scene.GetLength(0); i++)
 			Make(Scene[i, 0], made, roots);
-		for (int i = 0; i < Scene.GetLength(0); i++)
+		// Deepest objects first, so that a component finds the named objects under it with theirs.
+		List<int> rows = new List<int>();
+		for (int i = 0; i < Scene.GetLength(0); i++) rows.Add(i);
+		rows.Sort((a, b) => Depth(Scene[b, 0]) != Depth(Scene[a, 0]) ? Depth(Scene[b, 0]) - Depth(Scene[a, 0]) : a - b);
+		foreach (int i in rows)
 			foreach (string name in Scene[i, 1].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
 			{
 				Type type = FindType(name);
 				if (type == null)
 					Debug.LogError("Start: no component class " + name + " for " + Scene[i, 0]);
 				else
-					made[Scene[i, 0]].AddComponent(type);
+					UseNamedChildren(made[Scene[i, 0]].AddComponent(type), made);
 			}
 		foreach (GameObject root in roots)
 			root.SetActive(true);
@@ -119,6 +144,38 @@ static class Program
 			go.transform.SetParent(Make(path.Substring(0, slash), made, roots).transform, false);
 		made[path] = go;
 		return go;
+	}
+
+	// As the stand-in does for a prefab's named children: a field that AddComponent gave a blank child
+	// (named after the field) takes the scene object under the component's object named like the field
+	// (case, spaces and a leading "m_" ignored) that holds the field's type; the blank child goes.
+	static void UseNamedChildren(Component c, Dictionary<string, GameObject> made)
+	{
+		for (Type t = c.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(Component); t = t.BaseType)
+			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				if (!f.IsPublic && f.GetCustomAttributes(typeof(SerializeField), true).Length == 0) continue;
+				GameObject blank = f.GetValue(c) is GameObject g ? g : f.GetValue(c) is Component fc ? fc.gameObject : null;
+				if (blank == null || blank.name != f.Name || blank.transform.parent != c.transform) continue;
+				foreach (GameObject named in made.Values)
+				{
+					if (named == blank || Plain(named.name) != Plain(f.Name) || !named.transform.IsChildOf(c.transform)) continue;
+					object value = f.FieldType == typeof(GameObject) ? (object)named : f.FieldType == typeof(Transform) ? named.transform : (object)named.GetComponent(f.FieldType);
+					if (value == null) continue;
+					f.SetValue(c, value);
+					UnityEngine.Object.DestroyImmediate(blank);
+					break;
+				}
+			}
+	}
+
+	static int Depth(string path) => path.Split('/').Length;
+
+	static string Plain(string name)
+	{
+		string s = name.Replace(" ", "").ToLowerInvariant();
+		if (s.StartsWith("m_")) s = s.Substring(2);
+		return s.TrimStart('_');
 	}
 
 	static Type FindType(string name)
