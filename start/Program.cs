@@ -12,7 +12,8 @@ using UnityEngine;
 static class Program
 {
 	// The scene: one row an object, "Parent/Child" paths, then its components by
-	// class name (looked up in the program, NGUI and UnityEngine). Component and GameObject fields a
+	// class name (looked up in the program, NGUI and UnityEngine); "Field=Path" after a component sets
+	// that field to a prefab from src/Resources/Prefabs.txt. Component and GameObject fields a
 	// component leaves null get blank children (the stand-in's AddComponent); children that code
 	// finds by name are listed here.
 	static readonly string[,] Scene =
@@ -56,6 +57,14 @@ static class Program
 		{ "UI Root/BuildingPalette/Container/galleryView_Widget/Gallery/PartDesigner", "UIWidget" },
 		{ "UI Root/BuildingPalette/Container/galleryView_Widget/Gallery/PartDesigner/Button", "UIWidget BoxCollider SBButton" },
 		{ "UI Root/BuildingPalette/Container/galleryView_Widget/OverlayPanelForScrollBar/Scrollbar", "UIScrollBar" },
+		{ "UI Root/StepList", "UIWidget StepList StepItemPreFab=StepList/StepItem SubModelItemPreFab=StepList/SubModelItem BrickItemPreFab=StepList/PartItem AddStepItemPreFab=StepList/AddStep EmptyStepItemPreFab=StepList/EmptyStep" },
+		{ "UI Root/StepList/Container/ScrollViewArea", "UIWidget" },
+		{ "UI Root/StepList/Container/ScrollViewArea/Scroll View", "UIPanel UIScrollView" },
+		{ "UI Root/StepList/Container/ScrollViewArea/Scroll View/Flow", "UIWidget UIFlow" },
+		{ "UI Root/StepList/Container/ScrollViewArea/Scroll View/HighlightBox", "UISprite" },
+		{ "UI Root/StepList/Container/ScrollViewArea/Scroll View/HighlightLineItem", "UISprite" },
+		{ "UI Root/StepList/Container/ScrollViewArea/Scroll View/HighlightLineStep", "UISprite" },
+		{ "UI Root/StepList/Container/ScrollViewArea/OverlayPanelForScrollBar/Scrollbar", "UIScrollBar" },
 		{ "UI Root/PanelForOverlay", "UIPanel PanelForOverlay" },
 		{ "UI Root/PanelForOverlayDepth1", "UIPanel" },
 	};
@@ -72,14 +81,21 @@ static class Program
 		List<int> rows = new List<int>();
 		for (int i = 0; i < Scene.GetLength(0); i++) rows.Add(i);
 		rows.Sort((a, b) => Depth(Scene[b, 0]) != Depth(Scene[a, 0]) ? Depth(Scene[b, 0]) - Depth(Scene[a, 0]) : a - b);
+		Component last = null;
 		foreach (int i in rows)
 			foreach (string name in Scene[i, 1].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
 			{
+				int eq = name.IndexOf('=');
+				if (eq > 0)
+				{
+					SetPrefab(last, name.Substring(0, eq), name.Substring(eq + 1).Replace('_', ' '));
+					continue;
+				}
 				Type type = FindType(name);
 				if (type == null)
 					Debug.LogError("Start: no component class " + name + " for " + Scene[i, 0]);
 				else
-					UseNamedChildren(made[Scene[i, 0]].AddComponent(type), made);
+					UseNamedChildren(last = made[Scene[i, 0]].AddComponent(type), made);
 			}
 		foreach (GameObject root in roots)
 			root.SetActive(true);
@@ -167,6 +183,22 @@ static class Program
 					break;
 				}
 			}
+	}
+
+	// A "Field=Path" entry: the field of the component before it refers to the prefab Resources.Load
+	// gives for Path (an underscore in Path stands for a space), as a scene refers to a prefab asset.
+	static void SetPrefab(Component c, string field, string path)
+	{
+		FieldInfo f = c == null ? null : c.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+		UnityEngine.Object prefab = Resources.Load(path);
+		if (f == null || prefab == null)
+		{
+			Debug.LogError("Start: cannot set " + field + " to the prefab " + path);
+			return;
+		}
+		GameObject blank = f.GetValue(c) as GameObject;
+		f.SetValue(c, prefab);
+		if (blank != null && blank.name == f.Name) UnityEngine.Object.DestroyImmediate(blank);
 	}
 
 	static int Depth(string path) => path.Split('/').Length;
