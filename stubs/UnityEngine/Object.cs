@@ -574,6 +574,10 @@ namespace UnityEngine
 			if (activeInHierarchy) ActivateTree(false);
 			List<GameObject> list = new List<GameObject>();
 			CollectAll(this, list);
+			// As in the engine, every OnDestroy of the tree runs while its other components are alive.
+			for (int i = list.Count - 1; i >= 0; i--)
+				foreach (Component c in list[i].m_Components.ToArray())
+					if (c is MonoBehaviour mb && !mb.m_Destroyed) mb.CallOnDestroy();
 			for (int i = list.Count - 1; i >= 0; i--)
 			{
 				GameObject go = list[i];
