@@ -1,13 +1,17 @@
 // The start: does the part Unity does for the program. It creates the scene's objects with the
-// UnityEngine stand-in (the scene below: a path of named objects and the components each holds),
-// wakes them, and runs the player loop until the program quits. The command line is left as it is:
-// GameWorld reads the files to open from Environment.GetCommandLineArgs (StudioLauncherLib).
+// UnityEngine stand-in (the scenes below: a path of named objects and the components each holds),
+// wakes them, and runs the player loop until the program quits. The program's two scenes, the
+// builder ("Main", opened first) and the instruction maker ("InstructionMaker"), are given to the
+// stand-in's SceneManager, which builds the one SceneManager.LoadScene asks for. The command line
+// is left as it is: GameWorld reads the files to open from Environment.GetCommandLineArgs
+// (StudioLauncherLib).
 // Ctrl+C, or the line "quit" on the standard input, asks the program to quit, as closing the window
 // does in a player.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 static class Program
 {
@@ -107,36 +111,71 @@ static class Program
 		{ "UI Root/PanelForOverlayDepth1", "UIPanel" },
 	};
 
+	// The instruction maker's scene, in the same form: its world (Ins_GameWorldForRenderStepPreview,
+	// the program's part of the scene: settings, quitting, the step previews' parts) and the step
+	// editor's parts (Ins_GameWorldForStepEditor), the main menu and the two modes' panels that
+	// InstructionModeUIManager switches (StepEdit, PageDesign).
+	static readonly string[,] InstructionMakerScene =
+	{
+		{ "Main Camera", "Camera" },
+		{ "BasePlatePlane", "MeshFilter MeshRenderer" },
+		{ "Ins_GameWorld", "Ins_GameWorldForRenderStepPreview partPrefab=InstructionMaker/PartForRenderStepPreview Ins_KeyboardShortCutManager" },
+		{ "Ins_GameWorldForStepEditor", "Ins_GameWorldForStepEditor partPrefab=InstructionMaker/PartForRenderStep" },
+		{ "RenderTextureWorld", "RenderTextureWorld" },
+		{ "RenderTextureWorld/RenderTextureCamera", "Camera" },
+		{ "UI Root", "UIRoot UIPanel" },
+		{ "UI Root/Camera_UI", "Camera UICamera" },
+		{ "UI Root/Menu", "UIWidget Ins_MenuHandler Ins_MainMenu" },
+		{ "UI Root/InstructionMode", "UIWidget InstructionModeUIManager" },
+		{ "UI Root/InstructionMode/StepEdit", "UIWidget Ins_StepEditor" },
+		{ "UI Root/InstructionMode/StepEdit/LeftPanel", "UIWidget Ins_StepEditor_LeftPanel_Menu" },
+		{ "UI Root/InstructionMode/StepEdit/LeftPanel/StepCardList", "UIWidget Ins_StepEditor_StepCardList StepEditItemPrefab=InstructionMaker/StepCardItem" },
+		{ "UI Root/InstructionMode/StepEdit/LeftPanel/StepCardList/Scroll View", "UIPanel UIScrollView" },
+		{ "UI Root/InstructionMode/StepEdit/LeftPanel/StepCardList/Scroll View/Flow", "UIWidget UIFlow" },
+		{ "UI Root/InstructionMode/StepEdit/LeftPanel/StepCardList/Scroll View/HighlightBox", "UISprite" },
+		{ "UI Root/InstructionMode/StepEdit/LeftPanel/StepCardList/Scroll View/HighlightLinePart", "UISprite" },
+		{ "UI Root/InstructionMode/StepEdit/LeftPanel/StepCardList/OverlayPanelForScrollBar/Scrollbar", "UIScrollBar" },
+		{ "UI Root/InstructionMode/StepEdit/ViewportArea", "UIWidget" },
+		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport", "UIWidget SBPopupListRoot Ins_StepEditor_Viewport Ins_StepEditor_Viewport_BrickControl" },
+		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport/ViewportCamera", "Camera UIViewport OrbitControl" },
+		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport/AreaSelectionBox", "UISprite" },
+		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport/BoundingBoxes", "BoundBoxes_drawLines" },
+		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport/UI", "UIWidget Ins_StepEditor_Viewport_UI" },
+		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport/UI/MoveToPrev", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport/UI/MoveToNext", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport/UI/InsertToPrev", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport/UI/InsertToNext", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport/UI/CreateSubModel", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport/UI/PartsOutASubModel", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport/UI/DivideIntoSteps", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport/UI/DivideIntoStepsChunk", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport/UI/LinkSubmodels", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport/SubModelSelection", "UIWidget SBPopupListRoot Ins_StepEditor_SubModelSelectionDropDown" },
+		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport/SubModelSelection/name", "UILabel" },
+		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport/Navigator", "UIWidget Ins_StepEditor_Navigator" },
+		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport/Navigator/PrevStep", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport/Navigator/NextStep", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport/Navigator/Edit", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/InstructionMode/PageDesign", "UIWidget" },
+		{ "UI Root/InstructionMode/PageDesign/PageDesignTabControl", "UIWidget SBTabControl" },
+		{ "UI Root/InstructionMode/PageDesign/LeftPanel", "UIWidget Ins_PageDesign_LeftPanel_Menu" },
+		{ "UI Root/InstructionMode/PageDesign/LeftPanel/PageCardList", "UIWidget Ins_PageDesign_PageCardList PageCardItemPrefab=InstructionMaker/PageCardItem" },
+		{ "UI Root/InstructionMode/PageDesign/LeftPanel/PageCardList/info", "UIWidget" },
+		{ "UI Root/InstructionMode/PageDesign/LeftPanel/PageCardList/info/Trash", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/InstructionMode/PageDesign/PageView", "UIWidget Ins_PageDesign_PageView PageItemPrefab=InstructionMaker/PageItem" },
+		{ "UI Root/InstructionMode/PageDesign/PageView/FloatingMenu", "UIWidget Ins_PageDesign_PageView_FloatingMenu" },
+		{ "UI Root/InstructionMode/PageDesign/Navigator", "UIWidget Ins_PageDesign_Navigator" },
+		{ "UI Root/InstructionMode/PageDesign/Properties", "UIWidget Ins_PageDesign_Properties" },
+		{ "UI Root/PanelForOverlay", "UIPanel PanelForOverlay" },
+		{ "UI Root/PanelForOverlayDepth1", "UIPanel" },
+	};
+
 	static int Main(string[] args)
 	{
-		// Every named object first, then the components (so that the blank children AddComponent gives
-		// to fields left null come after the named ones, which transform.Find then finds).
-		List<GameObject> roots = new List<GameObject>();
-		Dictionary<string, GameObject> made = new Dictionary<string, GameObject>();
-		for (int i = 0; i < Scene.GetLength(0); i++)
-			Make(Scene[i, 0], made, roots);
-		// Deepest objects first, so that a component finds the named objects under it with theirs.
-		List<int> rows = new List<int>();
-		for (int i = 0; i < Scene.GetLength(0); i++) rows.Add(i);
-		rows.Sort((a, b) => Depth(Scene[b, 0]) != Depth(Scene[a, 0]) ? Depth(Scene[b, 0]) - Depth(Scene[a, 0]) : a - b);
-		Component last = null;
-		foreach (int i in rows)
-			foreach (string name in Scene[i, 1].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
-			{
-				int eq = name.IndexOf('=');
-				if (eq > 0)
-				{
-					SetPrefab(last, name.Substring(0, eq), name.Substring(eq + 1).Replace('_', ' '));
-					continue;
-				}
-				Type type = FindType(name);
-				if (type == null)
-					Debug.LogError("Start: no component class " + name + " for " + Scene[i, 0]);
-				else
-					UseNamedChildren(last = made[Scene[i, 0]].AddComponent(type), made);
-			}
-		foreach (GameObject root in roots)
-			root.SetActive(true);
+		SceneManager.RegisterScene("Main", delegate() { Build(Scene); });
+		SceneManager.RegisterScene("InstructionMaker", delegate() { Build(InstructionMakerScene); });
+		SceneManager.LoadScene("Main");
+		PlayerLoopHost.LoadRequestedScene();
 
 		Console.CancelKeyPress += delegate(object sender, ConsoleCancelEventArgs e) {
 			e.Cancel = true;
@@ -179,6 +218,39 @@ static class Program
 		// A player's process ends with it, with the program's loader threads.
 		Environment.Exit(0);
 		return 0;
+	}
+
+	// Makes a scene's objects from its rows and wakes them.
+	static void Build(string[,] scene)
+	{
+		// Every named object first, then the components (so that the blank children AddComponent gives
+		// to fields left null come after the named ones, which transform.Find then finds).
+		List<GameObject> roots = new List<GameObject>();
+		Dictionary<string, GameObject> made = new Dictionary<string, GameObject>();
+		for (int i = 0; i < scene.GetLength(0); i++)
+			Make(scene[i, 0], made, roots);
+		// Deepest objects first, so that a component finds the named objects under it with theirs.
+		List<int> rows = new List<int>();
+		for (int i = 0; i < scene.GetLength(0); i++) rows.Add(i);
+		rows.Sort((a, b) => Depth(scene[b, 0]) != Depth(scene[a, 0]) ? Depth(scene[b, 0]) - Depth(scene[a, 0]) : a - b);
+		Component last = null;
+		foreach (int i in rows)
+			foreach (string name in scene[i, 1].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+			{
+				int eq = name.IndexOf('=');
+				if (eq > 0)
+				{
+					SetPrefab(last, name.Substring(0, eq), name.Substring(eq + 1).Replace('_', ' '));
+					continue;
+				}
+				Type type = FindType(name);
+				if (type == null)
+					Debug.LogError("Start: no component class " + name + " for " + scene[i, 0]);
+				else
+					UseNamedChildren(last = made[scene[i, 0]].AddComponent(type), made);
+			}
+		foreach (GameObject root in roots)
+			root.SetActive(true);
 	}
 
 	// The object at path, made (with blank objects on the way that have no row of their own) when not

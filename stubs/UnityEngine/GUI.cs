@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: immediate-mode GUI types, WWW and Network helpers, and the namespaces
-// UnityEngine.UI, UnityEngine.Networking, UnityEngine.SceneManagement, UnityEngine.EventSystems and
+// UnityEngine.UI, UnityEngine.Networking, UnityEngine.EventSystems and
 // UnityStandardAssets.ImageEffects as the program's files import them. GUI draws nothing: GUI.Box records
 // the boxes of the current frame in GUI.boxes.
 using System;
@@ -114,23 +114,6 @@ namespace UnityEngine.Networking
 	{
 		public static string EscapeURL(string s) => UnityEngine.WWW.EscapeURL(s);
 		public static string UnEscapeURL(string s) => UnityEngine.WWW.UnEscapeURL(s);
-	}
-}
-
-namespace UnityEngine.SceneManagement
-{
-	public struct Scene
-	{
-		public string name { get; internal set; }
-		public int buildIndex { get; internal set; }
-		public bool isLoaded => true;
-	}
-
-	public static class SceneManager
-	{
-		public static Scene GetActiveScene() => new Scene { name = "Main", buildIndex = 0 };
-		public static void LoadScene(int sceneBuildIndex) { Debug.Log("SceneManager.LoadScene(" + sceneBuildIndex + ")"); }
-		public static void LoadScene(string sceneName) { Debug.Log("SceneManager.LoadScene(" + sceneName + ")"); }
 	}
 }
 

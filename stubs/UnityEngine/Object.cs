@@ -86,7 +86,7 @@ namespace UnityEngine
 			if (IsNull(obj)) return;
 			obj.DestroyNow();
 		}
-		public static void DontDestroyOnLoad(Object target) { }
+		public static void DontDestroyOnLoad(Object target) => SceneManagement.SceneManager.Keep(target);
 
 		internal virtual void DestroyNow() { m_Destroyed = true; }
 

@@ -10,9 +10,12 @@
 //   PlayerLoopHost.SetApplicationFocus(b) OnApplicationFocus(b) to every live behaviour (the first frame
 //                                        sends true by itself)
 //   PlayerLoopHost.ProcessDestroyed()    removes the objects Destroy marked (RunFrame does it at its end)
+//   PlayerLoopHost.LoadRequestedScene()  loads the scene SceneManager.LoadScene asked for (RunFrame does it
+//                                        at its end; SceneManagement.cs)
 // A frame: pending Start calls (behaviours that are awake, active and enabled and have not started),
 // Update, Invoke/InvokeRepeating timers, coroutines waiting on null / WaitForSeconds / a nested routine,
-// LateUpdate, coroutines waiting on WaitForEndOfFrame, then the objects Destroy marked are removed.
+// LateUpdate, coroutines waiting on WaitForEndOfFrame, then the objects Destroy marked are removed and the
+// scene LoadScene asked for is loaded.
 // Objects are made the usual way (new GameObject, AddComponent, Instantiate): Awake and OnEnable run at
 // once when the object is active.
 using System;
@@ -174,6 +177,7 @@ namespace UnityEngine
 				ResumeCoroutines(true);
 				Input.EndFrame();
 				ProcessDestroyed();
+				LoadRequestedScene();
 				Time.frameCount++;
 			}
 			finally { s_InFrame = false; }
@@ -224,6 +228,8 @@ namespace UnityEngine
 				if (!e.Key.m_Destroyed) e.Key.DestroyNow();
 			}
 		}
+
+		public static void LoadRequestedScene() => UnityEngine.SceneManagement.SceneManager.LoadRequested();
 
 		// Coroutines -----------------------------------------------------------------------------------------
 

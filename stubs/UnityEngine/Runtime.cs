@@ -128,8 +128,8 @@ namespace UnityEngine
 		public static void Quit() { PlayerLoopHost.QuitRequested = true; }
 		public static void Quit(int exitCode) { PlayerLoopHost.QuitRequested = true; }
 		public static void CancelQuit() { PlayerLoopHost.QuitRequested = false; }
-		public static void LoadLevel(int index) { Debug.Log("Application.LoadLevel(" + index + ")"); }
-		public static void LoadLevel(string name) { Debug.Log("Application.LoadLevel(" + name + ")"); }
+		public static void LoadLevel(int index) => SceneManagement.SceneManager.LoadScene(index);
+		public static void LoadLevel(string name) => SceneManagement.SceneManager.LoadScene(name);
 	}
 
 	public static class Debug

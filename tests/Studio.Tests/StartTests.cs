@@ -3,6 +3,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Text;
 using System.Threading;
+using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 // Starts the program the way start/run.sh does (start/bin/Debug/net48/Start.exe under Mono, with a copy
@@ -109,5 +111,46 @@ public class StartTests
 		{
 			try { Directory.Delete(appDir, true); } catch (Exception) { }
 		}
+	}
+
+	// The scene loading the start gives its two scenes to (the builder's and the instruction maker's):
+	// LoadScene takes effect at the end of the frame, destroys the scene's objects but those kept with
+	// DontDestroyOnLoad, and builds the new scene, whose behaviours wake at once and start next frame.
+	[Fact]
+	public void LoadSceneReplacesTheSceneAtTheEndOfTheFrame()
+	{
+		// Objects that other tests left stay, as if they were kept.
+		foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<GameObject>())
+			if (go.transform.parent == null) UnityEngine.Object.DontDestroyOnLoad(go);
+		GameObject first = null, kept = null, second = null;
+		SceneManager.RegisterScene("StartTests First", delegate() {
+			first = new GameObject("First");
+			kept = new GameObject("Kept");
+			UnityEngine.Object.DontDestroyOnLoad(kept);
+		});
+		SceneManager.RegisterScene("StartTests Second", delegate() { second = new GameObject("Second", typeof(SceneProbe)); });
+		SceneManager.LoadScene("StartTests First");
+		PlayerLoopHost.LoadRequestedScene();
+		Assert.Equal("StartTests First", SceneManager.GetActiveScene().name);
+
+		SceneManager.LoadScene("StartTests Second");
+		Assert.True(first != null && second == null);
+		PlayerLoopHost.RunFrame(0.02f);
+		Assert.True(first == null);
+		Assert.True(kept != null);
+		Assert.Equal("StartTests Second", SceneManager.GetActiveScene().name);
+		SceneProbe probe = second.GetComponent<SceneProbe>();
+		Assert.True(probe.awoken && !probe.started);
+		PlayerLoopHost.RunFrame(0.02f);
+		Assert.True(probe.started);
+		UnityEngine.Object.DestroyImmediate(kept);
+		UnityEngine.Object.DestroyImmediate(second);
+	}
+
+	public class SceneProbe : MonoBehaviour
+	{
+		public bool awoken, started;
+		void Awake() { awoken = true; }
+		void Start() { started = true; }
 	}
 }
