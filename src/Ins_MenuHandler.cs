@@ -235,21 +235,9 @@ public class Ins_MenuHandler : MonoBehaviour
 		FileBrowserHelper.OpenModel(callback);
 	}
 
-	/// <summary>
-	/// Saves in place when the model has a path ending in ".io" that still exists; otherwise asks
-	/// for one.
-	/// </summary>
 	public void HandleSaveModel()
 	{
-		string filePath = BelleMex.Instance.LoadedFile.FilePath;
-		if (filePath == null || !filePath.ToLower().EndsWith(".io") || !File.Exists(filePath))
-		{
-			FileBrowserHelper.SaveModel();
-		}
-		else
-		{
-			BelleMexWrapper.Instance.saveModelToLocalFileSystem();
-		}
+		MenuHandler.SaveLoadedModel();
 	}
 
 	public void HandleSaveAsModel()

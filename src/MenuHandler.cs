@@ -427,11 +427,16 @@ public class MenuHandler : MonoBehaviour
 		FileBrowserHelper.OpenModel(callback);
 	}
 
+	public void HandleSaveModel()
+	{
+		SaveLoadedModel();
+	}
+
 	/// <summary>
 	/// Saves in place when the model has a path ending in ".io" that still exists; otherwise asks
-	/// for one.
+	/// for one. The instruction maker saves the same way.
 	/// </summary>
-	public void HandleSaveModel()
+	public static void SaveLoadedModel()
 	{
 		string filePath = BelleMex.Instance.LoadedFile.FilePath;
 		if (filePath == null || !filePath.ToLower().EndsWith(".io") || !File.Exists(filePath))
