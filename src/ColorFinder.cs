@@ -8,7 +8,7 @@ using System.Collections.Generic;
 public class ColorFinder : MonoBehaviour {
 	public static ColorFinder current = null;
 
-	SBButton hideUnavailableColorCheckButton;
+	[SerializeField] SBButton hideUnavailableColorCheckButton;
 
 	public delegate void ColorTileDelegate(ColorTile colorTile);
 	public ColorTileDelegate onColorSelected;

@@ -17,7 +17,8 @@ static class Program
 {
 	// The scene: one row an object, "Parent/Child" paths, then its components by
 	// class name (looked up in the program, NGUI and UnityEngine); "Field=Path" after a component sets
-	// that field to a prefab from src/Resources/Prefabs.txt. Component and GameObject fields a
+	// that field to a prefab from src/Resources/Prefabs.txt or a scene object, or to a value (see
+	// SetPrefab). Component and GameObject fields a
 	// component leaves null get blank children (the stand-in's AddComponent); children that code
 	// finds by name are listed here.
 	static readonly string[,] Scene =
@@ -28,8 +29,8 @@ static class Program
 		{ "RenderTextureWorld", "RenderTextureWorld" },
 		{ "RenderTextureWorld/RenderTextureCamera", "Camera" },
 		{ "UI Root", "UIRoot UIPanel" },
-		{ "UI Root/Camera_UI", "Camera UICamera" },
-		{ "UI Root/Viewports", "UIWidget ViewportsPanel" },
+		{ "UI Root/Camera_UI", "Camera orthographic=true orthographicSize=1 nearClipPlane=-10 farClipPlane=10 UICamera" },
+		{ "UI Root/Viewports", "UIWidget leftAnchor.target=UI_Root rightAnchor.target=UI_Root bottomAnchor.target=UI_Root topAnchor.target=UI_Root ViewportsPanel" },
 		{ "UI Root/Menu", "UIWidget MenubarForWindow MenuHandler" },
 		{ "UI Root/Tabbar", "UIWidget Tabbar" },
 		{ "UI Root/Tabbar/Navigation", "UIWidget" },
@@ -37,11 +38,33 @@ static class Program
 		{ "UI Root/Tabbar/Navigation/NextTab", "UIWidget BoxCollider SBButtonColor TabBar_NextTab" },
 		{ "UI Root/Tabbar/ScrollView", "UIPanel UIScrollView" },
 		{ "UI Root/Tabbar/ScrollView/flowlayout", "UIWidget UIFlow" },
-		{ "UI Root/Toolbar", "UIWidget ToolBar_SnapTool ToolBar_Hinge ToolBar_Clone ToolBar_Hide ToolBar_Render" },
+		{ "UI Root/Toolbar", "UIWidget" },
+		{ "UI Root/Toolbar/SnapTool", "UIWidget BoxCollider SBButton ToolBar_SnapTool" },
+		{ "UI Root/Toolbar/Hinge", "UIWidget BoxCollider SBButton ToolBar_Hinge" },
+		{ "UI Root/Toolbar/Clone", "UIWidget BoxCollider SBButton ToolBar_Clone" },
+		{ "UI Root/Toolbar/Hide", "UIWidget BoxCollider SBButton ToolBar_Hide" },
+		{ "UI Root/Toolbar/Render", "UIWidget BoxCollider SBButton ToolBar_Render" },
+		{ "UI Root/Toolbar/Render/QueueIcons", "UIWidget" },
+		{ "UI Root/Toolbar/Render/QueueIcons/QueueIcon_Idle", "UISprite" },
+		{ "UI Root/Toolbar/Render/QueueIcons/QueueIcon_Running", "UISprite" },
+		{ "UI Root/Toolbar/Render/QueueIcons/QueueIcon_Running_Label", "UILabel" },
+		{ "UI Root/Toolbar/Render/QueueIcons/QueueIcon_Completed", "UISprite" },
+		{ "UI Root/Toolbar/Render/QueueIcons/QueueIcon_Error", "UISprite" },
 		{ "UI Root/Toolbar/SearchBox", "UIWidget SearchBox" },
 		{ "UI Root/Toolbar/PaintBucket", "UIWidget BoxCollider SBButtonColor PaintBucket" },
 		{ "UI Root/Toolbar/EyeDropper", "UIWidget BoxCollider SBButtonColor EyeDropper" },
 		{ "UI Root/Toolbar/LogIntoPriviNex", "UIWidget Toolbar_LogIntoPriviNex" },
+		{ "UI Root/Toolbar/LogIntoPriviNex/LogInToPriviNex", "UIWidget BoxCollider UIButton" },
+		{ "UI Root/Toolbar/LogIntoPriviNex/UserNameDropDown", "UIWidget BoxCollider SBPopupListRoot" },
+		{ "UI Root/Toolbar/LogIntoPriviNex/UserNameDropDown/userNameLabel", "UILabel" },
+		{ "UI Root/Toolbar/LogIntoPriviNex/loginPanel", "UIWidget" },
+		{ "UI Root/Toolbar/LogIntoPriviNex/loginPanel/userIdInput", "UIWidget BoxCollider UIInput" },
+		{ "UI Root/Toolbar/LogIntoPriviNex/loginPanel/userIdInput/label", "UILabel" },
+		{ "UI Root/Toolbar/LogIntoPriviNex/loginPanel/passwordInput", "UIWidget BoxCollider UIInput inputType=Password" },
+		{ "UI Root/Toolbar/LogIntoPriviNex/loginPanel/passwordInput/label", "UILabel" },
+		{ "UI Root/Toolbar/LogIntoPriviNex/loginPanel/errorLabel", "UILabel" },
+		{ "UI Root/Toolbar/LogIntoPriviNex/loginPanel/signInButton", "UIWidget BoxCollider UIButton" },
+		{ "UI Root/Toolbar/LogIntoPriviNex/loginPanel/cancelButton", "UIWidget BoxCollider UIButton" },
 		{ "UI Root/BuildingPalette", "UIWidget BuildingPalettePanel" },
 		{ "UI Root/BuildingPalette/resizeBar", "UIWidget BoxCollider UIDragResize" },
 		{ "UI Root/BuildingPalette/StatusBar", "UIWidget" },
@@ -68,45 +91,48 @@ static class Program
 		{ "UI Root/BuildingPalette/Container/galleryView_Widget/Gallery/PartDesigner", "UIWidget" },
 		{ "UI Root/BuildingPalette/Container/galleryView_Widget/Gallery/PartDesigner/Button", "UIWidget BoxCollider SBButton" },
 		{ "UI Root/BuildingPalette/Container/galleryView_Widget/OverlayPanelForScrollBar/Scrollbar", "UIScrollBar" },
-		{ "UI Root/StepList", "UIWidget StepList StepItemPreFab=StepList/StepItem SubModelItemPreFab=StepList/SubModelItem BrickItemPreFab=StepList/PartItem AddStepItemPreFab=StepList/AddStep EmptyStepItemPreFab=StepList/EmptyStep" },
-		{ "UI Root/StepList/Container/ScrollViewArea", "UIWidget" },
-		{ "UI Root/StepList/Container/ScrollViewArea/Scroll View", "UIPanel UIScrollView" },
-		{ "UI Root/StepList/Container/ScrollViewArea/Scroll View/Flow", "UIWidget UIFlow" },
-		{ "UI Root/StepList/Container/ScrollViewArea/Scroll View/HighlightBox", "UISprite" },
-		{ "UI Root/StepList/Container/ScrollViewArea/Scroll View/HighlightLineItem", "UISprite" },
-		{ "UI Root/StepList/Container/ScrollViewArea/Scroll View/HighlightLineStep", "UISprite" },
-		{ "UI Root/StepList/Container/ScrollViewArea/OverlayPanelForScrollBar/Scrollbar", "UIScrollBar" },
-		{ "UI Root/ColorPalette(CP)", "UIWidget CollapsableWidget ColorPalette" },
-		{ "UI Root/ColorPalette(CP)/Title", "UIWidget" },
-		{ "UI Root/ColorPalette(CP)/Container", "UIWidget" },
-		{ "UI Root/ColorPalette(CP)/Container/FlowLayout", "UIWidget UIFlow" },
-		{ "UI Root/ColorPalette(CP)/Container/FlowLayout/CurrentColor", "UIWidget CP_CurrentColor" },
-		{ "UI Root/ColorPalette(CP)/Container/FlowLayout/CurrentColor/DefaultWidget", "UIWidget" },
-		{ "UI Root/ColorPalette(CP)/Container/FlowLayout/CurrentColor/DefaultWidget/PrimaryColor", "UISprite BoxCollider UIEventListener CP_ColorIndicator" },
-		{ "UI Root/ColorPalette(CP)/Container/FlowLayout/CurrentColor/DefaultWidget/PrimaryColor/ColorTile/Color", "UISprite" },
-		{ "UI Root/ColorPalette(CP)/Container/FlowLayout/CurrentColor/DefaultWidget/PrimaryColor/ColorTile/Material", "UISprite" },
-		{ "UI Root/ColorPalette(CP)/Container/FlowLayout/CurrentColor/DefaultWidget/PrimaryColor/Label", "UILabel" },
-		{ "UI Root/ColorPalette(CP)/Container/FlowLayout/My Favorite Colors", "UIWidget CollapsableWidget ColorPalette_MyFavoriteColors" },
-		{ "UI Root/ColorPalette(CP)/Container/FlowLayout/My Favorite Colors/Title", "UIWidget" },
-		{ "UI Root/ColorPalette(CP)/Container/FlowLayout/My Favorite Colors/Title/Icon_Collapse", "UISprite BoxCollider UIEventListener" },
-		{ "UI Root/ColorPalette(CP)/Container/FlowLayout/My Favorite Colors/Container", "UIWidget" },
-		{ "UI Root/ColorPalette(CP)/Container/FlowLayout/My Favorite Colors/Container/Grid", "UIWidget UIGrid" },
-		{ "UI Root/ColorPalette(CP)/Container/FlowLayout/Content Colors", "UIWidget CollapsableWidget ColorPalette_ContentColors" },
-		{ "UI Root/ColorPalette(CP)/Container/FlowLayout/Content Colors/Title", "UIWidget" },
-		{ "UI Root/ColorPalette(CP)/Container/FlowLayout/Content Colors/Title/Icon_Collapse", "UISprite BoxCollider UIEventListener" },
-		{ "UI Root/ColorPalette(CP)/Container/FlowLayout/Content Colors/Container", "UIWidget" },
-		{ "UI Root/ColorPalette(CP)/Container/FlowLayout/Content Colors/Container/Grid", "UIWidget UIGrid" },
-		{ "UI Root/BrickInfoWidget", "UIWidget BrickInfoWidget" },
-		{ "UI Root/BrickInfoWidget/biStandbyView", "UIWidget BrickInfo_StandbyView" },
-		{ "UI Root/BrickInfoWidget/biStandbyView/Bricks Info", "UILabel" },
-		{ "UI Root/BrickInfoWidget/biStandbyView/ReturnToMainModel", "UIWidget BoxCollider UIButton" },
-		{ "UI Root/BrickInfoWidget/biStandbyView/ReturnOneLevelUp", "UIWidget BoxCollider UIButton" },
-		{ "UI Root/BrickInfoWidget/biAssemblySelectionView", "UIWidget BrickInfo_AssemblySelectionView" },
-		{ "UI Root/BrickInfoWidget/biAssemblySelectionView/labelPartNo", "UILabel BoxCollider UIEventListener" },
-		{ "UI Root/BrickInfoWidget/biSingleBrickSelectionView", "UIWidget BrickInfo_SingleBrickSelectionView" },
-		{ "UI Root/BrickInfoWidget/biSingleBrickSelectionView/labelBrickPartNo", "UILabel BoxCollider UIEventListener" },
-		{ "UI Root/BrickInfoWidget/biFlexibleElementSelectionView", "UIWidget BrickInfo_FlexibleElementSelectionView" },
-		{ "UI Root/BrickInfoWidget/biFlexibleElementSelectionView/BrickInfo", "UILabel" },
+		{ "UI Root/RightPanel", "UIWidget leftAnchor.target=UI_Root leftAnchor.relative=1 rightAnchor.target=UI_Root bottomAnchor.target=UI_Root topAnchor.target=UI_Root RightPanelWidget" },
+		{ "UI Root/RightPanel/resizeBar", "UIWidget BoxCollider UIDragResize" },
+		{ "UI Root/RightPanel/FlowLayout", "UIWidget UIFlow" },
+		{ "UI Root/RightPanel/FlowLayout/StepList", "UIWidget CollapsableWidget StepList StepItemPreFab=StepList/StepItem SubModelItemPreFab=StepList/SubModelItem BrickItemPreFab=StepList/PartItem AddStepItemPreFab=StepList/AddStep EmptyStepItemPreFab=StepList/EmptyStep" },
+		{ "UI Root/RightPanel/FlowLayout/StepList/Container/ScrollViewArea", "UIWidget" },
+		{ "UI Root/RightPanel/FlowLayout/StepList/Container/ScrollViewArea/Scroll View", "UIPanel UIScrollView" },
+		{ "UI Root/RightPanel/FlowLayout/StepList/Container/ScrollViewArea/Scroll View/Flow", "UIWidget UIFlow" },
+		{ "UI Root/RightPanel/FlowLayout/StepList/Container/ScrollViewArea/Scroll View/HighlightBox", "UISprite" },
+		{ "UI Root/RightPanel/FlowLayout/StepList/Container/ScrollViewArea/Scroll View/HighlightLineItem", "UISprite" },
+		{ "UI Root/RightPanel/FlowLayout/StepList/Container/ScrollViewArea/Scroll View/HighlightLineStep", "UISprite" },
+		{ "UI Root/RightPanel/FlowLayout/StepList/Container/ScrollViewArea/OverlayPanelForScrollBar/Scrollbar", "UIScrollBar" },
+		{ "UI Root/RightPanel/FlowLayout/ColorPalette(CP)", "UIWidget CollapsableWidget ColorPalette" },
+		{ "UI Root/RightPanel/FlowLayout/ColorPalette(CP)/Title", "UIWidget" },
+		{ "UI Root/RightPanel/FlowLayout/ColorPalette(CP)/Container", "UIWidget" },
+		{ "UI Root/RightPanel/FlowLayout/ColorPalette(CP)/Container/FlowLayout", "UIWidget UIFlow" },
+		{ "UI Root/RightPanel/FlowLayout/ColorPalette(CP)/Container/FlowLayout/CurrentColor", "UIWidget CP_CurrentColor" },
+		{ "UI Root/RightPanel/FlowLayout/ColorPalette(CP)/Container/FlowLayout/CurrentColor/DefaultWidget", "UIWidget" },
+		{ "UI Root/RightPanel/FlowLayout/ColorPalette(CP)/Container/FlowLayout/CurrentColor/DefaultWidget/PrimaryColor", "UISprite BoxCollider UIEventListener CP_ColorIndicator" },
+		{ "UI Root/RightPanel/FlowLayout/ColorPalette(CP)/Container/FlowLayout/CurrentColor/DefaultWidget/PrimaryColor/ColorTile/Color", "UISprite" },
+		{ "UI Root/RightPanel/FlowLayout/ColorPalette(CP)/Container/FlowLayout/CurrentColor/DefaultWidget/PrimaryColor/ColorTile/Material", "UISprite" },
+		{ "UI Root/RightPanel/FlowLayout/ColorPalette(CP)/Container/FlowLayout/CurrentColor/DefaultWidget/PrimaryColor/Label", "UILabel" },
+		{ "UI Root/RightPanel/FlowLayout/ColorPalette(CP)/Container/FlowLayout/My Favorite Colors", "UIWidget CollapsableWidget ColorPalette_MyFavoriteColors" },
+		{ "UI Root/RightPanel/FlowLayout/ColorPalette(CP)/Container/FlowLayout/My Favorite Colors/Title", "UIWidget" },
+		{ "UI Root/RightPanel/FlowLayout/ColorPalette(CP)/Container/FlowLayout/My Favorite Colors/Title/Icon_Collapse", "UISprite BoxCollider UIEventListener" },
+		{ "UI Root/RightPanel/FlowLayout/ColorPalette(CP)/Container/FlowLayout/My Favorite Colors/Container", "UIWidget" },
+		{ "UI Root/RightPanel/FlowLayout/ColorPalette(CP)/Container/FlowLayout/My Favorite Colors/Container/Grid", "UIWidget UIGrid" },
+		{ "UI Root/RightPanel/FlowLayout/ColorPalette(CP)/Container/FlowLayout/Content Colors", "UIWidget CollapsableWidget ColorPalette_ContentColors" },
+		{ "UI Root/RightPanel/FlowLayout/ColorPalette(CP)/Container/FlowLayout/Content Colors/Title", "UIWidget" },
+		{ "UI Root/RightPanel/FlowLayout/ColorPalette(CP)/Container/FlowLayout/Content Colors/Title/Icon_Collapse", "UISprite BoxCollider UIEventListener" },
+		{ "UI Root/RightPanel/FlowLayout/ColorPalette(CP)/Container/FlowLayout/Content Colors/Container", "UIWidget" },
+		{ "UI Root/RightPanel/FlowLayout/ColorPalette(CP)/Container/FlowLayout/Content Colors/Container/Grid", "UIWidget UIGrid" },
+		{ "UI Root/RightPanel/FlowLayout/BrickInfoWidget", "UIWidget BrickInfoWidget" },
+		{ "UI Root/RightPanel/FlowLayout/BrickInfoWidget/biStandbyView", "UIWidget BrickInfo_StandbyView" },
+		{ "UI Root/RightPanel/FlowLayout/BrickInfoWidget/biStandbyView/Bricks Info", "UILabel" },
+		{ "UI Root/RightPanel/FlowLayout/BrickInfoWidget/biStandbyView/ReturnToMainModel", "UIWidget BoxCollider UIButton" },
+		{ "UI Root/RightPanel/FlowLayout/BrickInfoWidget/biStandbyView/ReturnOneLevelUp", "UIWidget BoxCollider UIButton" },
+		{ "UI Root/RightPanel/FlowLayout/BrickInfoWidget/biAssemblySelectionView", "UIWidget BrickInfo_AssemblySelectionView" },
+		{ "UI Root/RightPanel/FlowLayout/BrickInfoWidget/biAssemblySelectionView/labelPartNo", "UILabel BoxCollider UIEventListener" },
+		{ "UI Root/RightPanel/FlowLayout/BrickInfoWidget/biSingleBrickSelectionView", "UIWidget BrickInfo_SingleBrickSelectionView" },
+		{ "UI Root/RightPanel/FlowLayout/BrickInfoWidget/biSingleBrickSelectionView/labelBrickPartNo", "UILabel BoxCollider UIEventListener" },
+		{ "UI Root/RightPanel/FlowLayout/BrickInfoWidget/biFlexibleElementSelectionView", "UIWidget BrickInfo_FlexibleElementSelectionView" },
+		{ "UI Root/RightPanel/FlowLayout/BrickInfoWidget/biFlexibleElementSelectionView/BrickInfo", "UILabel" },
 		{ "UI Root/PanelForOverlay", "UIPanel PanelForOverlay" },
 		{ "UI Root/PanelForOverlayDepth1", "UIPanel" },
 	};
@@ -243,7 +269,7 @@ static class Program
 				int eq = name.IndexOf('=');
 				if (eq > 0)
 				{
-					SetPrefab(last, name.Substring(0, eq), name.Substring(eq + 1).Replace('_', ' '));
+					SetPrefab(last, name.Substring(0, eq), name.Substring(eq + 1).Replace('_', ' '), made);
 					continue;
 				}
 				Type type = FindType(name);
@@ -299,18 +325,38 @@ static class Program
 	}
 
 	// A "Field=Path" entry: the field of the component before it refers to the prefab Resources.Load
-	// gives for Path (an underscore in Path stands for a space), as a scene refers to a prefab asset.
-	static void SetPrefab(Component c, string field, string path)
+	// gives for Path (an underscore in Path stands for a space), as a scene refers to a prefab asset,
+	// or to the scene's object at Path when there is one. A field or property of another type takes
+	// the value (a number, bool or enum name), as the scene holds a camera's settings; "Field.Member"
+	// is a member of the object in the field (a widget's anchor: leftAnchor.target=UI_Root).
+	static void SetPrefab(Component c, string field, string path, Dictionary<string, GameObject> made)
 	{
-		FieldInfo f = c == null ? null : c.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-		UnityEngine.Object prefab = Resources.Load(path);
-		if (f == null || prefab == null)
+		object owner = c;
+		string[] names = field.Split('.');
+		for (int i = 0; i < names.Length - 1 && owner != null; i++)
+			owner = owner.GetType().GetField(names[i], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.GetValue(owner);
+		FieldInfo f = owner?.GetType().GetField(names[names.Length - 1], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+		PropertyInfo p = f == null ? owner?.GetType().GetProperty(names[names.Length - 1]) : null;
+		Type type = f != null ? f.FieldType : p?.PropertyType;
+		object value = null;
+		if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
 		{
-			Debug.LogError("Start: cannot set " + field + " to the prefab " + path);
+			GameObject scene;
+			value = made.TryGetValue(path, out scene) ? scene : (object)(Resources.Load(path) as GameObject);
+			if (value != null && type != typeof(GameObject)) value = ((GameObject)value).GetComponent(type);
+		}
+		else if (type != null && !typeof(UnityEngine.Object).IsAssignableFrom(type))
+			value = type.IsEnum ? Enum.Parse(type, path, true) : Convert.ChangeType(path, type, System.Globalization.CultureInfo.InvariantCulture);
+		else if (type != null)
+			value = Resources.Load(path);
+		if (value == null)
+		{
+			Debug.LogError("Start: cannot set " + field + " to " + path);
 			return;
 		}
-		GameObject blank = f.GetValue(c) as GameObject;
-		f.SetValue(c, prefab);
+		GameObject blank = f == null ? null : f.GetValue(owner) as GameObject;
+		if (f != null) f.SetValue(owner, value);
+		else p.SetValue(owner, value, null);
 		if (blank != null && blank.name == f.Name) UnityEngine.Object.DestroyImmediate(blank);
 	}
 
