@@ -239,7 +239,9 @@ public class ColorFinder : MonoBehaviour {
 	void Start() {
 		getComponents();
 		initEventHandler();
-		IsHide = true;
+		// Keeps the state its creator set before Start (hidden unless shown at once, as the current
+		// colour's first click does).
+		IsHide = mIsHide;
 		updateHideUnavailableColorCheckButton();
 
 		current = this;
