@@ -28,8 +28,8 @@ static class Program
 		{ "GameWorld", "GameWorld CollaborationManager KeyboardShortCutManager MouseCursorManager MeshGenerator" },
 		{ "RenderTextureWorld", "RenderTextureWorld" },
 		{ "RenderTextureWorld/RenderTextureCamera", "Camera" },
-		{ "UI Root", "UIRoot UIPanel" },
-		{ "UI Root/Camera_UI", "Camera orthographic=true orthographicSize=1 nearClipPlane=-10 farClipPlane=10 UICamera" },
+		{ "UI Root", "UIRoot UIPanel layer=UI" },
+		{ "UI Root/Camera_UI", "Camera orthographic=true orthographicSize=1 nearClipPlane=-10 farClipPlane=10 cullingMask=32 UICamera" },
 		{ "UI Root/Viewports", "UIWidget leftAnchor.target=UI_Root rightAnchor.target=UI_Root bottomAnchor.target=UI_Root topAnchor.target=UI_Root ViewportsPanel" },
 		{ "UI Root/Menu", "UIWidget MenubarForWindow MenuHandler" },
 		{ "UI Root/Tabbar", "UIWidget Tabbar" },
@@ -266,6 +266,11 @@ static class Program
 		foreach (int i in rows)
 			foreach (string name in scene[i, 1].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
 			{
+				if (name.StartsWith("layer="))
+				{
+					SetLayer(made[scene[i, 0]].transform, LayerMask.NameToLayer(name.Substring(6)));
+					continue;
+				}
 				int eq = name.IndexOf('=');
 				if (eq > 0)
 				{
@@ -358,6 +363,15 @@ static class Program
 		if (f != null) f.SetValue(owner, value);
 		else p.SetValue(owner, value, null);
 		if (blank != null && blank.name == f.Name) UnityEngine.Object.DestroyImmediate(blank);
+	}
+
+	// A "layer=NAME" entry: the object and everything under it are on that layer (the interface's
+	// objects on "UI", the layer its camera's cullingMask, 1 << 5, sees).
+	static void SetLayer(Transform t, int layer)
+	{
+		t.gameObject.layer = layer;
+		foreach (Transform child in t)
+			SetLayer(child, layer);
 	}
 
 	static int Depth(string path) => path.Split('/').Length;
