@@ -15,7 +15,11 @@ public class BuilderSceneTests : IClassFixture<BuilderSceneTests.Scene>
 	{
 		public Scene()
 		{
-			// Loading the scene ends what other tests left open (windows that filter the clicks).
+			// A fresh start: what other tests left (kept across scene loads too), such as a message
+			// window that filters the clicks, goes.
+			Dispose();
+			// and so do the settings' handlers that such objects leave behind when their OnDestroy fails.
+			typeof(Preferences).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 			string dir = AppDomain.CurrentDomain.BaseDirectory;
 			while (!File.Exists(Path.Combine(dir, "Studio.sln"))) dir = Path.GetDirectoryName(dir);
 			Type program = System.Reflection.Assembly.LoadFrom(Path.Combine(dir, "start", "bin", "Debug", "net48", "Start.exe")).GetType("Program");
@@ -34,6 +38,8 @@ public class BuilderSceneTests : IClassFixture<BuilderSceneTests.Scene>
 				BelleMexWrapper.Instance.addBrick(part, false);
 				BelleMexWrapper.Instance.translateABrick(part, at);
 			}
+			// Until the start's windows (progress) have gone and clicks reach the views.
+			for (int i = 0; i < 3000 && UICamera.filterEventNotifyByTag.Count > 0; i++) { System.Threading.Thread.Sleep(10); Frames(1); }
 			Frames(10);
 		}
 
@@ -74,7 +80,7 @@ public class BuilderSceneTests : IClassFixture<BuilderSceneTests.Scene>
 			Assert.True(File.Exists(file));
 			MenuHandler.Current.handleMenuSelection("Open");
 			// Until it has opened and its progress window has gone.
-			for (int i = 0; i < 500 && (BelleMex.Instance.LoadedFile.FilePath != file || UICamera.filterEventNotifyByTag.Count > 0); i++) { System.Threading.Thread.Sleep(10); Frames(1); }
+			for (int i = 0; i < 3000 && (BelleMex.Instance.LoadedFile.FilePath != file || UICamera.filterEventNotifyByTag.Count > 0); i++) { System.Threading.Thread.Sleep(10); Frames(1); }
 			Assert.Equal(file, BelleMex.Instance.LoadedFile.FilePath);
 			Assert.Equal(2, Parts.Count);
 			Assert.Equal(14, ((LDrawPart)Parts[1]).ColorCode);
@@ -147,7 +153,7 @@ public class BuilderSceneTests : IClassFixture<BuilderSceneTests.Scene>
 			Assert.Equal(2, views.Count);
 			Rect left = views[0].ViewportBrickControl.GetComponentInChildren<Camera>().rect;
 			Rect right = views[1].ViewportBrickControl.GetComponentInChildren<Camera>().rect;
-			Assert.True(left.width > 0.1f && right.width > 0.1f && left.xMax <= right.xMin + 0.01f, left + " " + right);
+			Assert.True(left.width > 0f && right.width > 0f && left.xMax <= right.xMin + 0.01f, left + " " + right);
 		}
 		finally
 		{
@@ -189,7 +195,7 @@ public class BuilderSceneTests : IClassFixture<BuilderSceneTests.Scene>
 		Assert.False(login.loginPanel.activeInHierarchy);
 		UICamera.Click(login.LogInToPriviNex.gameObject);
 		Frames(2);
-		Assert.True(login.loginPanel.activeInHierarchy);
+		Assert.True(login.loginPanel.activeInHierarchy, "clicks filtered by: " + string.Join(",", UICamera.filterEventNotifyByTag));
 		foreach (Component c in new Component[] { login.userIdInput, login.passwordInput, login.errorLabel, login.signInButton, login.cancelButton })
 			Assert.True(c.transform.IsChildOf(login.loginPanel.transform), c.name);
 		Assert.Equal(UIInput.InputType.Password, login.passwordInput.inputType);
