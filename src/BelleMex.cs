@@ -1000,7 +1000,8 @@ public class BelleMex
 
                     for (int i = 1; i < submodelList.Count; i++)
                     {
-                        renameModel(submodelList[i], submodelExtPairList[submodelList[i].FileName]);
+                        if (submodelExtPairList.ContainsKey(submodelList[i].FileName))
+                            renameModel(submodelList[i], submodelExtPairList[submodelList[i].FileName]);
                     }
                 }
                 else
