@@ -7,11 +7,12 @@ using LitJson;
 
 /// <summary>
 /// The Sketchfab account: sign in with a user name and password for an access token, sign out,
-/// and upload a model file. The service's address is a setting (STUDIO_SKETCHFAB_URL).
+/// and upload a model file. The service's address is a setting (STUDIO_SKETCHFAB_URL, else the
+/// online service's).
 /// </summary>
 public class SketchfabManager
 {
-	public static string ServiceURL = (Environment.GetEnvironmentVariable("STUDIO_SKETCHFAB_URL") ?? "http://127.0.0.1:6030").TrimEnd('/');
+	public static string ServiceURL = (Environment.GetEnvironmentVariable("STUDIO_SKETCHFAB_URL") ?? PriviNexAPIClient.ServiceURL).TrimEnd('/');
 
 	static SketchfabManager instance;
 
