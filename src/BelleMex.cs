@@ -653,7 +653,7 @@ public class BelleMex
                     zipFile.AddEntry("errorPartList.err", JsonMapper.ToJson(errorList));
                 }
 
-                zipFile.AddEntry(".info", LDrawFile.GetMetaString(loadedFile));
+                zipFile.AddEntry(".info", LDrawFile.GetMetaString(loadedFile), new System.Text.UTF8Encoding(false));
 
                 zipFile.Save(newFilePath);
                 zipFile.Dispose();
@@ -928,7 +928,7 @@ public class BelleMex
             zipFile.AddEntry("errorPartList.err", JsonMapper.ToJson(errorList));
         }
 
-        zipFile.AddEntry(".info", LDrawFile.GetMetaString(targetFile));
+        zipFile.AddEntry(".info", LDrawFile.GetMetaString(targetFile), new System.Text.UTF8Encoding(false));
 
 
         return zipFile;

@@ -395,7 +395,7 @@ public class Tabbar_TabItem : MonoBehaviour
 			{
 				byte[] bytes = System.Text.Encoding.UTF8.GetBytes(loadedFile.write(false));
 				
-				stream.BeginWrite(bytes, 0, bytes.Length, null, null);
+				stream.Write(bytes, 0, bytes.Length);
 				stream.Flush();
 				File.WriteAllBytes(lastlySavedFilePath, stream.ToArray());
 				stream.Close();
