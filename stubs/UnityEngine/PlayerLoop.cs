@@ -15,7 +15,8 @@
 // A frame: pending Start calls (behaviours that are awake, active and enabled and have not started),
 // Update, Invoke/InvokeRepeating timers, coroutines waiting on null / WaitForSeconds / a nested routine,
 // LateUpdate, coroutines waiting on WaitForEndOfFrame, then the objects Destroy marked are removed and the
-// scene LoadScene asked for is loaded.
+// scene LoadScene asked for is loaded. The physics step (its trigger messages, Rendering.cs) comes between
+// the Start calls and Update.
 // Objects are made the usual way (new GameObject, AddComponent, Instantiate): Awake and OnEnable run at
 // once when the object is active.
 using System;
@@ -168,6 +169,7 @@ namespace UnityEngine
 						mb.CallMessage("Start");
 					}
 				if (!s_FocusSent) { s_FocusSent = true; SetApplicationFocus(true); }
+				Physics.Step();
 				foreach (MonoBehaviour mb in all)
 					if (mb.m_Started && Live(mb)) mb.CallMessage("Update");
 				RunInvokes();

@@ -2,7 +2,10 @@
 // Camera keeps its settings and answers the screen/viewport/world conversions from its real projection
 // (perspective or orthographic, from its transform, fieldOfView, aspect from pixelRect, near/far planes).
 // Physics.Raycast tests rays against the world bounds of the enabled BoxColliders and MeshColliders of
-// active scene objects.
+// active scene objects. The frame's physics step (PlayerLoopHost) sends OnTriggerEnter, OnTriggerStay and
+// OnTriggerExit between two enabled trigger colliders of active objects whose world bounds overlap, one
+// of them with a Rigidbody (not the same one), to the scripts on each collider's object and on its
+// Rigidbody's object; a collider disabled or destroyed while touching sends no OnTriggerExit.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Rendering;
@@ -512,6 +515,49 @@ namespace UnityEngine
 		public static RaycastHit[] RaycastAll(Ray ray, float maxDistance) => RaycastAll(ray, maxDistance, DefaultRaycastLayers);
 		public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask) => Cast(ray, maxDistance, layerMask, QueryTriggerInteraction.UseGlobal).ToArray();
 		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance, int layerMask) => RaycastAll(new Ray(origin, direction), maxDistance, layerMask);
+
+		// The trigger pairs touching at the last step, the collider of lower instance id first.
+		static HashSet<KeyValuePair<Collider, Collider>> s_Touching = new HashSet<KeyValuePair<Collider, Collider>>();
+
+		internal static void Step()
+		{
+			List<Collider> triggers = new List<Collider>();
+			foreach (GameObject go in GameObject.SceneObjects())
+			{
+				if (!go.activeInHierarchy) continue;
+				foreach (Component comp in go.m_Components)
+					if (comp is Collider c && !c.m_Destroyed && c.enabled && c.isTrigger) triggers.Add(c);
+			}
+			triggers.Sort((a, b) => a.GetInstanceID().CompareTo(b.GetInstanceID()));
+			HashSet<KeyValuePair<Collider, Collider>> touching = new HashSet<KeyValuePair<Collider, Collider>>();
+			for (int i = 0; i < triggers.Count; i++)
+				for (int j = i + 1; j < triggers.Count; j++)
+				{
+					Rigidbody ra = triggers[i].attachedRigidbody, rb = triggers[j].attachedRigidbody;
+					if ((ra == null && rb == null) || ra == rb || !triggers[i].bounds.Intersects(triggers[j].bounds)) continue;
+					touching.Add(new KeyValuePair<Collider, Collider>(triggers[i], triggers[j]));
+				}
+			HashSet<Collider> live = new HashSet<Collider>(triggers);
+			foreach (KeyValuePair<Collider, Collider> pair in s_Touching)
+				if (!touching.Contains(pair) && live.Contains(pair.Key) && live.Contains(pair.Value)) SendTrigger("OnTriggerExit", pair);
+			foreach (KeyValuePair<Collider, Collider> pair in touching)
+				SendTrigger(s_Touching.Contains(pair) ? "OnTriggerStay" : "OnTriggerEnter", pair);
+			s_Touching = touching;
+		}
+
+		static void SendTrigger(string message, KeyValuePair<Collider, Collider> pair)
+		{
+			SendTrigger(message, pair.Key, pair.Value);
+			SendTrigger(message, pair.Value, pair.Key);
+		}
+
+		static void SendTrigger(string message, Collider to, Collider other)
+		{
+			if (to.m_Destroyed || other.m_Destroyed) return;
+			Messaging.Send(to.gameObject, message, other);
+			Rigidbody body = to.attachedRigidbody;
+			if (body != null && body.gameObject != to.gameObject) Messaging.Send(body.gameObject, message, other);
+		}
 	}
 
 	public static class Graphics
