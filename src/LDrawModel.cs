@@ -495,11 +495,14 @@ public class LDrawModel
 		}
 	}
 
+	/// <summary>
+	/// IsFullyLoaded, and the model's colliders read (a part is drawn with them).
+	/// </summary>
 	public bool IsFullyLoadedWithPhysicalInfo
 	{
 		get
 		{
-			return this.IsFullyLoaded;
+			return this.IsFullyLoaded && ColliderLibrary.Instance.isColliderForModelLoaded(this.FileName);
 		}
 	}
 
