@@ -75,7 +75,7 @@ public class CollaborationClientHandler
         }
         msgCnt++;
     }
-    public bool sendImmediate(List<Collaboration_MessageA> msgList)
+    public virtual bool sendImmediate(List<Collaboration_MessageA> msgList)
     {
         foreach (Collaboration_MessageA msg in msgList)
         {

@@ -38,7 +38,7 @@ public class CollaborationWebClientHandler : CollaborationClientHandler
         sendingThread.Start();
     }
 
-    public bool sendImmediate(List<Collaboration_MessageA> msgList)
+    public override bool sendImmediate(List<Collaboration_MessageA> msgList)
     {
         HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(reqURI);
 
