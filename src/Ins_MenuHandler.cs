@@ -135,7 +135,7 @@ public class Ins_MenuHandler : MonoBehaviour
 		case "upload to my baseplate":
 		case "upload to my studio":
 			if (PriviNexManager.Instance.IsLoggedIn)
-				UploadToMyModelsDialog.Instantiate();
+				MenuHandler.AnswerUpload(UploadToMyModelsDialog.Instantiate());
 			break;
 
 		default:

@@ -1354,7 +1354,16 @@ public class MenuHandler : MonoBehaviour
 	{
 		if (!IsLoggedInOrAsk())
 			return;
-		UploadToMyModelsDialog.Instantiate();
+		AnswerUpload(UploadToMyModelsDialog.Instantiate());
+	}
+
+	/// <summary>
+	/// What the upload dialog tells when it is done: the uploaded message, or that it failed.
+	/// </summary>
+	public static void AnswerUpload(UploadToMyModelsDialog dialog)
+	{
+		dialog.onSuccessUpload = delegate(string modelName) { UploadToMyModelsMessage.Instantiate().ModelName = modelName; };
+		dialog.onFail = delegate { OkayWindow.Instantiate("The model could not be uploaded to My Studio.", "Upload to My Studio"); };
 	}
 
 	/// <summary>
