@@ -31,6 +31,8 @@ public class BLBrickMetaInfoManager
 	readonly Queue<string> metaInfoQueue = new Queue<string>();
 	readonly Queue<KeyValuePair<string, int>> priceQueue = new Queue<KeyValuePair<string, int>>();
 	readonly HashSet<KeyValuePair<string, int>> pricePending = new HashSet<KeyValuePair<string, int>>();
+	// The LDraw file names prices were asked under: their models tell their views when the price arrives.
+	readonly Dictionary<KeyValuePair<string, int>, string> priceAskedAs = new Dictionary<KeyValuePair<string, int>, string>();
 	Thread worker;
 	bool isTerminated;
 
@@ -86,6 +88,8 @@ public class BLBrickMetaInfoManager
 			if (colorInfo.priceInfo == null || colorInfo.priceInfo.IsNeedUpdate)
 			{
 				KeyValuePair<string, int> key = new KeyValuePair<string, int>(toItemNo(name), colorId);
+				if (name.ToLower().EndsWith(".dat"))
+					priceAskedAs[key] = name;
 				if (pricePending.Add(key))
 				{
 					priceQueue.Enqueue(key);
@@ -206,6 +210,9 @@ public class BLBrickMetaInfoManager
 				BLBrickColorInfo colorInfo = info.AvailableColors.Find(color => color.colorId == prices[i].Value);
 				if (colorInfo != null)
 					colorInfo.priceInfo = answer[i];
+				string name;
+				if (colorInfo != null && priceAskedAs.TryGetValue(prices[i], out name))
+					EventDelegate.Execute(ModelLibrary.Instance.getModelForFileName(name).onPriceInfoModified);
 			}
 		}
 	}
