@@ -173,11 +173,43 @@ static class Program
 		{ "UI Root/PanelForOverlayDepth1", "UIPanel" },
 	};
 
+	// The launcher's two pages (a program of its own, started as Launcher.exe: see Main), in the same
+	// form: the update offer (Launcher_Page1) and the download and install (Launcher_Page2).
+	static readonly string[,] LauncherPage1Scene =
+	{
+		{ "UI Root", "UIRoot UIPanel" },
+		{ "UI Root/Camera_UI", "Camera UICamera" },
+		{ "UI Root/Launcher_Page1", "UIWidget Launcher_Page1" },
+		{ "UI Root/Launcher_Page1/Contents/msgText1", "UILabel" },
+		{ "UI Root/Launcher_Page1/Contents/msgText2", "UILabel" },
+		{ "UI Root/Launcher_Page1/Contents/Not Now", "UIWidget BoxCollider UIButton" },
+		{ "UI Root/Launcher_Page1/Contents/Not Now/Label", "UILabel" },
+		{ "UI Root/Launcher_Page1/Contents/Update Now", "UIWidget BoxCollider UIButton" },
+		{ "UI Root/Launcher_Page1/Contents/Update Now/Label", "UILabel" },
+	};
+
+	static readonly string[,] LauncherPage2Scene =
+	{
+		{ "UI Root", "UIRoot UIPanel" },
+		{ "UI Root/Camera_UI", "Camera UICamera" },
+		{ "UI Root/Launcher_Page2", "UIWidget Launcher_Page2" },
+		{ "UI Root/Launcher_Page2/Contents/ProgressBox/ProgressBar", "UIWidget UIProgressBar" },
+		{ "UI Root/Launcher_Page2/Contents/ProgressBox/RemainingTimeLabel", "UILabel" },
+		{ "UI Root/Launcher_Page2/Contents/ProgressBox/MsgLabel", "UILabel" },
+		{ "UI Root/Launcher_Page2/Contents/ReleaseNoteArea/ScrollView", "UIPanel UIScrollView" },
+		{ "UI Root/Launcher_Page2/Contents/Updating", "UIWidget BoxCollider UIButton" },
+		{ "UI Root/Launcher_Page2/Contents/Label", "UILabel" },
+	};
+
 	static int Main(string[] args)
 	{
 		SceneManager.RegisterScene("Main", delegate() { Build(Scene); });
 		SceneManager.RegisterScene("InstructionMaker", delegate() { Build(InstructionMakerScene); });
-		SceneManager.LoadScene("Main");
+		SceneManager.RegisterScene("Launcher_Page1", delegate() { Build(LauncherPage1Scene); });
+		SceneManager.RegisterScene("Launcher_Page2", delegate() { Build(LauncherPage2Scene); });
+		// Start.csproj copies the start into the application folder as the program (Studio.exe) and
+		// as the launcher (Launcher.exe), which StudioLauncherLib starts; the launcher opens its pages.
+		SceneManager.LoadScene(System.IO.Path.GetFileName(Environment.GetCommandLineArgs()[0]) == "Launcher.exe" ? "Launcher_Page1" : "Main");
 		PlayerLoopHost.LoadRequestedScene();
 
 		Console.CancelKeyPress += delegate(object sender, ConsoleCancelEventArgs e) {
