@@ -1144,7 +1144,14 @@ public class MenuHandler : MonoBehaviour
 
 	public void HandleRenderImage_Eyesight()
 	{
-		RenderImageWindow.Instantiate();
+		RenderImageWindow window = RenderImageWindow.Instantiate();
+		window.onSubmitPov = delegate (PovConfig povConf) { StartCoroutine(BelleMexWrapper.Instance.renderModelByPov(povConf, true)); };
+		window.onSubmitEyesight = delegate (string fileName, byte[] geometryData, TELBEVEXRendererConfig conf, TELBEVEXCameraInfo cameraInfo)
+		{
+			StartCoroutine(BelleMexWrapper.Instance.renderModelByEyesight(fileName, geometryData, conf, cameraInfo, true));
+		};
+		window.onAddToQueuePov = OnHandleRenderQueueByPov;
+		window.onAddToQueueEyesight = OnHandleRenderQueueByEyesight;
 	}
 
 	/// <summary>
