@@ -54,6 +54,22 @@ public class MenuHandler : MonoBehaviour
 			Current = null;
 	}
 
+	/// <summary>
+	/// BelleMex tracks a POV-Ray export or render until it ends; each frame the ended ones are let
+	/// go (before the coroutines resume, so a render's image step may track its exporter anew), and
+	/// a failed render that is not a queue job is told.
+	/// </summary>
+	void Update()
+	{
+		List<PovExporter.PovError> errors;
+		List<string> errorLogFiles;
+		List<bool> isQueueItem;
+		BelleMexWrapper.Instance.checkPovExport(out errors, out errorLogFiles, out isQueueItem);
+		for (int i = 0; i < errors.Count; i++)
+			if (!isQueueItem[i] && errors[i] != PovExporter.PovError.None)
+				OkayWindow.Instantiate("The POV-Ray render failed (" + errors[i] + ").", "Render Image", false);
+	}
+
 	#region Menu selection
 
 	/// <summary>
