@@ -2,16 +2,18 @@
 // finds them through STUDIO_RENDER_SERVER_HOST (default 127.0.0.1) at the ports it names:
 //   :3002  GET  /availableServer?preview=true        the address of a preview server, as text
 //   :3002  POST /render?filename=&mailTo=&param=      a full render: the upload is kept, JSON answer
-//   :3005  POST /renderPreview?param=&garvedex=true   a preview: answers a PNG picture
-//   :3015  POST /render_soho?filename=&param=         a catalogue render: the upload is kept, JSON answer
+//   :3005  POST /renderPreview?param=&garvedex=true   a preview: answers a PNG picture of the scene
+//   :3015  POST /render_soho?filename=&param=         a catalogue render: answers a PNG picture of the scene
 // The body of each POST is the exported COLLADA scene. param is the renderer's comma separated
-// option list; --width and --height set the picture's size. Uploads are kept in ./uploads with
-// their parameters beside them.
+// option list; --width and --height set the picture's size (a catalogue picture is square unless
+// given a height). Uploads are kept in ./uploads with their parameters beside them. The pictures
+// are drawn by the photo-real renderer's stand-in (eyesight.exe, copied beside this program, run
+// by python3): the scene's triangles, flat shaded, from its camera.
 // Usage: mono RenderServer.exe [frontPort previewPort sohoPort]
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
+using System.Diagnostics;
 using System.Net;
 using System.Text;
 using System.Threading;
@@ -69,23 +71,30 @@ static class Program
             }
             Dictionary<string, string> options = ParseParam(request.QueryString["param"]);
 
-            if (path == "/renderPreview")
-            {
-                int width = IntOption(options, "--width", 600);
-                int height = IntOption(options, "--height", 380);
-                Answer(response, "image/png", Png(width, height, body.Length));
-                return;
-            }
-
-            string name = request.QueryString["filename"] ?? "upload";
+            string name = request.QueryString["filename"] ?? (path == "/renderPreview" ? "preview" : "upload");
             foreach (char c in Path.GetInvalidFileNameChars())
                 name = name.Replace(c, '_');
             string stamp = DateTime.Now.ToString("yyyyMMddHHmmssfff");
             string daePath = Path.Combine(s_uploadDir, stamp + "_" + name + ".dae");
             File.WriteAllBytes(daePath, body);
             File.WriteAllText(Path.ChangeExtension(daePath, ".txt"), request.Url.Query);
-            string json = "{\"result\":\"queued\",\"filename\":\"" + name.Replace("\"", "'") + "\",\"bytes\":" + body.Length + "}";
-            Answer(response, "application/json", Encoding.UTF8.GetBytes(json));
+
+            if (path == "/render")
+            {
+                string json = "{\"result\":\"queued\",\"filename\":\"" + name.Replace("\"", "'") + "\",\"bytes\":" + body.Length + "}";
+                Answer(response, "application/json", Encoding.UTF8.GetBytes(json));
+                return;
+            }
+            int width = IntOption(options, "--width", path == "/renderPreview" ? 600 : 2048);
+            int height = IntOption(options, "--height", path == "/renderPreview" ? 380 : width);
+            byte[] picture = Draw(daePath, width, height);
+            if (picture == null)
+            {
+                response.StatusCode = 500;
+                response.Close();
+                return;
+            }
+            Answer(response, "image/png", picture);
         }
         catch (Exception e)
         {
@@ -128,83 +137,21 @@ static class Program
     }
 
     /// <summary>
-    /// A light grey picture with a darker band whose width follows the size of the upload, so
-    /// different scenes give different pictures.
+    /// The scene in daePath drawn by the photo-real renderer's stand-in as a PNG picture; null when
+    /// it fails.
     /// </summary>
-    static byte[] Png(int width, int height, int uploadSize)
+    static byte[] Draw(string daePath, int width, int height)
     {
-        int band = Math.Max(1, Math.Min(width, uploadSize % width + 1));
-        byte[] raw = new byte[(width * 3 + 1) * height];
-        for (int y = 0; y < height; y++)
+        string pngPath = Path.ChangeExtension(daePath, ".png");
+        string drawer = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "eyesight.exe");
+        ProcessStartInfo start = new ProcessStartInfo("python3", "\"" + drawer + "\" \"" + daePath + "\" \"" + pngPath + "\" " + width + " " + height + " 1 .png still");
+        start.UseShellExecute = false;
+        using (Process process = Process.Start(start))
         {
-            int row = y * (width * 3 + 1);
-            raw[row] = 0;
-            for (int x = 0; x < width; x++)
-            {
-                byte v = (byte)((x < band && y > height / 3 && y < height * 2 / 3) ? 120 : 220);
-                raw[row + 1 + x * 3] = v;
-                raw[row + 2 + x * 3] = v;
-                raw[row + 3 + x * 3] = v;
-            }
+            process.WaitForExit();
+            if (process.ExitCode != 0 || !File.Exists(pngPath))
+                return null;
         }
-        using (MemoryStream png = new MemoryStream())
-        {
-            png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 }, 0, 8);
-            byte[] ihdr = new byte[13];
-            WriteInt(ihdr, 0, width);
-            WriteInt(ihdr, 4, height);
-            ihdr[8] = 8; ihdr[9] = 2;
-            Chunk(png, "IHDR", ihdr);
-            Chunk(png, "IDAT", Zlib(raw));
-            Chunk(png, "IEND", new byte[0]);
-            return png.ToArray();
-        }
-    }
-
-    static byte[] Zlib(byte[] data)
-    {
-        using (MemoryStream ms = new MemoryStream())
-        {
-            ms.WriteByte(0x78); ms.WriteByte(0x9C);
-            using (DeflateStream deflate = new DeflateStream(ms, CompressionMode.Compress, true))
-                deflate.Write(data, 0, data.Length);
-            uint a = 1, b = 0;
-            foreach (byte d in data) { a = (a + d) % 65521; b = (b + a) % 65521; }
-            byte[] adler = new byte[4];
-            WriteInt(adler, 0, (int)((b << 16) | a));
-            ms.Write(adler, 0, 4);
-            return ms.ToArray();
-        }
-    }
-
-    static void Chunk(Stream s, string type, byte[] data)
-    {
-        byte[] len = new byte[4];
-        WriteInt(len, 0, data.Length);
-        s.Write(len, 0, 4);
-        byte[] typeBytes = Encoding.ASCII.GetBytes(type);
-        s.Write(typeBytes, 0, 4);
-        s.Write(data, 0, data.Length);
-        byte[] crc = new byte[4];
-        WriteInt(crc, 0, (int)Crc(typeBytes, data));
-        s.Write(crc, 0, 4);
-    }
-
-    static uint Crc(byte[] type, byte[] data)
-    {
-        uint c = 0xFFFFFFFF;
-        foreach (byte[] part in new[] { type, data })
-            foreach (byte d in part)
-            {
-                c ^= d;
-                for (int k = 0; k < 8; k++)
-                    c = (c & 1) != 0 ? 0xEDB88320 ^ (c >> 1) : c >> 1;
-            }
-        return c ^ 0xFFFFFFFF;
-    }
-
-    static void WriteInt(byte[] b, int offset, int v)
-    {
-        b[offset] = (byte)(v >> 24); b[offset + 1] = (byte)(v >> 16); b[offset + 2] = (byte)(v >> 8); b[offset + 3] = (byte)v;
+        return File.ReadAllBytes(pngPath);
     }
 }
