@@ -654,7 +654,10 @@ public class PovExporter
                     File.Move(tempImageName, newFilePath);
                     if (!conf.IsQueueItem)
                     {
-                        Process.Start(newFilePath);
+                        // Opening the picture in the system's viewer may fail (none, or none that
+                        // Process.Start reaches); the render has succeeded all the same.
+                        try { Process.Start(newFilePath); }
+                        catch (Exception ex) { log(LogType.Default, "cannot open " + newFilePath + ": " + ex.Message); }
                     }
                     success = true;
                 }
