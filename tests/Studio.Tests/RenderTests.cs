@@ -1,0 +1,129 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Text.RegularExpressions;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The renders (POV-Ray, the photo-real renderer, both stand-ins where the program looks for them
+/// in its application folder), the Collada scene they read and the .mpd export.
+/// </summary>
+public class RenderTests : IDisposable
+{
+	// A red brick and a submodel placed twice, itself a yellow plate and a blue brick.
+	const string Model =
+		"0 FILE m.ldr\n0 Name: m.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n" +
+		"1 16 0 -24 0 1 0 0 0 1 0 0 0 1 tower\n1 16 60 -24 0 1 0 0 0 1 0 0 0 1 tower\n0 NOFILE\n" +
+		"0 FILE tower\n0 Name: tower\n1 14 0 0 0 1 0 0 0 1 0 0 0 1 3023.dat\n1 1 0 -8 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 NOFILE\n";
+
+	readonly string dir = Path.Combine(Path.GetTempPath(), "render-" + Guid.NewGuid().ToString("N")) + "/";
+
+	public RenderTests()
+	{
+		Directory.CreateDirectory(dir);
+	}
+
+	public void Dispose()
+	{
+		Directory.Delete(dir, true);
+	}
+
+	LDrawFile Open(string ldr)
+	{
+		File.WriteAllText(dir + "m.mpd", ldr);
+		LDrawFile file = null;
+		var loader = new LDrawFileLoader();
+		loader.set(dir + "m.mpd", f => file = f);
+		loader.doWork();
+		BelleMex.Instance.openModelByLDrawFile(file);
+		return file;
+	}
+
+	// Runs a coroutine to its end, nested routines first, as the engine does.
+	static void Run(IEnumerator routine)
+	{
+		var stack = new Stack<IEnumerator>();
+		stack.Push(routine);
+		while (stack.Count > 0)
+		{
+			if (!stack.Peek().MoveNext())
+				stack.Pop();
+			else if (stack.Peek().Current is IEnumerator nested)
+				stack.Push(nested);
+		}
+	}
+
+	[Fact]
+	public void PovRenderDrawsThePictureThroughTheFrontEndInTheApplicationFolder()
+	{
+		LDrawFile file = Open(Model);
+		var conf = new PovConfig();
+		// The renderer runs in the render cache, where the program writes the scene (renderModelByPov).
+		Directory.CreateDirectory(StudioPathInfoManager.POVRayCachedDataDirectory);
+		conf.povPath = StudioPathInfoManager.GetTempFilePath(StudioPathInfoManager.POVRayCachedDataDirectory, ".pov");
+		conf.filePath = dir + "scene.png";
+		conf.ImageFormat = ".png";
+		conf.ImageWidth = 80;
+		conf.ImageHeight = 60;
+		conf.cameraControlInfo = new CameraControlInfo();
+		conf.cameraPosition = new Vector3(200, 200, -300);
+		conf.cameraFov = 60;
+		conf.IsQueueItem = true;
+		var exporter = new PovExporter(conf);
+
+		Run(BelleMex.Instance.exportPOVModelToLocalFileSystem(exporter, file, true));
+		// As MenuHandler does each frame: the ended scene export is let go before the image step.
+		BelleMexWrapper.Instance.checkPovExport(out _, out _, out _);
+		Run(BelleMex.Instance.exportImageToLocalFileSystem(exporter, file, true));
+
+		Assert.Equal(PovExporter.PovStatus.Finished, exporter.Status);
+		Assert.True(new FileInfo(dir + "scene.png").Length > 0);
+	}
+
+	[Fact]
+	public void PhotoRealRenderReadsTheSceneTheExporterWrites()
+	{
+		Open(Model);
+		var conf = new TELBEVEXRendererConfig();
+		conf.ImageWidth = 80;
+		conf.ImageHeight = 60;
+		conf.IsEnableRoundingEdge = true;
+		conf.IsQueueItem = true;
+		var camera = new TELBEVEXCameraInfo(new GameObject("camera").AddComponent<Camera>());
+
+		Run(BelleMexWrapper.Instance.renderModelByEyesight(dir + "photo.png", null, conf, camera, true));
+		for (int i = 0; i < 300 && !File.Exists(dir + "photo.png"); i++)
+			Thread.Sleep(100);
+
+		Assert.True(File.Exists(dir + "photo.png"));
+	}
+
+	[Fact]
+	public void ColladaSceneDefinesEveryGeometryItPlaces()
+	{
+		LDrawFile file = Open(Model);
+		ColladaExporter exporter = ColladaExporter.Instantiate(dir + "m.dae", file, false, null, true);
+		exporter.IsForEyeSight = false;
+		Run(exporter.DoExport(null, new TELBEVEXCameraInfo(new GameObject("camera").AddComponent<Camera>())));
+
+		string dae = File.ReadAllText(dir + "m.dae");
+		Assert.Contains("<instance_geometry url=\"#logo-lego\">", dae);
+		foreach (Match m in Regex.Matches(dae, "<instance_geometry url=\"#([^\"]+)\""))
+			Assert.Contains("<geometry id=\"" + m.Groups[1].Value + "\"", dae);
+	}
+
+	[Fact]
+	public void MpdExportGivesBackTheNamesItChangedAndAddsTheFileToTheRecentList()
+	{
+		// A submodel already named .ldr beside one without an extension.
+		LDrawFile file = Open(Model.Replace("3001.dat\n1 16 0 -24", "base.ldr\n1 16 0 -24") +
+			"0 FILE base.ldr\n0 Name: base.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 NOFILE\n");
+		BelleMexWrapper.Instance.exportModelToLocalFileSystemAsLDraw(dir + "out.mpd");
+
+		Assert.Contains(file.SubModels, s => s.FileName == "tower");
+		Assert.Contains(dir + "out.mpd", Preferences.Instance.RecentlyOpenedModels.RecentlyOpenedModelPathList);
+	}
+}
