@@ -40,9 +40,12 @@ public class ConnectivityTests : System.IDisposable
 	List<LDrawPart> m_parts;
 
 	// The 2x4 brick with a 1x2 plate on top of it and another plate beside, in a world of their
-	// own; their connectivity comes as an opened file's own (the .conn entries of its archive).
+	// own; their connectivity is the shipped files' (data/ldraw/connectivity), which come before an
+	// opened file's own (the .conn entries of its archive).
 	void PlaceBrickAndPlates()
 	{
+		for (int wait = 0; !(ConnectivityLibrary.Instance.isConnectivityForModelLoaded("3001.dat") && ConnectivityLibrary.Instance.isConnectivityForModelLoaded("3023.dat")) && wait < 500; wait++)
+			System.Threading.Thread.Sleep(10);
 		ConnectivityLibrary.Instance.loadedCustomConnectivityMap = new Dictionary<string, List<IConnectivity>>
 		{
 			{ "3001.conn", Parse(BrickStuds) },

@@ -1,0 +1,104 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+// The shipped parts (data/ldraw: their connectivity and colliders) in a world of their own, drawn by
+// GameWorld as the builder draws a model's parts.
+public class PartPhysicsTests : IDisposable
+{
+	GameWorld m_world;
+	GameObject m_uiRoot;
+
+	// Each "x y z name" is put in a new model and drawn, once its model, colliders and connectivity
+	// are read.
+	List<LDrawPart> Place(params string[] parts)
+	{
+		BelleMexWrapper.Instance.newEmptyModel();
+		m_world = new GameObject("GameWorld").AddComponent<GameWorld>();
+		m_world.enabled = false;
+		m_world.LDrawPartToDrawableElementDic = new Dictionary<LDrawPart, DrawableElement>();
+		m_world.partPrefab = null;
+		GlobalConnectivityManager.Instance.initEventListenerForGameWorld();
+		List<LDrawPart> placed = new List<LDrawPart>();
+		foreach (string line in parts)
+		{
+			string[] t = line.Split(' ');
+			LDrawPart part = new LDrawPart(t[3]);
+			part.Position = new Vector3(float.Parse(t[0]), float.Parse(t[1]), float.Parse(t[2]));
+			BelleMex.Instance.addBrick(part);
+			for (int wait = 0; (!ConnectivityLibrary.Instance.isConnectivityForModelLoaded(t[3]) || m_world.addPart(part) == null) && wait < 500; wait++)
+				Thread.Sleep(10);
+			placed.Add(part);
+		}
+		return placed;
+	}
+
+	public void Dispose()
+	{
+		StablitySimulator.Instance.TerminateSimulation();
+		if (m_uiRoot != null)
+			UnityEngine.Object.DestroyImmediate(m_uiRoot);
+		if (m_world != null)
+			UnityEngine.Object.DestroyImmediate(m_world.gameObject);
+		GameWorld.Current = null;
+	}
+
+	[Fact]
+	public void ABrickTakesTheStudsOfAPlateUnderItInItsHoles()
+	{
+		List<LDrawPart> parts = Place("0 0 0 3001.dat", "20 24 10 3023.dat", "60 24 10 3023.dat");
+
+		ICollection<LDrawPart> connected = GlobalConnectivityManager.Instance.getConnectedParts(parts[0]);
+
+		Assert.Contains(parts[1], connected);
+		Assert.DoesNotContain(parts[2], connected);
+	}
+
+	[Fact]
+	public void APartInsideAnotherCollidesAndOneOnItsStudsDoesNot()
+	{
+		List<LDrawPart> parts = Place("0 0 0 3001.dat", "20 -8 10 3023.dat", "-20 8 0 3023.dat");
+		m_world.CheckUseCollision();
+
+		PlayerLoopHost.RunFrame(0.02f);
+
+		Assert.Equal(DrawableElement.DrawableElementStateT.Collision, m_world.LDrawPartToDrawableElementDic[parts[0]].State);
+		Assert.NotEqual(DrawableElement.DrawableElementStateT.Collision, m_world.LDrawPartToDrawableElementDic[parts[1]].State);
+		Assert.Equal(DrawableElement.DrawableElementStateT.Collision, m_world.LDrawPartToDrawableElementDic[parts[2]].State);
+	}
+
+	// The result view as the start's builder scene gives it (its rows of start/Program.cs).
+	[Fact]
+	public void TheStabilityTestShowsALoosePartInItsView()
+	{
+		string dir = AppDomain.CurrentDomain.BaseDirectory;
+		while (!File.Exists(Path.Combine(dir, "Studio.sln")))
+			dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
+		Type program = System.Reflection.Assembly.LoadFrom(Path.Combine(dir, "start", "bin", "Debug", "net48", "Start.exe")).GetType("Program");
+		string[,] scene = (string[,])program.GetField("Scene", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+		List<int> rows = new List<int>();
+		for (int i = 0; i < scene.GetLength(0); i++)
+			if (scene[i, 1].Contains("StablityTestResultIndicator"))
+				for (int j = i; j < scene.GetLength(0) && scene[j, 0].StartsWith(scene[i, 0]); j++) rows.Add(j);
+		string[,] view = new string[rows.Count, 2];
+		for (int i = 0; i < rows.Count; i++)
+		{
+			view[i, 0] = scene[rows[i], 0];
+			view[i, 1] = scene[rows[i], 1];
+		}
+		program.GetMethod("Build", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { view });
+		foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<GameObject>())
+			if (go.name == "UI Root" && go.transform.Find("StablityTestResult") != null) m_uiRoot = go;
+		Place("0 0 0 3001.dat", "200 -8 10 3023.dat");
+
+		StablitySimulator.Instance.SimulateStablity(0);
+
+		StablityTestResultIndicator indicator = m_uiRoot.transform.Find("StablityTestResult").GetComponent<StablityTestResultIndicator>();
+		Assert.True(indicator.gameObject.activeInHierarchy);
+		Assert.Equal("1 detached sections", indicator.m_Label_DetachedSections.text);
+	}
+}
