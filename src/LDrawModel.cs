@@ -496,13 +496,13 @@ public class LDrawModel
 	}
 
 	/// <summary>
-	/// IsFullyLoaded, and the model's colliders read (a part is drawn with them).
+	/// IsFullyLoaded, and the model's colliders and connectivity read (a part is drawn with them).
 	/// </summary>
 	public bool IsFullyLoadedWithPhysicalInfo
 	{
 		get
 		{
-			return this.IsFullyLoaded && ColliderLibrary.Instance.isColliderForModelLoaded(this.FileName);
+			return this.IsFullyLoaded && ColliderLibrary.Instance.isColliderForModelLoaded(this.FileName) && ConnectivityLibrary.Instance.isConnectivityForModelLoaded(this.FileName);
 		}
 	}
 
