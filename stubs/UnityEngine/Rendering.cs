@@ -529,12 +529,13 @@ namespace UnityEngine
 					if (comp is Collider c && !c.m_Destroyed && c.enabled && c.isTrigger) triggers.Add(c);
 			}
 			triggers.Sort((a, b) => a.GetInstanceID().CompareTo(b.GetInstanceID()));
+			Bounds[] bounds = triggers.ConvertAll(c => c.bounds).ToArray();
+			Rigidbody[] bodies = triggers.ConvertAll(c => c.attachedRigidbody).ToArray();
 			HashSet<KeyValuePair<Collider, Collider>> touching = new HashSet<KeyValuePair<Collider, Collider>>();
 			for (int i = 0; i < triggers.Count; i++)
 				for (int j = i + 1; j < triggers.Count; j++)
 				{
-					Rigidbody ra = triggers[i].attachedRigidbody, rb = triggers[j].attachedRigidbody;
-					if ((ra == null && rb == null) || ra == rb || !triggers[i].bounds.Intersects(triggers[j].bounds)) continue;
+					if ((bodies[i] == null && bodies[j] == null) || bodies[i] == bodies[j] || !bounds[i].Intersects(bounds[j])) continue;
 					touching.Add(new KeyValuePair<Collider, Collider>(triggers[i], triggers[j]));
 				}
 			HashSet<Collider> live = new HashSet<Collider>(triggers);
