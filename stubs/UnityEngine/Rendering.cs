@@ -176,7 +176,9 @@ namespace UnityEngine
 		public Ray ViewportPointToRay(Vector3 position)
 		{
 			Vector3 a = ViewportToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
-			Vector3 b = ViewportToWorldPoint(new Vector3(position.x, position.y, nearClipPlane + 1f));
+			// The far plane, not a unit past the near one: far from the origin the difference of two
+			// close points loses the direction to float rounding.
+			Vector3 b = ViewportToWorldPoint(new Vector3(position.x, position.y, farClipPlane));
 			return new Ray(a, b - a);
 		}
 		public Ray ScreenPointToRay(Vector3 position) => ViewportPointToRay(ScreenToViewportPoint(position));
