@@ -54,6 +54,22 @@ public class MenuHandler : MonoBehaviour
 			Current = null;
 	}
 
+	/// <summary>
+	/// BelleMex tracks a POV-Ray export or render until it ends; each frame the ended ones are let
+	/// go (before the coroutines resume, so a render's image step may track its exporter anew), and
+	/// a failed render that is not a queue job is told.
+	/// </summary>
+	void Update()
+	{
+		List<PovExporter.PovError> errors;
+		List<string> errorLogFiles;
+		List<bool> isQueueItem;
+		BelleMexWrapper.Instance.checkPovExport(out errors, out errorLogFiles, out isQueueItem);
+		for (int i = 0; i < errors.Count; i++)
+			if (!isQueueItem[i] && errors[i] != PovExporter.PovError.None)
+				OkayWindow.Instantiate("The POV-Ray render failed (" + errors[i] + ").", "Render Image", false);
+	}
+
 	#region Menu selection
 
 	/// <summary>
@@ -1144,7 +1160,14 @@ public class MenuHandler : MonoBehaviour
 
 	public void HandleRenderImage_Eyesight()
 	{
-		RenderImageWindow.Instantiate();
+		RenderImageWindow window = RenderImageWindow.Instantiate();
+		window.onSubmitPov = delegate (PovConfig povConf) { StartCoroutine(BelleMexWrapper.Instance.renderModelByPov(povConf, true)); };
+		window.onSubmitEyesight = delegate (string fileName, byte[] geometryData, TELBEVEXRendererConfig conf, TELBEVEXCameraInfo cameraInfo)
+		{
+			StartCoroutine(BelleMexWrapper.Instance.renderModelByEyesight(fileName, geometryData, conf, cameraInfo, true));
+		};
+		window.onAddToQueuePov = OnHandleRenderQueueByPov;
+		window.onAddToQueueEyesight = OnHandleRenderQueueByEyesight;
 	}
 
 	/// <summary>
