@@ -954,7 +954,8 @@ public class MenuHandler : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Leaves every submodel and assembly being edited.
+	/// Leaves every submodel and assembly being edited, and shows the main model again after View
+	/// Submodel.
 	/// </summary>
 	public void HandleReturnToMainModel(FileBrowserHelper.VoidDelegator callback = null)
 	{
@@ -962,13 +963,16 @@ public class MenuHandler : MonoBehaviour
 			BelleMexWrapper.Instance.EndEditAssemblyBrick();
 		if (SubModelEditingManager.Instance.EditingPart != null)
 			SubModelEditingManager.Instance.EditingPart = null;
+		if (BelleMex.Instance.LoadedFile != null)
+			BelleMex.Instance.LoadedFile.ActiveModel = BelleMex.Instance.LoadedFile.SubModels[0];
 		if (callback != null)
 			callback();
 	}
 
 	/// <summary>
 	/// Leaves the assembly being edited, or else the innermost submodel being edited: editing
-	/// starts again from the main model down to its parent.
+	/// starts again from the main model down to its parent. A submodel shown by View Submodel
+	/// goes back to the main model.
 	/// </summary>
 	public void HandleReturnToUpperModel(FileBrowserHelper.VoidDelegator callback = null)
 	{
@@ -984,6 +988,8 @@ public class MenuHandler : MonoBehaviour
 			foreach (LDrawPart part in path)
 				SubModelEditingManager.Instance.EditingPart = part;
 		}
+		else if (BelleMex.Instance.LoadedFile != null)
+			BelleMex.Instance.LoadedFile.ActiveModel = BelleMex.Instance.LoadedFile.SubModels[0];
 		if (callback != null)
 			callback();
 	}

@@ -16,6 +16,7 @@ public class StepList_ItemMeta : IStepList_ItemMeta
 	private bool m_isNeedUpdateState = false;
 	private bool m_isEnabled = true;
 	private bool m_isSelected = false;
+	private string m_title;
 
 	public StepList_ItemMeta(MetaTypeT metaType)
 	{
@@ -34,7 +35,19 @@ public class StepList_ItemMeta : IStepList_ItemMeta
 	/// </summary>
 	public int Depth { get; set; }
 
-	public string Title { get; set; }
+	public string Title
+	{
+		get { return m_title; }
+		set
+		{
+			if (m_title == value)
+			{
+				return;
+			}
+			m_title = value;
+			IsNeedUpdateState = true;
+		}
+	}
 
 	public bool IsNeedApplyChanges { get; set; }
 

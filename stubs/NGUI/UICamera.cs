@@ -167,10 +167,17 @@ public class UICamera : MonoBehaviour
 
 	static public bool isDragging { get { return currentTouch != null && currentTouch.dragStarted; } }
 
-	/// <summary>The object under the mouse. Changing it sends OnHover(false) to the old and OnHover(true) to the new one.</summary>
+	/// <summary>
+	/// The object under the mouse; during a drag, the one the dragging touch is over. Changing it sends
+	/// OnHover(false) to the old and OnHover(true) to the new one.
+	/// </summary>
 	static public GameObject hoveredObject
 	{
-		get { return mHover; }
+		get
+		{
+			if (currentTouch != null && currentTouch.dragStarted) return currentTouch.current;
+			return mHover;
+		}
 		set
 		{
 			if (mHover == value) return;
