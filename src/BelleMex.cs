@@ -653,7 +653,7 @@ public class BelleMex
                     zipFile.AddEntry("errorPartList.err", JsonMapper.ToJson(errorList));
                 }
 
-                zipFile.AddEntry(".info", LDrawFile.GetMetaString(loadedFile));
+                zipFile.AddEntry(".info", LDrawFile.GetMetaString(loadedFile), new System.Text.UTF8Encoding(false));
 
                 zipFile.Save(newFilePath);
                 zipFile.Dispose();
@@ -928,7 +928,7 @@ public class BelleMex
             zipFile.AddEntry("errorPartList.err", JsonMapper.ToJson(errorList));
         }
 
-        zipFile.AddEntry(".info", LDrawFile.GetMetaString(targetFile));
+        zipFile.AddEntry(".info", LDrawFile.GetMetaString(targetFile), new System.Text.UTF8Encoding(false));
 
 
         return zipFile;
@@ -1000,7 +1000,8 @@ public class BelleMex
 
                     for (int i = 1; i < submodelList.Count; i++)
                     {
-                        renameModel(submodelList[i], submodelExtPairList[submodelList[i].FileName]);
+                        if (submodelExtPairList.ContainsKey(submodelList[i].FileName))
+                            renameModel(submodelList[i], submodelExtPairList[submodelList[i].FileName]);
                     }
                 }
                 else
