@@ -8,9 +8,14 @@ using Xunit;
 // user's would (button 1: a right-click).
 public class ViewTests
 {
-	// The root panel and the overlay the windows and popup lists go under.
+	static List<string> s_Filter;
+
+	// The root panel and the overlay the windows and popup lists go under; no window that another test
+	// left open holds the input.
 	static GameObject[] Scene()
 	{
+		s_Filter = new List<string>(UICamera.filterEventNotifyByTag);
+		UICamera.filterEventNotifyByTag.Clear();
 		GameObject root = new GameObject("UI Root");
 		root.AddComponent<UIRoot>();
 		root.AddComponent<UIPanel>();
@@ -24,6 +29,8 @@ public class ViewTests
 	{
 		foreach (GameObject go in objects)
 			if (go != null) UnityEngine.Object.DestroyImmediate(go);
+		UICamera.filterEventNotifyByTag.Clear();
+		UICamera.filterEventNotifyByTag.AddRange(s_Filter);
 	}
 
 	static void Click(GameObject go, int button = 0)
