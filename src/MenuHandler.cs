@@ -54,6 +54,22 @@ public class MenuHandler : MonoBehaviour
 			Current = null;
 	}
 
+	/// <summary>
+	/// BelleMex tracks a POV-Ray export or render until it ends; each frame the ended ones are let
+	/// go (before the coroutines resume, so a render's image step may track its exporter anew), and
+	/// a failed render that is not a queue job is told.
+	/// </summary>
+	void Update()
+	{
+		List<PovExporter.PovError> errors;
+		List<string> errorLogFiles;
+		List<bool> isQueueItem;
+		BelleMexWrapper.Instance.checkPovExport(out errors, out errorLogFiles, out isQueueItem);
+		for (int i = 0; i < errors.Count; i++)
+			if (!isQueueItem[i] && errors[i] != PovExporter.PovError.None)
+				OkayWindow.Instantiate("The POV-Ray render failed (" + errors[i] + ").", "Render Image", false);
+	}
+
 	#region Menu selection
 
 	/// <summary>
@@ -954,7 +970,8 @@ public class MenuHandler : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Leaves every submodel and assembly being edited.
+	/// Leaves every submodel and assembly being edited, and shows the main model again after View
+	/// Submodel.
 	/// </summary>
 	public void HandleReturnToMainModel(FileBrowserHelper.VoidDelegator callback = null)
 	{
@@ -962,13 +979,16 @@ public class MenuHandler : MonoBehaviour
 			BelleMexWrapper.Instance.EndEditAssemblyBrick();
 		if (SubModelEditingManager.Instance.EditingPart != null)
 			SubModelEditingManager.Instance.EditingPart = null;
+		if (BelleMex.Instance.LoadedFile != null)
+			BelleMex.Instance.LoadedFile.ActiveModel = BelleMex.Instance.LoadedFile.SubModels[0];
 		if (callback != null)
 			callback();
 	}
 
 	/// <summary>
 	/// Leaves the assembly being edited, or else the innermost submodel being edited: editing
-	/// starts again from the main model down to its parent.
+	/// starts again from the main model down to its parent. A submodel shown by View Submodel
+	/// goes back to the main model.
 	/// </summary>
 	public void HandleReturnToUpperModel(FileBrowserHelper.VoidDelegator callback = null)
 	{
@@ -984,6 +1004,8 @@ public class MenuHandler : MonoBehaviour
 			foreach (LDrawPart part in path)
 				SubModelEditingManager.Instance.EditingPart = part;
 		}
+		else if (BelleMex.Instance.LoadedFile != null)
+			BelleMex.Instance.LoadedFile.ActiveModel = BelleMex.Instance.LoadedFile.SubModels[0];
 		if (callback != null)
 			callback();
 	}
@@ -1144,7 +1166,14 @@ public class MenuHandler : MonoBehaviour
 
 	public void HandleRenderImage_Eyesight()
 	{
-		RenderImageWindow.Instantiate();
+		RenderImageWindow window = RenderImageWindow.Instantiate();
+		window.onSubmitPov = delegate (PovConfig povConf) { StartCoroutine(BelleMexWrapper.Instance.renderModelByPov(povConf, true)); };
+		window.onSubmitEyesight = delegate (string fileName, byte[] geometryData, TELBEVEXRendererConfig conf, TELBEVEXCameraInfo cameraInfo)
+		{
+			StartCoroutine(BelleMexWrapper.Instance.renderModelByEyesight(fileName, geometryData, conf, cameraInfo, true));
+		};
+		window.onAddToQueuePov = OnHandleRenderQueueByPov;
+		window.onAddToQueueEyesight = OnHandleRenderQueueByEyesight;
 	}
 
 	/// <summary>
@@ -1354,7 +1383,16 @@ public class MenuHandler : MonoBehaviour
 	{
 		if (!IsLoggedInOrAsk())
 			return;
-		UploadToMyModelsDialog.Instantiate();
+		AnswerUpload(UploadToMyModelsDialog.Instantiate());
+	}
+
+	/// <summary>
+	/// What the upload dialog tells when it is done: the uploaded message, or that it failed.
+	/// </summary>
+	public static void AnswerUpload(UploadToMyModelsDialog dialog)
+	{
+		dialog.onSuccessUpload = delegate(string modelName) { UploadToMyModelsMessage.Instantiate().ModelName = modelName; };
+		dialog.onFail = delegate { OkayWindow.Instantiate("The model could not be uploaded to My Studio.", "Upload to My Studio"); };
 	}
 
 	/// <summary>

@@ -77,6 +77,14 @@ static class Program
 		{ "UI Root/BuildingPalette/category_Widget/CategoryPanel/scrollView/HighlightLineCategory", "UISprite" },
 		{ "UI Root/BuildingPalette/category_Widget/CategoryPanel/scrollView/HighlightLineSubCategory", "UISprite" },
 		{ "UI Root/BuildingPalette/category_Widget/CategoryPanel/scrollView/flowlayout", "UIWidget UIFlow" },
+		{ "UI Root/BuildingPalette/category_Widget/CategoryPanel/scrollView/Folders", "UIWidget UIFlow" },
+		{ "UI Root/BuildingPalette/category_Widget/CategoryPanel/scrollView/Folders/MyFolders", "UIWidget CollapsableWidget BuildingPalette_MyFolders" },
+		{ "UI Root/BuildingPalette/category_Widget/CategoryPanel/scrollView/Folders/MyFolders/Title", "UIWidget" },
+		{ "UI Root/BuildingPalette/category_Widget/CategoryPanel/scrollView/Folders/MyFolders/Title/Label", "UILabel" },
+		{ "UI Root/BuildingPalette/category_Widget/CategoryPanel/scrollView/Folders/MyFolders/Title/New", "UIWidget BoxCollider UIButton" },
+		{ "UI Root/BuildingPalette/category_Widget/CategoryPanel/scrollView/Folders/MyFolders/Title/Sprite", "UISprite BoxCollider UIEventListener" },
+		{ "UI Root/BuildingPalette/category_Widget/CategoryPanel/scrollView/Folders/MyFolders/Container", "UIWidget UIFlow" },
+		{ "UI Root/BuildingPalette/category_Widget/CategoryPanel/scrollView/Folders/MyFolders/Separator", "UISprite" },
 		{ "UI Root/BuildingPalette/category_Widget/OverlayPanelForScrollBar", "UIPanel" },
 		{ "UI Root/BuildingPalette/category_Widget/collapsingCategory_Sprite", "UISprite BoxCollider UIEventListener" },
 		{ "UI Root/BuildingPalette/Container", "UIWidget" },
@@ -133,6 +141,15 @@ static class Program
 		{ "UI Root/RightPanel/FlowLayout/BrickInfoWidget/biSingleBrickSelectionView/labelBrickPartNo", "UILabel BoxCollider UIEventListener" },
 		{ "UI Root/RightPanel/FlowLayout/BrickInfoWidget/biFlexibleElementSelectionView", "UIWidget BrickInfo_FlexibleElementSelectionView" },
 		{ "UI Root/RightPanel/FlowLayout/BrickInfoWidget/biFlexibleElementSelectionView/BrickInfo", "UILabel" },
+		{ "UI Root/StablityTestResult", "UIWidget StablityTestResultIndicator" },
+		{ "UI Root/StablityTestResult/m_Widget_MainWidget", "UIWidget" },
+		{ "UI Root/StablityTestResult/m_Widget_MainWidget/m_Label_ClutchPowerInfo", "UILabel" },
+		{ "UI Root/StablityTestResult/m_Widget_MainWidget/m_Label_ClutchPowerWarnings", "UILabel" },
+		{ "UI Root/StablityTestResult/m_Widget_MainWidget/m_Label_ClutchPowerCautions", "UILabel" },
+		{ "UI Root/StablityTestResult/m_Widget_MainWidget/m_Label_StablityInfo", "UILabel" },
+		{ "UI Root/StablityTestResult/m_Widget_MainWidget/m_Label_DetachedSections", "UILabel" },
+		{ "UI Root/StablityTestResult/m_Widget_MainWidget/m_TabControl", "UIWidget SBTabControl" },
+		{ "UI Root/StablityTestResult/m_Widget_MainWidget/m_Button_Close", "UIWidget BoxCollider SBButton" },
 		{ "UI Root/PanelForOverlay", "UIPanel PanelForOverlay" },
 		{ "UI Root/PanelForOverlayDepth1", "UIPanel" },
 	};
@@ -199,11 +216,43 @@ static class Program
 		{ "UI Root/PanelForOverlayDepth1", "UIPanel" },
 	};
 
+	// The launcher's two pages (a program of its own, started as Launcher.exe: see Main), in the same
+	// form: the update offer (Launcher_Page1) and the download and install (Launcher_Page2).
+	static readonly string[,] LauncherPage1Scene =
+	{
+		{ "UI Root", "UIRoot UIPanel" },
+		{ "UI Root/Camera_UI", "Camera UICamera" },
+		{ "UI Root/Launcher_Page1", "UIWidget Launcher_Page1" },
+		{ "UI Root/Launcher_Page1/Contents/msgText1", "UILabel" },
+		{ "UI Root/Launcher_Page1/Contents/msgText2", "UILabel" },
+		{ "UI Root/Launcher_Page1/Contents/Not Now", "UIWidget BoxCollider UIButton" },
+		{ "UI Root/Launcher_Page1/Contents/Not Now/Label", "UILabel" },
+		{ "UI Root/Launcher_Page1/Contents/Update Now", "UIWidget BoxCollider UIButton" },
+		{ "UI Root/Launcher_Page1/Contents/Update Now/Label", "UILabel" },
+	};
+
+	static readonly string[,] LauncherPage2Scene =
+	{
+		{ "UI Root", "UIRoot UIPanel" },
+		{ "UI Root/Camera_UI", "Camera UICamera" },
+		{ "UI Root/Launcher_Page2", "UIWidget Launcher_Page2" },
+		{ "UI Root/Launcher_Page2/Contents/ProgressBox/ProgressBar", "UIWidget UIProgressBar" },
+		{ "UI Root/Launcher_Page2/Contents/ProgressBox/RemainingTimeLabel", "UILabel" },
+		{ "UI Root/Launcher_Page2/Contents/ProgressBox/MsgLabel", "UILabel" },
+		{ "UI Root/Launcher_Page2/Contents/ReleaseNoteArea/ScrollView", "UIPanel UIScrollView" },
+		{ "UI Root/Launcher_Page2/Contents/Updating", "UIWidget BoxCollider UIButton" },
+		{ "UI Root/Launcher_Page2/Contents/Label", "UILabel" },
+	};
+
 	static int Main(string[] args)
 	{
 		SceneManager.RegisterScene("Main", delegate() { Build(Scene); });
 		SceneManager.RegisterScene("InstructionMaker", delegate() { Build(InstructionMakerScene); });
-		SceneManager.LoadScene("Main");
+		SceneManager.RegisterScene("Launcher_Page1", delegate() { Build(LauncherPage1Scene); });
+		SceneManager.RegisterScene("Launcher_Page2", delegate() { Build(LauncherPage2Scene); });
+		// Start.csproj copies the start into the application folder as the program (Studio.exe) and
+		// as the launcher (Launcher.exe), which StudioLauncherLib starts; the launcher opens its pages.
+		SceneManager.LoadScene(System.IO.Path.GetFileName(Environment.GetCommandLineArgs()[0]) == "Launcher.exe" ? "Launcher_Page1" : "Main");
 		PlayerLoopHost.LoadRequestedScene();
 
 		Console.CancelKeyPress += delegate(object sender, ConsoleCancelEventArgs e) {
