@@ -11,15 +11,20 @@ using Xunit;
 // through the pointer, the toolbar and the menus.
 public class BuilderSceneTests : IClassFixture<BuilderSceneTests.Scene>
 {
+	// The scene lives in an application domain of its own, so that the program's singletons and the
+	// handlers its objects leave there reach no other test.
 	public class Scene : IDisposable
 	{
+		public static AppDomain Domain;
+
 		public Scene()
 		{
-			// A fresh start: what other tests left (kept across scene loads too), such as a message
-			// window that filters the clicks, goes.
-			Dispose();
-			// and so do the settings' handlers that such objects leave behind when their OnDestroy fails.
-			typeof(Preferences).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+			Domain = AppDomain.CreateDomain("BuilderSceneTests", null, AppDomain.CurrentDomain.SetupInformation);
+			Domain.DoCallBack(Build);
+		}
+
+		static void Build()
+		{
 			string dir = AppDomain.CurrentDomain.BaseDirectory;
 			while (!File.Exists(Path.Combine(dir, "Studio.sln"))) dir = Path.GetDirectoryName(dir);
 			Type program = System.Reflection.Assembly.LoadFrom(Path.Combine(dir, "start", "bin", "Debug", "net48", "Start.exe")).GetType("Program");
@@ -45,9 +50,14 @@ public class BuilderSceneTests : IClassFixture<BuilderSceneTests.Scene>
 
 		public void Dispose()
 		{
-			foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<GameObject>())
-				if (go != null && go.transform.parent == null) UnityEngine.Object.DestroyImmediate(go);
+			try { AppDomain.Unload(Domain); }
+			catch (CannotUnloadAppDomainException) { }
 		}
+	}
+
+	static void In(CrossAppDomainDelegate test)
+	{
+		Scene.Domain.DoCallBack(test);
 	}
 
 	static void Frames(int n)
@@ -71,26 +81,28 @@ public class BuilderSceneTests : IClassFixture<BuilderSceneTests.Scene>
 	[Fact]
 	public void SaveAsWritesAModelThatOpensWithTheSameParts()
 	{
-		string file = Path.Combine(Path.GetTempPath(), "builder-scene-" + Guid.NewGuid().ToString("N") + ".io");
-		Environment.SetEnvironmentVariable("STUDIO_FILE_DIALOG", file);
-		try
-		{
-			MenuHandler.Current.handleMenuSelection("Save As");
-			Frames(5);
-			Assert.True(File.Exists(file));
-			MenuHandler.Current.handleMenuSelection("Open");
-			// Until it has opened and its progress window has gone.
-			for (int i = 0; i < 3000 && (BelleMex.Instance.LoadedFile.FilePath != file || UICamera.filterEventNotifyByTag.Count > 0); i++) { System.Threading.Thread.Sleep(10); Frames(1); }
-			Assert.Equal(file, BelleMex.Instance.LoadedFile.FilePath);
-			Assert.Equal(2, Parts.Count);
-			Assert.Equal(14, ((LDrawPart)Parts[1]).ColorCode);
-			Assert.Equal(new Vector3(0, -24, 0), ((LDrawPart)Parts[1]).Position);
-		}
-		finally
-		{
-			Environment.SetEnvironmentVariable("STUDIO_FILE_DIALOG", null);
-			File.Delete(file);
-		}
+		In(() => {
+			string file = Path.Combine(Path.GetTempPath(), "builder-scene-" + Guid.NewGuid().ToString("N") + ".io");
+			Environment.SetEnvironmentVariable("STUDIO_FILE_DIALOG", file);
+			try
+			{
+				MenuHandler.Current.handleMenuSelection("Save As");
+				Frames(5);
+				Assert.True(File.Exists(file));
+				MenuHandler.Current.handleMenuSelection("Open");
+				// Until it has opened and its progress window has gone.
+				for (int i = 0; i < 3000 && (BelleMex.Instance.LoadedFile.FilePath != file || UICamera.filterEventNotifyByTag.Count > 0); i++) { System.Threading.Thread.Sleep(10); Frames(1); }
+				Assert.Equal(file, BelleMex.Instance.LoadedFile.FilePath);
+				Assert.Equal(2, Parts.Count);
+				Assert.Equal(14, ((LDrawPart)Parts[1]).ColorCode);
+				Assert.Equal(new Vector3(0, -24, 0), ((LDrawPart)Parts[1]).Position);
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("STUDIO_FILE_DIALOG", null);
+				File.Delete(file);
+			}
+		});
 	}
 
 	// The pointer over the view lands on the view (not on the parts behind the interface), and the
@@ -98,120 +110,136 @@ public class BuilderSceneTests : IClassFixture<BuilderSceneTests.Scene>
 	[Fact]
 	public void TheWheelOverTheViewZooms()
 	{
-		Input.SetMousePosition(ViewCenter);
-		Frames(2);
-		Assert.Equal(View.gameObject, UICamera.hoveredObject);
-		float before = View.OrbitControl.ZoomDistance;
-		Input.SetAxis("Mouse ScrollWheel", 0.1f);
-		Frames(2);
-		Assert.True(View.OrbitControl.ZoomDistance < before);
+		In(() => {
+			Input.SetMousePosition(ViewCenter);
+			Frames(2);
+			Assert.Equal(View.gameObject, UICamera.hoveredObject);
+			float before = View.OrbitControl.ZoomDistance;
+			Input.SetAxis("Mouse ScrollWheel", 0.1f);
+			Frames(2);
+			Assert.True(View.OrbitControl.ZoomDistance < before);
+		});
 	}
 
 	[Fact]
 	public void APartDraggedFromThePaletteIsPlacedUnderThePointer()
 	{
-		int count = Parts.Count;
-		Input.SetMousePosition(new Vector3(100, 900, 0));
-		Frames(2);
-		UICamera.Click(GameObject.Find("Gallery").transform.Find("Grid").GetChild(0).gameObject);
-		Frames(2);
-		Vector3 pointer = ViewCenter + new Vector3(60, 0, 0);
-		Input.SetMousePosition(pointer);
-		Frames(3);
-		Input.SetMouseButton(0, true);
-		Frames(2);
-		Input.SetMouseButton(0, false);
-		Frames(2);
-		DragDropBrick.CancelDrag();
-		Frames(2);
-		Assert.Equal(count + 1, Parts.Count);
-		Vector3 at = View.ViewportBrickControl.GetComponentInChildren<Camera>().WorldToScreenPoint(((LDrawPart)Parts[count]).Position);
-		Assert.True(Vector2.Distance(at, pointer) < 80, at + " for the pointer at " + pointer);
+		In(() => {
+			int count = Parts.Count;
+			Input.SetMousePosition(new Vector3(100, 900, 0));
+			Frames(2);
+			UICamera.Click(GameObject.Find("Gallery").transform.Find("Grid").GetChild(0).gameObject);
+			Frames(2);
+			Vector3 pointer = ViewCenter + new Vector3(60, 0, 0);
+			Input.SetMousePosition(pointer);
+			Frames(3);
+			Input.SetMouseButton(0, true);
+			Frames(2);
+			Input.SetMouseButton(0, false);
+			Frames(2);
+			DragDropBrick.CancelDrag();
+			Frames(2);
+			Assert.Equal(count + 1, Parts.Count);
+			Vector3 at = View.ViewportBrickControl.GetComponentInChildren<Camera>().WorldToScreenPoint(((LDrawPart)Parts[count]).Position);
+			Assert.True(Vector2.Distance(at, pointer) < 80, at + " for the pointer at " + pointer);
+		});
 	}
 
 	[Fact]
 	public void ZoomToFitFramesTheModel()
 	{
-		for (int i = 0; i < 5; i++) MenuHandler.Current.handleMenuSelection("Zoom Out");
-		MenuHandler.Current.handleMenuSelection("Zoom To Fit");
-		Frames(20);
-		Camera camera = View.ViewportBrickControl.GetComponentInChildren<Camera>();
-		Bounds bounds = BelleMex.Instance.LoadedFile.ActiveModel.Bounds;
-		Vector3 min = camera.WorldToScreenPoint(bounds.min), max = camera.WorldToScreenPoint(bounds.max);
-		Assert.True(camera.pixelRect.Contains(min) && camera.pixelRect.Contains(max), min + " " + max + " in " + camera.pixelRect);
-		Assert.True(Mathf.Abs(max.x - min.x) > camera.pixelRect.width / 3, min + " " + max + " in " + camera.pixelRect);
+		In(() => {
+			for (int i = 0; i < 5; i++) MenuHandler.Current.handleMenuSelection("Zoom Out");
+			MenuHandler.Current.handleMenuSelection("Zoom To Fit");
+			Frames(20);
+			Camera camera = View.ViewportBrickControl.GetComponentInChildren<Camera>();
+			Bounds bounds = BelleMex.Instance.LoadedFile.ActiveModel.Bounds;
+			Vector3 min = camera.WorldToScreenPoint(bounds.min), max = camera.WorldToScreenPoint(bounds.max);
+			Assert.True(camera.pixelRect.Contains(min) && camera.pixelRect.Contains(max), min + " " + max + " in " + camera.pixelRect);
+			Assert.True(Mathf.Abs(max.x - min.x) > camera.pixelRect.width / 3, min + " " + max + " in " + camera.pixelRect);
+		});
 	}
 
 	[Fact]
 	public void SplitViewportsEachShowTheirOwnCamera()
 	{
-		ViewportsManager.Instance.AddNewViewport(0);
-		Frames(5);
-		try
-		{
-			List<Viewport> views = ViewportsManager.Instance.ViewportList;
-			Assert.Equal(2, views.Count);
-			Rect left = views[0].ViewportBrickControl.GetComponentInChildren<Camera>().rect;
-			Rect right = views[1].ViewportBrickControl.GetComponentInChildren<Camera>().rect;
-			Assert.True(left.width > 0f && right.width > 0f && left.xMax <= right.xMin + 0.01f, left + " " + right);
-		}
-		finally
-		{
-			ViewportsManager.Instance.removeViewport(1);
+		In(() => {
+			ViewportsManager.Instance.AddNewViewport(0);
 			Frames(5);
-		}
+			try
+			{
+				List<Viewport> views = ViewportsManager.Instance.ViewportList;
+				Assert.Equal(2, views.Count);
+				Rect left = views[0].ViewportBrickControl.GetComponentInChildren<Camera>().rect;
+				Rect right = views[1].ViewportBrickControl.GetComponentInChildren<Camera>().rect;
+				Assert.True(left.width > 0f && right.width > 0f && left.xMax <= right.xMin + 0.01f, left + " " + right);
+			}
+			finally
+			{
+				ViewportsManager.Instance.removeViewport(1);
+				Frames(5);
+			}
+		});
 	}
 
 	[Fact]
 	public void EachToolbarToolEntersItsOwnMode()
 	{
-		foreach (KeyValuePair<string, ToolModeT> tool in new Dictionary<string, ToolModeT> {
-			{ "SnapTool", ToolModeT.ConnectTool }, { "Clone", ToolModeT.Clone }, { "Hide", ToolModeT.Hide }, { "Hinge", ToolModeT.Hinge } })
-		{
-			UICamera.Click(GameObject.Find("Toolbar").transform.Find(tool.Key).gameObject);
+		In(() => {
+			foreach (KeyValuePair<string, ToolModeT> tool in new Dictionary<string, ToolModeT> {
+				{ "SnapTool", ToolModeT.ConnectTool }, { "Clone", ToolModeT.Clone }, { "Hide", ToolModeT.Hide }, { "Hinge", ToolModeT.Hinge } })
+			{
+				UICamera.Click(GameObject.Find("Toolbar").transform.Find(tool.Key).gameObject);
+				Frames(2);
+				Assert.Equal(tool.Value, Preferences.Instance.BelleMexConfig.ToolMode);
+			}
+			Preferences.Instance.BelleMexConfig.ToolMode = ToolModeT.Select;
 			Frames(2);
-			Assert.Equal(tool.Value, Preferences.Instance.BelleMexConfig.ToolMode);
-		}
-		Preferences.Instance.BelleMexConfig.ToolMode = ToolModeT.Select;
-		Frames(2);
+		});
 	}
 
 	[Fact]
 	public void HideSidePanelHidesTheStepListPaletteAndBrickInfo()
 	{
-		MenuHandler.Current.handleMenuSelection("Hide Side Panel");
-		Frames(2);
-		Assert.False(StepList.current.gameObject.activeInHierarchy);
-		Assert.False(BrickInfoWidget.Current.gameObject.activeInHierarchy);
-		MenuHandler.Current.handleMenuSelection("Show Side Panel");
-		Frames(2);
-		Assert.True(BrickInfoWidget.Current.gameObject.activeInHierarchy);
+		In(() => {
+			MenuHandler.Current.handleMenuSelection("Hide Side Panel");
+			Frames(2);
+			Assert.False(StepList.current.gameObject.activeInHierarchy);
+			Assert.False(BrickInfoWidget.Current.gameObject.activeInHierarchy);
+			MenuHandler.Current.handleMenuSelection("Show Side Panel");
+			Frames(2);
+			Assert.True(BrickInfoWidget.Current.gameObject.activeInHierarchy);
+		});
 	}
 
 	[Fact]
 	public void TheSignInPanelHoldsItsFieldsAndShowsOnlyWhenAsked()
 	{
-		Toolbar_LogIntoPriviNex login = Toolbar_LogIntoPriviNex.Current;
-		Assert.False(login.loginPanel.activeInHierarchy);
-		UICamera.Click(login.LogInToPriviNex.gameObject);
-		Frames(2);
-		Assert.True(login.loginPanel.activeInHierarchy, "clicks filtered by: " + string.Join(",", UICamera.filterEventNotifyByTag));
-		foreach (Component c in new Component[] { login.userIdInput, login.passwordInput, login.errorLabel, login.signInButton, login.cancelButton })
-			Assert.True(c.transform.IsChildOf(login.loginPanel.transform), c.name);
-		Assert.Equal(UIInput.InputType.Password, login.passwordInput.inputType);
-		UICamera.Click(login.cancelButton.gameObject);
-		Frames(2);
-		Assert.False(login.passwordInput.gameObject.activeInHierarchy);
+		In(() => {
+			Toolbar_LogIntoPriviNex login = Toolbar_LogIntoPriviNex.Current;
+			Assert.False(login.loginPanel.activeInHierarchy);
+			UICamera.Click(login.LogInToPriviNex.gameObject);
+			Frames(2);
+			Assert.True(login.loginPanel.activeInHierarchy, "clicks filtered by: " + string.Join(",", UICamera.filterEventNotifyByTag));
+			foreach (Component c in new Component[] { login.userIdInput, login.passwordInput, login.errorLabel, login.signInButton, login.cancelButton })
+				Assert.True(c.transform.IsChildOf(login.loginPanel.transform), c.name);
+			Assert.Equal(UIInput.InputType.Password, login.passwordInput.inputType);
+			UICamera.Click(login.cancelButton.gameObject);
+			Frames(2);
+			Assert.False(login.passwordInput.gameObject.activeInHierarchy);
+		});
 	}
 
 	[Fact]
 	public void TheFirstClickOnTheCurrentColourOpensTheColourFinder()
 	{
-		UICamera.Click(GameObject.Find("CurrentColor").transform.Find("DefaultWidget/PrimaryColor").gameObject);
-		Frames(3);
-		Assert.False(ColorFinder.current.IsHide);
-		UICamera.Click(GameObject.Find("CurrentColor").transform.Find("DefaultWidget/PrimaryColor").gameObject);
-		Frames(2);
-		Assert.True(ColorFinder.current.IsHide);
+		In(() => {
+			UICamera.Click(GameObject.Find("CurrentColor").transform.Find("DefaultWidget/PrimaryColor").gameObject);
+			Frames(3);
+			Assert.False(ColorFinder.current.IsHide);
+			UICamera.Click(GameObject.Find("CurrentColor").transform.Find("DefaultWidget/PrimaryColor").gameObject);
+			Frames(2);
+			Assert.True(ColorFinder.current.IsHide);
+		});
 	}
 }
