@@ -203,6 +203,11 @@ static class Program
 
 	static int Main(string[] args)
 	{
+		// The programs it starts from the application folder (the launcher, the program again) read
+		// the prefab table this one reads (src/Resources, found above the start).
+		for (System.IO.DirectoryInfo d = new System.IO.DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); d != null && Environment.GetEnvironmentVariable("STUDIO_PREFABS") == null; d = d.Parent)
+			if (System.IO.File.Exists(d.FullName + "/src/Resources/Prefabs.txt"))
+				Environment.SetEnvironmentVariable("STUDIO_PREFABS", d.FullName + "/src/Resources/Prefabs.txt");
 		SceneManager.RegisterScene("Main", delegate() { Build(Scene); });
 		SceneManager.RegisterScene("InstructionMaker", delegate() { Build(InstructionMakerScene); });
 		SceneManager.RegisterScene("Launcher_Page1", delegate() { Build(LauncherPage1Scene); });
