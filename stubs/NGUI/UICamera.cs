@@ -613,8 +613,8 @@ public class UICamera : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Lets go of the button over go (null: where it was pressed, when not dragging): OnPress(false), then
-	/// OnClick (and OnDoubleClick) when released on the pressed object, or the drag's end and OnDrop.
+	/// Lets go of the button over go (null: where it was pressed, when not dragging): the drag's end, then
+	/// OnPress(false), then OnClick (and OnDoubleClick) when released on the pressed object, or OnDrop.
 	/// </summary>
 	static public void Release (GameObject go = null, int button = 0)
 	{
@@ -632,9 +632,7 @@ public class UICamera : MonoBehaviour
 
 		if (pressed != null)
 		{
-			if (onPress != null) onPress(pressed, false);
-			Notify(pressed, "OnPress", false);
-
+			// The drag ends before the press does, as in NGUI.
 			if (touch.dragStarted)
 			{
 				if (go != null)
@@ -645,6 +643,9 @@ public class UICamera : MonoBehaviour
 				if (onDragEnd != null) onDragEnd(touch.dragged);
 				Notify(touch.dragged, "OnDragEnd", null);
 			}
+
+			if (onPress != null) onPress(pressed, false);
+			Notify(pressed, "OnPress", false);
 
 			if (go == pressed && touch.clickNotification != ClickNotification.None)
 			{
