@@ -120,7 +120,7 @@ static class Program
 		{ "Main Camera", "Camera" },
 		{ "BasePlatePlane", "MeshFilter MeshRenderer" },
 		{ "Ins_GameWorld", "Ins_GameWorldForRenderStepPreview partPrefab=InstructionMaker/PartForRenderStepPreview Ins_KeyboardShortCutManager" },
-		{ "Ins_GameWorldForStepEditor", "Ins_GameWorldForStepEditor partPrefab=InstructionMaker/PartForRenderStep" },
+		{ "GameWorldForStepEditor", "Ins_GameWorldForStepEditor partPrefab=InstructionMaker/PartForRenderStep" },
 		{ "RenderTextureWorld", "RenderTextureWorld" },
 		{ "RenderTextureWorld/RenderTextureCamera", "Camera" },
 		{ "UI Root", "UIRoot UIPanel" },
