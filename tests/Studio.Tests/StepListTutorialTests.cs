@@ -1,0 +1,98 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// The step list's rows (titles, menus, dragging), View Submodel's way back and the tutorial's
+// windows and parts.
+public class StepListTutorialTests
+{
+	static string RepoRoot()
+	{
+		for (DirectoryInfo d = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); d != null; d = d.Parent)
+			if (File.Exists(Path.Combine(d.FullName, "Studio.sln"))) return d.FullName;
+		throw new DirectoryNotFoundException("Studio.sln");
+	}
+
+	// A step renumbered after an insertion ("Step 2" becoming "Step 3") is repainted by its row.
+	[Fact]
+	public void RenumberedStepIsMarkedForRepaint()
+	{
+		StepList_StepItemMeta meta = new StepList_StepItemMeta(new LDrawStep(), 2);
+		meta.Title = "Step 2";
+		meta.IsNeedUpdateState = false;
+		meta.Title = "Step 3";
+		Assert.True(meta.IsNeedUpdateState);
+	}
+
+	[Fact]
+	public void ReturnToMainModelAfterViewSubmodel()
+	{
+		if (CollaborationManager.current == null)
+			new GameObject("CollaborationManager").AddComponent<CollaborationManager>();
+		if (MenuHandler.Current == null)
+			new GameObject("MenuHandler").AddComponent<MenuHandler>();
+		BelleMexWrapper.Instance.newEmptyModel();
+		LDrawFile file = BelleMex.Instance.LoadedFile;
+		file.ActiveModel = new LDrawModel();
+		MenuHandler.Current.handleMenuSelection("Return to Main Model");
+		Assert.Same(file.SubModels[0], file.ActiveModel);
+	}
+
+	// The rows' menus hold the entries their handlers compare.
+	[Fact]
+	public void StepListRowMenusHoldTheirEntries()
+	{
+		SBPopupListRoot step = ((GameObject)Resources.Load("StepList/StepItem")).GetComponent<SBPopupListRoot>();
+		Assert.Equal(new[] { "Delete", "Set Rotation", "Clear Rotation" }, step.subItems);
+		Assert.Equal(SBPopupListRoot.OpenOn.RightClick, step.openOn);
+
+		SBPopupListRoot sub = ((GameObject)Resources.Load("StepList/SubModelItem")).GetComponent<SBPopupListRoot>();
+		GameObject list = (GameObject)Resources.Load(sub.subPopUpListPreFabName);
+		Transform rename = list.transform.Find("FlowLayout/Rename");
+		rename.GetComponent<SBMenuItem_Style3>().init();
+		Assert.Equal("Rename", rename.GetComponent<SBMenuItem>().OriginalText);
+		Assert.NotNull(list.transform.Find("FlowLayout/MoveTo").GetComponent<MoveBricksToStep>());
+	}
+
+	// The step list drops on the hovered object: during a drag it is the one under the pointer.
+	[Fact]
+	public void DropGoesToTheObjectUnderTheDraggingPointer()
+	{
+		GameObject row = new GameObject("Row", typeof(DragEndProbe)), target = new GameObject("Target");
+		UICamera.Press(row);
+		UICamera.Drag(new Vector2(0, -40));
+		UICamera.DragOver(target);
+		UICamera.Release(target);
+		Assert.Same(target, row.GetComponent<DragEndProbe>().hovered);
+		UnityEngine.Object.DestroyImmediate(row);
+		UnityEngine.Object.DestroyImmediate(target);
+	}
+
+	public class DragEndProbe : MonoBehaviour
+	{
+		public GameObject hovered;
+		void OnDragEnd() { hovered = UICamera.hoveredObject; }
+	}
+
+	// The tutorial's start window shows its text and its buttons take clicks; its parts are in the
+	// catalogue and the parts library.
+	[Fact]
+	public void TutorialStartWindowAndPartsAreThere()
+	{
+		GameObject start = (GameObject)Resources.Load("Tutorial/TutorialWidget_Start");
+		Tutorial_Start window = start.GetComponent<Tutorial_Start>();
+		Assert.NotNull(window.startButton.GetComponent<BoxCollider>());
+		Assert.NotNull(window.notNowButton.GetComponent<BoxCollider>());
+		Assert.Contains(start.GetComponentsInChildren<UILabel>(true), l => l.text == "Start Tutorial");
+
+		string data = Path.Combine(RepoRoot(), "data");
+		PartIdInfoManager.Instance.loadMappingData(Path.Combine(data, "data", "StudioPartDefinition2.txt"));
+		foreach (string part in new[] { "3021", "3004", "3660", "4286", "3298", "4593", "4592" })
+		{
+			Assert.Equal(part + ".dat", PartIdInfoManager.Instance.GetMappingInfoFromStudioItemNo(part).ldrawItemNo);
+			Assert.Contains("0 Name: " + part + ".dat", File.ReadAllText(Path.Combine(data, "ldraw", "parts", part + ".dat")));
+		}
+	}
+}
