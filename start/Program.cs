@@ -119,10 +119,11 @@ static class Program
 	{
 		{ "Main Camera", "Camera" },
 		{ "BasePlatePlane", "MeshFilter MeshRenderer" },
-		{ "Ins_GameWorld", "Ins_GameWorldForRenderStepPreview partPrefab=InstructionMaker/PartForRenderStepPreview Ins_KeyboardShortCutManager" },
+		{ "Ins_GameWorld", "Ins_GameWorldForRenderStepPreview partPrefab=InstructionMaker/PartForRenderStepPreview Ins_KeyboardShortCutManager CollaborationManager" },
 		{ "Ins_GameWorldForStepEditor", "Ins_GameWorldForStepEditor partPrefab=InstructionMaker/PartForRenderStep" },
 		{ "RenderTextureWorld", "RenderTextureWorld" },
 		{ "RenderTextureWorld/RenderTextureCamera", "Camera" },
+		{ "RenderTextureWorld/InsRenderTextureCamera", "Camera cakeslice.OutlineEffect" },
 		{ "UI Root", "UIRoot UIPanel" },
 		{ "UI Root/Camera_UI", "Camera UICamera" },
 		{ "UI Root/Menu", "UIWidget Ins_MenuHandler Ins_MainMenu" },
@@ -325,7 +326,7 @@ static class Program
 
 	static Type FindType(string name)
 	{
-		foreach (string assembly in new[] { "Studio", "NGUI", "UnityEngine" })
+		foreach (string assembly in new[] { "Studio", "NGUI", "UnityEngine", "cakeslice" })
 		{
 			Type t = Type.GetType(name + ", " + assembly) ?? Type.GetType("UnityEngine." + name + ", " + assembly);
 			if (t != null) return t;
