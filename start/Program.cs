@@ -18,7 +18,7 @@ static class Program
 	// The scene: one row an object, "Parent/Child" paths, then its components by
 	// class name (looked up in the program, NGUI and UnityEngine); "Field=Path" after a component sets
 	// that field to a prefab from src/Resources/Prefabs.txt or a scene object, or to a value (see
-	// SetPrefab). Component and GameObject fields a
+	// SetPrefab); "active=false" makes the object start hidden (a tab control's other tabs). Component and GameObject fields a
 	// component leaves null get blank children (the stand-in's AddComponent); children that code
 	// finds by name are listed here.
 	static readonly string[,] Scene =
@@ -213,6 +213,45 @@ static class Program
 		{ "UI Root/InstructionMode/PageDesign/PageView/FloatingMenu/PopUpRoot_Insert", "UIWidget BoxCollider SBPopupListRoot" },
 		{ "UI Root/InstructionMode/PageDesign/Navigator", "UIWidget Ins_PageDesign_Navigator" },
 		{ "UI Root/InstructionMode/PageDesign/Properties", "UIWidget Ins_PageDesign_Properties" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl", "UIWidget SBTabControl" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_tabButtonList0", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_tabButtonList1", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0", "UIWidget" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl", "UIWidget SBTabControl" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList0", "UIWidget Ins_PageDesign_Properties_Page" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList1", "UIWidget Ins_PageDesign_Properties_Step active=false" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList1/StepComponent", "UIWidget Ins_PageDesign_StepProperties_StepComponent" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList1/StepScale", "UIWidget Ins_PageDesign_StepProperties_StepScale" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList1/CameraSetup", "UIWidget Ins_PageDesign_StepPreviewProperties_CameraSetup" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList1/ModelOrientation", "UIWidget Ins_PageDesign_StepPreviewProperties_ModelOrientation" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList2", "UIWidget Ins_PageDesign_Properties_PartsList active=false" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList3", "UIWidget Ins_PageDesign_properties_StepNumber active=false" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList4", "UIWidget Ins_PageDesign_StepProperties_SubModel_Style active=false" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList4/StepScale", "UIWidget Ins_PageDesign_StepProperties_StepScale IsForSubModelPreviewPreview=true" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList4/CameraSetup", "UIWidget Ins_PageDesign_StepPreviewProperties_CameraSetup IsForSubModelPreviewPreview=true" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList4/ModelOrientation", "UIWidget Ins_PageDesign_StepPreviewProperties_ModelOrientation IsForSubModelPreviewPreview=true" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList5", "UIWidget Ins_PageDesign_CallOutProperties active=false" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList6", "UIWidget Ins_PageDesign_Properties_CalloutStep active=false" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList6/StepScale", "UIWidget Ins_PageDesign_StepProperties_StepScale IsForCalloutStepPreview=true" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList6/CameraSetup", "UIWidget Ins_PageDesign_StepPreviewProperties_CameraSetup IsForCalloutStepPreview=true" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList6/ModelOrientation", "UIWidget Ins_PageDesign_StepPreviewProperties_ModelOrientation IsForCalloutStepPreview=true" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList7", "UIWidget Ins_PageDesign_Properties_Image active=false" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList8", "UIWidget Ins_PageDesign_Properties_Text active=false" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList9", "UIWidget Ins_PageDesign_Properties_Arrow active=false" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList10", "UIWidget Ins_PageDesign_Properties_SizeGuide active=false" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList11", "UIWidget Ins_PageDesign_BOMProperties active=false" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList12", "UIWidget Ins_PageDesign_Properties_Lock active=false" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList13", "UIWidget Ins_PageDesign_Properties_BufferExchange active=false" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList14", "UIWidget Ins_PageDesign_Properties_ColorGuide active=false" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList1", "UIWidget Ins_PageDesign_GlobalStyle active=false" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList1/m_Page", "UIWidget CollapsableWidget Ins_PageDesign_GlobalStyle_Page" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList1/m_StepNumber", "UIWidget CollapsableWidget Ins_PageDesign_GlobalStyle_StepNumber" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList1/m_PartsList", "UIWidget CollapsableWidget Ins_PageDesign_GlobalStyle_PartList" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList1/m_NewPartHighlight", "UIWidget CollapsableWidget Ins_PageDesign_GlobalStyle_NewPartHighlight" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList1/m_SubmodelPreview", "UIWidget CollapsableWidget Ins_PageDesign_GlobalStyle_SubmodelPreview" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList1/m_CallOut", "UIWidget CollapsableWidget Ins_PageDesign_GlobalStyle_CallOut" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList1/m_SizeGuide", "UIWidget CollapsableWidget Ins_PageDesign_GlobalStyle_SizeGuide" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList1/ColorGuide", "UIWidget CollapsableWidget Ins_PageDesign_GlobalStyle_ColorGuide" },
 		{ "UI Root/PanelForOverlay", "UIPanel PanelForOverlay" },
 		{ "UI Root/PanelForOverlayDepth1", "UIPanel" },
 	};
@@ -316,6 +355,11 @@ static class Program
 		foreach (int i in rows)
 			foreach (string name in scene[i, 1].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
 			{
+				if (name == "active=false")
+				{
+					made[scene[i, 0]].SetActive(false);
+					continue;
+				}
 				if (name.StartsWith("layer="))
 				{
 					SetLayer(made[scene[i, 0]].transform, LayerMask.NameToLayer(name.Substring(6)));
@@ -365,6 +409,7 @@ static class Program
 			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 			{
 				if (!f.IsPublic && f.GetCustomAttributes(typeof(SerializeField), true).Length == 0) continue;
+				if (FillList(c, f, made)) continue;
 				GameObject blank = f.GetValue(c) is GameObject g ? g : f.GetValue(c) is Component fc ? fc.gameObject : null;
 				if (blank == null || blank.name != f.Name || blank.transform.parent != c.transform) continue;
 				foreach (GameObject named in made.Values)
@@ -377,6 +422,33 @@ static class Program
 					break;
 				}
 			}
+	}
+
+	// As the stand-in does for a prefab: an empty List<T> field (T GameObject or a component) takes the
+	// scene objects under the component's object named like the field plus a number, in the numbers'
+	// order (m_tabButtonList0, m_tabButtonList1 ... for m_tabButtonList); those under a nested component
+	// of the same class (a tab control in a tab) are that one's.
+	static bool FillList(Component c, FieldInfo f, Dictionary<string, GameObject> made)
+	{
+		Type ft = f.FieldType, et = ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) ? ft.GetGenericArguments()[0] : null;
+		if (et == null || (et != typeof(GameObject) && !typeof(Component).IsAssignableFrom(et))) return false;
+		System.Collections.IList list = f.GetValue(c) as System.Collections.IList;
+		if (list == null) f.SetValue(c, list = (System.Collections.IList)Activator.CreateInstance(ft));
+		if (list.Count > 0) return true;
+		SortedDictionary<int, object> items = new SortedDictionary<int, object>();
+		string key = Plain(f.Name);
+		foreach (GameObject named in made.Values)
+		{
+			string n = Plain(named.name);
+			if (named.transform.parent == null || !named.transform.parent.IsChildOf(c.transform) || !n.StartsWith(key) || !int.TryParse(n.Substring(key.Length), out int index)) continue;
+			Transform up = named.transform.parent;
+			while (up != c.transform && up.GetComponent(c.GetType()) == null) up = up.parent;
+			if (up != c.transform) continue;
+			object item = et == typeof(GameObject) ? (object)named : named.GetComponent(et);
+			if (item != null) items[index] = item;
+		}
+		foreach (object item in items.Values) list.Add(item);
+		return true;
 	}
 
 	// A "Field=Path" entry: the field of the component before it refers to the prefab Resources.Load
