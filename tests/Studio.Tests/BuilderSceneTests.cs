@@ -47,6 +47,8 @@ public class BuilderSceneTests : IClassFixture<BuilderSceneTests.Scene>
 		{
 			foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<GameObject>())
 				if (go != null && go.transform.parent == null) UnityEngine.Object.DestroyImmediate(go);
+			// The palette list listens to the library for as long as the program runs.
+			BucketLibrary.Instance.onBucketLibraryChanged = null;
 		}
 	}
 
