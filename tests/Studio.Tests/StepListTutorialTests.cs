@@ -60,6 +60,7 @@ public class StepListTutorialTests
 	[Fact]
 	public void DropGoesToTheObjectUnderTheDraggingPointer()
 	{
+		TestWindows.CloseAll();
 		GameObject row = new GameObject("Row", typeof(DragEndProbe)), target = new GameObject("Target");
 		UICamera.Press(row);
 		UICamera.Drag(new Vector2(0, -40));

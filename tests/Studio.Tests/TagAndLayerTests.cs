@@ -17,7 +17,7 @@ public class TagAndLayerTests
 	{
 		if (UIRoot.list.Count == 0)
 			new GameObject("UI Root", typeof(UIRoot), typeof(UIPanel));
-		UICamera.filterEventNotifyByTag.Clear();
+		TestWindows.CloseAll();
 		ClickProbe elsewhere = new GameObject("Elsewhere").AddComponent<ClickProbe>();
 
 		BelleMex.Instance.openModelByPath(Path.Combine(Path.GetTempPath(), "no such model.io"));
