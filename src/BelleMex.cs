@@ -306,6 +306,7 @@ public class BelleMex
                 loadedFile = ldrawFile;
                 loadedFile.onPrepareActiveModelChanged += OnPrepareActiveModelChanged;
                 loadedFile.onActiveModelChanged += OnActiveModelChanged;
+                Ins_StepItemDataManager.Instance.RebuildOnModelOpen(ldrawFile);
 
                 if (onOpenLDrawFile != null) onOpenLDrawFile();
 

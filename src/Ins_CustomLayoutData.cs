@@ -18,22 +18,25 @@ public class Ins_CustomLayoutData
     public List<Ins_PageItemData_ResizeBar> resizeBars;
     public List<Vector4> rectRefs;
     /// <summary>
-    /// The rectangle list passed in is stored as slotRectList and is kept by reference. rectRefs
-    /// and resizeBars are left unset.
+    /// The rectangle list passed in is stored as slotRectList and is kept by reference; rectRefs is
+    /// the same list (each slot's left, right, bottom and top bar indices), resizeBars the bars.
     /// </summary>
     public Ins_CustomLayoutData(string id, string name, List<Vector4> rectRefs)
     {
         this.id = id;
         this.name = name;
-        this.slotRectList = rectRefs;
+        this.slotRectList = this.rectRefs = rectRefs;
+        resizeBars = new List<Ins_PageItemData_ResizeBar>();
     }
     public Ins_CustomLayoutData(byte[] bytes){
-        slotRectList = new List<Vector4>();
+        slotRectList = rectRefs = new List<Vector4>();
+        resizeBars = new List<Ins_PageItemData_ResizeBar>();
         InitWithByteArray (bytes);
     }
 
     public Ins_CustomLayoutData(XmlElement xmlElement){
-        slotRectList = new List<Vector4>();
+        slotRectList = rectRefs = new List<Vector4>();
+        resizeBars = new List<Ins_PageItemData_ResizeBar>();
         InitWithXml (xmlElement);
     }
     /// <summary>
@@ -44,6 +47,10 @@ public class Ins_CustomLayoutData
         try {
             id = xmlElement.GetAttribute ("Id");
             name = xmlElement.GetAttribute ("Name");
+            // The bars as a page writes them: isVertical, refIndex1, refIndex2 and offset for each.
+            string[] bars = xmlElement.GetAttribute ("ResizeBars").Split (' ');
+            for (int i = 0; i < bars.Length - 3; i += 4)
+                resizeBars.Add (new Ins_PageItemData_ResizeBar (bool.Parse (bars [i]), int.Parse (bars [i + 1]), int.Parse (bars [i + 2]), float.Parse (bars [i + 3], System.Globalization.CultureInfo.InvariantCulture)));
             XmlNodeList rectNodes = xmlElement.SelectNodes ("Rects/Rect");
             for (int i = 0; i < rectNodes.Count; i++) {
                 XmlElement rectNode = rectNodes.Item (i) as XmlElement;
@@ -92,6 +99,11 @@ public class Ins_CustomLayoutData
         parentNode.AppendChild(customLayoutNode);
         customLayoutNode.SetAttribute ("Id", id);
         customLayoutNode.SetAttribute ("Name", name);
+        List<string> bars = new List<string> ();
+        foreach (Ins_PageItemData_ResizeBar bar in resizeBars)
+            bars.Add (string.Format (System.Globalization.CultureInfo.InvariantCulture, "{0} {1} {2} {3}", bar.isVertical, bar.refIndex1, bar.refIndex2, bar.offset));
+        if (bars.Count > 0)
+            customLayoutNode.SetAttribute ("ResizeBars", string.Join (" ", bars.ToArray ()));
         XmlElement rectsNode = xmlDoc.CreateElement ("Rects");
         customLayoutNode.AppendChild (rectsNode);
         for (int i = 0; i < slotRectList.Count; i++) {

@@ -26,7 +26,7 @@ public class Ins_PageDesign_PageLayoutDialog : MonoBehaviour
 		Ins_PageDesign_PageLayoutDialog dialog = go.GetComponent<Ins_PageDesign_PageLayoutDialog>();
 		foreach (Ins_PageDesign_TemplateT type in Enum.GetValues(typeof(Ins_PageDesign_TemplateT)))
 		{
-			if (type == Ins_PageDesign_TemplateT.Custom)
+			if (type == Ins_PageDesign_TemplateT.Custom || type == Ins_PageDesign_TemplateT.Empty)
 				continue;
 			dialog.layoutPopup.subItems.Add(type.ToString());
 			dialog.layoutPopup.subDatas.Add(new KeyValuePair<Ins_PageDesign_TemplateT, string>(type, string.Empty));

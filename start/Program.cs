@@ -127,6 +127,9 @@ static class Program
 		{ "UI Root", "UIRoot UIPanel" },
 		{ "UI Root/Camera_UI", "Camera UICamera" },
 		{ "UI Root/Menu", "UIWidget Ins_MenuHandler Ins_MainMenu" },
+		{ "UI Root/Menu/m_TabControlForMode", "UIWidget SBTabControl" },
+		{ "UI Root/Menu/m_TabControlForMode/m_tabButtonList0", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/Menu/m_TabControlForMode/m_tabButtonList1", "UIWidget BoxCollider SBButton" },
 		{ "UI Root/InstructionMode", "UIWidget InstructionModeUIManager" },
 		{ "UI Root/InstructionMode/StepEdit", "UIWidget Ins_StepEditor" },
 		{ "UI Root/InstructionMode/StepEdit/LeftPanel", "UIWidget Ins_StepEditor_LeftPanel_Menu" },
@@ -167,7 +170,7 @@ static class Program
 		{ "UI Root/InstructionMode/PageDesign/PageView/FloatingMenu", "UIWidget Ins_PageDesign_PageView_FloatingMenu" },
 		{ "UI Root/InstructionMode/PageDesign/PageView/FloatingMenu/Button_LockPage", "UIWidget BoxCollider SBButton" },
 		{ "UI Root/InstructionMode/PageDesign/PageView/FloatingMenu/Button_ChangeLayout", "UIWidget BoxCollider SBButton" },
-		{ "UI Root/InstructionMode/PageDesign/PageView/FloatingMenu/PopUpRoot_Insert", "UIWidget BoxCollider SBPopupListRoot" },
+		{ "UI Root/InstructionMode/PageDesign/PageView/FloatingMenu/PopUpRoot_Insert", "UIWidget BoxCollider SBPopupListRoot subItems=Image...|Text|Arrow|Flip|Size_Guide|Color_Guide|Bill_of_Materials" },
 		{ "UI Root/InstructionMode/PageDesign/Navigator", "UIWidget Ins_PageDesign_Navigator" },
 		{ "UI Root/InstructionMode/PageDesign/Properties", "UIWidget Ins_PageDesign_Properties" },
 		{ "UI Root/PanelForOverlay", "UIPanel PanelForOverlay" },
@@ -285,6 +288,7 @@ static class Program
 			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 			{
 				if (!f.IsPublic && f.GetCustomAttributes(typeof(SerializeField), true).Length == 0) continue;
+				if (FillList(c, f, made)) continue;
 				GameObject blank = f.GetValue(c) is GameObject g ? g : f.GetValue(c) is Component fc ? fc.gameObject : null;
 				if (blank == null || blank.name != f.Name || blank.transform.parent != c.transform) continue;
 				foreach (GameObject named in made.Values)
@@ -299,11 +303,41 @@ static class Program
 			}
 	}
 
+	// As the stand-in does for a prefab: an empty List<T> field (T GameObject or a component) takes the
+	// scene objects under the component's object named like the field plus a number, in the numbers'
+	// order (m_tabButtonList0, m_tabButtonList1 ... for m_tabButtonList).
+	static bool FillList(Component c, FieldInfo f, Dictionary<string, GameObject> made)
+	{
+		Type ft = f.FieldType, et = ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) ? ft.GetGenericArguments()[0] : null;
+		if (et == null || (et != typeof(GameObject) && !typeof(Component).IsAssignableFrom(et))) return false;
+		System.Collections.IList list = f.GetValue(c) as System.Collections.IList;
+		if (list != null && list.Count > 0) return true;
+		SortedDictionary<int, object> items = new SortedDictionary<int, object>();
+		string key = Plain(f.Name);
+		foreach (GameObject named in made.Values)
+		{
+			string n = Plain(named.name);
+			if (named.transform.parent == null || !named.transform.parent.IsChildOf(c.transform) || !n.StartsWith(key) || !int.TryParse(n.Substring(key.Length), out int index)) continue;
+			object item = et == typeof(GameObject) ? (object)named : named.GetComponent(et);
+			if (item != null) items[index] = item;
+		}
+		if (items.Count == 0) return true;
+		if (list == null) f.SetValue(c, list = (System.Collections.IList)Activator.CreateInstance(ft));
+		foreach (object item in items.Values) list.Add(item);
+		return true;
+	}
+
 	// A "Field=Path" entry: the field of the component before it refers to the prefab Resources.Load
-	// gives for Path (an underscore in Path stands for a space), as a scene refers to a prefab asset.
+	// gives for Path (an underscore in Path stands for a space), as a scene refers to a prefab asset;
+	// a List<string> field takes the parts of the value between '|' instead (menu entries).
 	static void SetPrefab(Component c, string field, string path)
 	{
 		FieldInfo f = c == null ? null : c.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+		if (f != null && f.FieldType == typeof(List<string>))
+		{
+			f.SetValue(c, new List<string>(path.Split('|')));
+			return;
+		}
 		UnityEngine.Object prefab = Resources.Load(path);
 		if (f == null || prefab == null)
 		{
