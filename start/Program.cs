@@ -154,7 +154,7 @@ static class Program
 		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport/UI/DivideIntoSteps", "UIWidget BoxCollider SBButton" },
 		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport/UI/DivideIntoStepsChunk", "UIWidget BoxCollider SBButton" },
 		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport/UI/LinkSubmodels", "UIWidget BoxCollider SBButton" },
-		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport/SubModelSelection", "UIWidget SBPopupListRoot Ins_StepEditor_SubModelSelectionDropDown" },
+		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport/SubModelSelection", "UIWidget SBPopupListRoot subPopUpListPreFabName=UI_Elements/PopUpList/SubModelPopUpList Ins_StepEditor_SubModelSelectionDropDown" },
 		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport/SubModelSelection/name", "UILabel" },
 		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport/Navigator", "UIWidget Ins_StepEditor_Navigator" },
 		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport/Navigator/PrevStep", "UIWidget BoxCollider SBButton" },
@@ -329,13 +329,14 @@ static class Program
 
 	// A "Field=Path" entry: the field of the component before it refers to the prefab Resources.Load
 	// gives for Path (an underscore in Path stands for a space), as a scene refers to a prefab asset;
-	// a List<string> field takes the parts of the value between '|' instead (menu entries).
+	// a string field takes the value instead (a popup's list prefab), a List<string> field its parts
+	// between '|' (menu entries).
 	static void SetPrefab(Component c, string field, string path)
 	{
 		FieldInfo f = c == null ? null : c.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-		if (f != null && f.FieldType == typeof(List<string>))
+		if (f != null && (f.FieldType == typeof(List<string>) || f.FieldType == typeof(string)))
 		{
-			f.SetValue(c, new List<string>(path.Split('|')));
+			f.SetValue(c, f.FieldType == typeof(string) ? (object)path : new List<string>(path.Split('|')));
 			return;
 		}
 		UnityEngine.Object prefab = Resources.Load(path);
