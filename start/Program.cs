@@ -170,6 +170,9 @@ static class Program
 		{ "UI Root", "UIRoot UIPanel" },
 		{ "UI Root/Camera_UI", "Camera UICamera" },
 		{ "UI Root/Menu", "UIWidget Ins_MenuHandler Ins_MainMenu" },
+		{ "UI Root/Menu/m_TabControlForMode", "UIWidget SBTabControl" },
+		{ "UI Root/Menu/m_TabControlForMode/m_tabButtonList0", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/Menu/m_TabControlForMode/m_tabButtonList1", "UIWidget BoxCollider SBButton" },
 		{ "UI Root/InstructionMode", "UIWidget InstructionModeUIManager" },
 		{ "UI Root/InstructionMode/StepEdit", "UIWidget Ins_StepEditor" },
 		{ "UI Root/InstructionMode/StepEdit/LeftPanel", "UIWidget Ins_StepEditor_LeftPanel_Menu" },
@@ -194,7 +197,7 @@ static class Program
 		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport/UI/DivideIntoSteps", "UIWidget BoxCollider SBButton" },
 		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport/UI/DivideIntoStepsChunk", "UIWidget BoxCollider SBButton" },
 		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport/UI/LinkSubmodels", "UIWidget BoxCollider SBButton" },
-		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport/SubModelSelection", "UIWidget SBPopupListRoot Ins_StepEditor_SubModelSelectionDropDown" },
+		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport/SubModelSelection", "UIWidget SBPopupListRoot subPopUpListPreFabName=UI_Elements/PopUpList/SubModelPopUpList Ins_StepEditor_SubModelSelectionDropDown" },
 		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport/SubModelSelection/name", "UILabel" },
 		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport/Navigator", "UIWidget Ins_StepEditor_Navigator" },
 		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport/Navigator/PrevStep", "UIWidget BoxCollider SBButton" },
@@ -210,7 +213,7 @@ static class Program
 		{ "UI Root/InstructionMode/PageDesign/PageView/FloatingMenu", "UIWidget Ins_PageDesign_PageView_FloatingMenu" },
 		{ "UI Root/InstructionMode/PageDesign/PageView/FloatingMenu/Button_LockPage", "UIWidget BoxCollider SBButton" },
 		{ "UI Root/InstructionMode/PageDesign/PageView/FloatingMenu/Button_ChangeLayout", "UIWidget BoxCollider SBButton" },
-		{ "UI Root/InstructionMode/PageDesign/PageView/FloatingMenu/PopUpRoot_Insert", "UIWidget BoxCollider SBPopupListRoot" },
+		{ "UI Root/InstructionMode/PageDesign/PageView/FloatingMenu/PopUpRoot_Insert", "UIWidget BoxCollider SBPopupListRoot subItems=Image...|Text|Arrow|Flip|Size_Guide|Color_Guide|Bill_of_Materials" },
 		{ "UI Root/InstructionMode/PageDesign/Navigator", "UIWidget Ins_PageDesign_Navigator" },
 		{ "UI Root/InstructionMode/PageDesign/Properties", "UIWidget Ins_PageDesign_Properties" },
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl", "UIWidget SBTabControl" },
@@ -439,8 +442,7 @@ static class Program
 		Type ft = f.FieldType, et = ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) ? ft.GetGenericArguments()[0] : null;
 		if (et == null || (et != typeof(GameObject) && !typeof(Component).IsAssignableFrom(et))) return false;
 		System.Collections.IList list = f.GetValue(c) as System.Collections.IList;
-		if (list == null) f.SetValue(c, list = (System.Collections.IList)Activator.CreateInstance(ft));
-		if (list.Count > 0) return true;
+		if (list != null && list.Count > 0) return true;
 		SortedDictionary<int, object> items = new SortedDictionary<int, object>();
 		string key = Plain(f.Name);
 		foreach (GameObject named in made.Values)
@@ -453,6 +455,8 @@ static class Program
 			object item = et == typeof(GameObject) ? (object)named : named.GetComponent(et);
 			if (item != null) items[index] = item;
 		}
+		if (items.Count == 0) return true;
+		if (list == null) f.SetValue(c, list = (System.Collections.IList)Activator.CreateInstance(ft));
 		foreach (object item in items.Values) list.Add(item);
 		return true;
 	}
@@ -460,7 +464,8 @@ static class Program
 	// A "Field=Path" entry: the field of the component before it refers to the prefab Resources.Load
 	// gives for Path (an underscore in Path stands for a space), as a scene refers to a prefab asset,
 	// or to the scene's object at Path when there is one. A field or property of another type takes
-	// the value (a number, bool or enum name), as the scene holds a camera's settings; "Field.Member"
+	// the value (a number, bool, enum name or string; a List<string> the parts between '|', menu
+	// entries), as the scene holds a camera's settings; "Field.Member"
 	// is a member of the object in the field (a widget's anchor: leftAnchor.target=UI_Root).
 	static void SetPrefab(Component c, string field, string path, Dictionary<string, GameObject> made)
 	{
@@ -479,7 +484,7 @@ static class Program
 			if (value != null && type != typeof(GameObject)) value = ((GameObject)value).GetComponent(type);
 		}
 		else if (type != null && !typeof(UnityEngine.Object).IsAssignableFrom(type))
-			value = type.IsEnum ? Enum.Parse(type, path, true) : Convert.ChangeType(path, type, System.Globalization.CultureInfo.InvariantCulture);
+			value = type == typeof(List<string>) ? new List<string>(path.Split('|')) : type.IsEnum ? Enum.Parse(type, path, true) : Convert.ChangeType(path, type, System.Globalization.CultureInfo.InvariantCulture);
 		else if (type != null)
 			value = Resources.Load(path);
 		if (value == null)
