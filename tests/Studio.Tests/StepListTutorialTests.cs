@@ -60,20 +60,22 @@ public class StepListTutorialTests
 	[Fact]
 	public void DropGoesToTheObjectUnderTheDraggingPointer()
 	{
+		// A message window another test left open would keep the events from these objects.
+		UICamera.filterEventNotifyByTag.Clear();
 		GameObject row = new GameObject("Row", typeof(DragEndProbe)), target = new GameObject("Target");
 		UICamera.Press(row);
 		UICamera.Drag(new Vector2(0, -40));
 		UICamera.DragOver(target);
 		UICamera.Release(target);
-		Assert.Same(target, row.GetComponent<DragEndProbe>().hovered);
+		Assert.Same(target, row.GetComponent<DragEndProbe>().Hovered);
 		UnityEngine.Object.DestroyImmediate(row);
 		UnityEngine.Object.DestroyImmediate(target);
 	}
 
 	public class DragEndProbe : MonoBehaviour
 	{
-		public GameObject hovered;
-		void OnDragEnd() { hovered = UICamera.hoveredObject; }
+		public GameObject Hovered { get; private set; }
+		void OnDragEnd() { Hovered = UICamera.hoveredObject; }
 	}
 
 	// The tutorial's start window shows its text and its buttons take clicks; its parts are in the
