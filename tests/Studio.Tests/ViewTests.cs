@@ -15,7 +15,10 @@ public class ViewTests
 	static GameObject[] Scene()
 	{
 		s_Filter = new List<string>(UICamera.filterEventNotifyByTag);
-		UICamera.filterEventNotifyByTag.Clear();
+		TestWindows.CloseAll();
+		// The lists go under the first "PanelForOverlay" found: only this scene's.
+		foreach (GameObject other in UnityEngine.Object.FindObjectsOfType<GameObject>())
+			if (other != null && other.name == "PanelForOverlay") UnityEngine.Object.DestroyImmediate(other);
 		GameObject root = new GameObject("UI Root");
 		root.AddComponent<UIRoot>();
 		root.AddComponent<UIPanel>();
