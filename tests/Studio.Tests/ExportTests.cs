@@ -52,7 +52,7 @@ public class ExportTests : IDisposable
 	}
 
 	// Runs a coroutine to its end, nested routines first, as the engine does.
-	static void Run(IEnumerator routine)
+	internal static void Run(IEnumerator routine)
 	{
 		var stack = new Stack<IEnumerator>();
 		stack.Push(routine);

@@ -42,20 +42,6 @@ public class RenderTests : IDisposable
 		return file;
 	}
 
-	// Runs a coroutine to its end, nested routines first, as the engine does.
-	static void Run(IEnumerator routine)
-	{
-		var stack = new Stack<IEnumerator>();
-		stack.Push(routine);
-		while (stack.Count > 0)
-		{
-			if (!stack.Peek().MoveNext())
-				stack.Pop();
-			else if (stack.Peek().Current is IEnumerator nested)
-				stack.Push(nested);
-		}
-	}
-
 	[Fact]
 	public void PovRenderDrawsThePictureThroughTheFrontEndInTheApplicationFolder()
 	{
@@ -74,10 +60,10 @@ public class RenderTests : IDisposable
 		conf.IsQueueItem = true;
 		var exporter = new PovExporter(conf);
 
-		Run(BelleMex.Instance.exportPOVModelToLocalFileSystem(exporter, file, true));
+		ExportTests.Run(BelleMex.Instance.exportPOVModelToLocalFileSystem(exporter, file, true));
 		// As MenuHandler does each frame: the ended scene export is let go before the image step.
 		BelleMexWrapper.Instance.checkPovExport(out _, out _, out _);
-		Run(BelleMex.Instance.exportImageToLocalFileSystem(exporter, file, true));
+		ExportTests.Run(BelleMex.Instance.exportImageToLocalFileSystem(exporter, file, true));
 
 		Assert.Equal(PovExporter.PovStatus.Finished, exporter.Status);
 		Assert.True(new FileInfo(dir + "scene.png").Length > 0);
@@ -94,7 +80,7 @@ public class RenderTests : IDisposable
 		conf.IsQueueItem = true;
 		var camera = new TELBEVEXCameraInfo(new GameObject("camera").AddComponent<Camera>());
 
-		Run(BelleMexWrapper.Instance.renderModelByEyesight(dir + "photo.png", null, conf, camera, true));
+		ExportTests.Run(BelleMexWrapper.Instance.renderModelByEyesight(dir + "photo.png", null, conf, camera, true));
 		for (int i = 0; i < 300 && !File.Exists(dir + "photo.png"); i++)
 			Thread.Sleep(100);
 
@@ -107,7 +93,7 @@ public class RenderTests : IDisposable
 		LDrawFile file = Open(Model);
 		ColladaExporter exporter = ColladaExporter.Instantiate(dir + "m.dae", file, false, null, true);
 		exporter.IsForEyeSight = false;
-		Run(exporter.DoExport(null, new TELBEVEXCameraInfo(new GameObject("camera").AddComponent<Camera>())));
+		ExportTests.Run(exporter.DoExport(null, new TELBEVEXCameraInfo(new GameObject("camera").AddComponent<Camera>())));
 
 		string dae = File.ReadAllText(dir + "m.dae");
 		Assert.Contains("<instance_geometry url=\"#logo-lego\">", dae);
