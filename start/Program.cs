@@ -189,7 +189,7 @@ static class Program
 		{ "UI Root/InstructionMode/StepEdit/LeftPanel/StepCardList/Scroll View/HighlightLinePart", "UISprite" },
 		{ "UI Root/InstructionMode/StepEdit/LeftPanel/StepCardList/OverlayPanelForScrollBar/Scrollbar", "UIScrollBar" },
 		{ "UI Root/InstructionMode/StepEdit/ViewportArea", "UIWidget" },
-		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport", "UIWidget SBPopupListRoot Ins_StepEditor_Viewport Ins_StepEditor_Viewport_BrickControl" },
+		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport", "UIWidget SBPopupListRoot openOn=RightClick subPopUpListPreFabName=UI_Elements/PopUpList/PopUpForInsViewport Ins_StepEditor_Viewport Ins_StepEditor_Viewport_BrickControl" },
 		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport/ViewportCamera", "Camera UIViewport OrbitControl" },
 		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport/AreaSelectionBox", "UISprite" },
 		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport/BoundingBoxes", "BoundBoxes_drawLines" },
