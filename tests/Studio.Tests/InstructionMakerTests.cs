@@ -1,11 +1,16 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Xml;
 using UnityEngine;
+using Object = UnityEngine.Object;
 using Xunit;
 
 // Issue 26: the instruction maker's page view from its prefabs, its layout dialog and a read custom
-// layout.
+// layout; the step editor viewport's right-click menu.
 public class InstructionMakerTests
 {
 	[Fact]
@@ -54,5 +59,35 @@ public class InstructionMakerTests
 		Ins_PageItemData_ResizeBar bar = Assert.Single(read.resizeBars);
 		Assert.True(bar.isVertical);
 		Assert.Equal(0.5f, bar.offset);
+	}
+
+	[Fact]
+	public void StepEditorViewportRightClickOpensTheEntriesItsHandlerCompares()
+	{
+		string dir = AppDomain.CurrentDomain.BaseDirectory;
+		while (!File.Exists(Path.Combine(dir, "Studio.sln")))
+			dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
+		Type program = System.Reflection.Assembly.LoadFrom(Path.Combine(dir, "start", "bin", "Debug", "net48", "Start.exe")).GetType("Program");
+		string[,] scene = (string[,])program.GetField("InstructionMakerScene", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+		string path = "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport", row = null;
+		for (int i = 0; i < scene.GetLength(0); i++)
+			if (scene[i, 0] == path) row = scene[i, 1];
+		// The row's popup settings, without the step editor's own views, which need a loaded model.
+		string[,] view = { { path, row.Substring(0, row.IndexOf(" Ins_StepEditor_Viewport")) } };
+		program.GetMethod("Build", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { view });
+		GameObject viewport = GameObject.Find("ViewportArea").transform.Find("Viewport").gameObject;
+		try
+		{
+			UICamera.Click(viewport, 1);
+			SBPopupListRoot root = viewport.GetComponent<SBPopupListRoot>();
+			Assert.True(root.isOpen);
+			Func<GameObject, string[]> texts = list => list.transform.Find("FlowLayout").GetComponentsInChildren<UILabel>().Select(l => l.text).ToArray();
+			Assert.Subset(new HashSet<string>(texts(root.PopUpGO)), new HashSet<string> { "Move To", "Submodel", "Orientation", "Set as origin", "Reset origin" });
+			SBMenuItem_Style4 submodel = root.PopUpGO.transform.Find("FlowLayout/SubModel").GetComponent<SBMenuItem_Style4>();
+			Assert.Subset(new HashSet<string>(texts(Resources.Load<GameObject>(submodel.subPopUpListPreFabName))), new HashSet<string> { "View", "Create", "Release", "Unlink", "Link" });
+			SBMenuItem_Style4 moveTo = root.PopUpGO.transform.Find("FlowLayout/Move To").GetComponent<SBMenuItem_Style4>();
+			Assert.Contains("Step Before", texts(Resources.Load<GameObject>(moveTo.subPopUpListPreFabName)));
+		}
+		finally { Object.DestroyImmediate(viewport.transform.root.gameObject); }
 	}
 }
