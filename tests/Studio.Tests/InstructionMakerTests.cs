@@ -78,6 +78,7 @@ public class InstructionMakerTests
 		GameObject viewport = GameObject.Find("ViewportArea").transform.Find("Viewport").gameObject;
 		try
 		{
+			TestWindows.CloseAll();
 			UICamera.Click(viewport, 1);
 			SBPopupListRoot root = viewport.GetComponent<SBPopupListRoot>();
 			Assert.True(root.isOpen);
