@@ -391,15 +391,16 @@ namespace UnityEngine
 		// only such constructors is made uninitialized, as the engine would leave it.
 		internal static Component NewComponent(Type type)
 		{
-			if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null)
+			Func<Type, ConstructorInfo> noArguments = t => t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+			if (noArguments(type) == null)
 			{
 				// A class with only constructors that take arguments (ColorTile): made without one, then the
 				// nearest base class's own constructor runs on it, so that the engine's fields start as they
 				// should (enabled).
 				object o = System.Runtime.Serialization.FormatterServices.GetUninitializedObject(type);
 				Type t = type.BaseType;
-				while (t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) t = t.BaseType;
-				t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null).Invoke(o, null);
+				while (noArguments(t) == null) t = t.BaseType;
+				noArguments(t).Invoke(o, null);
 				return (Component)o;
 			}
 			return (Component)Activator.CreateInstance(type, true);
