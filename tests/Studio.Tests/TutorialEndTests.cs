@@ -1,0 +1,63 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+// The tutorial's last missions and its way back in: the hinge mission's lever, the welcome
+// screen's Start Tutorial.
+public class TutorialEndTests : System.IDisposable
+{
+	GameObject m_worldObject;
+
+	public void Dispose()
+	{
+		SelectionManager.Instance.clearSelection();
+		if (m_worldObject == null)
+			return;
+		GameWorld.Current = null;
+		Object.DestroyImmediate(m_worldObject);
+	}
+
+	// The lever stands on its base as the hinge mission places it; the hinge tool turns it about
+	// a level axis, so it can tilt as the mission asks.
+	[Fact]
+	public void HingeToolTiltsTheLeverOnItsBase()
+	{
+		for (int wait = 0; !(ConnectivityLibrary.Instance.isConnectivityForModelLoaded("4592.dat") && ConnectivityLibrary.Instance.isConnectivityForModelLoaded("4593.dat")) && wait < 500; wait++)
+			System.Threading.Thread.Sleep(10);
+		LDrawFile file = new LDrawFile();
+		file.initWithLines(new[]
+		{
+			"1 0 -90 -64 -10 1 0 0 0 1 0 0 0 1 4592.dat",
+			"1 0 -90 -64 -10 1 0 0 0 1 0 0 0 1 4593.dat",
+		});
+		List<LDrawPart> parts = file.SubModels[0].SubLDrawPartsList;
+		m_worldObject = new GameObject("World");
+		m_worldObject.SetActive(false);
+		GameWorld.Current = m_worldObject.AddComponent<GameWorld>();
+		GameWorld.Current.LDrawPartToDrawableElementDic = new Dictionary<LDrawPart, DrawableElement>();
+		GlobalConnectivityManager.Instance.initEventListenerForGameWorld();
+		foreach (LDrawPart part in parts)
+		{
+			GameWorld.Current.LDrawPartToDrawableElementDic.Add(part, null);
+			GlobalConnectivityManager.Instance.addPart(part);
+		}
+		SelectionManager.Instance.addToSelection(parts[1]);
+
+		ICollection<IConnectivity> points;
+		Assert.True(m_worldObject.AddComponent<ToolBar_Hinge>().isRotatible(out points));
+		IConnectivity point = Assert.Single(points);
+		Assert.Equal(PhysicalT.Hinge, point.ConnType);
+		point.updateConnectivityOrientationInfo();
+		Assert.Equal(0f, Vector3.Dot(point.DirectionVector, Vector3.up), 3);
+	}
+
+	// The welcome screen's Start Tutorial takes clicks, and is not the Start a New Build button.
+	[Fact]
+	public void WelcomeScreenStartTutorialIsItsOwnButton()
+	{
+		WelcomeScreen screen = ((GameObject)Resources.Load("UI Elements/WelcomeScreen")).GetComponent<WelcomeScreen>();
+		Assert.NotNull(screen.m_Button_StartTutorial.GetComponent<BoxCollider>());
+		Assert.Equal("Start Tutorial", screen.m_Button_StartTutorial.GetComponentInChildren<UILabel>().text);
+		Assert.NotSame(screen.m_Button_StartTutorial, screen.m_Button_CreateNew);
+	}
+}
