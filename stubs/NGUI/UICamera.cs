@@ -654,6 +654,14 @@ public class UICamera : MonoBehaviour
 			if (onPress != null) onPress(pressed, false);
 			Notify(pressed, "OnPress", false);
 
+			// As NGUI does for the mouse: OnHover(true) again, to restore the hover that a drag's
+			// OnDragOut took away.
+			if (go != null && go == mHover)
+			{
+				if (onHover != null) onHover(go, true);
+				Notify(go, "OnHover", true);
+			}
+
 			if (go == pressed && touch.clickNotification != ClickNotification.None)
 			{
 				float time = RealTime.time;
