@@ -45,6 +45,7 @@ public class TutorialPlacingTests
 		Until(() => GameObject.Find("TutorialWidget_Start(Clone)") != null && GameObject.Find("ProgressBox(Clone)") == null);
 		UICamera.Click(GameObject.Find("TutorialWidget_Start(Clone)").transform.Find("startButton").gameObject);
 		Until(() => Stage == 2 && GameObject.Find("TutorialWidget_Mission(Clone)") != null);
+		Frames(5);
 		for (int i = 0; i < 6 && Stage < 8; i++)
 		{
 			UICamera.Click(GameObject.Find("TutorialWidget_Mission(Clone)").GetComponent<Tutorial_Mission>().nextButton.gameObject);
