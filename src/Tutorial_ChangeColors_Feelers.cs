@@ -114,12 +114,12 @@ public class Tutorial_ChangeColors_Feelers
 		
 		m_lever_Stick_1 = refPart = new LDrawPart ("4593.dat") ;
 		refPart.ColorCode = 15 ;
-		refPart.TransformMatrix = Matrix4x4.TRS (new Vector3 (-90.0f, -66.0f, -10.0f), Quaternion.Euler (0.0f, 0.0f, 0.0f), Vector3.one) ;
+		refPart.TransformMatrix = Matrix4x4.TRS (new Vector3 (-90.0f, -64.0f, -10.0f), Quaternion.Euler (0.0f, 0.0f, 0.0f), Vector3.one) ;
 		BelleMex.Instance.addBrick (refPart) ;
 		
 		m_lever_Stick_2 = refPart = new LDrawPart ("4593.dat") ;
 		refPart.ColorCode = 15 ;
-		refPart.TransformMatrix = Matrix4x4.TRS (new Vector3 (-90.0f, -66.0f, 10.0f), Quaternion.Euler (0.0f, 0.0f, 0.0f), Vector3.one) ;
+		refPart.TransformMatrix = Matrix4x4.TRS (new Vector3 (-90.0f, -64.0f, 10.0f), Quaternion.Euler (0.0f, 0.0f, 0.0f), Vector3.one) ;
 		BelleMex.Instance.addBrick (refPart) ;
 		
 		// select parts

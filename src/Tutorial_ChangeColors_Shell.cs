@@ -131,12 +131,12 @@ public class Tutorial_ChangeColors_Shell {
         // Lever sticks - 4593
         this.m_lever_Stick_1 = new LDrawPart("4593.dat") {
             ColorCode = 0,
-            TransformMatrix = Matrix4x4.TRS(new Vector3(-90, -66, -10), Quaternion.Euler(0, 0, 0), Vector3.one)
+            TransformMatrix = Matrix4x4.TRS(new Vector3(-90, -64, -10), Quaternion.Euler(0, 0, 0), Vector3.one)
         };
         BelleMex.Instance.addBrick(this.m_lever_Stick_1);
         this.m_lever_Stick_2 = new LDrawPart("4593.dat") {
             ColorCode = 0,
-            TransformMatrix = Matrix4x4.TRS(new Vector3(-90, -66, 10), Quaternion.Euler(0, 0, 0), Vector3.one)
+            TransformMatrix = Matrix4x4.TRS(new Vector3(-90, -64, 10), Quaternion.Euler(0, 0, 0), Vector3.one)
         };
         BelleMex.Instance.addBrick(this.m_lever_Stick_2);
 

@@ -137,7 +137,7 @@ public class Tutorial_SelectFeelers
         m_lever_Stick_1 = part = new LDrawPart("4593.dat");
         part.ColorCode = 15;
         part.TransformMatrix = Matrix4x4.TRS(
-              new Vector3(-90, -66, -10),
+              new Vector3(-90, -64, -10),
       Quaternion.Euler(0f, 0f, 0f), Vector3.one);
         BelleMex.Instance.addBrick(part);
 
@@ -145,7 +145,7 @@ public class Tutorial_SelectFeelers
         m_lever_Stick_2 = part = new LDrawPart("4593.dat");
         part.ColorCode = 15;
         part.TransformMatrix = Matrix4x4.TRS(
-              new Vector3(-90, -66, 10),
+              new Vector3(-90, -64, 10),
       Quaternion.Euler(0f, 0f, 0f), Vector3.one);
         BelleMex.Instance.addBrick(part);
 
