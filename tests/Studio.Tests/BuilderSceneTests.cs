@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 // The builder's scene as the start builds it (the rows of start/Program.cs, with the prefabs of
@@ -25,14 +24,7 @@ public class BuilderSceneTests : IClassFixture<BuilderSceneTests.Scene>
 
 		static void Build()
 		{
-			string dir = AppDomain.CurrentDomain.BaseDirectory;
-			while (!File.Exists(Path.Combine(dir, "Studio.sln"))) dir = Path.GetDirectoryName(dir);
-			Type program = System.Reflection.Assembly.LoadFrom(Path.Combine(dir, "start", "bin", "Debug", "net48", "Start.exe")).GetType("Program");
-			MethodInfo build = program.GetMethod("Build", BindingFlags.Static | BindingFlags.NonPublic);
-			object rows = program.GetField("Scene", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-			SceneManager.RegisterScene("BuilderSceneTests", delegate() { build.Invoke(null, new[] { rows }); });
-			SceneManager.LoadScene("BuilderSceneTests");
-			PlayerLoopHost.LoadRequestedScene();
+			BuilderScene.Load("BuilderSceneTests");
 			Frames(30);
 			BelleMexWrapper.Instance.newEmptyModel();
 			Frames(5);

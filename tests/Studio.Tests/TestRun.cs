@@ -15,3 +15,20 @@ static class TestWindows
 		UICamera.filterEventNotifyByTag.Clear();
 	}
 }
+
+// The builder's scene as the start builds it (the rows of start/Program.cs, with the prefabs of
+// src/Resources/Prefabs.txt), loaded under the given name in the calling application domain.
+static class BuilderScene
+{
+	public static void Load(string name)
+	{
+		string dir = System.AppDomain.CurrentDomain.BaseDirectory;
+		while (!System.IO.File.Exists(System.IO.Path.Combine(dir, "Studio.sln"))) dir = System.IO.Path.GetDirectoryName(dir);
+		System.Type program = System.Reflection.Assembly.LoadFrom(System.IO.Path.Combine(dir, "start", "bin", "Debug", "net48", "Start.exe")).GetType("Program");
+		System.Reflection.MethodInfo build = program.GetMethod("Build", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+		object rows = program.GetField("Scene", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+		UnityEngine.SceneManagement.SceneManager.RegisterScene(name, delegate() { build.Invoke(null, new[] { rows }); });
+		UnityEngine.SceneManagement.SceneManager.LoadScene(name);
+		UnityEngine.PlayerLoopHost.LoadRequestedScene();
+	}
+}

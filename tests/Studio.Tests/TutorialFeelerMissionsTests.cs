@@ -1,8 +1,6 @@
 using System;
-using System.IO;
 using System.Reflection;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 // The tutorial's feeler missions (13 select the levers with Ctrl, 14 make them black, 15 make the
@@ -23,14 +21,7 @@ public class TutorialFeelerMissionsTests : IClassFixture<TutorialFeelerMissionsT
 
 		static void Build()
 		{
-			string dir = AppDomain.CurrentDomain.BaseDirectory;
-			while (!File.Exists(Path.Combine(dir, "Studio.sln"))) dir = Path.GetDirectoryName(dir);
-			Type program = System.Reflection.Assembly.LoadFrom(Path.Combine(dir, "start", "bin", "Debug", "net48", "Start.exe")).GetType("Program");
-			MethodInfo build = program.GetMethod("Build", BindingFlags.Static | BindingFlags.NonPublic);
-			object rows = program.GetField("Scene", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-			SceneManager.RegisterScene("TutorialFeelerMissionsTests", delegate() { build.Invoke(null, new[] { rows }); });
-			SceneManager.LoadScene("TutorialFeelerMissionsTests");
-			PlayerLoopHost.LoadRequestedScene();
+			BuilderScene.Load("TutorialFeelerMissionsTests");
 			Frames(30);
 			BelleMexWrapper.Instance.newEmptyModel();
 			for (int i = 0; i < 3000 && UICamera.filterEventNotifyByTag.Count > 0; i++) { System.Threading.Thread.Sleep(10); Frames(1); }

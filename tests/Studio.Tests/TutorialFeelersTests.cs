@@ -1,8 +1,6 @@
 using System;
-using System.IO;
 using System.Reflection;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 // The tutorial's feelers missions in the builder's scene as the start builds it: the search for the
@@ -63,14 +61,7 @@ public class TutorialFeelersTests : IDisposable
 	public void TheLeversAreFoundBySearchAndPlacedFromThePalette()
 	{
 		domain.DoCallBack(() => {
-			string dir = AppDomain.CurrentDomain.BaseDirectory;
-			while (!File.Exists(Path.Combine(dir, "Studio.sln"))) dir = Path.GetDirectoryName(dir);
-			Type program = System.Reflection.Assembly.LoadFrom(Path.Combine(dir, "start", "bin", "Debug", "net48", "Start.exe")).GetType("Program");
-			MethodInfo build = program.GetMethod("Build", BindingFlags.Static | BindingFlags.NonPublic);
-			object rows = program.GetField("Scene", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-			SceneManager.RegisterScene("TutorialFeelersTests", delegate() { build.Invoke(null, new[] { rows }); });
-			SceneManager.LoadScene("TutorialFeelersTests");
-			PlayerLoopHost.LoadRequestedScene();
+			BuilderScene.Load("TutorialFeelersTests");
 			for (int i = 0; i < 3000 && UICamera.filterEventNotifyByTag.Count > 0; i++) Frames(1);
 			Frames(10);
 

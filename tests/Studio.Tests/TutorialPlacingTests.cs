@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Reflection;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 // The tutorial's building missions in the builder's scene as the start builds it, done by the
@@ -31,14 +30,7 @@ public class TutorialPlacingTests
 	// release and is dropped there by the next click; the mission then moves on by itself.
 	static void PlaceTheBrickOnThePlate()
 	{
-		string dir = AppDomain.CurrentDomain.BaseDirectory;
-		while (!File.Exists(Path.Combine(dir, "Studio.sln"))) dir = Path.GetDirectoryName(dir);
-		Type program = System.Reflection.Assembly.LoadFrom(Path.Combine(dir, "start", "bin", "Debug", "net48", "Start.exe")).GetType("Program");
-		MethodInfo build = program.GetMethod("Build", BindingFlags.Static | BindingFlags.NonPublic);
-		object rows = program.GetField("Scene", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-		SceneManager.RegisterScene("TutorialPlacingTests", delegate() { build.Invoke(null, new[] { rows }); });
-		SceneManager.LoadScene("TutorialPlacingTests");
-		PlayerLoopHost.LoadRequestedScene();
+		BuilderScene.Load("TutorialPlacingTests");
 		Frames(30);
 		if (!TutorialManager.IsOnTutorialMode) TutorialManager.Instance.StartTutorial();
 		// Until the start window is up and the progress windows (which take the clicks) have gone.
