@@ -145,8 +145,7 @@ public class UIDragObject : MonoBehaviour
 public class UIDragResize : MonoBehaviour
 {
 	/// <summary>The widget resized.</summary>
-	// Not serialized here, so that AddComponent leaves it null: NGUI reads null as nothing to resize.
-	[System.NonSerialized] public UIWidget target;
+	public UIWidget target;
 
 	/// <summary>The side or corner of the target that this handle drags.</summary>
 	public UIWidget.Pivot pivot = UIWidget.Pivot.BottomRight;

@@ -113,6 +113,34 @@ public class BuilderSceneTests : IClassFixture<BuilderSceneTests.Scene>
 		});
 	}
 
+	// The bar between two views, dragged, moves the split the layout keeps.
+	[Fact]
+	public void DraggingTheBarBetweenTwoViewsMovesTheSplit()
+	{
+		In(() => {
+			ViewportsManager.Instance.AddNewViewport(0);
+			Frames(5);
+			Viewport left = ViewportsManager.Instance.ViewportList[0];
+			try
+			{
+				int before = Preferences.Instance.ViewportsLayoutInfo.SplitPosX;
+				GameObject bar = ((UIWidget)typeof(Viewport).GetField("mVerticalResizeBar_UIWidget", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(left)).gameObject;
+				UICamera.Press(bar);
+				UICamera.Drag(new Vector2(-100, 0));
+				UICamera.Release(bar);
+				Frames(2);
+				Assert.Equal(before - 100, Preferences.Instance.ViewportsLayoutInfo.SplitPosX);
+			}
+			finally
+			{
+				typeof(Viewport).GetMethod("OnClickCloseButton", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(ViewportsManager.Instance.ViewportList[1], new object[] { null });
+				Frames(5);
+				ViewportsManager.Instance.CurrentViewport = ViewportsManager.Instance.ViewportList[0];
+				Frames(5);
+			}
+		});
+	}
+
 	[Fact]
 	public void APartDraggedFromThePaletteIsPlacedUnderThePointer()
 	{
