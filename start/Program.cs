@@ -106,7 +106,7 @@ static class Program
 		{ "UI Root/BuildingPalette/Container/galleryView_Widget/Gallery/PartDesigner/Button", "UIWidget BoxCollider SBButton" },
 		{ "UI Root/BuildingPalette/Container/galleryView_Widget/OverlayPanelForScrollBar/Scrollbar", "UIScrollBar" },
 		{ "UI Root/RightPanel", "UIWidget leftAnchor.target=UI_Root leftAnchor.relative=1 rightAnchor.target=UI_Root bottomAnchor.target=UI_Root topAnchor.target=UI_Root RightPanelWidget" },
-		{ "UI Root/RightPanel/resizeBar", "UIWidget BoxCollider UIDragResize" },
+		{ "UI Root/RightPanel/resizeBar", "UIWidget BoxCollider UIDragResize target=UI_Root/RightPanel pivot=Left updateAnchors=true" },
 		{ "UI Root/RightPanel/FlowLayout", "UIWidget UIFlow" },
 		{ "UI Root/RightPanel/FlowLayout/StepList", "UIWidget CollapsableWidget StepList StepItemPreFab=StepList/StepItem SubModelItemPreFab=StepList/SubModelItem BrickItemPreFab=StepList/PartItem AddStepItemPreFab=StepList/AddStep EmptyStepItemPreFab=StepList/EmptyStep" },
 		{ "UI Root/RightPanel/FlowLayout/StepList/Container/ScrollViewArea", "UIWidget" },
@@ -388,6 +388,9 @@ static class Program
 		for (int i = 0; i < scene.GetLength(0); i++) rows.Add(i);
 		rows.Sort((a, b) => Depth(scene[b, 0]) != Depth(scene[a, 0]) ? Depth(scene[b, 0]) - Depth(scene[a, 0]) : a - b);
 		Component last = null;
+		// "Field=" entries are set once every component is there, so that one may name a component of
+		// an object above it (a resize bar's target, its panel).
+		List<Action> fields = new List<Action>();
 		foreach (int i in rows)
 			foreach (string name in scene[i, 1].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
 			{
@@ -404,7 +407,8 @@ static class Program
 				int eq = name.IndexOf('=');
 				if (eq > 0)
 				{
-					SetPrefab(last, name.Substring(0, eq), name.Substring(eq + 1).Replace('_', ' '), made);
+					Component c = last;
+					fields.Add(() => SetPrefab(c, name.Substring(0, eq), name.Substring(eq + 1).Replace('_', ' '), made));
 					continue;
 				}
 				Type type = FindType(name);
@@ -413,6 +417,8 @@ static class Program
 				else
 					UseNamedChildren(last = made[scene[i, 0]].AddComponent(type), made);
 			}
+		foreach (Action set in fields)
+			set();
 		foreach (GameObject root in roots)
 			root.SetActive(true);
 	}

@@ -141,6 +141,26 @@ public class BuilderSceneTests : IClassFixture<BuilderSceneTests.Scene>
 		});
 	}
 
+	// The right panel's bar, dragged to the left, widens the panel and the width the layout keeps.
+	[Fact]
+	public void DraggingTheRightPanelsBarWidensIt()
+	{
+		In(() => {
+			int before = Preferences.Instance.LayoutInfo.RightWidth;
+			GameObject bar = RightPanelWidget.Current.transform.Find("resizeBar").gameObject;
+			UICamera.Press(bar);
+			UICamera.Drag(new Vector2(-60, 0));
+			UICamera.Release(bar);
+			Frames(2);
+			int after = Preferences.Instance.LayoutInfo.RightWidth;
+			UICamera.Press(bar);
+			UICamera.Drag(new Vector2(60, 0));
+			UICamera.Release(bar);
+			Frames(2);
+			Assert.Equal(before + 60, after);
+		});
+	}
+
 	[Fact]
 	public void APartDraggedFromThePaletteIsPlacedUnderThePointer()
 	{

@@ -99,7 +99,9 @@ public class TutorialFeelerMissionsTests : IClassFixture<TutorialFeelerMissionsT
 	{
 		Scene.Domain.DoCallBack(() => {
 			OpenMission(15);
-			ClickModelAt(new Vector3(-30, -56, 0));
+			// Clicked again until the slope, whose collider its loader may still be making, is selected.
+			LDrawPart slope = BelleMex.Instance.LoadedFile.ActiveModel.SubLDrawPartsList.Find(p => p.PartName == "3298.dat");
+			for (int i = 0; i < 100 && !SelectionManager.Instance.isAlreadySelecting(slope); i++) { System.Threading.Thread.Sleep(10); ClickModelAt(new Vector3(-30, -56, 0)); }
 			PickColour(4);
 			Frames(60);
 			Assert.Equal(16, Stage);

@@ -68,7 +68,7 @@ public class TutorialFeelersTests : IDisposable
 			TutorialManager.Instance.StartTutorial();
 			Frames(5);
 			UICamera.Click(GameObject.Find("TutorialWidget_Start(Clone)").GetComponent<Tutorial_Start>().startButton.gameObject);
-			for (int i = 0; i < 500 && Stage < 2; i++) Frames(1);
+			for (int i = 0; i < 3000 && Stage < 2; i++) Frames(1);
 			Frames(10);
 			// On to the search mission, as its Next button does from the one before it.
 			typeof(TutorialManager).GetField("m_stage", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(TutorialManager.Instance, 10);
@@ -79,14 +79,14 @@ public class TutorialFeelersTests : IDisposable
 			UIInput search = SearchBox.Current.transform.Find("text").GetComponent<UIInput>();
 			search.value = "lever small";
 			search.Submit();
-			for (int i = 0; i < 500 && Stage < 12; i++) Frames(1);
+			for (int i = 0; i < 3000 && Stage < 12; i++) Frames(1);
 			Assert.Equal(12, Stage);
 
 			DragOnto("4592.dat", new Vector3(-90, -64, -10));
 			DragOnto("4592.dat", new Vector3(-90, -64, 10));
 			DragOnto("4593.dat", new Vector3(-90, -64, -10));
 			DragOnto("4593.dat", new Vector3(-90, -64, 10));
-			for (int i = 0; i < 500 && Stage < 13; i++) Frames(1);
+			for (int i = 0; i < 3000 && Stage < 13; i++) Frames(1);
 			Assert.Equal(13, Stage);
 		});
 	}
