@@ -5,38 +5,11 @@ using Xunit;
 // The resize handles of the builder's scene (start/Program.cs, src/Resources/Prefabs.txt), dragged
 // as a user drags them: the recent parts panel, the model info window, the mosaic's crop rectangle
 // and the building palette.
-public class ResizeHandleTests : IClassFixture<ResizeHandleTests.Scene>
+public class ResizeHandleTests : IClassFixture<EmptyModelScene>
 {
-	// The scene lives in an application domain of its own, as in BuilderSceneTests.
-	public class Scene : IDisposable
-	{
-		public static AppDomain Domain;
-
-		public Scene()
-		{
-			Domain = AppDomain.CreateDomain("ResizeHandleTests", null, AppDomain.CurrentDomain.SetupInformation);
-			Domain.DoCallBack(Build);
-		}
-
-		static void Build()
-		{
-			BuilderScene.Load("ResizeHandleTests");
-			Frames(30);
-			BelleMexWrapper.Instance.newEmptyModel();
-			for (int i = 0; i < 3000 && UICamera.filterEventNotifyByTag.Count > 0; i++) { System.Threading.Thread.Sleep(10); Frames(1); }
-			Frames(10);
-		}
-
-		public void Dispose()
-		{
-			try { AppDomain.Unload(Domain); }
-			catch (CannotUnloadAppDomainException) { }
-		}
-	}
-
 	static void In(CrossAppDomainDelegate test)
 	{
-		Scene.Domain.DoCallBack(test);
+		EmptyModelScene.Domain.DoCallBack(test);
 	}
 
 	static void Frames(int n)

@@ -32,3 +32,36 @@ static class BuilderScene
 		UnityEngine.PlayerLoopHost.LoadRequestedScene();
 	}
 }
+
+// The builder's scene with an empty model, in an application domain of its own so that the program's
+// singletons and the handlers its objects leave there reach no other test: a test class's fixture.
+public class EmptyModelScene : System.IDisposable
+{
+	public static System.AppDomain Domain;
+
+	public EmptyModelScene()
+	{
+		Domain = System.AppDomain.CreateDomain("EmptyModelScene", null, System.AppDomain.CurrentDomain.SetupInformation);
+		Domain.DoCallBack(Build);
+	}
+
+	static void Build()
+	{
+		BuilderScene.Load("EmptyModelScene");
+		Frames(30);
+		BelleMexWrapper.Instance.newEmptyModel();
+		for (int i = 0; i < 3000 && UICamera.filterEventNotifyByTag.Count > 0; i++) { System.Threading.Thread.Sleep(10); Frames(1); }
+		Frames(10);
+	}
+
+	static void Frames(int n)
+	{
+		for (int i = 0; i < n; i++) UnityEngine.PlayerLoopHost.RunFrame(0.02f);
+	}
+
+	public void Dispose()
+	{
+		try { System.AppDomain.Unload(Domain); }
+		catch (System.CannotUnloadAppDomainException) { }
+	}
+}

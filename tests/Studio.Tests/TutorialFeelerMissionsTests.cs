@@ -6,35 +6,8 @@ using Xunit;
 // The tutorial's feeler missions (13 select the levers with Ctrl, 14 make them black, 15 make the
 // shell red) in the builder's scene as the start builds it, each reached with Next and done by the
 // user's clicks, after which the tutorial moves on by itself.
-public class TutorialFeelerMissionsTests : IClassFixture<TutorialFeelerMissionsTests.Scene>
+public class TutorialFeelerMissionsTests : IClassFixture<EmptyModelScene>
 {
-	// The scene lives in an application domain of its own, as in BuilderSceneTests.
-	public class Scene : IDisposable
-	{
-		public static AppDomain Domain;
-
-		public Scene()
-		{
-			Domain = AppDomain.CreateDomain("TutorialFeelerMissionsTests", null, AppDomain.CurrentDomain.SetupInformation);
-			Domain.DoCallBack(Build);
-		}
-
-		static void Build()
-		{
-			BuilderScene.Load("TutorialFeelerMissionsTests");
-			Frames(30);
-			BelleMexWrapper.Instance.newEmptyModel();
-			for (int i = 0; i < 3000 && UICamera.filterEventNotifyByTag.Count > 0; i++) { System.Threading.Thread.Sleep(10); Frames(1); }
-			Frames(10);
-		}
-
-		public void Dispose()
-		{
-			try { AppDomain.Unload(Domain); }
-			catch (CannotUnloadAppDomainException) { }
-		}
-	}
-
 	static void Frames(int n)
 	{
 		for (int i = 0; i < n; i++) PlayerLoopHost.RunFrame(0.02f);
@@ -71,7 +44,7 @@ public class TutorialFeelerMissionsTests : IClassFixture<TutorialFeelerMissionsT
 	[Fact]
 	public void HoldingCtrlAndClickingTheFourLeverPartsCompletesTheSelectMission()
 	{
-		Scene.Domain.DoCallBack(() => {
+		EmptyModelScene.Domain.DoCallBack(() => {
 			OpenMission(13);
 			Input.SetKey(KeyCode.LeftControl, true);
 			// The two bases' tops beside the sticks, then the two sticks.
@@ -86,7 +59,7 @@ public class TutorialFeelerMissionsTests : IClassFixture<TutorialFeelerMissionsT
 	[Fact]
 	public void PickingBlackForTheSelectedLeversCompletesTheirColourMission()
 	{
-		Scene.Domain.DoCallBack(() => {
+		EmptyModelScene.Domain.DoCallBack(() => {
 			OpenMission(14);
 			PickColour(0);
 			Frames(60);
@@ -97,7 +70,7 @@ public class TutorialFeelerMissionsTests : IClassFixture<TutorialFeelerMissionsT
 	[Fact]
 	public void PickingRedForTheSlopeCompletesTheShellColourMission()
 	{
-		Scene.Domain.DoCallBack(() => {
+		EmptyModelScene.Domain.DoCallBack(() => {
 			OpenMission(15);
 			// Clicked again until the slope, whose collider its loader may still be making, is selected.
 			LDrawPart slope = BelleMex.Instance.LoadedFile.ActiveModel.SubLDrawPartsList.Find(p => p.PartName == "3298.dat");
