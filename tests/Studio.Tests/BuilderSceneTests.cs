@@ -24,7 +24,7 @@ public class BuilderSceneTests : IClassFixture<BuilderSceneTests.Scene>
 
 		static void Build()
 		{
-			BuilderScene.Load("BuilderSceneTests");
+			StartScene.Load("BuilderSceneTests");
 			Frames(30);
 			BelleMexWrapper.Instance.newEmptyModel();
 			Frames(5);

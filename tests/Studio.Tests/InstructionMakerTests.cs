@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using System.Xml;
 using UnityEngine;
@@ -64,17 +62,13 @@ public class InstructionMakerTests
 	[Fact]
 	public void StepEditorViewportRightClickOpensTheEntriesItsHandlerCompares()
 	{
-		string dir = AppDomain.CurrentDomain.BaseDirectory;
-		while (!File.Exists(Path.Combine(dir, "Studio.sln")))
-			dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
-		Type program = System.Reflection.Assembly.LoadFrom(Path.Combine(dir, "start", "bin", "Debug", "net48", "Start.exe")).GetType("Program");
-		string[,] scene = (string[,])program.GetField("InstructionMakerScene", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+		string[,] scene = StartScene.Rows("InstructionMakerScene");
 		string path = "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport", row = null;
 		for (int i = 0; i < scene.GetLength(0); i++)
 			if (scene[i, 0] == path) row = scene[i, 1];
 		// The row's popup settings, without the step editor's own views, which need a loaded model.
 		string[,] view = { { path, row.Substring(0, row.IndexOf(" Ins_StepEditor_Viewport")) } };
-		program.GetMethod("Build", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { view });
+		StartScene.Build(view);
 		GameObject viewport = GameObject.Find("ViewportArea").transform.Find("Viewport").gameObject;
 		try
 		{

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -23,11 +21,7 @@ public class PagePropertiesTests : IDisposable
 	[Fact]
 	public void ASelectedTextItemShowsItsSettingsInTheTextTab()
 	{
-		string dir = AppDomain.CurrentDomain.BaseDirectory;
-		while (!File.Exists(Path.Combine(dir, "Studio.sln")))
-			dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
-		Type program = System.Reflection.Assembly.LoadFrom(Path.Combine(dir, "start", "bin", "Debug", "net48", "Start.exe")).GetType("Program");
-		string[,] scene = (string[,])program.GetField("InstructionMakerScene", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+		string[,] scene = StartScene.Rows("InstructionMakerScene");
 		List<int> rows = new List<int>();
 		for (int i = 0; i < scene.GetLength(0); i++)
 			if (scene[i, 0].StartsWith("UI Root/InstructionMode/PageDesign/Properties")) rows.Add(i);
@@ -37,7 +31,7 @@ public class PagePropertiesTests : IDisposable
 			view[i, 0] = scene[rows[i], 0];
 			view[i, 1] = scene[rows[i], 1];
 		}
-		program.GetMethod("Build", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { view });
+		StartScene.Build(view);
 		Ins_PageDesign_Properties properties = Ins_PageDesign_Properties.current;
 		m_uiRoot = properties.transform.root.gameObject;
 		m_pageView = new GameObject("PageView");

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Reflection;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -75,11 +73,7 @@ public class PartPhysicsTests : IDisposable
 	[Fact]
 	public void TheStabilityTestShowsALoosePartInItsView()
 	{
-		string dir = AppDomain.CurrentDomain.BaseDirectory;
-		while (!File.Exists(Path.Combine(dir, "Studio.sln")))
-			dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
-		Type program = System.Reflection.Assembly.LoadFrom(Path.Combine(dir, "start", "bin", "Debug", "net48", "Start.exe")).GetType("Program");
-		string[,] scene = (string[,])program.GetField("Scene", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+		string[,] scene = StartScene.Rows("Scene");
 		List<int> rows = new List<int>();
 		for (int i = 0; i < scene.GetLength(0); i++)
 			if (scene[i, 1].Contains("StablityTestResultIndicator"))
@@ -90,7 +84,7 @@ public class PartPhysicsTests : IDisposable
 			view[i, 0] = scene[rows[i], 0];
 			view[i, 1] = scene[rows[i], 1];
 		}
-		program.GetMethod("Build", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { view });
+		StartScene.Build(view);
 		foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<GameObject>())
 			if (go.name == "UI Root" && go.transform.Find("StablityTestResult") != null) m_uiRoot = go;
 		Place("0 0 0 3001.dat", "200 -8 10 3023.dat");

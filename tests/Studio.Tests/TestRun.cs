@@ -16,18 +16,36 @@ static class TestWindows
 	}
 }
 
-// The builder's scene as the start builds it (the rows of start/Program.cs, with the prefabs of
-// src/Resources/Prefabs.txt), loaded under the given name in the calling application domain.
-static class BuilderScene
+// The start's scenes (the rows of start/Program.cs, with the prefabs of src/Resources/Prefabs.txt), as
+// the start builds them, in the calling application domain.
+static class StartScene
 {
-	public static void Load(string name)
+	const System.Reflection.BindingFlags Private = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
+
+	static System.Type Program()
 	{
 		string dir = System.AppDomain.CurrentDomain.BaseDirectory;
-		while (!System.IO.File.Exists(System.IO.Path.Combine(dir, "Studio.sln"))) dir = System.IO.Path.GetDirectoryName(dir);
-		System.Type program = System.Reflection.Assembly.LoadFrom(System.IO.Path.Combine(dir, "start", "bin", "Debug", "net48", "Start.exe")).GetType("Program");
-		System.Reflection.MethodInfo build = program.GetMethod("Build", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
-		object rows = program.GetField("Scene", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
-		UnityEngine.SceneManagement.SceneManager.RegisterScene(name, delegate() { build.Invoke(null, new[] { rows }); });
+		while (!System.IO.File.Exists(System.IO.Path.Combine(dir, "Studio.sln"))) dir = System.IO.Path.GetDirectoryName(dir.TrimEnd(System.IO.Path.DirectorySeparatorChar));
+		return System.Reflection.Assembly.LoadFrom(System.IO.Path.Combine(dir, "start", "bin", "Debug", "net48", "Start.exe")).GetType("Program");
+	}
+
+	// A scene's rows: "Scene" (the builder's) or "InstructionMakerScene".
+	public static string[,] Rows(string table)
+	{
+		return (string[,])Program().GetField(table, Private).GetValue(null);
+	}
+
+	// Makes the objects of the rows and wakes them, as the start does for a scene.
+	public static void Build(string[,] rows)
+	{
+		Program().GetMethod("Build", Private).Invoke(null, new object[] { rows });
+	}
+
+	// The builder's scene, loaded under the given name.
+	public static void Load(string name)
+	{
+		string[,] rows = Rows("Scene");
+		UnityEngine.SceneManagement.SceneManager.RegisterScene(name, delegate() { Build(rows); });
 		UnityEngine.SceneManagement.SceneManager.LoadScene(name);
 		UnityEngine.PlayerLoopHost.LoadRequestedScene();
 	}
@@ -47,7 +65,7 @@ public class EmptyModelScene : System.IDisposable
 
 	static void Build()
 	{
-		BuilderScene.Load("EmptyModelScene");
+		StartScene.Load("EmptyModelScene");
 		Frames(30);
 		BelleMexWrapper.Instance.newEmptyModel();
 		for (int i = 0; i < 3000 && UICamera.filterEventNotifyByTag.Count > 0; i++) { System.Threading.Thread.Sleep(10); Frames(1); }

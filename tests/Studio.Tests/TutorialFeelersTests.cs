@@ -61,7 +61,7 @@ public class TutorialFeelersTests : IDisposable
 	public void TheLeversAreFoundBySearchAndPlacedFromThePalette()
 	{
 		domain.DoCallBack(() => {
-			BuilderScene.Load("TutorialFeelersTests");
+			StartScene.Load("TutorialFeelersTests");
 			for (int i = 0; i < 3000 && UICamera.filterEventNotifyByTag.Count > 0; i++) Frames(1);
 			Frames(10);
 

@@ -30,7 +30,7 @@ public class TutorialPlacingTests
 	// release and is dropped there by the next click; the mission then moves on by itself.
 	static void PlaceTheBrickOnThePlate()
 	{
-		BuilderScene.Load("TutorialPlacingTests");
+		StartScene.Load("TutorialPlacingTests");
 		Frames(30);
 		if (!TutorialManager.IsOnTutorialMode) TutorialManager.Instance.StartTutorial();
 		// Until the start window is up and the progress windows (which take the clicks) have gone.
