@@ -497,8 +497,8 @@ static class Program
 	// A "Field=Path" entry: the field of the component before it refers to the prefab Resources.Load
 	// gives for Path (an underscore in Path stands for a space), as a scene refers to a prefab asset,
 	// or to the scene's object at Path when there is one. A field or property of another type takes
-	// the value (a number, bool, enum name or string; a List<string> the parts between '|', menu
-	// entries), as the scene holds a camera's settings; "Field.Member"
+	// the value as a prefab line's (Resources.ParseValue: a number, bool, enum name or string; a
+	// List<string> the parts between '|', menu entries), as the scene holds a camera's settings; "Field.Member"
 	// is a member of the object in the field (a widget's anchor: leftAnchor.target=UI_Root).
 	static void SetPrefab(Component c, string field, string path, Dictionary<string, GameObject> made)
 	{
@@ -517,7 +517,7 @@ static class Program
 			if (value != null && type != typeof(GameObject)) value = ((GameObject)value).GetComponent(type);
 		}
 		else if (type != null && !typeof(UnityEngine.Object).IsAssignableFrom(type))
-			value = type == typeof(List<string>) ? new List<string>(path.Split('|')) : type.IsEnum ? Enum.Parse(type, path, true) : Convert.ChangeType(path, type, System.Globalization.CultureInfo.InvariantCulture);
+			value = Resources.ParseValue(path, type);
 		else if (type != null)
 			value = Resources.Load(path);
 		if (value == null)
