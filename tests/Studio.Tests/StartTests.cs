@@ -113,6 +113,29 @@ public class StartTests
 		}
 	}
 
+	// An exception on a loader thread (a .lxf that is no zip) is logged and the program goes on, as
+	// Unity's player does (the start's .config: Mono's legacy unhandled-exception policy).
+	[Fact]
+	public void AnExceptionOnALoaderThreadLeavesTheProgramRunning()
+	{
+		string appDir = Path.Combine(Path.GetTempPath(), "studio-start-" + Guid.NewGuid().ToString("N"));
+		Copy(Path.Combine(RepoRoot(), "data"), appDir);
+		string model = Path.Combine(appDir, "broken.lxf");
+		File.WriteAllText(model, "not a zip");
+		try
+		{
+			string output;
+			int rc = Run(appDir, "\"" + model + "\"", "ZipException", out output);
+			Assert.Contains("ZipException", output);
+			Assert.Contains("Quit", output);
+			Assert.Equal(0, rc);
+		}
+		finally
+		{
+			try { Directory.Delete(appDir, true); } catch (Exception) { }
+		}
+	}
+
 	// The scene loading the start gives its two scenes to (the builder's and the instruction maker's):
 	// LoadScene takes effect at the end of the frame, destroys the scene's objects but those kept with
 	// DontDestroyOnLoad, and builds the new scene, whose behaviours wake at once and start next frame.
