@@ -73,6 +73,7 @@ static class Program
 		{ "UI Root/BuildingPalette/Title", "UIWidget" },
 		{ "UI Root/BuildingPalette/Title/ColorTile_Mini", "UIWidget" },
 		{ "UI Root/BuildingPalette/Title/Filter", "UIWidget" },
+		{ "UI Root/BuildingPalette/Title/Filter/m_Button_Filter", "UIWidget BoxCollider SBButton" },
 		{ "UI Root/BuildingPalette/Title/TextureSize", "UIWidget" },
 		{ "UI Root/BuildingPalette/category_Widget", "UIWidget" },
 		{ "UI Root/BuildingPalette/category_Widget/Icon_Collapse", "UISprite" },
@@ -143,8 +144,10 @@ static class Program
 		{ "UI Root/RightPanel/FlowLayout/BrickInfoWidget/biStandbyView/ReturnOneLevelUp", "UIWidget BoxCollider UIButton" },
 		{ "UI Root/RightPanel/FlowLayout/BrickInfoWidget/biAssemblySelectionView", "UIWidget BrickInfo_AssemblySelectionView" },
 		{ "UI Root/RightPanel/FlowLayout/BrickInfoWidget/biAssemblySelectionView/labelPartNo", "UILabel BoxCollider UIEventListener" },
+		{ "UI Root/RightPanel/FlowLayout/BrickInfoWidget/biAssemblySelectionView/labelBrickInfo", "UILabel" },
 		{ "UI Root/RightPanel/FlowLayout/BrickInfoWidget/biSingleBrickSelectionView", "UIWidget BrickInfo_SingleBrickSelectionView" },
 		{ "UI Root/RightPanel/FlowLayout/BrickInfoWidget/biSingleBrickSelectionView/labelBrickPartNo", "UILabel BoxCollider UIEventListener" },
+		{ "UI Root/RightPanel/FlowLayout/BrickInfoWidget/biSingleBrickSelectionView/labelBrickName", "UILabel" },
 		{ "UI Root/RightPanel/FlowLayout/BrickInfoWidget/biFlexibleElementSelectionView", "UIWidget BrickInfo_FlexibleElementSelectionView" },
 		{ "UI Root/RightPanel/FlowLayout/BrickInfoWidget/biFlexibleElementSelectionView/BrickInfo", "UILabel" },
 		{ "UI Root/StablityTestResult", "UIWidget StablityTestResultIndicator" },
@@ -228,6 +231,7 @@ static class Program
 		{ "UI Root/InstructionMode/PageDesign", "UIWidget" },
 		{ "UI Root/InstructionMode/PageDesign/PageDesignTabControl", "UIWidget SBTabControl" },
 		{ "UI Root/InstructionMode/PageDesign/LeftPanel", "UIWidget Ins_PageDesign_LeftPanel_Menu" },
+		{ "UI Root/InstructionMode/PageDesign/LeftPanel/m_Button_newPages", "UIWidget BoxCollider SBButton" },
 		{ "UI Root/InstructionMode/PageDesign/LeftPanel/PageCardList", "UIWidget Ins_PageDesign_PageCardList PageCardItemPrefab=InstructionMaker/PageCardItem" },
 		{ "UI Root/InstructionMode/PageDesign/LeftPanel/PageCardList/info", "UIWidget" },
 		{ "UI Root/InstructionMode/PageDesign/LeftPanel/PageCardList/info/Trash", "UIWidget BoxCollider SBButton" },
@@ -260,6 +264,7 @@ static class Program
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList4/CameraSetup/m_cameraFaiTextField", "UIWidget BoxCollider UIInput" },
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList4/ModelOrientation", "UIWidget Ins_PageDesign_StepPreviewProperties_ModelOrientation IsForSubModelPreviewPreview=true" },
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList5", "UIWidget Ins_PageDesign_CallOutProperties active=false" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList5/m_Widget_Multiplier", "UIWidget" },
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList6", "UIWidget Ins_PageDesign_Properties_CalloutStep active=false" },
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList6/StepScale", "UIWidget Ins_PageDesign_StepProperties_StepScale IsForCalloutStepPreview=true" },
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList6/CameraSetup", "UIWidget Ins_PageDesign_StepPreviewProperties_CameraSetup IsForCalloutStepPreview=true" },
@@ -444,7 +449,8 @@ static class Program
 
 	// As the stand-in does for a prefab's named children: a field that AddComponent gave a blank child
 	// (named after the field) takes the scene object under the component's object named like the field
-	// (case, spaces and a leading "m_" ignored) that holds the field's type; the blank child goes.
+	// (case, spaces and a leading "m_" ignored) that holds the field's type, else the one that
+	// Resources.OnlyHolder finds; the blank child goes.
 	static void UseNamedChildren(Component c, Dictionary<string, GameObject> made)
 	{
 		for (Type t = c.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(Component); t = t.BaseType)
@@ -454,15 +460,22 @@ static class Program
 				if (FillList(c, f, made)) continue;
 				GameObject blank = f.GetValue(c) is GameObject g ? g : f.GetValue(c) is Component fc ? fc.gameObject : null;
 				if (blank == null || blank.name != f.Name || blank.transform.parent != c.transform) continue;
+				object value = null;
+				List<GameObject> under = new List<GameObject>();
 				foreach (GameObject named in made.Values)
 				{
-					if (named == blank || Plain(named.name) != Plain(f.Name) || !named.transform.IsChildOf(c.transform)) continue;
-					object value = f.FieldType == typeof(GameObject) ? (object)named : f.FieldType == typeof(Transform) ? named.transform : (object)named.GetComponent(f.FieldType);
-					if (value == null) continue;
-					f.SetValue(c, value);
-					UnityEngine.Object.DestroyImmediate(blank);
-					break;
+					if (!named.transform.IsChildOf(c.transform)) continue;
+					if (named != c.gameObject) under.Add(named);
+					if (value == null && Plain(named.name) == Plain(f.Name))
+						value = f.FieldType == typeof(GameObject) ? (object)named : f.FieldType == typeof(Transform) ? named.transform : (object)named.GetComponent(f.FieldType);
 				}
+				// Else, by the prefab table's own rule, the one object holding the field's type among the
+				// component's and those under it (a UIInput's label on its own UILabel object).
+				GameObject holder = value == null ? Resources.OnlyHolder(c, f.FieldType, under) : null;
+				if (holder != null) value = holder.GetComponent(f.FieldType);
+				if (value == null) continue;
+				f.SetValue(c, value);
+				UnityEngine.Object.DestroyImmediate(blank);
 			}
 	}
 
