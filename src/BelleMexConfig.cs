@@ -718,12 +718,12 @@ public class BelleMexConfig
     public bool DontShowAlertOnEditingSubModel { get; set; }
 
 	/// <summary>
-	/// Writes a stub currency with id 1 when none is set, so the saved string always holds a
-	/// currency id.
+	/// Looks currency id 1 up (DefaultCurrency) when none is set, so the saved string always holds a
+	/// currency id; a stub with id 1 stands in only should the lookup find none.
 	/// </summary>
 	override public string ToString()
 	{
-		if (defaultCurrency == null)
+		if (DefaultCurrency == null)
 		{
 			defaultCurrency = new CurrencyInfo();
 			defaultCurrency.id = 1;
