@@ -1197,7 +1197,9 @@ public class MenuHandler : MonoBehaviour
 		string daeFilePath = StudioPathInfoManager.GetTempFilePath(StudioPathInfoManager.PhotoRealisticRendererCachedDataDirectory, ".dae");
 
 		byte[] geometryData = null;
-		yield return BelleMex.Instance.exportModelGeometryAsCollada_Eyesight(daeFilePath, Preferences.Instance.TELBEVEXRendererConfig, delegate (byte[] data)
+		// No config, as the scene exports that paste this geometry have: both then take the stud logo
+		// from the render settings, so each logo the scene places has its geometry.
+		yield return BelleMex.Instance.exportModelGeometryAsCollada_Eyesight(daeFilePath, null, delegate (byte[] data)
 		{
 			geometryData = data;
 		});
