@@ -106,7 +106,11 @@ static class Program
     static void Answer(HttpListenerResponse response, string contentType, byte[] data)
     {
         response.ContentType = contentType;
-        response.ContentLength64 = data.Length;
+        // Sent chunked: Mono's HttpWebRequest keeps a connection busy until its response is closed
+        // when the whole body came in with the headers (a short Content-Length answer), and the
+        // dialog never closes the /availableServer answer, so two previews took both connections
+        // it allows to :3002. A chunked body ends with its last chunk, which frees the connection.
+        response.SendChunked = true;
         response.OutputStream.Write(data, 0, data.Length);
         response.Close();
     }
