@@ -185,6 +185,9 @@ public class RenderManager : MonoBehaviour
 			item.RenderInfo.status = RenderStatus.None;
 		m_renderQueueToDo.Add(item);
 		FlushInfo(item);
+		// The row's thumbnail is the render window's preview, when the job comes from it.
+		if (RenderImageWindow.Current != null)
+			RenderImageWindow.Current.m_preview.CreateQueueItemTexture(item, 256, 256);
 
 		NotifyQueueList();
 		if (IsPaused && !IsQueuePausedByFileLoad)
@@ -836,6 +839,9 @@ public class RenderManager : MonoBehaviour
 			string infoPath = Path.ChangeExtension(item.LDrawFilePath, ".info");
 			if (File.Exists(infoPath))
 				File.Delete(infoPath);
+			string thumbnailPath = Path.ChangeExtension(item.LDrawFilePath, ".png");
+			if (File.Exists(thumbnailPath))
+				File.Delete(thumbnailPath);
 		}
 		catch (Exception e)
 		{

@@ -90,13 +90,13 @@ public class RenderQueueItem
 	}
 
 	/// <summary>
-	/// Animations with a RenderInfo use the internal renderer; every other case, including
-	/// exporter-based jobs, uses POV-Ray.
+	/// Jobs with a RenderInfo use the photo-real renderer (its animation mode for animations);
+	/// exporter-based jobs use POV-Ray.
 	/// </summary>
 	public RenderPref.RendererT RendererType {
 		get {
 			if (RenderInfo != null) {
-				return RenderInfo.config.IsAnim ? RenderPref.RendererT.EyesightAnim : RenderPref.RendererT.POVRay;
+				return RenderInfo.config.IsAnim ? RenderPref.RendererT.EyesightAnim : RenderPref.RendererT.Eyesight;
 			} else {
 				return RenderPref.RendererT.POVRay;
 			}

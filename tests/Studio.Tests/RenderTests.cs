@@ -11,7 +11,7 @@ using Xunit;
 /// The renders (POV-Ray, the photo-real renderer, both stand-ins where the program looks for them
 /// in its application folder), the Collada scene they read and the .mpd export.
 /// </summary>
-public class RenderTests : IDisposable
+public class RenderTests : IDisposable, IClassFixture<EmptyModelScene>
 {
 	// A red brick and a submodel placed twice, itself a yellow plate and a blue brick.
 	const string Model =
@@ -111,5 +111,35 @@ public class RenderTests : IDisposable
 
 		Assert.Contains(file.SubModels, s => s.FileName == "tower");
 		Assert.Contains(dir + "out.mpd", Preferences.Instance.RecentlyOpenedModels.RecentlyOpenedModelPathList);
+	}
+
+	// A queue row as the queue makes it (the render window's row prefab) shows a photo-real job:
+	// its thumbnail and its renderer.
+	[Fact]
+	public void QueueRowShowsItsJobWithItsThumbnail()
+	{
+		var queue = ((GameObject)Resources.Load("UI Elements/RenderImageWindow")).GetComponentInChildren<RenderImage_Queue>(true);
+		var info = new RenderInfo { config = new TELBEVEXRendererConfig(), targetFile = dir + "a.png" };
+		var job = new RenderQueueItem(info) { CachedTexture = new Texture2D(400, 200) };
+		var row = UnityEngine.Object.Instantiate(queue.m_ItemPrefab).GetComponent<RenderImage_QueueItem>();
+		row.ItemMeta = new RenderImage_QueueItemMeta(job);
+		PlayerLoopHost.RunFrame(0.02f);
+
+		Assert.Same(job.CachedTexture, row.m_texture.mainTexture);
+		Assert.Equal("PhotoReal", row.m_thumbnail_OnHover_RendererName.text);
+	}
+
+	// The POV-Ray preview's floor takes the floor colour.
+	[Fact]
+	public void PovPreviewFloorTakesTheFloorColour()
+	{
+		EmptyModelScene.Domain.DoCallBack(() => {
+			MenuHandler.Current.handleMenuSelection("Render");
+			for (int i = 0; i < 5; i++) PlayerLoopHost.RunFrame(0.02f);
+			RenderPref.Instance.RendererType = RenderPref.RendererT.POVRay;
+			RenderImageWindow.Current.m_preview.OnChangeBackgroundColor(Color.red);
+			var ground = (GameObject)typeof(RenderImage_Preview).GetField("m_groundGO", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(RenderImageWindow.Current.m_preview);
+			Assert.Equal(Color.red, ground.GetComponent<MeshRenderer>().material.color);
+		});
 	}
 }
