@@ -602,8 +602,8 @@ public class Ins_InsData
             }
         }
         // Steps past the last matched one are appended at the end. They first fill empty slots on
-        // the last step-holding page, then form pages with that page's template; the last page may
-        // be partly filled.
+        // the last step-holding page, then form pages with that page's template and layout; the
+        // last page may be partly filled.
         if (currStepStartingIndex < allStepList.Count)
         {
             if (oldPageItemDataList.Count != 0)
@@ -667,16 +667,16 @@ public class Ins_InsData
 
                     newStepSlotItemDataList.Add(newSlotData);
 
-                    if (newStepSlotItemDataList.Count == referenceOldPageData.Template.NumSubItems())
+                    if (newStepSlotItemDataList.Count == referenceOldPageData.GetNumSlotsOfTemplate)
                     {
-                        Ins_PageItemData newPageItemData = new Ins_PageItemData(this, referenceOldPageData.Template, null, newStepSlotItemDataList);
+                        Ins_PageItemData newPageItemData = new Ins_PageItemData(this, referenceOldPageData.Template, referenceOldPageData.CustomLayoutId, newStepSlotItemDataList);
                         newGeneratedPageList.Add(newPageItemData);
                         newStepSlotItemDataList = new List<Ins_SlotItemData>();
                     }
                 }
                 if (newStepSlotItemDataList.Count != 0)
                 {
-                    Ins_PageItemData newPageItemData = new Ins_PageItemData(this, referenceOldPageData.Template, null, newStepSlotItemDataList);
+                    Ins_PageItemData newPageItemData = new Ins_PageItemData(this, referenceOldPageData.Template, referenceOldPageData.CustomLayoutId, newStepSlotItemDataList);
                     newGeneratedPageList.Add(newPageItemData);
                 }
             }
@@ -1118,7 +1118,7 @@ public class Ins_InsData
                 // Each page that fills is refilled in place, taking its capacity from the page
                 // currently being filled. When the source page still has slots left, that same
                 // page becomes the next target.
-                if (container.Count == m_pageDataList[pageIter].Template.NumSubItems())
+                if (container.Count == m_pageDataList[pageIter].GetNumSlotsOfTemplate)
                 {
                     m_pageDataList[pageIter].SlotDataList.Clear();
                     m_pageDataList[pageIter].AddSlotData(container);

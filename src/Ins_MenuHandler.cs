@@ -245,27 +245,16 @@ public class Ins_MenuHandler : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Quits; with unsaved changes it first asks whether to save them.
+	/// Starts the program's exit, which asks about every modified file before it quits.
 	/// </summary>
 	public void HandleExit(FileBrowserHelper.VoidDelegator callback = null)
 	{
-		if (!BelleMex.Instance.IsLoadedFileChanged)
-		{
+		if (Ins_GameWorldForRenderStepPreview.Current != null)
+			Ins_GameWorldForRenderStepPreview.Current.handApplicationExit();
+		else
 			Application.Quit();
-			if (callback != null)
-				callback();
-			return;
-		}
-
-		YesNoWindow window = YesNoWindow.Instantiate("The model has unsaved changes. Save them before quitting?", "Quit", "Save", "Don't Save", true);
-		window.onSubmit += delegate (bool isSave)
-		{
-			if (isSave)
-				HandleSaveModel();
-			Application.Quit();
-			if (callback != null)
-				callback();
-		};
+		if (callback != null)
+			callback();
 	}
 
 	/// <summary>
@@ -275,6 +264,7 @@ public class Ins_MenuHandler : MonoBehaviour
 	{
 		SelectionManager.Instance.clearSelection();
 		UndoRedoManager.Instance.clear();
+		BelleMex.Instance.LoadedFile.ActiveModel = BelleMex.Instance.LoadedFile.SubModels[0];
 		SceneManager.LoadScene(BuilderSceneName);
 	}
 

@@ -503,11 +503,11 @@ public class Ins_PageDesign_Properties_Page : MonoBehaviour
         if (!m_Input_SlotSpacingX.isSelected)
         {
             // Stored millimetres are shown in the page's chosen unit, rounded to 3 places.
-            m_Input_SlotSpacingX.Set(string.Empty + Ins_StyleHelper.LengthUnit.ConvertUnits(CurrentPageItemData.PageSlotSpacingInMili.x, Ins_StyleHelper.LengthUnitT.Millimeters, CurrentPageItemData.PageSlotSpacingUnit, 3));
+            m_Input_SlotSpacingX.Set(string.Empty + Ins_StyleHelper.LengthUnit.ConvertUnits(CurrentPageItemData.PageSlotSpacingInMili.x, Ins_StyleHelper.LengthUnitT.Millimeters, CurrentPageItemData.PageSlotSpacingUnit, 3), false);
         }
         if (!m_Input_SlotSpacingY.isSelected)
         {
-            m_Input_SlotSpacingY.Set(string.Empty + Ins_StyleHelper.LengthUnit.ConvertUnits(CurrentPageItemData.PageSlotSpacingInMili.y, Ins_StyleHelper.LengthUnitT.Millimeters, CurrentPageItemData.PageSlotSpacingUnit, 3));
+            m_Input_SlotSpacingY.Set(string.Empty + Ins_StyleHelper.LengthUnit.ConvertUnits(CurrentPageItemData.PageSlotSpacingInMili.y, Ins_StyleHelper.LengthUnitT.Millimeters, CurrentPageItemData.PageSlotSpacingUnit, 3), false);
         }
         m_PopUpRoot_SlotSpacingUnit.valueLabel.text = CurrentPageItemData.PageSlotSpacingUnit.ToString();
     }

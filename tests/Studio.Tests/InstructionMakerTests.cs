@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text;
 using System.Xml;
@@ -9,6 +10,7 @@ using Xunit;
 
 // Issue 26: the instruction maker's page view from its prefabs, its layout dialog and a read custom
 // layout; the step editor viewport's right-click menu.
+// Issue 30: Exit, Return to Build Mode, a custom layout's page count, the page panel and the global style.
 public class InstructionMakerTests
 {
 	[Fact]
@@ -84,5 +86,97 @@ public class InstructionMakerTests
 			Assert.Contains("Step Before", texts(Resources.Load<GameObject>(moveTo.subPopUpListPreFabName)));
 		}
 		finally { Object.DestroyImmediate(viewport.transform.root.gameObject); }
+	}
+
+	// Three steps, the third placing two submodels of a step each: five steps, a page each.
+	static LDrawFile OpenHouse()
+	{
+		string path = Path.Combine(Path.GetTempPath(), "house-" + Guid.NewGuid().ToString("N") + ".mpd");
+		File.WriteAllText(path, "0 FILE h.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n1 4 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n" +
+			"1 16 0 -48 0 1 0 0 0 1 0 0 0 1 r1.ldr\n1 16 0 -48 40 1 0 0 0 1 0 0 0 1 r2.ldr\n0 STEP\n0 NOFILE\n" +
+			"0 FILE r1.ldr\n1 1 0 0 0 1 0 0 0 1 0 0 0 1 3004.dat\n0 NOFILE\n0 FILE r2.ldr\n1 14 0 0 0 1 0 0 0 1 0 0 0 1 3023.dat\n0 NOFILE\n");
+		LDrawFile file = null;
+		LDrawFileLoader loader = new LDrawFileLoader();
+		loader.set(path, f => file = f);
+		loader.doWork();
+		File.Delete(path);
+		BelleMex.Instance.openModelByLDrawFile(file);
+		return file;
+	}
+
+	[Fact]
+	public void ExitStartsTheProgramsExitRoutineWithoutAPromptOfItsOwn()
+	{
+		GameObject go = new GameObject("InstructionMaker");
+		go.SetActive(false);
+		Ins_GameWorldForRenderStepPreview.Current = go.AddComponent<Ins_GameWorldForRenderStepPreview>();
+		try
+		{
+			go.AddComponent<Ins_MenuHandler>().handleMenuSelection("Exit");
+			Assert.True(Ins_GameWorldForRenderStepPreview.Current.IsOnExitRoutine);
+			Assert.Null(Object.FindObjectOfType<YesNoWindow>());
+		}
+		finally { Ins_GameWorldForRenderStepPreview.Current = null; Object.DestroyImmediate(go); }
+	}
+
+	[Fact]
+	public void ReturnToBuildModeShowsTheMainModel()
+	{
+		LDrawFile file = OpenHouse();
+		// A step preview of page design rendered the second submodel last.
+		file.ActiveModel = file.SubModels[2];
+		GameObject go = new GameObject("InstructionMaker");
+		try
+		{
+			go.AddComponent<Ins_MenuHandler>().handleMenuSelection("Return to Build Mode");
+			Assert.Same(file.SubModels[0], file.ActiveModel);
+		}
+		finally { Object.DestroyImmediate(go); }
+	}
+
+	[Fact]
+	public void ACustomLayoutOfTwoSlotsTakesTwoStepsAndTheOthersFlowOn()
+	{
+		LDrawFile file = OpenHouse();
+		file.InsData = new Ins_InsData();
+		file.InsData.InitWithLDrawFile(file);
+		Ins_StepItemDataManager.Instance.Rebuild(file, null);
+		InstructionMakerPref pref = Preferences.Instance.InstructionMakerPref;
+		string id = pref.AddCustomLayout("Two", new List<Vector4> { new Vector4(-1, 0, -1, -1), new Vector4(0, -1, -1, -1) });
+		try
+		{
+			List<Ins_PageItemData> pages = file.InsData.PageDataList;
+			BelleMexWrapper.Instance.Ins_PageDesign_PageItem_ApplyTemplate(new List<Ins_PageItemData> { pages[1] }, Ins_PageDesign_TemplateT.Custom, id, Color.white, true, false);
+			Assert.Equal(new[] { 1, 2, 1, 1 }, file.InsData.PageDataList.ConvertAll(p => p.GetNumSlotsNonEmpty));
+			// The last two steps as if added to the model since: they go on in pages of the layout.
+			file.InsData.PageDataList.RemoveRange(2, 2);
+			file.InsData.UpdateFromLDrawStep(file);
+			Assert.Equal(new[] { "1 ", "2 " + id, "2 " + id }, file.InsData.PageDataList.ConvertAll(p => p.GetNumSlotsNonEmpty + " " + p.CustomLayoutId));
+		}
+		finally { pref.RemoveCustomLayout(id); }
+	}
+
+	[Fact]
+	public void ThePagePanelLeavesTheShownPageInTheGlobalStyle()
+	{
+		GameObject pageView = new GameObject("PageView");
+		pageView.SetActive(false);
+		Ins_PageDesign_PageView.Current = pageView.AddComponent<Ins_PageDesign_PageView>();
+		string[,] scene = StartScene.Rows("InstructionMakerScene");
+		List<int> rows = Enumerable.Range(0, scene.GetLength(0)).Where(i => scene[i, 0].StartsWith("UI Root/InstructionMode/PageDesign/Properties")).ToList();
+		string[,] view = new string[rows.Count, 2];
+		for (int i = 0; i < rows.Count; i++) { view[i, 0] = scene[rows[i], 0]; view[i, 1] = scene[rows[i], 1]; }
+		StartScene.Build(view);
+		GameObject root = Ins_PageDesign_Properties.current.transform.root.gameObject;
+		try
+		{
+			PlayerLoopHost.RunFrame(0.02f);
+			// The page design shows its first page.
+			Ins_PageItemData page = new Ins_PageItemData(new Ins_InsData(), new Ins_SlotItemData());
+			Ins_PageDesign_PageView.Current.CurrentPageMeta = new Ins_PageDesign_PageItemMeta(page);
+			Assert.Equal("0", root.GetComponentInChildren<Ins_PageDesign_Properties_Page>().m_Input_SlotSpacingX.value);
+			Assert.True(page.IsUseGlobalStyle);
+		}
+		finally { Object.DestroyImmediate(root); Object.DestroyImmediate(pageView); Ins_PageDesign_PageView.Current = null; }
 	}
 }
