@@ -29,12 +29,14 @@ public class Mosaic_Properties_Mosaic : MonoBehaviour
 	const string AllColors = "All Colors";
 
 	private MosaicConfig m_LastConfig;
-	private Texture2D m_Texture;
+	// The cropped image's height over its width, kept as the panel is filled: the creator destroys
+	// that texture when it makes the mosaic (createMosaic), so it is gone by the time a width is typed.
+	private float m_Aspect = 1f;
 	private bool m_IsUpdating;
 
 	public void UpdateContents(Texture2D texture, MosaicConfig config)
 	{
-		m_Texture = texture;
+		m_Aspect = texture != null ? (float)texture.height / texture.width : 1f;
 		m_LastConfig = config;
 		if (m_LastConfig == null)
 			return;
@@ -94,7 +96,7 @@ public class Mosaic_Properties_Mosaic : MonoBehaviour
 		{
 			config.Width = width;
 			float aspect = config.IsCrop && config.CropRect.z > 0 ? config.CropRect.w / config.CropRect.z
-				: m_Texture != null ? (float)m_Texture.height / m_Texture.width : 1f;
+				: m_Aspect;
 			config.Height = Mathf.Max(1, Mathf.RoundToInt(width * aspect));
 		});
 		m_Label_Height.text = m_LastConfig.Height.ToString();

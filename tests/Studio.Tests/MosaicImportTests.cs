@@ -235,6 +235,28 @@ public class MosaicImportTests
 		Assert.Equal(new List<string> { "3023.dat 14 turned", "3023.dat 15", "3023.dat 15 turned", "3024.dat 15" }, MakeMosaic(config, out creator));
 	}
 
+	// Issue 34: a width typed for an 8 x 4 picture gives the height of its proportion, though the
+	// creator has replaced the cropped texture the panel was filled with (as createMosaic does).
+	[Fact]
+	public void WidthTypedForWidePictureGivesHeightInItsProportion()
+	{
+		NewModel();
+		MosaicConfig config = new MosaicConfig();
+		Texture2D image = new Texture2D(8, 4);
+		MosaicCreator creator = new MosaicCreator(image, image, config);
+		creator.createCroppedImage();
+		Mosaic_Properties_Mosaic panel = new GameObject("Mosaic").AddComponent<Mosaic_Properties_Mosaic>();
+		PlayerLoopHost.RunFrame();
+		panel.UpdateContents(creator.TextureCroppedImg, config);
+		creator.createCroppedImage();
+
+		panel.m_Input_Width.value = "8";
+		panel.m_Input_Width.Submit();
+		UnityEngine.Object.DestroyImmediate(panel.gameObject);
+		Assert.Equal(4, config.Height);
+		Assert.Equal("4", panel.m_Label_Height.text);
+	}
+
 	[Fact]
 	public void CubeObjImportedGivesBricksThatFillItsVolume()
 	{
