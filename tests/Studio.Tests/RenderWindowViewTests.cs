@@ -1,0 +1,61 @@
+using UnityEngine;
+using Xunit;
+
+// The 3D view after the render window (toolbar Render) has been opened and closed by its close button.
+public class RenderWindowViewTests : IClassFixture<EmptyModelScene>
+{
+	static void Frames(int n)
+	{
+		for (int i = 0; i < n; i++) PlayerLoopHost.RunFrame(0.02f);
+	}
+
+	static void PressAndRelease()
+	{
+		Input.SetMouseButton(0, true);
+		Frames(2);
+		Input.SetMouseButton(0, false);
+		Frames(2);
+	}
+
+	// The pointer then moves a part (picked up by a drag, put down by a click) and the hide tool hides one.
+	[Fact]
+	public void AfterTheRenderWindowClosesTheViewTakesThePointer()
+	{
+		EmptyModelScene.Domain.DoCallBack(() => {
+			LDrawPart moved = new LDrawPart("3001.dat"), hidden = new LDrawPart("3001.dat");
+			BelleMexWrapper.Instance.addBrick(moved, false);
+			BelleMexWrapper.Instance.addBrick(hidden, false);
+			BelleMexWrapper.Instance.translateABrick(hidden, new Vector3(100, 0, 0));
+			Frames(5);
+			Transform toolbar = GameObject.Find("Toolbar").transform;
+			UICamera.Click(toolbar.Find("Render").gameObject);
+			Frames(5);
+			UICamera.Click(RenderImageWindow.Current.m_closeButton.gameObject);
+			Frames(5);
+
+			Camera cam = ViewportsManager.Instance.CurrentViewport.ViewportBrickControl.GetComponentInChildren<Camera>();
+			Input.SetMousePosition(cam.WorldToScreenPoint(new Vector3(4, -12, 0)));
+			Frames(3);
+			Input.SetMousePosition(cam.WorldToScreenPoint(new Vector3(0, -12, 0)));
+			Frames(3);
+			Input.SetMouseButton(0, true);
+			Frames(2);
+			foreach (Vector3 at in new[] { new Vector3(30, 0, 0), new Vector3(40, 0, -100) })
+			{
+				Input.SetMousePosition(cam.WorldToScreenPoint(at));
+				Frames(2);
+			}
+			Input.SetMouseButton(0, false);
+			Frames(2);
+			PressAndRelease();
+			Assert.NotEqual(Vector3.zero, moved.Position);
+
+			SelectionManager.Instance.clearSelection();
+			UICamera.Click(toolbar.Find("Hide").gameObject);
+			Input.SetMousePosition(cam.WorldToScreenPoint(new Vector3(100, -12, 0)));
+			Frames(3);
+			PressAndRelease();
+			Assert.True(hidden.IsHided);
+		});
+	}
+}
