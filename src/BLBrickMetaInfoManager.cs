@@ -33,6 +33,8 @@ public class BLBrickMetaInfoManager
 	readonly HashSet<KeyValuePair<string, int>> pricePending = new HashSet<KeyValuePair<string, int>>();
 	// The LDraw file names prices were asked under: their models tell their views when the price arrives.
 	readonly Dictionary<KeyValuePair<string, int>, string> priceAskedAs = new Dictionary<KeyValuePair<string, int>, string>();
+	// The LDraw file names entries were asked under: their models tell their views when the entry arrives.
+	readonly Dictionary<string, string> metaAskedAs = new Dictionary<string, string>();
 	Thread worker;
 	bool isTerminated;
 
@@ -57,6 +59,8 @@ public class BLBrickMetaInfoManager
 			BLBrickMetaInfo info;
 			if (metaInfoDic.TryGetValue(itemNo, out info) && !info.IsNeedToUpdate)
 				return info;
+			if (name.ToLower().EndsWith(".dat"))
+				metaAskedAs[itemNo] = name;
 
 			bool isStale = info != null && answeredItems.Contains(itemNo);
 			if (requestedItems.Add(itemNo) || isStale || unansweredItems.Remove(itemNo))
@@ -182,6 +186,9 @@ public class BLBrickMetaInfoManager
 				if (answer.TryGetValue(item.id, out info))
 					metaInfoDic[item.id] = info;
 				answeredItems.Add(item.id);
+				string name;
+				if (info != null && metaAskedAs.TryGetValue(item.id, out name))
+					EventDelegate.Execute(ModelLibrary.Instance.getModelForFileName(name).onPriceInfoModified);
 			}
 		}
 	}
