@@ -3,8 +3,8 @@
 // (perspective or orthographic, from its transform, fieldOfView, aspect from pixelRect, near/far planes).
 // Physics.Raycast tests rays against the world bounds of the enabled BoxColliders and MeshColliders of
 // active scene objects. The frame's physics step (PlayerLoopHost) sends OnTriggerEnter, OnTriggerStay and
-// OnTriggerExit between two enabled trigger colliders of active objects whose world bounds overlap, one
-// of them with a Rigidbody (not the same one), to the scripts on each collider's object and on its
+// OnTriggerExit between two enabled colliders of active objects whose world bounds overlap, at least one
+// of them a trigger and one with a Rigidbody (not the same one), to the scripts on each collider's object and on its
 // Rigidbody's object; a collider disabled or destroyed while touching sends no OnTriggerExit.
 using System;
 using System.Collections.Generic;
@@ -523,24 +523,25 @@ namespace UnityEngine
 
 		internal static void Step()
 		{
-			List<Collider> triggers = new List<Collider>();
+			List<Collider> colliders = new List<Collider>();
 			foreach (GameObject go in GameObject.SceneObjects())
 			{
 				if (!go.activeInHierarchy) continue;
 				foreach (Component comp in go.m_Components)
-					if (comp is Collider c && !c.m_Destroyed && c.enabled && c.isTrigger) triggers.Add(c);
+					if (comp is Collider c && !c.m_Destroyed && c.enabled) colliders.Add(c);
 			}
-			triggers.Sort((a, b) => a.GetInstanceID().CompareTo(b.GetInstanceID()));
-			Bounds[] bounds = triggers.ConvertAll(c => c.bounds).ToArray();
-			Rigidbody[] bodies = triggers.ConvertAll(c => c.attachedRigidbody).ToArray();
+			colliders.Sort((a, b) => a.GetInstanceID().CompareTo(b.GetInstanceID()));
+			Bounds[] bounds = colliders.ConvertAll(c => c.bounds).ToArray();
+			Rigidbody[] bodies = colliders.ConvertAll(c => c.attachedRigidbody).ToArray();
 			HashSet<KeyValuePair<Collider, Collider>> touching = new HashSet<KeyValuePair<Collider, Collider>>();
-			for (int i = 0; i < triggers.Count; i++)
-				for (int j = i + 1; j < triggers.Count; j++)
-				{
-					if ((bodies[i] == null && bodies[j] == null) || bodies[i] == bodies[j] || !bounds[i].Intersects(bounds[j])) continue;
-					touching.Add(new KeyValuePair<Collider, Collider>(triggers[i], triggers[j]));
-				}
-			HashSet<Collider> live = new HashSet<Collider>(triggers);
+			for (int i = 0; i < colliders.Count; i++)
+				if (colliders[i].isTrigger)
+					for (int j = 0; j < colliders.Count; j++)
+					{
+						if ((colliders[j].isTrigger && j <= i) || (bodies[i] == null && bodies[j] == null) || bodies[i] == bodies[j] || !bounds[i].Intersects(bounds[j])) continue;
+						touching.Add(new KeyValuePair<Collider, Collider>(colliders[Math.Min(i, j)], colliders[Math.Max(i, j)]));
+					}
+			HashSet<Collider> live = new HashSet<Collider>(colliders);
 			foreach (KeyValuePair<Collider, Collider> pair in s_Touching)
 				if (!touching.Contains(pair) && live.Contains(pair.Key) && live.Contains(pair.Value)) SendTrigger("OnTriggerExit", pair);
 			foreach (KeyValuePair<Collider, Collider> pair in touching)
