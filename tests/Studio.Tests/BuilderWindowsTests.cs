@@ -3,16 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static EmptyModelScene;
 
 // The builder's colour finder (a scene row of start/Program.cs), the New Palette and password windows
 // (src/Resources/Prefabs.txt) and the currency of a first start, used as a user uses them.
 public class BuilderWindowsTests : IClassFixture<EmptyModelScene>
 {
-	static void In(CrossAppDomainDelegate test)
-	{
-		EmptyModelScene.Domain.DoCallBack(test);
-	}
-
 	static void Click(GameObject go)
 	{
 		UICamera.Click(go);

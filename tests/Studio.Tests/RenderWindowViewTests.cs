@@ -1,14 +1,10 @@
 using UnityEngine;
 using Xunit;
+using static EmptyModelScene;
 
 // The 3D view after the render window (toolbar Render) has been opened and closed by its close button.
 public class RenderWindowViewTests : IClassFixture<EmptyModelScene>
 {
-	static void Frames(int n)
-	{
-		for (int i = 0; i < n; i++) PlayerLoopHost.RunFrame(0.02f);
-	}
-
 	static void PressAndRelease()
 	{
 		Input.SetMouseButton(0, true);

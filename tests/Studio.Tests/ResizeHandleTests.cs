@@ -1,22 +1,13 @@
 using System;
 using UnityEngine;
 using Xunit;
+using static EmptyModelScene;
 
 // The resize handles of the builder's scene (start/Program.cs, src/Resources/Prefabs.txt), dragged
 // as a user drags them: the recent parts panel, the model info window, the mosaic's crop rectangle
 // and the building palette.
 public class ResizeHandleTests : IClassFixture<EmptyModelScene>
 {
-	static void In(CrossAppDomainDelegate test)
-	{
-		EmptyModelScene.Domain.DoCallBack(test);
-	}
-
-	static void Frames(int n)
-	{
-		for (int i = 0; i < n; i++) PlayerLoopHost.RunFrame(0.02f);
-	}
-
 	static void DragBy(GameObject handle, float x, float y)
 	{
 		UICamera.Press(handle);

@@ -72,7 +72,13 @@ public class EmptyModelScene : System.IDisposable
 		Frames(10);
 	}
 
-	static void Frames(int n)
+	// Runs a test in the scene's application domain.
+	public static void In(System.CrossAppDomainDelegate test)
+	{
+		Domain.DoCallBack(test);
+	}
+
+	public static void Frames(int n)
 	{
 		for (int i = 0; i < n; i++) UnityEngine.PlayerLoopHost.RunFrame(0.02f);
 	}

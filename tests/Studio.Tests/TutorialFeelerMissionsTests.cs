@@ -2,17 +2,13 @@ using System;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static EmptyModelScene;
 
 // The tutorial's feeler missions (13 select the levers with Ctrl, 14 make them black, 15 make the
 // shell red) in the builder's scene as the start builds it, each reached with Next and done by the
 // user's clicks, after which the tutorial moves on by itself.
 public class TutorialFeelerMissionsTests : IClassFixture<EmptyModelScene>
 {
-	static void Frames(int n)
-	{
-		for (int i = 0; i < n; i++) PlayerLoopHost.RunFrame(0.02f);
-	}
-
 	static int Stage { get { return (int)typeof(TutorialManager).GetField("m_stage", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(TutorialManager.Instance); } }
 
 	// The mission before the given one is open; Next (as the user clicks it) opens the given one.
