@@ -17,6 +17,11 @@ public class BuilderDragTests : IClassFixture<EmptyModelScene>
 	static LDrawPart Drag(string file, params Vector3[] path)
 	{
 		UICamera.Press(GameObject.Find("Gallery").transform.Find("Grid/" + file).gameObject);
+		return Move(path);
+	}
+
+	static LDrawPart Move(params Vector3[] path)
+	{
 		Camera camera = ViewportsManager.Instance.CurrentViewport.ViewportBrickControl.GetComponentInChildren<Camera>();
 		foreach (Vector3 at in path)
 			for (int i = 0; i < 10 || (SelectionManager.Instance.DraggingBrick == null && i < 500); i++)
@@ -30,6 +35,12 @@ public class BuilderDragTests : IClassFixture<EmptyModelScene>
 	static void Drop()
 	{
 		UICamera.Release(ViewportsManager.Instance.CurrentViewport.gameObject);
+		Frames(5);
+	}
+
+	static void ClickView()
+	{
+		UICamera.Click(ViewportsManager.Instance.CurrentViewport.gameObject);
 		Frames(5);
 	}
 
@@ -72,6 +83,31 @@ public class BuilderDragTests : IClassFixture<EmptyModelScene>
 			Assert.Equal(DrawableElement.DrawableElementStateT.Collision, state);
 			Assert.Equal(count, refused);
 			Assert.Equal(count + 1, Parts);
+		});
+	}
+
+	// A part picked by a click on its tile is placed by a click in the view, but not while it collides
+	// with another (DragDropBrick.HandlePlaceBrick: the tiles carry the tag it checks).
+	[Fact]
+	public void AClickedPartIsNotPlacedInsideAnother()
+	{
+		EmptyModelScene.Domain.DoCallBack(() => {
+			LDrawPart first = Drag("3001.dat", new Vector3(-300, 0, 300), new Vector3(-300, 0, 200));
+			Drop();
+			Vector3 into = new Vector3(first.Position.x + 50, 0, first.Position.z - 20), off = into + new Vector3(0, 0, 120);
+			Preferences.Instance.BelleMexConfig.UseSnapIn = false;
+			UICamera.Click(GameObject.Find("Gallery").transform.Find("Grid/3001.dat").gameObject);
+			LDrawPart moved = Move(off, into);
+			DrawableElement.DrawableElementStateT state = GameWorld.Current.LDrawPartToDrawableElementDic[moved].State;
+			ClickView();
+			LDrawPart refused = SelectionManager.Instance.DraggingBrick;
+			Move(off);
+			ClickView();
+			Preferences.Instance.BelleMexConfig.UseSnapIn = true;
+			Assert.Equal(DrawableElement.DrawableElementStateT.Collision, state);
+			Assert.Same(moved, refused);
+			Assert.NotSame(moved, SelectionManager.Instance.DraggingBrick);
+			Assert.InRange(moved.Position.z, off.z - 20, off.z + 20);
 		});
 	}
 
