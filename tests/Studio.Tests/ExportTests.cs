@@ -40,7 +40,8 @@ public class ExportTests : IDisposable
 		return Load(dir + name, true);
 	}
 
-	static LDrawFile Load(string path, bool open)
+	// Loads a model file as the loader thread does, and opens it as BelleMex does when open is set.
+	internal static LDrawFile Load(string path, bool open)
 	{
 		LDrawFile file = null;
 		var loader = new LDrawFileLoader();

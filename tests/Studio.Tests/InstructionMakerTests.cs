@@ -95,10 +95,7 @@ public class InstructionMakerTests
 		File.WriteAllText(path, "0 FILE h.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n1 4 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n" +
 			"1 16 0 -48 0 1 0 0 0 1 0 0 0 1 r1.ldr\n1 16 0 -48 40 1 0 0 0 1 0 0 0 1 r2.ldr\n0 STEP\n0 NOFILE\n" +
 			"0 FILE r1.ldr\n1 1 0 0 0 1 0 0 0 1 0 0 0 1 3004.dat\n0 NOFILE\n0 FILE r2.ldr\n1 14 0 0 0 1 0 0 0 1 0 0 0 1 3023.dat\n0 NOFILE\n");
-		LDrawFile file = null;
-		LDrawFileLoader loader = new LDrawFileLoader();
-		loader.set(path, f => file = f);
-		loader.doWork();
+		LDrawFile file = ExportTests.Load(path, false);
 		File.Delete(path);
 		BelleMex.Instance.openModelByLDrawFile(file);
 		return file;

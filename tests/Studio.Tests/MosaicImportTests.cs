@@ -40,10 +40,7 @@ public class MosaicImportTests
 			"<Brick refID=\"1\" designID=\"3023\"><Part refID=\"1\" designID=\"3023\" materials=\"1\"><Bone refID=\"1\" transformation=\"0,0,-1,0,1,0,1,0,0,0.8,0.96,0\"/></Part></Brick>" +
 			"</Bricks></LXFML>");
 
-		LDrawFile file = null;
-		LDrawFileLoader loader = new LDrawFileLoader();
-		loader.set(path, f => file = f);
-		loader.doWork();
+		LDrawFile file = ExportTests.Load(path, false);
 
 		List<LDrawPart> parts = file.ActiveModel.SubLDrawPartsList;
 		Assert.Equal(2, parts.Count);

@@ -8,10 +8,11 @@ using LitJson;
 using UnityEngine;
 using Xunit;
 
-// A services stand-in (stubs/<name>/bin/Debug/net48/<name>.exe) run under Mono on a free port of this machine.
+// A services stand-in (stubs/<name>/bin/Debug/net48/<name>.exe) run under Mono on a free port of this machine,
+// or on the fixed port the program names (the render servers), in the working folder given.
 sealed class StandIn : IDisposable
 {
-	public readonly int Port = FreePort();
+	public readonly int Port;
 	readonly Process process;
 
 	public static string Folder(string name)
@@ -22,10 +23,13 @@ sealed class StandIn : IDisposable
 		return Path.Combine(dir, "stubs", name);
 	}
 
-	public StandIn(string name, params string[] args)
+	public StandIn(string name, params string[] args) : this(name, FreePort(), "", args) { }
+
+	public StandIn(string name, int port, string workingDirectory, params string[] args)
 	{
+		Port = port;
 		string exe = Path.Combine(Folder(name), "bin", "Debug", "net48", name + ".exe");
-		process = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + Port + " " + string.Join(" ", args)) { UseShellExecute = false, RedirectStandardOutput = true });
+		process = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + Port + " " + string.Join(" ", args)) { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = workingDirectory });
 		for (int i = 0; i < 100; i++)
 		{
 			try { using (new TcpClient("127.0.0.1", Port)) return; }

@@ -34,12 +34,7 @@ public class RenderTests : IDisposable, IClassFixture<EmptyModelScene>
 	LDrawFile Open(string ldr)
 	{
 		File.WriteAllText(dir + "m.mpd", ldr);
-		LDrawFile file = null;
-		var loader = new LDrawFileLoader();
-		loader.set(dir + "m.mpd", f => file = f);
-		loader.doWork();
-		BelleMex.Instance.openModelByLDrawFile(file);
-		return file;
+		return ExportTests.Load(dir + "m.mpd", true);
 	}
 
 	[Fact]

@@ -1,9 +1,6 @@
 using System;
-using System.Diagnostics;
 using System.IO;
-using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -23,9 +20,7 @@ public class TelbevexTests : IDisposable
 	{
 		Directory.CreateDirectory(dir);
 		File.WriteAllText(dir + "m.mpd", Model);
-		var loader = new LDrawFileLoader();
-		loader.set(dir + "m.mpd", f => BelleMex.Instance.openModelByLDrawFile(f));
-		loader.doWork();
+		ExportTests.Load(dir + "m.mpd", true);
 	}
 
 	public void Dispose()
@@ -74,24 +69,12 @@ public class TelbevexTests : IDisposable
 	public void ThreeRequestsInASessionEachReachTheRenderServer()
 	{
 		byte[] scene = Scene(null);
-		string exe = Path.Combine(StandIn.Folder("RenderServer"), "bin", "Debug", "net48", "RenderServer.exe");
-		Process server = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\"") { UseShellExecute = false, WorkingDirectory = dir, RedirectStandardOutput = true });
-		try
+		using (new StandIn("RenderServer", 3002, dir))
 		{
-			for (int i = 0; i < 100; i++)
-			{
-				try { using (new TcpClient("127.0.0.1", 3002)) break; }
-				catch (SocketException) { Thread.Sleep(100); }
-			}
 			// Two previews (each asks :3002 for a preview server first), then the render itself.
 			Assert.NotNull(TELBEVEXRenderDialog.RequestRenderForPreview(scene));
 			Assert.NotNull(TELBEVEXRenderDialog.RequestRenderForPreview(scene));
 			Assert.Contains("\"queued\"", Encoding.UTF8.GetString(TELBEVEXRenderDialog.RequestRender("m", null, scene)));
-		}
-		finally
-		{
-			server.Kill();
-			server.WaitForExit();
 		}
 	}
 }
