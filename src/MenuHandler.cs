@@ -1495,12 +1495,14 @@ public class MenuHandler : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Loads the instruction maker's scene; the loaded model goes along (BelleMex lives on).
+	/// Loads the instruction maker's scene; the loaded model goes along (BelleMex lives on). The
+	/// settings are saved first, as at quit, since the instruction maker reads them back.
 	/// </summary>
 	public void HandleInstMaker2()
 	{
 		SelectionManager.Instance.clearSelection();
 		UndoRedoManager.Instance.clear();
+		Preferences.Instance.SaveAll();
 		SceneManager.LoadScene(InstructionMakerSceneName);
 	}
 

@@ -11,6 +11,7 @@ using Xunit;
 // Issue 26: the instruction maker's page view from its prefabs, its layout dialog and a read custom
 // layout; the step editor viewport's right-click menu.
 // Issue 30: Exit, Return to Build Mode, a custom layout's page count, the page panel and the global style.
+// Issue 37: the settings of the session reach the instruction maker.
 public class InstructionMakerTests
 {
 	[Fact]
@@ -127,6 +128,23 @@ public class InstructionMakerTests
 		{
 			go.AddComponent<Ins_MenuHandler>().handleMenuSelection("Return to Build Mode");
 			Assert.Same(file.SubModels[0], file.ActiveModel);
+		}
+		finally { Object.DestroyImmediate(go); }
+	}
+
+	[Fact]
+	public void AFileOpenedInTheSessionStaysRecentInTheInstructionMaker()
+	{
+		string path = "/models/opened-" + Guid.NewGuid().ToString("N") + ".io";
+		Preferences.Instance.RecentlyOpenedModels.addModel(path, false);
+		GameObject go = new GameObject("MenuHandler");
+		go.SetActive(false);
+		try
+		{
+			go.AddComponent<MenuHandler>().HandleInstMaker2();
+			// The instruction maker's Awake reads every setting again.
+			Preferences.Instance.LoadAll();
+			Assert.Contains(path, Preferences.Instance.RecentlyOpenedModels.RecentlyOpenedModelPathList);
 		}
 		finally { Object.DestroyImmediate(go); }
 	}
