@@ -6,11 +6,14 @@ using Xunit;
 using static EmptyModelScene;
 
 // The builder's colour finder (a scene row of start/Program.cs), the New Palette and password windows
-// (src/Resources/Prefabs.txt) and the currency of a first start, used as a user uses them.
+// (src/Resources/Prefabs.txt), the dialog before the instruction maker and the currency of a first start,
+// used as a user uses them.
 public class BuilderWindowsTests : IClassFixture<EmptyModelScene>
 {
+	// A user's pointer reaches only an object with a collider.
 	static void Click(GameObject go)
 	{
+		Assert.NotNull(go.GetComponent<Collider>());
 		UICamera.Click(go);
 		for (int i = 0; i < 2; i++) PlayerLoopHost.RunFrame(0.02f);
 	}
@@ -60,6 +63,23 @@ public class BuilderWindowsTests : IClassFixture<EmptyModelScene>
 			Click(palette.cancelButton.gameObject);
 			Click(password.cancelButton.gameObject);
 			Assert.True(palette == null && password == null);
+		});
+	}
+
+	// The dialog before the instruction maker takes clicks while it filters by its own tag: Don't show
+	// again turns the setting on and back off, Cancel closes it.
+	[Fact]
+	public void SwitchingToTheInstructionMakerDialogsButtonsTakeClicks()
+	{
+		In(() => {
+			SwitchingToInstructionMakerDialog dialog = SwitchingToInstructionMakerDialog.Instantiate();
+			Frames(1);
+			bool before = Preferences.Instance.BelleMexConfig.DontShowSwitchingToInstructionModeDialog2;
+			Click(dialog.m_Button_DontShowAgain.gameObject);
+			Assert.NotEqual(before, Preferences.Instance.BelleMexConfig.DontShowSwitchingToInstructionModeDialog2);
+			Click(dialog.m_Button_DontShowAgain.gameObject);
+			Click(dialog.m_Button_Cancel.gameObject);
+			Assert.True(dialog == null);
 		});
 	}
 
