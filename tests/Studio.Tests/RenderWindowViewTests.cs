@@ -54,4 +54,32 @@ public class RenderWindowViewTests : IClassFixture<EmptyModelScene>
 			Assert.True(hidden.IsHided);
 		});
 	}
+
+	// POV-Ray tab: the floor colour picker opened over the render window takes its OK (the colour
+	// becomes the setting the POV-Ray render's floor takes) and its Cancel (the old colour stays).
+	[Fact]
+	public void FloorColourPickerOverTheRenderWindowTakesOkAndCancel()
+	{
+		In(() => {
+			UICamera.Click(GameObject.Find("Toolbar").transform.Find("Render").gameObject);
+			Frames(5);
+			UICamera.Click(RenderImageWindow.Current.m_rendererTabControl.m_tabButtonList[1].gameObject);
+			Frames(2);
+			void Pick(string hex, string button)
+			{
+				UICamera.Click(RenderImageWindow.Current.m_contentsPov.m_FloorColorTile.gameObject);
+				Frames(2);
+				ColorPickerDialog picker = Object.FindObjectOfType<ColorPickerDialog>();
+				picker.ColorPicker.InputFieldHexaCode.value = hex;
+				UICamera.Click(picker.transform.Find("Panel/" + button).gameObject);
+				Frames(2);
+			}
+			Pick("FF0000", "Okay");
+			Pick("0000FF", "Cancel");
+			Assert.Equal(Color.red, RenderPref.Instance.Eyesight_FloorColor);
+			Assert.Null(Object.FindObjectOfType<ColorPickerDialog>());
+			UICamera.Click(RenderImageWindow.Current.m_closeButton.gameObject);
+			Frames(5);
+		});
+	}
 }
