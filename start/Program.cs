@@ -424,8 +424,12 @@ static class Program
 			}
 		foreach (Action set in fields)
 			set();
+		// As in a loaded scene, every root is active before the first wakes, so that an Awake finds
+		// the objects of later rows (GameObject.Find).
 		foreach (GameObject root in roots)
-			root.SetActive(true);
+			root.m_ActiveSelf = true;
+		foreach (GameObject root in roots)
+			root.ActivateTree(true);
 	}
 
 	// The object at path, made (with blank objects on the way that have no row of their own) when not

@@ -6,11 +6,12 @@ using System.Threading;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static EmptyModelScene;
 
 // Starts the program the way start/run.sh does (start/bin/Debug/net48/Start.exe under Mono, with a copy
 // of data/ as its application folder), opens a model given on the command line, and quits it through
 // its standard input.
-public class StartTests
+public class StartTests : IClassFixture<EmptyModelScene>
 {
 	static string RepoRoot()
 	{
@@ -168,6 +169,30 @@ public class StartTests
 		Assert.True(probe.started);
 		UnityEngine.Object.DestroyImmediate(kept);
 		UnityEngine.Object.DestroyImmediate(second);
+	}
+
+	// The window of an update offered at start (GameWorld.Awake) sits under UI Root; its Update Now and
+	// Cancel are buttons with colliders and captions, and a click on each answers.
+	[Fact]
+	public void UpdateWindowsButtonsTakeClicksUnderUIRoot()
+	{
+		In(() => {
+			string answered = "";
+			foreach (bool update in new[] { true, false })
+			{
+				UpdateCancelWindow window = UpdateCancelWindow.Instantiate("Studio 2.1.4_1 has been released.", string.Empty);
+				window.onSubmit += () => answered += "update ";
+				window.onCancel += () => answered += "cancel";
+				Assert.Equal("UI Root", window.transform.parent.parent.name);
+				UIButton button = update ? window.updateButton : window.cancelButton;
+				Assert.Equal(update ? "Update Now" : "Cancel", button.GetComponentInChildren<UILabel>().text);
+				Assert.NotNull(button.GetComponent<BoxCollider>());
+				UICamera.Click(button.gameObject);
+				Frames(2);
+				Assert.True(window == null);
+			}
+			Assert.Equal("update cancel", answered);
+		});
 	}
 
 	public class SceneProbe : MonoBehaviour
