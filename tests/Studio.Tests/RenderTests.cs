@@ -137,4 +137,23 @@ public class RenderTests : IDisposable, IClassFixture<EmptyModelScene>
 			Assert.Equal(Color.red, ground.GetComponent<MeshRenderer>().material.color);
 		});
 	}
+
+	// A click on the POV-Ray tab's light position popup lists the ten positions; a click on Right sets it.
+	[Fact]
+	public void PovLightPositionPopupSetsTheClickedPosition()
+	{
+		EmptyModelScene.In(() => {
+			TestWindows.CloseAll();
+			MenuHandler.Current.handleMenuSelection("Render");
+			EmptyModelScene.Frames(5);
+			UICamera.Click(RenderImageWindow.Current.m_rendererTabControl.m_tabButtonList[1].gameObject);
+			SBPopupListRoot root = RenderImageWindow.Current.m_contentsPov.m_LightPositionPopupRoot;
+			UICamera.Click(root.gameObject);
+			EmptyModelScene.Frames(3);
+			UIFlow list = root.PopUpGO.GetComponentInChildren<UIFlow>();
+			Assert.Equal(10, list.GetChildList().Count);
+			UICamera.Click(list.transform.Find("Right").gameObject);
+			Assert.Equal(PovrayPref.LightPositionT.Right, Preferences.Instance.PovrayPref.LightPositionType);
+		});
+	}
 }
