@@ -82,4 +82,24 @@ public class RenderWindowViewTests : IClassFixture<EmptyModelScene>
 			Frames(5);
 		});
 	}
+
+	// The photo-real and animation tabs show their floor colour tiles (their own overlays are not the
+	// tile, and the renderer tabs are not the outer window tabs' own).
+	[Fact]
+	public void PhotoRealAndAnimationTabsShowTheirFloorColourTiles()
+	{
+		In(() => {
+			UICamera.Click(GameObject.Find("Toolbar").transform.Find("Render").gameObject);
+			Frames(5);
+			RenderImageWindow window = RenderImageWindow.Current;
+			UICamera.Click(window.m_rendererTabControl.m_tabButtonList[0].gameObject);
+			Frames(2);
+			Assert.True(window.m_contentsEyesight.m_FloorColorTile.gameObject.activeInHierarchy);
+			UICamera.Click(window.m_rendererTabControl.m_tabButtonList[2].gameObject);
+			Frames(2);
+			Assert.True(window.m_contentsAnimation.m_FloorColorTile.gameObject.activeInHierarchy);
+			UICamera.Click(window.m_closeButton.gameObject);
+			Frames(5);
+		});
+	}
 }
