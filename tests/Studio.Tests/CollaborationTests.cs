@@ -99,6 +99,44 @@ public class CollaborationTests : IDisposable
 		RunFramesUntil(() => !host.idToBuilderNameDic.ContainsKey("builder"));
 	}
 
+	// Build Together, Host: the password window opened from the Host/Join window (whose tag filter is
+	// still on) takes the keyboard, and the password typed there is the session's.
+	[Fact]
+	public void HostsPasswordWindowTakesTheKeyboardAndItsTextHostsTheSession()
+	{
+		using (StandIn services = new StandIn("OnlineServices"))
+		{
+			string serviceURL = PriviNexAPIClient.ServiceURL;
+			PriviNexAPIClient.ServiceURL = "http://127.0.0.1:" + services.Port;
+			GameObject menu = new GameObject("Menu", typeof(MenuHandler));
+			GameObject root = new GameObject("UI Root", typeof(UIRoot), typeof(UIPanel));
+			new GameObject("PanelForOverlay", typeof(UIPanel)).transform.SetParent(root.transform);
+			try
+			{
+				Assert.True(PriviNexManager.Instance.logIn("tester", "tester-pass"));
+				CollaborationManager.current = host;
+				MenuHandler.BuildTogetherPort = StandIn.FreePort();
+				menu.GetComponent<MenuHandler>().handleMenuSelection("Build Together");
+				PlayerLoopHost.RunFrame();
+				UICamera.Click(GameObject.Find("YesNoWindow(Clone)").transform.Find("Panel/Yes").gameObject);
+				TextInputWindow window = UnityEngine.Object.FindObjectOfType<TextInputWindow>();
+				Assert.Same(window.input, UIInput.selection);
+				UIInput.selection.Insert("pw");
+				UICamera.Click(window.okButton.gameObject);
+
+				builder.join(PriviNexManager.Instance.UserId, "pw");
+				RunFramesUntil(() => host.isConnected && builder.isConnected);
+			}
+			finally
+			{
+				UnityEngine.Object.DestroyImmediate(menu);
+				UnityEngine.Object.DestroyImmediate(root);
+				PriviNexManager.Instance.logOut();
+				PriviNexAPIClient.ServiceURL = serviceURL;
+			}
+		}
+	}
+
 	[Fact]
 	public void RelayJoinsWithThePasswordAndRefusesAWrongOne()
 	{
