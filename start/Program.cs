@@ -499,9 +499,7 @@ static class Program
 		{
 			string n = Plain(named.name);
 			if (named.transform.parent == null || !named.transform.parent.IsChildOf(c.transform) || !n.StartsWith(key) || !int.TryParse(n.Substring(key.Length), out int index)) continue;
-			Transform up = named.transform.parent;
-			while (up != c.transform && up.GetComponent(c.GetType()) == null) up = up.parent;
-			if (up != c.transform) continue;
+			if (!Resources.OwnsNumbered(c, named)) continue;
 			object item = et == typeof(GameObject) ? (object)named : named.GetComponent(et);
 			if (item != null) items[index] = item;
 		}
