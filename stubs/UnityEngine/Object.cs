@@ -4,7 +4,9 @@
 // AddComponent fills each public or [SerializeField] field of a Component or GameObject type that is still
 // null after construction with a new blank child GameObject (named after the field) holding that type, so
 // that code written for fields wired in the editor runs; a type already being built up the chain, a chain
-// deeper than 8, and fields typed plainly Component, Behaviour or MonoBehaviour are left null.
+// deeper than 8, and fields typed plainly Component, Behaviour or MonoBehaviour are left null. A blank
+// made for a control a pointer clicks (a class named in s_Clickable, or one derived from it) also gets a
+// BoxCollider, as a control's widget has one in a prefab, so that the pointer can reach it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -427,6 +429,9 @@ namespace UnityEngine
 			return c;
 		}
 
+		// The controls (NGUI's and the program's own) whose blanks get a collider (see the file top).
+		static readonly string[] s_Clickable = { "UIButtonColor", "SBButtonColor", "UIInput", "UIToggle", "UISlider", "SBPopupListRoot", "UIEventListener" };
+
 		void WireFields(Component c, List<Type> chain)
 		{
 			if (chain.Count > 8) return;
@@ -446,6 +451,8 @@ namespace UnityEngine
 				if (isGo) value = child;
 				else if (ft == typeof(Transform)) value = child.transform;
 				else value = child.AddComponent(ft, chain);
+				for (Type t = ft; t != null && !isGo; t = t.BaseType)
+					if (Array.IndexOf(s_Clickable, t.Name) >= 0) { child.AddComponent(typeof(BoxCollider), chain); break; }
 				f.SetValue(c, value);
 			}
 		}
