@@ -102,4 +102,126 @@ public class RenderWindowViewTests : IClassFixture<EmptyModelScene>
 			Frames(5);
 		});
 	}
+
+	static RenderImageWindow Open(int rendererTab)
+	{
+		UICamera.Click(GameObject.Find("Toolbar").transform.Find("Render").gameObject);
+		Frames(5);
+		UICamera.Click(RenderImageWindow.Current.m_rendererTabControl.m_tabButtonList[rendererTab].gameObject);
+		Frames(2);
+		return RenderImageWindow.Current;
+	}
+
+	static void Close(RenderImageWindow window)
+	{
+		UICamera.Click(window.m_closeButton.gameObject);
+		Frames(5);
+	}
+
+	static void Type(UIInput input, string text)
+	{
+		UICamera.Click(input.gameObject);
+		input.value = text;
+		input.Submit();
+	}
+
+	// Photo-real tab: quality High, then Custom with 64 samples typed, the stud logo switch (it flips
+	// the setting) and a camera rotation X typed reach the settings and the preview camera.
+	[Fact]
+	public void PhotoRealTabControlsReachTheSettings()
+	{
+		In(() => {
+			RenderImage_Contents_Eyesight tab = Open(0).m_contentsEyesight;
+			UICamera.Click(tab.m_RenderQuality.m_tabButtonList[1].gameObject);
+			Assert.Equal(RenderPref.RenderQualityT.High, RenderPref.Instance.Eyesight_RenderQuality);
+			UICamera.Click(tab.m_RenderQuality.m_tabButtonList[3].gameObject);
+			Type(tab.m_RenderSamplesInput, "64");
+			bool logo = RenderPref.Instance.Eyesight_IsStudLogo;
+			UICamera.Click(tab.m_StudLogoOnOff.m_ContentList[logo ? 0 : 1]);
+			Type(tab.m_CameraRotX, "30");
+			Frames(2);
+			Assert.Equal(64, RenderPref.Instance.Eyesight_RenderSamplesCustom);
+			Assert.Equal(!logo, RenderPref.Instance.Eyesight_IsStudLogo);
+			Assert.Equal(!logo, tab.m_StudLogoOnOff.m_ContentList[0].activeSelf);
+			Assert.Equal(30f, tab.m_orbitControl.fai * Mathf.Rad2Deg, 3);
+			Close(RenderImageWindow.Current);
+		});
+	}
+
+	// POV-Ray tab: the quality and shadow quality clicked are the settings the render takes.
+	[Fact]
+	public void PovTabQualityAndShadowQualityReachTheSettings()
+	{
+		In(() => {
+			RenderImage_Contents_Pov tab = Open(1).m_contentsPov;
+			UICamera.Click(tab.m_RenderQualityTabControl.m_tabButtonList[3].gameObject);
+			UICamera.Click(tab.m_ShadowQuality.m_tabButtonList[2].gameObject);
+			Assert.Equal(PovrayPref.RenderQualityT.Custom, Preferences.Instance.PovrayPref.RenderQuality);
+			Assert.Equal(2, Preferences.Instance.PovrayPref.ShadowSoftness);
+			Close(RenderImageWindow.Current);
+		});
+	}
+
+	// The animation tab wires its controls as it first shows (its sequence labels take clicks): FPS
+	// 30, a duration typed, rotation on and CW reach the animation settings and the renderer's config.
+	[Fact]
+	public void AnimationTabControlsReachTheAnimationSettings()
+	{
+		In(() => {
+			RenderImage_Contents_Animation tab = Open(2).m_contentsAnimation;
+			UICamera.Click(tab.m_Anim_FPS.transform.Find("30").gameObject);
+			Type(tab.m_Anim_Duration, "6");
+			UICamera.Click(tab.m_Anim_IsShowRotation.m_ContentList[1]);
+			UICamera.Click(tab.m_Anim_RotationDir_CCW.gameObject);
+			UICamera.Click(tab.m_Anim_RotationDir_CW.gameObject);
+			var conf = new TELBEVEXRendererConfig();
+			RenderPrefAnim.Instance.FlushToTELBEVEXConfig(conf);
+			Assert.Equal(30f, conf.Anim_FPS);
+			Assert.Equal(6f, conf.Anim_Duration);
+			Assert.True(conf.Anim_IsShowRotation && conf.Anim_IsRotateCW);
+			Close(RenderImageWindow.Current);
+		});
+	}
+
+	// A light preset saved under a name typed in the Save As window is listed in the preset popup.
+	[Fact]
+	public void LightPresetSavedAsIsListedInThePresetPopup()
+	{
+		In(() => {
+			RenderImage_Contents_Eyesight tab = Open(0).m_contentsEyesight;
+			UICamera.Click(tab.m_Button_Light_CustomPreset_SaveAs.gameObject);
+			Frames(2);
+			TextInputWindow name = Object.FindObjectOfType<TextInputWindow>();
+			string typed = "Warm " + System.Guid.NewGuid().ToString("N");
+			name.input.value = typed;
+			UICamera.Click(name.okButton.gameObject);
+			Frames(2);
+			UICamera.Click(tab.m_PopupRoot_Light_CustomPreset.gameObject);
+			Frames(2);
+			Assert.NotNull(tab.m_PopupRoot_Light_CustomPreset.PopUpGO.GetComponentInChildren<UIFlow>().transform.Find(typed));
+			Close(RenderImageWindow.Current);
+		});
+	}
+
+	// Queue tab: Pause stops the queued render (it stays, waiting) and Delete takes the selected row away.
+	[Fact]
+	public void QueuePauseAndDeleteActOnAQueuedRender()
+	{
+		In(() => {
+			RenderImageWindow window = Open(0);
+			UICamera.Click(window.m_tabControl.m_tabButtonList[1].gameObject);
+			Frames(2);
+			RenderImage_Queue queue = window.GetComponentInChildren<RenderImage_Queue>();
+			// As Add to Queue hands the job on once its scene is written.
+			RenderManager.Instance.AddQueueItem(new RenderQueueItem(new RenderInfo { config = new TELBEVEXRendererConfig(), targetFile = System.IO.Path.GetTempFileName() }));
+			UICamera.Click(queue.m_pauseButton.gameObject);
+			Assert.True(RenderManager.Instance.IsPaused);
+			Assert.Single(RenderManager.Instance.m_renderQueueToDo);
+			Frames(2);
+			UICamera.Click(queue.GetComponentInChildren<RenderImage_QueueItem>().m_uiEventListener.gameObject);
+			UICamera.Click(queue.m_deleteButton.gameObject);
+			Assert.Empty(RenderManager.Instance.m_renderQueueToDo);
+			Close(window);
+		});
+	}
 }
