@@ -1,10 +1,12 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Object = UnityEngine.Object;
 using Xunit;
 
 // Issue 92: a size guide added to a page (Insert > Size Guide) is drawn by the slot's item prefab.
+// Issue 41: the global style panels of the start's instruction maker scene take a user's clicks.
 public class InstructionGuideTests
 {
 	[Fact]
@@ -40,5 +42,40 @@ public class InstructionGuideTests
 			Assert.True(data.ContentRect.width > 0);
 		}
 		finally { Object.DestroyImmediate(go); }
+	}
+
+	[Fact]
+	public void PartsListGlobalStyleSwitchedOffHidesThePartsListsOfTheSteps()
+	{
+		string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".ldr");
+		File.WriteAllText(path, "0 FILE m.ldr\n1 4 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n1 1 0 -48 0 1 0 0 0 1 0 0 0 1 3023.dat\n0 STEP\n");
+		LDrawFile file = ExportTests.Load(path, true);
+		file.InsData = new Ins_InsData();
+		file.InsData.InitWithLDrawFile(file);
+		Ins_StepItemDataManager.Instance.Rebuild(file, null);
+		GameObject pageView = new GameObject("PageView");
+		pageView.SetActive(false);
+		Ins_PageDesign_PageView.Current = pageView.AddComponent<Ins_PageDesign_PageView>();
+		string[,] scene = StartScene.Rows("InstructionMakerScene");
+		List<int> rows = Enumerable.Range(0, scene.GetLength(0)).Where(i => scene[i, 0].StartsWith("UI Root/InstructionMode/PageDesign/Properties") || scene[i, 0].StartsWith("UI Root/InstructionMode/PageDesign/LeftPanel")).ToList();
+		string[,] view = new string[rows.Count, 2];
+		for (int i = 0; i < rows.Count; i++) { view[i, 0] = scene[rows[i], 0]; view[i, 1] = scene[rows[i], 1]; }
+		StartScene.Build(view);
+		Transform properties = Ins_PageDesign_Properties.current.transform;
+		GameObject root = properties.root.gameObject;
+		try
+		{
+			PlayerLoopHost.RunFrame(0.02f);
+			UICamera.Click(properties.Find("TabControl/m_tabButtonList1").gameObject);
+			PlayerLoopHost.RunFrame(0.02f);
+			Ins_PageDesign_GlobalStyle_PartList panel = root.GetComponentInChildren<Ins_PageDesign_GlobalStyle_PartList>();
+			// The switch shows On; a click on it turns the parts lists off and shows Off.
+			UICamera.Click(panel.m_Button_Visible_On.gameObject);
+			PlayerLoopHost.RunFrame(0.02f);
+			Assert.True(panel.m_Button_Visible_Off.gameObject.activeInHierarchy);
+			Assert.False(panel.m_Button_Visible_On.gameObject.activeInHierarchy);
+			Assert.All(file.InsData.PageDataList.SelectMany(p => p.SlotDataList), slot => Assert.False(slot.StepItemData.IsShow_PartList));
+		}
+		finally { Object.DestroyImmediate(root); Object.DestroyImmediate(pageView); Ins_PageDesign_PageView.Current = null; File.Delete(path); }
 	}
 }
