@@ -67,6 +67,7 @@ public class CollaborationTests : IDisposable
 		edit();
 	}
 
+	// The chat line is typed in the host's chat window and sent with Return, which empties the field.
 	[Fact]
 	public void BrickAddedOnHostAppearsAtBuilderAndChatArrives()
 	{
@@ -75,12 +76,25 @@ public class CollaborationTests : IDisposable
 		LDrawPart brick = new LDrawPart("3001.dat");
 		brick.ColorCode = 4;
 		Edit(host, hostFile, () => BelleMexWrapper.Instance.addBrick(brick));
-		host.sendChatMessage("hello");
+		GameObject root = new GameObject("UI Root", typeof(UIRoot), typeof(UIPanel));
+		ChatWindow chat = ChatWindow.Instantiate();
+		try
+		{
+			PlayerLoopHost.RunFrame();
+			UIInput.selection.Insert("hello");
+			UICamera.Key(KeyCode.Return);
+			Assert.Equal("", UIInput.selection.value);
 
-		RunFramesUntil(() => builder.chatMsgList.Count == 1 && builder.TargetFile.ActiveModel.LastStep.SubParts.Count == 1);
-		LDrawPart received = builder.TargetFile.ActiveModel.LastStep.SubParts[0];
-		Assert.Equal("3001.dat 4", received.PartName + " " + received.ColorCode);
-		Assert.Equal("hello", builder.chatMsgList[0].chatString);
+			RunFramesUntil(() => builder.chatMsgList.Count == 1 && builder.TargetFile.ActiveModel.LastStep.SubParts.Count == 1);
+			LDrawPart received = builder.TargetFile.ActiveModel.LastStep.SubParts[0];
+			Assert.Equal("3001.dat 4", received.PartName + " " + received.ColorCode);
+			Assert.Equal("hello", builder.chatMsgList[0].chatString);
+		}
+		finally
+		{
+			UnityEngine.Object.DestroyImmediate(chat.gameObject);
+			UnityEngine.Object.DestroyImmediate(root);
+		}
 	}
 
 	// The other way: the host applies a builder's change (and passes it on); a builder who leaves
@@ -100,7 +114,7 @@ public class CollaborationTests : IDisposable
 	}
 
 	// Build Together, Host: the password window opened from the Host/Join window (whose tag filter is
-	// still on) takes the keyboard, and the password typed there is the session's.
+	// still on) takes the keyboard, and the password typed there and sent with Return is the session's.
 	[Fact]
 	public void HostsPasswordWindowTakesTheKeyboardAndItsTextHostsTheSession()
 	{
@@ -122,7 +136,7 @@ public class CollaborationTests : IDisposable
 				TextInputWindow window = UnityEngine.Object.FindObjectOfType<TextInputWindow>();
 				Assert.Same(window.input, UIInput.selection);
 				UIInput.selection.Insert("pw");
-				UICamera.Click(window.okButton.gameObject);
+				UICamera.Key(KeyCode.Return);
 
 				builder.join(PriviNexManager.Instance.UserId, "pw");
 				RunFramesUntil(() => host.isConnected && builder.isConnected);

@@ -159,6 +159,50 @@ public class OnlineTests : IDisposable
 		Assert.False(manager.AddToWantedList("list", list));
 	}
 
+	// Return in the start's sign-in panel (its rows of start/Program.cs) and in the wanted list's name
+	// window submits the field, with no new line in it.
+	[Fact]
+	public void ReturnSubmitsTheSignInPasswordAndTheWantedListName()
+	{
+		string[,] scene = StartScene.Rows("Scene");
+		List<int> rows = new List<int>();
+		for (int i = 0; i < scene.GetLength(0); i++)
+			if (scene[i, 0] == "UI Root" || scene[i, 0] == "UI Root/PanelForOverlay" || scene[i, 0].StartsWith("UI Root/Toolbar/LogIntoPriviNex")) rows.Add(i);
+		string[,] panelRows = new string[rows.Count, 2];
+		for (int i = 0; i < rows.Count; i++) { panelRows[i, 0] = scene[rows[i], 0]; panelRows[i, 1] = scene[rows[i], 1]; }
+		StartScene.Build(panelRows);
+		Toolbar_LogIntoPriviNex panel = Toolbar_LogIntoPriviNex.Current;
+		GameObject menu = new GameObject("Menu", typeof(MenuHandler));
+		try
+		{
+			PlayerLoopHost.RunFrame();
+			foreach (string password in new[] { "wrong", "tester-pass" })
+			{
+				UICamera.Click(panel.LogInToPriviNex.gameObject);
+				UIInput.selection.Insert("tester");
+				UICamera.Click(panel.passwordInput.gameObject);
+				UIInput.selection.Insert(password);
+				UICamera.Key(KeyCode.Return);
+				Assert.Equal(password, panel.passwordInput.value);
+				Assert.Equal(password == "wrong", panel.errorLabel.gameObject.activeSelf);
+			}
+			Assert.True(PriviNexManager.Instance.IsLoggedIn);
+
+			BelleMexWrapper.Instance.newEmptyModel();
+			menu.GetComponent<MenuHandler>().handleMenuSelection("Add to Wanted List");
+			UIInput.selection.Insert("My List");
+			UICamera.Key(KeyCode.Return);
+			Assert.Equal("The wanted list \"My List\" was added.", GameObject.Find("OkayWindow(Clone)").transform.Find("Panel/Msg").GetComponent<UILabel>().text);
+		}
+		finally
+		{
+			UnityEngine.Object.DestroyImmediate(menu);
+			UnityEngine.Object.DestroyImmediate(panel.transform.root.gameObject);
+			foreach (MonoBehaviour window in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>())
+				if (window is OkayWindow || window is TextInputWindow) UnityEngine.Object.DestroyImmediate(window.gameObject);
+		}
+	}
+
 	static Version_Date Version(string text)
 	{
 		Version_Date version = new Version_Date();
