@@ -28,6 +28,7 @@ public class Ins_PageDesign_ColorGuideSelectionDialog : MonoBehaviour
 				continue;
 			UIToggle toggle = NGUITools.AddChild<UIToggle>(dialog.list.gameObject);
 			NGUITools.AddChild<UILabel>(toggle.gameObject).text = part.Model.Description + " (" + part.ColorCode + ")";
+			NGUITools.AddWidgetCollider(toggle.gameObject);
 			dialog.items.Add(new KeyValuePair<UIToggle, LDrawPart>(toggle, part));
 		}
 		dialog.list.Reposition();
