@@ -12,6 +12,7 @@ using Xunit;
 // layout; the step editor viewport's right-click menu.
 // Issue 30: Exit, Return to Build Mode, a custom layout's page count, the page panel and the global style.
 // Issue 37: the settings of the session reach the instruction maker.
+// Issue 41: the Exit button, the guide selection dialogs' check boxes, the colour picker with image.
 public class InstructionMakerTests
 {
 	[Fact]
@@ -76,6 +77,7 @@ public class InstructionMakerTests
 		try
 		{
 			TestWindows.CloseAll();
+			Assert.NotNull(viewport.GetComponent<Collider>());
 			UICamera.Click(viewport, 1);
 			SBPopupListRoot root = viewport.GetComponent<SBPopupListRoot>();
 			Assert.True(root.isOpen);
@@ -193,5 +195,79 @@ public class InstructionMakerTests
 			Assert.True(page.IsUseGlobalStyle);
 		}
 		finally { Object.DestroyImmediate(root); Object.DestroyImmediate(pageView); Ins_PageDesign_PageView.Current = null; }
+	}
+
+	[Fact]
+	public void TheExitButtonStartsTheProgramsExitRoutine()
+	{
+		GameObject world = new GameObject("InstructionMaker");
+		world.SetActive(false);
+		Ins_GameWorldForRenderStepPreview.Current = world.AddComponent<Ins_GameWorldForRenderStepPreview>();
+		string[,] scene = StartScene.Rows("InstructionMakerScene");
+		List<int> rows = Enumerable.Range(0, scene.GetLength(0)).Where(i => scene[i, 0].StartsWith("UI Root/Menu")).ToList();
+		string[,] view = new string[rows.Count, 2];
+		for (int i = 0; i < rows.Count; i++) { view[i, 0] = scene[rows[i], 0]; view[i, 1] = scene[rows[i], 1]; }
+		StartScene.Build(view);
+		GameObject menu = GameObject.Find("Menu");
+		try
+		{
+			PlayerLoopHost.RunFrame(0.02f);
+			UICamera.Click(menu.GetComponent<Ins_MainMenu>().button_Exit.gameObject);
+			// The routine asks about each modified file, then quits.
+			Assert.True(Ins_GameWorldForRenderStepPreview.Current.IsOnExitRoutine);
+		}
+		finally { Ins_GameWorldForRenderStepPreview.Current = null; Object.DestroyImmediate(menu.transform.root.gameObject); Object.DestroyImmediate(world); }
+	}
+
+	[Fact]
+	public void TheGuideDialogsCheckBoxesTakeAClickAndOKGivesTheirParts()
+	{
+		LDrawFile file = OpenHouse();
+		file.InsData = new Ins_InsData();
+		file.InsData.InitWithLDrawFile(file);
+		Ins_StepItemDataManager.Instance.Rebuild(file, null);
+		GameObject pageView = new GameObject("PageView");
+		pageView.SetActive(false);
+		Ins_PageDesign_PageView.Current = pageView.AddComponent<Ins_PageDesign_PageView>();
+		Ins_PageDesign_PageView.Current.CurrentPageMeta = new Ins_PageDesign_PageItemMeta(file.InsData.PageDataList[0]);
+		Ins_PageDesign_SizeGuideSelectionDialog sizes = Ins_PageDesign_SizeGuideSelectionDialog.Instantiate();
+		Ins_PageDesign_ColorGuideSelectionDialog colours = Ins_PageDesign_ColorGuideSelectionDialog.Instantiate();
+		List<LDrawPart> parts = null;
+		List<ColorGuidePartInfo> infos = null;
+		sizes.onClose = list => parts = list;
+		colours.onClose = list => infos = list;
+		try
+		{
+			foreach (Component dialog in new Component[] { sizes, colours })
+			{
+				GameObject box = dialog.GetComponentInChildren<UIToggle>().gameObject;
+				Assert.NotNull(box.GetComponent<Collider>());
+				UICamera.Click(box);
+			}
+			UICamera.Click(sizes.okButton.gameObject);
+			UICamera.Click(colours.okButton.gameObject);
+			Assert.Equal("3001.dat", Assert.Single(parts).PartName);
+			Assert.Equal("3001.dat", Assert.Single(infos).partName);
+		}
+		finally { Object.DestroyImmediate(pageView); Ins_PageDesign_PageView.Current = null; }
+	}
+
+	[Fact]
+	public void TheColourPickerWithImageTakesATypedAlpha()
+	{
+		GameObject tile = new GameObject("Tile");
+		Ins_ColorPickerWithImageDialog dialog = Ins_ColorPickerWithImageDialog.Instantiate(tile.AddComponent<UIWidget>(), Color.red, "");
+		Color picked = Color.clear;
+		dialog.onColorChange = color => picked = color;
+		try
+		{
+			PlayerLoopHost.RunFrame(0.02f);
+			UIInput alpha = dialog.ColorPicker.InputFieldAlpha;
+			UICamera.Click(alpha.gameObject);
+			alpha.value = "50";
+			alpha.Submit();
+			Assert.Equal(new Color(1f, 0f, 0f, 0.5f), picked);
+		}
+		finally { Object.DestroyImmediate(dialog.gameObject); Object.DestroyImmediate(tile); }
 	}
 }
