@@ -107,7 +107,7 @@ public class Ins_MainMenu : MonoBehaviour {
         if( button_Exit != null )
 			EventDelegate.Add( button_Exit.onClick, () => {
 				if( Ins_MenuHandler.Current != null )
-					Ins_MenuHandler.Current.HandleExit();
+					Ins_MenuHandler.Current.HandleExitInstMaker();
 			} );
 
 		// The tab index maps to the mode: 0 is StepEditor and 1 is PageDesign. Other indexes are

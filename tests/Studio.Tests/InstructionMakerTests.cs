@@ -197,12 +197,12 @@ public class InstructionMakerTests
 		finally { Object.DestroyImmediate(root); Object.DestroyImmediate(pageView); Ins_PageDesign_PageView.Current = null; }
 	}
 
+	// The Exit button leaves the instruction maker for build mode, with the main model shown.
 	[Fact]
-	public void TheExitButtonStartsTheProgramsExitRoutine()
+	public void TheExitButtonReturnsToBuildMode()
 	{
-		GameObject world = new GameObject("InstructionMaker");
-		world.SetActive(false);
-		Ins_GameWorldForRenderStepPreview.Current = world.AddComponent<Ins_GameWorldForRenderStepPreview>();
+		LDrawFile file = OpenHouse();
+		file.ActiveModel = file.SubModels[2];
 		string[,] scene = StartScene.Rows("InstructionMakerScene");
 		List<int> rows = Enumerable.Range(0, scene.GetLength(0)).Where(i => scene[i, 0].StartsWith("UI Root/Menu")).ToList();
 		string[,] view = new string[rows.Count, 2];
@@ -213,10 +213,9 @@ public class InstructionMakerTests
 		{
 			PlayerLoopHost.RunFrame(0.02f);
 			UICamera.Click(menu.GetComponent<Ins_MainMenu>().button_Exit.gameObject);
-			// The routine asks about each modified file, then quits.
-			Assert.True(Ins_GameWorldForRenderStepPreview.Current.IsOnExitRoutine);
+			Assert.Same(file.SubModels[0], file.ActiveModel);
 		}
-		finally { Ins_GameWorldForRenderStepPreview.Current = null; Object.DestroyImmediate(menu.transform.root.gameObject); Object.DestroyImmediate(world); }
+		finally { Object.DestroyImmediate(menu.transform.root.gameObject); }
 	}
 
 	[Fact]
