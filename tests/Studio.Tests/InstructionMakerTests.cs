@@ -201,6 +201,7 @@ public class InstructionMakerTests
 	[Fact]
 	public void TheExitButtonReturnsToBuildMode()
 	{
+		TestWindows.CloseAll();
 		LDrawFile file = OpenHouse();
 		file.ActiveModel = file.SubModels[2];
 		string[,] scene = StartScene.Rows("InstructionMakerScene");

@@ -164,6 +164,7 @@ public class OnlineTests : IDisposable
 	[Fact]
 	public void ReturnSubmitsTheSignInPasswordAndTheWantedListName()
 	{
+		TestWindows.CloseAll();
 		string[,] scene = StartScene.Rows("Scene");
 		List<int> rows = new List<int>();
 		for (int i = 0; i < scene.GetLength(0); i++)

@@ -144,6 +144,8 @@ public class RenderWindowViewTests : IClassFixture<EmptyModelScene>
 			Assert.Equal(!logo, RenderPref.Instance.Eyesight_IsStudLogo);
 			Assert.Equal(!logo, tab.m_StudLogoOnOff.m_ContentList[0].activeSelf);
 			Assert.Equal(30f, tab.m_orbitControl.fai * Mathf.Rad2Deg, 3);
+			// Back as it was: the settings are kept for the tests that follow.
+			UICamera.Click(tab.m_StudLogoOnOff.m_ContentList[logo ? 1 : 0]);
 			Close(RenderImageWindow.Current);
 		});
 	}
