@@ -250,6 +250,21 @@ static class Program
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList0", "UIWidget Ins_PageDesign_Properties_Page" },
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList1", "UIWidget Ins_PageDesign_Properties_Step active=false" },
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList1/StepComponent", "UIWidget Ins_PageDesign_StepProperties_StepComponent" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList1/StepComponent/m_TabControl_StepNumberVisible", "UIWidget SBTabControl m_tabButtonList=m_Button_StepNumberVisible_On|m_Button_StepNumberVisible_Off m_ContentList=m_Button_StepNumberVisible_On|m_Button_StepNumberVisible_Off" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList1/StepComponent/m_TabControl_StepNumberVisible/m_Button_StepNumberVisible_On", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList1/StepComponent/m_TabControl_StepNumberVisible/m_Button_StepNumberVisible_On/Label", "UILabel text=On" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList1/StepComponent/m_TabControl_StepNumberVisible/m_Button_StepNumberVisible_Off", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList1/StepComponent/m_TabControl_StepNumberVisible/m_Button_StepNumberVisible_Off/Label", "UILabel text=Off" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList1/StepComponent/m_TabControl_PartsListVisible", "UIWidget SBTabControl m_tabButtonList=m_Button_PartsListVisible_On|m_Button_PartsListVisible_Off m_ContentList=m_Button_PartsListVisible_On|m_Button_PartsListVisible_Off" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList1/StepComponent/m_TabControl_PartsListVisible/m_Button_PartsListVisible_On", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList1/StepComponent/m_TabControl_PartsListVisible/m_Button_PartsListVisible_On/Label", "UILabel text=On" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList1/StepComponent/m_TabControl_PartsListVisible/m_Button_PartsListVisible_Off", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList1/StepComponent/m_TabControl_PartsListVisible/m_Button_PartsListVisible_Off/Label", "UILabel text=Off" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList1/StepComponent/m_TabControl_SubModelVisible", "UIWidget SBTabControl m_tabButtonList=m_Button_SubModelVisible_On|m_Button_SubModelVisible_Off m_ContentList=m_Button_SubModelVisible_On|m_Button_SubModelVisible_Off" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList1/StepComponent/m_TabControl_SubModelVisible/m_Button_SubModelVisible_On", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList1/StepComponent/m_TabControl_SubModelVisible/m_Button_SubModelVisible_On/Label", "UILabel text=On" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList1/StepComponent/m_TabControl_SubModelVisible/m_Button_SubModelVisible_Off", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList1/StepComponent/m_TabControl_SubModelVisible/m_Button_SubModelVisible_Off/Label", "UILabel text=Off" },
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList1/StepScale", "UIWidget Ins_PageDesign_StepProperties_StepScale" },
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList1/CameraSetup", "UIWidget Ins_PageDesign_StepPreviewProperties_CameraSetup" },
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList1/CameraSetup/m_cameraThetaTextField", "UIWidget BoxCollider UIInput" },
@@ -258,12 +273,36 @@ static class Program
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList2", "UIWidget Ins_PageDesign_Properties_PartsList active=false" },
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList3", "UIWidget Ins_PageDesign_properties_StepNumber active=false" },
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList4", "UIWidget Ins_PageDesign_StepProperties_SubModel_Style active=false" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList4/m_TabControl_Visiblity", "UIWidget SBTabControl m_tabButtonList=m_Button_Visiblity_On|m_Button_Visiblity_Off m_ContentList=m_Button_Visiblity_On|m_Button_Visiblity_Off" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList4/m_TabControl_Visiblity/m_Button_Visiblity_On", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList4/m_TabControl_Visiblity/m_Button_Visiblity_On/Label", "UILabel text=On" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList4/m_TabControl_Visiblity/m_Button_Visiblity_Off", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList4/m_TabControl_Visiblity/m_Button_Visiblity_Off/Label", "UILabel text=Off" },
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList4/StepScale", "UIWidget Ins_PageDesign_StepProperties_StepScale IsForSubModelPreviewPreview=true" },
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList4/CameraSetup", "UIWidget Ins_PageDesign_StepPreviewProperties_CameraSetup IsForSubModelPreviewPreview=true" },
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList4/CameraSetup/m_cameraThetaTextField", "UIWidget BoxCollider UIInput" },
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList4/CameraSetup/m_cameraFaiTextField", "UIWidget BoxCollider UIInput" },
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList4/ModelOrientation", "UIWidget Ins_PageDesign_StepPreviewProperties_ModelOrientation IsForSubModelPreviewPreview=true" },
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList5", "UIWidget Ins_PageDesign_CallOutProperties active=false" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList5/m_TabControl_CallOutLayout", "UIWidget SBTabControl" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList5/m_TabControl_CallOutLayout/m_tabButtonList0", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList5/m_TabControl_CallOutLayout/m_tabButtonList0/Label", "UILabel text=Rows" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList5/m_TabControl_CallOutLayout/m_tabButtonList1", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList5/m_TabControl_CallOutLayout/m_tabButtonList1/Label", "UILabel text=Columns" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList5/m_TabControl_Multiplier_Visiblity", "UIWidget SBTabControl m_tabButtonList=m_Button_Multiplier_Visiblity_On|m_Button_Multiplier_Visiblity_Off m_ContentList=m_Button_Multiplier_Visiblity_On|m_Button_Multiplier_Visiblity_Off" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList5/m_TabControl_Multiplier_Visiblity/m_Button_Multiplier_Visiblity_On", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList5/m_TabControl_Multiplier_Visiblity/m_Button_Multiplier_Visiblity_On/Label", "UILabel text=On" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList5/m_TabControl_Multiplier_Visiblity/m_Button_Multiplier_Visiblity_Off", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList5/m_TabControl_Multiplier_Visiblity/m_Button_Multiplier_Visiblity_Off/Label", "UILabel text=Off" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList5/m_TabControl_ArrowStyle", "UIWidget SBTabControl" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList5/m_TabControl_ArrowStyle/m_tabButtonList0", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList5/m_TabControl_ArrowStyle/m_tabButtonList0/Label", "UILabel text=Empty_Head" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList5/m_TabControl_ArrowStyle/m_tabButtonList1", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList5/m_TabControl_ArrowStyle/m_tabButtonList1/Label", "UILabel text=Filled_Head" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList5/m_TabControl_ArrowStyle/m_tabButtonList2", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList5/m_TabControl_ArrowStyle/m_tabButtonList2/Label", "UILabel text=No_Heads" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList5/m_TabControl_ArrowStyle/m_tabButtonList3", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList5/m_TabControl_ArrowStyle/m_tabButtonList3/Label", "UILabel text=None" },
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList5/m_Widget_Multiplier", "UIWidget" },
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList6", "UIWidget Ins_PageDesign_Properties_CalloutStep active=false" },
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList6/StepScale", "UIWidget Ins_PageDesign_StepProperties_StepScale IsForCalloutStepPreview=true" },
@@ -273,12 +312,48 @@ static class Program
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList6/ModelOrientation", "UIWidget Ins_PageDesign_StepPreviewProperties_ModelOrientation IsForCalloutStepPreview=true" },
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList7", "UIWidget Ins_PageDesign_Properties_Image active=false" },
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList8", "UIWidget Ins_PageDesign_Properties_Text active=false" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList8/m_TabControl_HorizontalAlignment", "UIWidget SBTabControl" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList8/m_TabControl_HorizontalAlignment/m_tabButtonList0", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList8/m_TabControl_HorizontalAlignment/m_tabButtonList0/Label", "UILabel text=Left" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList8/m_TabControl_HorizontalAlignment/m_tabButtonList1", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList8/m_TabControl_HorizontalAlignment/m_tabButtonList1/Label", "UILabel text=Center" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList8/m_TabControl_HorizontalAlignment/m_tabButtonList2", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList8/m_TabControl_HorizontalAlignment/m_tabButtonList2/Label", "UILabel text=Right" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList8/m_TabControl_HorizontalAlignment/m_tabButtonList3", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList8/m_TabControl_HorizontalAlignment/m_tabButtonList3/Label", "UILabel text=Justify" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList8/m_TabControl_VerticalAlignment", "UIWidget SBTabControl" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList8/m_TabControl_VerticalAlignment/m_tabButtonList0", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList8/m_TabControl_VerticalAlignment/m_tabButtonList0/Label", "UILabel text=Top" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList8/m_TabControl_VerticalAlignment/m_tabButtonList1", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList8/m_TabControl_VerticalAlignment/m_tabButtonList1/Label", "UILabel text=Center" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList8/m_TabControl_VerticalAlignment/m_tabButtonList2", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList8/m_TabControl_VerticalAlignment/m_tabButtonList2/Label", "UILabel text=Bottom" },
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList9", "UIWidget Ins_PageDesign_Properties_Arrow active=false" },
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList10", "UIWidget Ins_PageDesign_Properties_SizeGuide active=false" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList10/m_TabControl_Visible", "UIWidget SBTabControl m_tabButtonList=m_Button_Visible_On|m_Button_Visible_Off m_ContentList=m_Button_Visible_On|m_Button_Visible_Off" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList10/m_TabControl_Visible/m_Button_Visible_On", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList10/m_TabControl_Visible/m_Button_Visible_On/Label", "UILabel text=On" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList10/m_TabControl_Visible/m_Button_Visible_Off", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList10/m_TabControl_Visible/m_Button_Visible_Off/Label", "UILabel text=Off" },
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList11", "UIWidget Ins_PageDesign_BOMProperties active=false" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList11/m_TabControl_Layout", "UIWidget SBTabControl" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList11/m_TabControl_Layout/m_tabButtonList0", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList11/m_TabControl_Layout/m_tabButtonList0/Label", "UILabel text=Rows" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList11/m_TabControl_Layout/m_tabButtonList1", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList11/m_TabControl_Layout/m_tabButtonList1/Label", "UILabel text=Columns" },
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList12", "UIWidget Ins_PageDesign_Properties_Lock active=false" },
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList13", "UIWidget Ins_PageDesign_Properties_BufferExchange active=false" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList13/m_TabControl_ArrowVisible", "UIWidget SBTabControl m_tabButtonList=m_Button_ArrowVisible_On|m_Button_ArrowVisible_Off m_ContentList=m_Button_ArrowVisible_On|m_Button_ArrowVisible_Off" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList13/m_TabControl_ArrowVisible/m_Button_ArrowVisible_On", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList13/m_TabControl_ArrowVisible/m_Button_ArrowVisible_On/Label", "UILabel text=On" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList13/m_TabControl_ArrowVisible/m_Button_ArrowVisible_Off", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList13/m_TabControl_ArrowVisible/m_Button_ArrowVisible_Off/Label", "UILabel text=Off" },
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList14", "UIWidget Ins_PageDesign_Properties_ColorGuide active=false" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList14/m_TabControl_FontVisibility", "UIWidget SBTabControl m_tabButtonList=m_Button_FontVisibility_On|m_Button_FontVisibility_Off m_ContentList=m_Button_FontVisibility_On|m_Button_FontVisibility_Off" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList14/m_TabControl_FontVisibility/m_Button_FontVisibility_On", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList14/m_TabControl_FontVisibility/m_Button_FontVisibility_On/Label", "UILabel text=On" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList14/m_TabControl_FontVisibility/m_Button_FontVisibility_Off", "UIWidget BoxCollider SBButton" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList14/m_TabControl_FontVisibility/m_Button_FontVisibility_Off/Label", "UILabel text=Off" },
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList1", "UIWidget Ins_PageDesign_GlobalStyle active=false" },
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList1/m_Page", "UIWidget CollapsableWidget Ins_PageDesign_GlobalStyle_Page" },
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList1/m_StepNumber", "UIWidget CollapsableWidget Ins_PageDesign_GlobalStyle_StepNumber" },
@@ -511,7 +586,9 @@ static class Program
 
 	// A "Field=Path" entry: the field of the component before it refers to the prefab Resources.Load
 	// gives for Path (an underscore in Path stands for a space), as a scene refers to a prefab asset,
-	// or to the scene's object at Path when there is one. A field or property of another type takes
+	// or to the scene's object at Path when there is one (SceneObject); a List<T> of objects, to the scene's
+	// objects at the paths between '|' (one object in two lists: a tab control whose tab buttons are its
+	// contents). A field or property of another type takes
 	// the value as a prefab line's (Resources.ParseValue: a number, bool, enum name or string; a
 	// List<string> the parts between '|', menu entries), as the scene holds a camera's settings; "Field.Member"
 	// is a member of the object in the field (a widget's anchor: leftAnchor.target=UI_Root).
@@ -525,10 +602,18 @@ static class Program
 		PropertyInfo p = f == null ? owner?.GetType().GetProperty(names[names.Length - 1]) : null;
 		Type type = f != null ? f.FieldType : p?.PropertyType;
 		object value = null;
-		if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
+		Type et = type != null && type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
+		if (et == typeof(GameObject) || (et != null && typeof(Component).IsAssignableFrom(et)))
 		{
-			GameObject scene;
-			value = made.TryGetValue(path, out scene) ? scene : (object)(Resources.Load(path) as GameObject);
+			System.Collections.IList list = (System.Collections.IList)Activator.CreateInstance(type);
+			foreach (string part in path.Split('|'))
+				list.Add(et == typeof(GameObject) ? (object)SceneObject(c, part, made) : SceneObject(c, part, made)?.GetComponent(et));
+			value = list.Contains(null) ? null : list;
+		}
+		else if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
+		{
+			GameObject scene = SceneObject(c, path, made);
+			value = scene != null ? scene : (object)(Resources.Load(path) as GameObject);
 			if (value != null && type != typeof(GameObject)) value = ((GameObject)value).GetComponent(type);
 		}
 		else if (type != null && !typeof(UnityEngine.Object).IsAssignableFrom(type))
@@ -544,6 +629,15 @@ static class Program
 		if (f != null) f.SetValue(owner, value);
 		else p.SetValue(owner, value, null);
 		if (blank != null && blank.name == f.Name) UnityEngine.Object.DestroyImmediate(blank);
+	}
+
+	// The scene's object at a row's path (an underscore there a space or itself), from the scene's top or
+	// under the component's object (a tab control's On and Off buttons: m_tabButtonList=On|Off).
+	static GameObject SceneObject(Component c, string path, Dictionary<string, GameObject> made)
+	{
+		foreach (KeyValuePair<string, GameObject> m in made)
+			if (m.Key.Replace('_', ' ') == path || (m.Value.transform.IsChildOf(c.transform) && m.Key.Replace('_', ' ').EndsWith("/" + path))) return m.Value;
+		return null;
 	}
 
 	// A "layer=NAME" entry: the object and everything under it are on that layer (the interface's
