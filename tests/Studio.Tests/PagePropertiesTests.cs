@@ -4,7 +4,8 @@ using UnityEngine;
 using Xunit;
 
 // The page design's properties panel as the start's instruction maker scene gives it (its rows of
-// start/Program.cs), with a page view that has a text item selected.
+// start/Program.cs), with a page view that has a text item selected; and in the whole scene, a page's
+// panel as a user works it (issue 41, item 3).
 public class PagePropertiesTests : IDisposable
 {
 	GameObject m_uiRoot, m_pageView;
@@ -49,5 +50,42 @@ public class PagePropertiesTests : IDisposable
 		Assert.Equal("22", panel.m_Input_Size.value);
 		Assert.Equal("Arial", panel.m_PopUpRoot_Typeface.valueLabel.text);
 		Assert.Null(properties.GetComponentInChildren<Ins_PageDesign_Properties_Page>());
+	}
+
+	[Fact]
+	public void ThePagePanelsFillCheckBoxAndTypedBorderRadiusChangeThePage()
+	{
+		AppDomain domain = AppDomain.CreateDomain("PageProperties", null, AppDomain.CurrentDomain.SetupInformation);
+		try { domain.DoCallBack(FillAndRadius); }
+		finally { AppDomain.Unload(domain); }
+	}
+
+	static void FillAndRadius()
+	{
+		string[,] rows = StartScene.Rows("InstructionMakerScene");
+		UnityEngine.SceneManagement.SceneManager.RegisterScene("InstructionMaker", () => StartScene.Build(rows));
+		StartScene.Load("Main");
+		EmptyModelScene.Frames(30);
+		string path = System.IO.Path.GetTempFileName() + ".mpd";
+		System.IO.File.WriteAllText(path, "0 FILE h.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n0 NOFILE\n");
+		ExportTests.Load(path, true);
+		System.IO.File.Delete(path);
+		MenuHandler.Current.HandleInstMaker2();
+		PlayerLoopHost.LoadRequestedScene();
+		EmptyModelScene.Frames(30);
+		InstructionModeUIManager.Current.Mode = InstructionModeUIManager.ModeT.PageDesign;
+		EmptyModelScene.Frames(10);
+		Ins_PageItemData page = Ins_PageDesign_PageView.Current.CurrentPageMeta.PageData;
+		Ins_PageDesign_Properties_Page panel = Ins_PageDesign_Properties.current.GetComponentInChildren<Ins_PageDesign_Properties_Page>();
+		Assert.True(page.IsPageUseBgColor);
+
+		UICamera.Click(panel.m_Button_Colors_Fill_CheckBox.gameObject);
+		UICamera.Click(panel.m_Input_Border_Radius.gameObject);
+		panel.m_Input_Border_Radius.Insert("12");
+		UICamera.Click(panel.m_Input_SlotSpacingX.gameObject);
+		EmptyModelScene.Frames(2);
+
+		Assert.False(page.IsPageUseBgColor);
+		Assert.Equal(12, page.PageBorderRadius);
 	}
 }
