@@ -179,11 +179,7 @@ public class InstructionMakerTests
 		GameObject pageView = new GameObject("PageView");
 		pageView.SetActive(false);
 		Ins_PageDesign_PageView.Current = pageView.AddComponent<Ins_PageDesign_PageView>();
-		string[,] scene = StartScene.Rows("InstructionMakerScene");
-		List<int> rows = Enumerable.Range(0, scene.GetLength(0)).Where(i => scene[i, 0].StartsWith("UI Root/InstructionMode/PageDesign/Properties")).ToList();
-		string[,] view = new string[rows.Count, 2];
-		for (int i = 0; i < rows.Count; i++) { view[i, 0] = scene[rows[i], 0]; view[i, 1] = scene[rows[i], 1]; }
-		StartScene.Build(view);
+		StartScene.Build("InstructionMakerScene", path => path.StartsWith("UI Root/InstructionMode/PageDesign/Properties"));
 		GameObject root = Ins_PageDesign_Properties.current.transform.root.gameObject;
 		try
 		{
@@ -204,11 +200,7 @@ public class InstructionMakerTests
 		TestWindows.CloseAll();
 		LDrawFile file = OpenHouse();
 		file.ActiveModel = file.SubModels[2];
-		string[,] scene = StartScene.Rows("InstructionMakerScene");
-		List<int> rows = Enumerable.Range(0, scene.GetLength(0)).Where(i => scene[i, 0].StartsWith("UI Root/Menu")).ToList();
-		string[,] view = new string[rows.Count, 2];
-		for (int i = 0; i < rows.Count; i++) { view[i, 0] = scene[rows[i], 0]; view[i, 1] = scene[rows[i], 1]; }
-		StartScene.Build(view);
+		StartScene.Build("InstructionMakerScene", path => path.StartsWith("UI Root/Menu"));
 		GameObject menu = GameObject.Find("Menu");
 		try
 		{

@@ -165,13 +165,7 @@ public class OnlineTests : IDisposable
 	public void ReturnSubmitsTheSignInPasswordAndTheWantedListName()
 	{
 		TestWindows.CloseAll();
-		string[,] scene = StartScene.Rows("Scene");
-		List<int> rows = new List<int>();
-		for (int i = 0; i < scene.GetLength(0); i++)
-			if (scene[i, 0] == "UI Root" || scene[i, 0] == "UI Root/PanelForOverlay" || scene[i, 0].StartsWith("UI Root/Toolbar/LogIntoPriviNex")) rows.Add(i);
-		string[,] panelRows = new string[rows.Count, 2];
-		for (int i = 0; i < rows.Count; i++) { panelRows[i, 0] = scene[rows[i], 0]; panelRows[i, 1] = scene[rows[i], 1]; }
-		StartScene.Build(panelRows);
+		StartScene.Build("Scene", path => path == "UI Root" || path == "UI Root/PanelForOverlay" || path.StartsWith("UI Root/Toolbar/LogIntoPriviNex"));
 		Toolbar_LogIntoPriviNex panel = Toolbar_LogIntoPriviNex.Current;
 		GameObject menu = new GameObject("Menu", typeof(MenuHandler));
 		try

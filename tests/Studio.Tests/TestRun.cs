@@ -41,6 +41,19 @@ static class StartScene
 		Program().GetMethod("Build", Private).Invoke(null, new object[] { rows });
 	}
 
+	// The rows of a scene ("Scene" or "InstructionMakerScene") whose paths pass keep, made and woken as
+	// the start does: a part of the scene for a test.
+	public static void Build(string table, System.Func<string, bool> keep)
+	{
+		string[,] rows = Rows(table);
+		System.Collections.Generic.List<int> kept = new System.Collections.Generic.List<int>();
+		for (int i = 0; i < rows.GetLength(0); i++)
+			if (keep(rows[i, 0])) kept.Add(i);
+		string[,] part = new string[kept.Count, 2];
+		for (int i = 0; i < kept.Count; i++) { part[i, 0] = rows[kept[i], 0]; part[i, 1] = rows[kept[i], 1]; }
+		Build(part);
+	}
+
 	// The builder's scene, loaded under the given name.
 	public static void Load(string name)
 	{
