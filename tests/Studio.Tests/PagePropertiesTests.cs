@@ -53,7 +53,7 @@ public class PagePropertiesTests : IDisposable
 	}
 
 	[Fact]
-	public void ThePagePanelsFillCheckBoxAndTypedBorderRadiusChangeThePage()
+	public void ThePagePanelsFillTileCheckBoxAndTypedBorderRadiusChangeThePage()
 	{
 		AppDomain domain = AppDomain.CreateDomain("PageProperties", null, AppDomain.CurrentDomain.SetupInformation);
 		try { domain.DoCallBack(FillAndRadius); }
@@ -78,6 +78,15 @@ public class PagePropertiesTests : IDisposable
 		Ins_PageItemData page = Ins_PageDesign_PageView.Current.CurrentPageMeta.PageData;
 		Ins_PageDesign_Properties_Page panel = Ins_PageDesign_Properties.current.GetComponentInChildren<Ins_PageDesign_Properties_Page>();
 		Assert.True(page.IsPageUseBgColor);
+
+		// The fill tile opens the colour picker beside it; the colour typed there fills the page.
+		UICamera.Click(panel.m_Button_Colors_Fill_Tile.gameObject);
+		EmptyModelScene.Frames(2);
+		Ins_ColorPickerWithImageDialog picker = UnityEngine.Object.FindObjectOfType<Ins_ColorPickerWithImageDialog>();
+		picker.ColorPicker.InputFieldHexaCode.value = "FF0000";
+		picker.ColorPicker.InputFieldHexaCode.Submit();
+		UICamera.Click(picker.closeButton.gameObject);
+		Assert.Equal(UnityEngine.Color.red, page.PageBgColor);
 
 		UICamera.Click(panel.m_Button_Colors_Fill_CheckBox.gameObject);
 		UICamera.Click(panel.m_Input_Border_Radius.gameObject);
