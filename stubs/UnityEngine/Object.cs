@@ -6,7 +6,8 @@
 // that code written for fields wired in the editor runs; a type already being built up the chain, a chain
 // deeper than 8, and fields typed plainly Component, Behaviour or MonoBehaviour are left null. A blank
 // made for a control a pointer clicks (a class named in s_Clickable, or one derived from it) also gets a
-// BoxCollider, as a control's widget has one in a prefab, so that the pointer can reach it. A blank
+// BoxCollider and, when it has none, a UIWidget, as a control is a widget with a collider in a prefab, so
+// that the pointer can reach it (and a colour tile can place the picker it opens beside itself). A blank
 // input (UIInput) is a one-line field: its blank label holds one line (mMaxLineCount 1), so Return submits it.
 using System;
 using System.Collections;
@@ -453,7 +454,13 @@ namespace UnityEngine
 				else if (ft == typeof(Transform)) value = child.transform;
 				else value = child.AddComponent(ft, chain);
 				for (Type t = ft; t != null && !isGo; t = t.BaseType)
-					if (Array.IndexOf(s_Clickable, t.Name) >= 0) { child.AddComponent(typeof(BoxCollider), chain); break; }
+					if (Array.IndexOf(s_Clickable, t.Name) >= 0)
+					{
+						child.AddComponent(typeof(BoxCollider), chain);
+						Type widget = Resources.FindType("UIWidget");
+						if (widget != null && child.GetComponent(widget) == null) child.AddComponent(widget, chain);
+						break;
+					}
 				if (ft.Name == "UIInput" && ft.GetField("label")?.GetValue(value) is Component label && label.transform.parent == child.transform)
 					label.GetType().GetField("mMaxLineCount", BindingFlags.Instance | BindingFlags.NonPublic)?.SetValue(label, 1);
 				f.SetValue(c, value);
