@@ -154,4 +154,21 @@ public class BuilderWindowsTests : IClassFixture<EmptyModelScene>
 			Assert.Equal(45 * Mathf.Deg2Rad, step.CameraControlInfo.theta, 4);
 		});
 	}
+
+	// A palette category's popup (right click on its title): Delete all hides its parts from the master
+	// palette; the alert's check box, ticked, keeps that alert from showing again.
+	[Fact]
+	public void PaletteCategorysDeleteAllHidesItsPartsAndTheAlertKeepsItsCheckBox()
+	{
+		In(() => {
+			UICamera.Click(GameObject.Find("flowlayout/Bricks/Title"), 1);
+			Frames(2);
+			Click(GameObject.Find("Title_PopUp/FlowLayout/Delete all"));
+			AlertWindowWithCheckBox alert = UnityEngine.Object.FindObjectOfType<AlertWindowWithCheckBox>();
+			Click(alert.checkBox.gameObject);
+			Click(alert.okButton.gameObject);
+			Assert.True(Preferences.Instance.BelleMexConfig.DontShowAlertOnHidePartFromMasterPalette);
+			Assert.Contains(BucketLibrary.Instance.HiddenParts.AllBucketItemList, item => item.ModelName == "3001");
+		});
+	}
 }
