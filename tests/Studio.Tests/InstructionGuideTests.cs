@@ -45,7 +45,7 @@ public class InstructionGuideTests
 	}
 
 	[Fact]
-	public void PartsListGlobalStyleSwitchedOffHidesThePartsListsOfTheSteps()
+	public void PartsListGlobalStyleSwitchedOffHidesThePartsListsAndItsWeightPopupSetsTheirWeight()
 	{
 		string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".ldr");
 		File.WriteAllText(path, "0 FILE m.ldr\n1 4 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n1 1 0 -48 0 1 0 0 0 1 0 0 0 1 3023.dat\n0 STEP\n");
@@ -56,7 +56,7 @@ public class InstructionGuideTests
 		GameObject pageView = new GameObject("PageView");
 		pageView.SetActive(false);
 		Ins_PageDesign_PageView.Current = pageView.AddComponent<Ins_PageDesign_PageView>();
-		StartScene.Build("InstructionMakerScene", path => path.StartsWith("UI Root/InstructionMode/PageDesign/Properties") || path.StartsWith("UI Root/InstructionMode/PageDesign/LeftPanel"));
+		StartScene.Build("InstructionMakerScene", path => path == "UI Root/Camera_UI" || path.StartsWith("UI Root/InstructionMode/PageDesign/Properties") || path.StartsWith("UI Root/InstructionMode/PageDesign/LeftPanel"));
 		Transform properties = Ins_PageDesign_Properties.current.transform;
 		GameObject root = properties.root.gameObject;
 		try
@@ -71,6 +71,10 @@ public class InstructionGuideTests
 			Assert.True(panel.m_Button_Visible_Off.gameObject.activeInHierarchy);
 			Assert.False(panel.m_Button_Visible_On.gameObject.activeInHierarchy);
 			Assert.All(file.InsData.PageDataList.SelectMany(p => p.SlotDataList), slot => Assert.False(slot.StepItemData.IsShow_PartList));
+			// Its weight popup opens its list; the weight chosen there is the parts lists' style.
+			UICamera.Click(panel.m_PopUpRoot_Weight.gameObject);
+			UICamera.Click(panel.m_PopUpRoot_Weight.PopUpGO.transform.Find("FlowLayout/Bold").gameObject);
+			Assert.Equal(FontStyle.Bold, file.InsData.StyleData.PartsListFontStyle);
 		}
 		finally { Object.DestroyImmediate(root); Object.DestroyImmediate(pageView); Ins_PageDesign_PageView.Current = null; File.Delete(path); }
 	}
