@@ -47,6 +47,7 @@ public class InstructionGuideTests
 	[Fact]
 	public void PartsListGlobalStyleSwitchedOffHidesThePartsListsAndItsWeightPopupSetsTheirWeight()
 	{
+		TestWindows.CloseAll();
 		string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".ldr");
 		File.WriteAllText(path, "0 FILE m.ldr\n1 4 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n1 1 0 -48 0 1 0 0 0 1 0 0 0 1 3023.dat\n0 STEP\n");
 		LDrawFile file = ExportTests.Load(path, true);
