@@ -251,7 +251,7 @@ static class Program
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList0/m_Button_Colors_Border_Tile", "UIWidget BoxCollider SBButton" },
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList0/m_Button_Colors_Fill_Tile", "UIWidget BoxCollider SBButton" },
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList0/m_Button_LineSeparator_Tile", "UIWidget BoxCollider SBButton" },
-		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList1", "UIWidget Ins_PageDesign_Properties_Step active=false" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList1", "UIWidget Ins_PageDesign_Properties_Step m_WidgetList_childWidgetList=StepComponent|StepScale|CameraSetup|ModelOrientation active=false" },
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList1/StepComponent", "UIWidget Ins_PageDesign_StepProperties_StepComponent" },
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList1/StepComponent/m_TabControl_StepNumberVisible", "UIWidget SBTabControl m_tabButtonList=m_Button_StepNumberVisible_On|m_Button_StepNumberVisible_Off m_ContentList=m_Button_StepNumberVisible_On|m_Button_StepNumberVisible_Off" },
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList1/StepComponent/m_TabControl_StepNumberVisible/m_Button_StepNumberVisible_On", "UIWidget BoxCollider SBButton" },
