@@ -51,12 +51,7 @@ public class InstructionGuideTests
 		string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".ldr");
 		File.WriteAllText(path, "0 FILE m.ldr\n1 4 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n1 1 0 -48 0 1 0 0 0 1 0 0 0 1 3023.dat\n0 STEP\n");
 		LDrawFile file = ExportTests.Load(path, true);
-		file.InsData = new Ins_InsData();
-		file.InsData.InitWithLDrawFile(file);
-		Ins_StepItemDataManager.Instance.Rebuild(file, null);
-		GameObject pageView = new GameObject("PageView");
-		pageView.SetActive(false);
-		Ins_PageDesign_PageView.Current = pageView.AddComponent<Ins_PageDesign_PageView>();
+		GameObject pageView = InstructionMakerTests.PageDesignOf(file);
 		StartScene.Build("InstructionMakerScene", path => path == "UI Root/Camera_UI" || path.StartsWith("UI Root/InstructionMode/PageDesign/Properties") || path.StartsWith("UI Root/InstructionMode/PageDesign/LeftPanel"));
 		Transform properties = Ins_PageDesign_Properties.current.transform;
 		GameObject root = properties.root.gameObject;

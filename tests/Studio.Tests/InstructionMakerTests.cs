@@ -104,6 +104,18 @@ public class InstructionMakerTests
 		return file;
 	}
 
+	// The file's instructions, and an inactive page view (Ins_PageDesign_PageView.Current) to show them.
+	internal static GameObject PageDesignOf(LDrawFile file)
+	{
+		file.InsData = new Ins_InsData();
+		file.InsData.InitWithLDrawFile(file);
+		Ins_StepItemDataManager.Instance.Rebuild(file, null);
+		GameObject pageView = new GameObject("PageView");
+		pageView.SetActive(false);
+		Ins_PageDesign_PageView.Current = pageView.AddComponent<Ins_PageDesign_PageView>();
+		return pageView;
+	}
+
 	[Fact]
 	public void ExitStartsTheProgramsExitRoutineWithoutAPromptOfItsOwn()
 	{
@@ -215,12 +227,7 @@ public class InstructionMakerTests
 	public void TheGuideDialogsCheckBoxesTakeAClickAndOKGivesTheirParts()
 	{
 		LDrawFile file = OpenHouse();
-		file.InsData = new Ins_InsData();
-		file.InsData.InitWithLDrawFile(file);
-		Ins_StepItemDataManager.Instance.Rebuild(file, null);
-		GameObject pageView = new GameObject("PageView");
-		pageView.SetActive(false);
-		Ins_PageDesign_PageView.Current = pageView.AddComponent<Ins_PageDesign_PageView>();
+		GameObject pageView = PageDesignOf(file);
 		Ins_PageDesign_PageView.Current.CurrentPageMeta = new Ins_PageDesign_PageItemMeta(file.InsData.PageDataList[0]);
 		Ins_PageDesign_SizeGuideSelectionDialog sizes = Ins_PageDesign_SizeGuideSelectionDialog.Instantiate();
 		Ins_PageDesign_ColorGuideSelectionDialog colours = Ins_PageDesign_ColorGuideSelectionDialog.Instantiate();
