@@ -52,6 +52,23 @@ public class PagePropertiesTests : IDisposable
 		Assert.Null(properties.GetComponentInChildren<Ins_PageDesign_Properties_Page>());
 	}
 
+	// A page's text item holds several lines: Return there adds a new line (one-line fields submit).
+	[Fact]
+	public void ReturnInAPagesTextItemAddsANewLine()
+	{
+		GameObject item = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("InstructionMaker/TextItem"));
+		try
+		{
+			UIInput input = item.GetComponentInChildren<UIInput>();
+			UICamera.Click(input.gameObject);
+			UIInput.selection.Insert("line one");
+			UICamera.Key(KeyCode.Return);
+			UIInput.selection.Insert("line two");
+			Assert.Equal("line one\nline two", input.value);
+		}
+		finally { UnityEngine.Object.DestroyImmediate(item); }
+	}
+
 	[Fact]
 	public void ThePagePanelsFillTileCheckBoxAndTypedBorderRadiusChangeThePage()
 	{
