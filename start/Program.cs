@@ -791,14 +791,9 @@ static class Program
 		PropertyInfo p = f == null ? owner?.GetType().GetProperty(names[names.Length - 1]) : null;
 		Type type = f != null ? f.FieldType : p?.PropertyType;
 		object value = null;
-		Type et = type != null && type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
-		if (et == typeof(GameObject) || (et != null && typeof(Component).IsAssignableFrom(et)))
-		{
-			System.Collections.IList list = (System.Collections.IList)Activator.CreateInstance(type);
-			foreach (string part in path.Split('|'))
-				list.Add(et == typeof(GameObject) ? (object)SceneObject(c, part, made) : SceneObject(c, part, made)?.GetComponent(et));
+		System.Collections.IList list = type == null ? null : Resources.ObjectList(type, path, part => SceneObject(c, part, made));
+		if (list != null)
 			value = list.Contains(null) ? null : list;
-		}
 		else if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
 		{
 			GameObject scene = SceneObject(c, path, made);
