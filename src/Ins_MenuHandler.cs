@@ -12,7 +12,7 @@ public class Ins_MenuHandler : MonoBehaviour
 	public static Ins_MenuHandler Current;
 
 	/// <summary>
-	/// The builder's scene, loaded again by HandleExitInstMaker.
+	/// The builder's scene, loaded again by HandleReturnToBuildMode.
 	/// </summary>
 	public static string BuilderSceneName = "Main";
 
@@ -65,11 +65,11 @@ public class Ins_MenuHandler : MonoBehaviour
 		case "preferences":
 			Ins_PreferencesWindow.Instantiate();
 			break;
-		case "exit instruction maker":
 		case "build mode":
 		case "return to build mode":
-			HandleExitInstMaker();
+			HandleReturnToBuildMode();
 			break;
+		case "exit instruction maker":
 		case "quit":
 		case "exit":
 			HandleExit(callback);
@@ -258,9 +258,17 @@ public class Ins_MenuHandler : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Goes back to the builder's scene; the model goes along (BelleMex lives on).
+	/// The Exit button's command: the program's exit, as the menu's Exit.
 	/// </summary>
 	public void HandleExitInstMaker()
+	{
+		HandleExit();
+	}
+
+	/// <summary>
+	/// Goes back to the builder's scene; the model goes along (BelleMex lives on).
+	/// </summary>
+	public void HandleReturnToBuildMode()
 	{
 		SelectionManager.Instance.clearSelection();
 		UndoRedoManager.Instance.clear();

@@ -205,22 +205,22 @@ public class InstructionMakerTests
 		finally { Object.DestroyImmediate(root); Object.DestroyImmediate(pageView); Ins_PageDesign_PageView.Current = null; }
 	}
 
-	// The Exit button leaves the instruction maker for build mode, with the main model shown.
+	// The Exit button starts the program's exit routine, which asks about modified models and quits.
 	[Fact]
-	public void TheExitButtonReturnsToBuildMode()
+	public void TheExitButtonStartsTheProgramsExit()
 	{
-		TestWindows.CloseAll();
-		LDrawFile file = OpenHouse();
-		file.ActiveModel = file.SubModels[2];
 		StartScene.Build("InstructionMakerScene", path => path.StartsWith("UI Root/Menu"));
 		GameObject menu = GameObject.Find("Menu");
+		GameObject world = new GameObject("InstructionMaker");
+		world.SetActive(false);
+		Ins_GameWorldForRenderStepPreview.Current = world.AddComponent<Ins_GameWorldForRenderStepPreview>();
 		try
 		{
 			PlayerLoopHost.RunFrame(0.02f);
 			UICamera.Click(menu.GetComponent<Ins_MainMenu>().button_Exit.gameObject);
-			Assert.Same(file.SubModels[0], file.ActiveModel);
+			Assert.True(Ins_GameWorldForRenderStepPreview.Current.IsOnExitRoutine);
 		}
-		finally { Object.DestroyImmediate(menu.transform.root.gameObject); }
+		finally { Ins_GameWorldForRenderStepPreview.Current = null; Object.DestroyImmediate(world); Object.DestroyImmediate(menu.transform.root.gameObject); }
 	}
 
 	[Fact]
