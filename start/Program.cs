@@ -393,6 +393,7 @@ static class Program
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList11/m_PopUpRoot_Weight", "UIWidget BoxCollider SBPopupListRoot subItems=Normal|Bold|Italic|BoldAndItalic" },
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList11/m_PopUpRoot_Size", "UIWidget BoxCollider SBPopupListRoot subItems=6|7|8|9|10|11|12|14|18|24|30|36|48|60|72|96" },
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList11/m_PopUpRoot_PaddingUnit", "UIWidget BoxCollider SBPopupListRoot subItems=Inches|Millimeters|Pixels" },
+		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList11/m_PopUpRoot_IdStyle", "UIWidget BoxCollider SBPopupListRoot subItems=ItemNo_ColorCode|DoNotShow" },
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList11/m_PopUpRoot_MarginUnit", "UIWidget BoxCollider SBPopupListRoot subItems=Inches|Millimeters|Pixels" },
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList11/m_TabControl_Layout", "UIWidget SBTabControl" },
 		{ "UI Root/InstructionMode/PageDesign/Properties/TabControl/m_ContentList0/ProperticesTabControl/m_ContentList11/m_TabControl_Layout/m_tabButtonList0", "UIWidget BoxCollider SBButton" },
