@@ -126,7 +126,8 @@ public class RenderWindowViewTests : IClassFixture<EmptyModelScene>
 	}
 
 	// Photo-real tab: quality High, then Custom with 64 samples typed, the stud logo switch (it flips
-	// the setting) and a camera rotation X typed reach the settings and the preview camera.
+	// the setting), a camera rotation X typed and a light type picked from its list (over the window's
+	// click filter) reach the settings and the preview camera.
 	[Fact]
 	public void PhotoRealTabControlsReachTheSettings()
 	{
@@ -139,6 +140,11 @@ public class RenderWindowViewTests : IClassFixture<EmptyModelScene>
 			bool logo = RenderPref.Instance.Eyesight_IsStudLogo;
 			UICamera.Click(tab.m_StudLogoOnOff.m_ContentList[logo ? 0 : 1]);
 			Type(tab.m_CameraRotX, "30");
+			RenderPref.LightT_Eyesight light = RenderPref.Instance.Eyesight_LightType;
+			UICamera.Click(tab.m_LightType.gameObject);
+			UICamera.Click(tab.m_LightType.PopUpGO.GetComponentInChildren<UIFlow>().transform.Find("Dawn").gameObject);
+			Assert.Equal(RenderPref.LightT_Eyesight.Dawn, RenderPref.Instance.Eyesight_LightType);
+			RenderPref.Instance.Eyesight_LightType = light;
 			Frames(2);
 			Assert.Equal(64, RenderPref.Instance.Eyesight_RenderSamplesCustom);
 			Assert.Equal(!logo, RenderPref.Instance.Eyesight_IsStudLogo);
