@@ -44,7 +44,8 @@ public class BuilderWindowsTests : IClassFixture<EmptyModelScene>
 		});
 	}
 
-	// Both windows show OK and Cancel; OK hands on the typed text, Cancel closes the window.
+	// Both windows show OK and Cancel; OK hands on the typed text (and the palette's type, by its submodel
+	// toggle), Cancel closes the window.
 	[Fact]
 	public void NewPaletteAndPasswordWindowsOkAndCancelDoTheirJobs()
 	{
@@ -57,9 +58,10 @@ public class BuilderWindowsTests : IClassFixture<EmptyModelScene>
 			Assert.Equal("OK Cancel OK Cancel", string.Join(" ", new[] { palette.okButton, palette.cancelButton, password.okButton, password.cancelButton }
 				.Select(b => b.GetComponentInChildren<UILabel>().text)));
 			password.input.value = "secret";
+			Click(palette.submodelToggle.gameObject);
 			Click(palette.okButton.gameObject);
 			Click(password.okButton.gameObject);
-			Assert.Equal("Windows test palette Part secret", got);
+			Assert.Equal("Windows test palette Submodel secret", got);
 			palette = CreateNewPaletteWindow.Instantiate("Name", "Create New Palette", "");
 			password = TextInputWindow.Instantiate("Password for the session", "Host Build Together");
 			Click(palette.cancelButton.gameObject);
