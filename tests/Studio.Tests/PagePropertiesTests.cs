@@ -70,7 +70,7 @@ public class PagePropertiesTests : IDisposable
 	}
 
 	[Fact]
-	public void ThePagePanelsFillTileCheckBoxAndTypedBorderRadiusChangeThePage()
+	public void ThePagePanelsFillAndBorderRadiusChangeThePageAndAStepNumbersPanelItsSize()
 	{
 		AppDomain domain = AppDomain.CreateDomain("PageProperties", null, AppDomain.CurrentDomain.SetupInformation);
 		try { domain.DoCallBack(FillAndRadius); }
@@ -113,5 +113,17 @@ public class PagePropertiesTests : IDisposable
 
 		Assert.False(page.IsPageUseBgColor);
 		Assert.Equal(12, page.PageBorderRadius);
+
+		// A step number clicked on the page shows its panel, whose size list sets the number's size. The
+		// first click ends the spacing input's edit, which lays the page out again.
+		UICamera.Click(Ins_PageDesign_PageView.Current.GetComponentInChildren<Ins_PageDesign_StepItem>().m_StepNoEventListener.gameObject);
+		EmptyModelScene.Frames(2);
+		Ins_PageDesign_StepItem step = Ins_PageDesign_PageView.Current.GetComponentInChildren<Ins_PageDesign_StepItem>();
+		UICamera.Click(step.m_StepNoEventListener.gameObject);
+		EmptyModelScene.Frames(2);
+		Ins_PageDesign_properties_StepNumber number = Ins_PageDesign_Properties.current.GetComponentInChildren<Ins_PageDesign_properties_StepNumber>();
+		UICamera.Click(number.m_PopUpRoot_Size.gameObject);
+		UICamera.Click(number.m_PopUpRoot_Size.PopUpGO.GetComponentInChildren<UIFlow>().transform.Find("24").gameObject);
+		Assert.Equal(24, ((Ins_StepItemData)step.StepItemMeta.ContentsItemData).StepNumberFontSize);
 	}
 }
