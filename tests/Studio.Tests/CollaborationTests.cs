@@ -67,7 +67,8 @@ public class CollaborationTests : IDisposable
 		edit();
 	}
 
-	// The chat line is typed in the host's chat window and sent with Return, which empties the field.
+	// The chat line is typed in the host's chat window (its field clicked) and sent with Return, which
+	// empties the field.
 	[Fact]
 	public void BrickAddedOnHostAppearsAtBuilderAndChatArrives()
 	{
@@ -81,6 +82,7 @@ public class CollaborationTests : IDisposable
 		try
 		{
 			PlayerLoopHost.RunFrame();
+			UICamera.Click(chat.transform.Find("Panel/MessageInputArea").gameObject);
 			UIInput.selection.Insert("hello");
 			UICamera.Key(KeyCode.Return);
 			Assert.Equal("", UIInput.selection.value);
