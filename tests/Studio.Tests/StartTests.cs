@@ -114,8 +114,9 @@ public class StartTests : IClassFixture<EmptyModelScene>
 		}
 	}
 
-	// An exception on a loader thread (a .lxf that is no zip) is logged and the program goes on, as
-	// Unity's player does (the start's .config: Mono's legacy unhandled-exception policy).
+	// After an exception on a loader thread (a .lxf that is no zip) the thread ends and the program goes
+	// on, as Unity's player does (the start's .config: Mono's legacy unhandled-exception policy). Whether
+	// Mono prints the exception depends on the machine; without the policy it ends the process.
 	[Fact]
 	public void AnExceptionOnALoaderThreadLeavesTheProgramRunning()
 	{
@@ -126,9 +127,9 @@ public class StartTests : IClassFixture<EmptyModelScene>
 		try
 		{
 			string output;
-			int rc = Run(appDir, "\"" + model + "\"", "ZipException", out output);
-			Assert.Contains("ZipException", output);
+			int rc = Run(appDir, "\"" + model + "\"", model, out output);
 			Assert.Contains("Quit", output);
+			Assert.DoesNotContain("FATAL", output);
 			Assert.Equal(0, rc);
 		}
 		finally
