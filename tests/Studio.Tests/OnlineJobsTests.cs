@@ -44,6 +44,7 @@ public class OnlineJobsTests : IDisposable
 		Assert.True(done());
 	}
 
+	// The name is typed and sent with Return (a one-line field: its label's row holds one line).
 	[Fact]
 	public void UploadFromTheMenuShowsTheUploadedMessage()
 	{
@@ -55,8 +56,9 @@ public class OnlineJobsTests : IDisposable
 		{
 			menu.GetComponent<MenuHandler>().handleMenuSelection("Upload to My Studio");
 			PlayerLoopHost.RunFrame();
-			UploadToMyModelsDialog.current.transform.Find("NameInputField").GetComponent<UIInput>().value = "My house";
-			EventDelegate.Execute(UploadToMyModelsDialog.current.transform.Find("Upload").GetComponent<UIButton>().onClick);
+			UICamera.Click(UploadToMyModelsDialog.current.transform.Find("NameInputField").gameObject);
+			UIInput.selection.Insert("My house");
+			UICamera.Key(KeyCode.Return);
 
 			Assert.Equal("\"My house\" was successfully uploaded to My Studio.", UploadToMyModelsMessage.current.transform.Find("Panel/Msg").GetComponent<UILabel>().text);
 		}
