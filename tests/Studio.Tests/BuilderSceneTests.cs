@@ -282,4 +282,31 @@ public class BuilderSceneTests : IClassFixture<BuilderSceneTests.Scene>
 			Assert.True(ColorFinder.current.IsHide);
 		});
 	}
+
+	// A recent parts tile with no part shows no pin; a part's tile shows its pin under the pointer,
+	// and a click on it pins the part, as the recent list's text keeps it.
+	[Fact]
+	public void ARecentPartsPinShowsOnlyOnAPartAndPinsIt()
+	{
+		In(() => {
+			SelectionManager.Instance.addToSelection((LDrawPart)Parts[0]);
+			MenuHandler.HandleAddSelectedBricksToRecent();
+			SelectionManager.Instance.clearSelection();
+			MenuHandler.Current.handleMenuSelection("Hide Recently Used Parts");
+			Frames(2);
+			Preferences.Instance.RecentWidgetConfig.Height = 542;
+			MenuHandler.Current.handleMenuSelection("Show Recently Used Parts");
+			Frames(3);
+			RecentWidget recent = RecentWidget.Current;
+			List<Transform> tiles = recent.m_Grid.GetChildList();
+			BrickTexture_Recent part = tiles[0].GetComponent<BrickTexture_Recent>();
+			Assert.False(tiles[tiles.Count - 1].GetComponent<BrickTexture_Recent>().m_PinButton.gameObject.activeSelf);
+			UICamera.MoveMouse(part.gameObject, Vector2.zero);
+			UICamera.Click(part.m_PinButton.gameObject);
+			recent.Close();
+			Frames(2);
+			Assert.True(part.BucketItem.IsPin);
+			Assert.Contains("5 Pin", BucketLibrary.Instance.Recent.write());
+		});
+	}
 }
