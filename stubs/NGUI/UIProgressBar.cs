@@ -1,5 +1,6 @@
 // Stands in for NGUI's UIProgressBar, UISlider and UIScrollBar: a value from 0 to 1 (and a bar size for
-// the scroll bar) with an onChange list. The foreground widget is sized to the value; nothing is drawn.
+// the scroll bar) with an onChange list. The foreground widget is sized to the value (the scroll bar's
+// thumb to the bar size, and placed by the value); nothing is drawn.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -94,7 +95,9 @@ public class UIProgressBar : MonoBehaviour
 	}
 
 	/// <summary>Starts the bar (the engine does this before its first update); from then on it takes values.</summary>
-	public void Start () { mStarted = true; ForceUpdate(); }
+	public void Start () { mStarted = true; OnStart(); ForceUpdate(); }
+
+	protected virtual void OnStart () { }
 
 	/// <summary>Whether the bar has started and takes values.</summary>
 	public bool IsUpdated { get { return mStarted; } }
@@ -167,6 +170,40 @@ public class UIScrollBar : UISlider
 		}
 	}
 
+	[System.NonSerialized] float mOffset = 0f;
+
+	bool isInverted { get { return mFill == FillDirection.RightToLeft || mFill == FillDirection.TopToBottom; } }
+
+	/// <summary>As NGUI's: a foreground with a collider of its own is the thumb that the pointer drags.</summary>
+	protected override void OnStart ()
+	{
+		if (mFG == null || mBG == null || mFG.gameObject == gameObject || mFG.GetComponent<Collider>() == null) return;
+		UIEventListener fgl = UIEventListener.Get(mFG.gameObject);
+		fgl.onPress += delegate(GameObject go, bool isPressed) { if (isPressed) mOffset = value - ScreenToValue(UICamera.lastEventPosition); };
+		fgl.onDrag += delegate(GameObject go, Vector2 delta) { value = mOffset + ScreenToValue(UICamera.lastEventPosition); };
+		mFG.autoResizeBoxCollider = true;
+		mFG.ResizeCollider();
+	}
+
+	/// <summary>The value that puts the thumb's centre under the screen point, as NGUI's LocalToValue gives it.</summary>
+	float ScreenToValue (Vector2 screenPos)
+	{
+		Transform trans = mBG.cachedTransform;
+		Plane plane = new Plane(trans.rotation * Vector3.back, trans.position);
+		Ray ray = UICamera.currentCamera.ScreenPointToRay(screenPos);
+		float dist;
+		if (!plane.Raycast(ray, out dist)) return value;
+		Vector3 p = trans.InverseTransformPoint(ray.GetPoint(dist));
+		Vector3[] c = mBG.localCorners;
+		bool horizontal = (mFill == FillDirection.LeftToRight || mFill == FillDirection.RightToLeft);
+		float half = mSize * 0.5f, at = horizontal ? p.x : p.y;
+		float v0 = horizontal ? Mathf.Lerp(c[0].x, c[2].x, half) : Mathf.Lerp(c[0].y, c[1].y, half);
+		float v1 = horizontal ? Mathf.Lerp(c[0].x, c[2].x, 1f - half) : Mathf.Lerp(c[0].y, c[1].y, 1f - half);
+		if (v1 == v0) return value;
+		return isInverted ? (v1 - at) / (v1 - v0) : (at - v0) / (v1 - v0);
+	}
+
+	/// <summary>Sizes the thumb to the bar size and puts it where NGUI draws it, its centre at the value's place.</summary>
 	public override void ForceUpdate ()
 	{
 		if (mFG == null || mBG == null) return;
@@ -174,5 +211,13 @@ public class UIScrollBar : UISlider
 		bool horizontal = (mFill == FillDirection.LeftToRight || mFill == FillDirection.RightToLeft);
 		if (horizontal) mFG.width = Mathf.Max(mFG.minWidth, Mathf.RoundToInt(mBG.width * mSize));
 		else mFG.height = Mathf.Max(mFG.minHeight, Mathf.RoundToInt(mBG.height * mSize));
+		if (mFG.gameObject == gameObject) return;
+
+		float half = mSize * 0.5f, at = Mathf.Lerp(half, 1f - half, value);
+		if (isInverted) at = 1f - at;
+		Vector3[] c = mBG.worldCorners;
+		Vector3 centre = horizontal ? Vector3.Lerp(Vector3.Lerp(c[0], c[1], 0.5f), Vector3.Lerp(c[3], c[2], 0.5f), at)
+			: Vector3.Lerp(Vector3.Lerp(c[0], c[3], 0.5f), Vector3.Lerp(c[1], c[2], 0.5f), at);
+		mFG.cachedTransform.position += centre - mFG.worldCenter;
 	}
 }

@@ -309,4 +309,32 @@ public class BuilderSceneTests : IClassFixture<BuilderSceneTests.Scene>
 			Assert.Contains("5 Pin", BucketLibrary.Instance.Recent.write());
 		});
 	}
+
+	// The step list's scroll bar: its thumb, dragged down, stays under the pointer and scrolls the
+	// list down by as much of the list as the thumb travels of the bar (twenty empty steps added).
+	[Fact]
+	public void DraggingTheStepListsScrollBarScrollsTheList()
+	{
+		In(() => {
+			List<LDrawStep> steps = new List<LDrawStep>();
+			for (int i = 0; i < 20; i++) { steps.Add(new LDrawStep()); BelleMexWrapper.Instance.insertStep(0, steps[i], false); }
+			Frames(5);
+			UIScrollBar bar = StepList.current.GetComponentInChildren<UIScrollBar>();
+			UIWidget thumb = bar.transform.Find("Foreground").GetComponent<UIWidget>();
+			UIPanel list = StepList.current.transform.Find("Container/ScrollViewArea/Scroll View").GetComponent<UIPanel>();
+			Camera cam = NGUITools.FindCameraForLayer(thumb.gameObject.layer);
+			Vector3 at = cam.WorldToScreenPoint(thumb.worldCenter);
+			float before = list.clipOffset.y;
+			UICamera.MoveMouse(thumb.gameObject, at);
+			UICamera.Press(thumb.gameObject);
+			UICamera.Drag(new Vector2(0, -30));
+			UICamera.Release(thumb.gameObject);
+			Frames(2);
+			float moved = cam.WorldToScreenPoint(thumb.worldCenter).y - at.y, scrolled = (list.clipOffset.y - before) * bar.barSize;
+			BelleMexWrapper.Instance.removeSteps(steps, false);
+			Frames(5);
+			Assert.Equal(-30f, moved, 0);
+			Assert.Equal(-30f, scrolled, 0);
+		});
+	}
 }
