@@ -817,6 +817,7 @@ public class RenderImageWindow : MonoBehaviour
 	
 	private void OnChangeImageFormat()
 	{
+		UpdateFormat();
 		if (onChangeImageFormat != null)
 		{
 			onChangeImageFormat();

@@ -1,3 +1,4 @@
+using System.IO;
 using UnityEngine;
 using Xunit;
 using static EmptyModelScene;
@@ -153,6 +154,43 @@ public class RenderWindowViewTests : IClassFixture<EmptyModelScene>
 			// Back as it was: the settings are kept for the tests that follow.
 			UICamera.Click(tab.m_StudLogoOnOff.m_ContentList[logo ? 1 : 0]);
 			Close(RenderImageWindow.Current);
+		});
+	}
+
+	// Photo-real tab: .jpg picked from the format list and 640 x 480 from the size list reach the
+	// renderer: a name saved without an extension renders to a .jpg of that size.
+	[Fact]
+	public void FormatAndSizePickedFromTheirListsReachTheRenderer()
+	{
+		In(() => {
+			RenderImageWindow window = Open(0);
+			RenderPref.ImageFormatT format = RenderPref.Instance.ImageFormat;
+			int w = RenderPref.Instance.ImageWidth, h = RenderPref.Instance.ImageHeight;
+			void Pick(SBPopupListRoot list, string item)
+			{
+				UICamera.Click(list.gameObject);
+				Frames(2);
+				UICamera.Click(list.PopUpGO.GetComponentInChildren<UIFlow>().transform.Find(item).gameObject);
+				Frames(2);
+			}
+			Pick(window.m_format_DropDownMenu_Tr.GetComponent<SBPopupListRoot>(), ".jpg");
+			Pick(window.m_ImageSize, "640 x 480 (4:3)");
+			string photo = Path.Combine(Path.GetTempPath(), System.Guid.NewGuid().ToString("N"));
+			System.Environment.SetEnvironmentVariable("STUDIO_FILE_DIALOG", photo);
+			UICamera.Click(window.m_renderButton.gameObject);
+			System.Environment.SetEnvironmentVariable("STUDIO_FILE_DIALOG", null);
+			var image = new Texture2D(2, 2);
+			for (int i = 0; i < 500 && !(File.Exists(photo + ".jpg") && image.LoadImage(File.ReadAllBytes(photo + ".jpg"))); i++)
+			{
+				Frames(1);
+				System.Threading.Thread.Sleep(20);
+			}
+			RenderPref.Instance.ImageFormat = format;
+			RenderPref.Instance.ImageWidth = w;
+			RenderPref.Instance.ImageHeight = h;
+			Assert.Equal(new Vector2(640, 480), new Vector2(image.width, image.height));
+			if (RenderImageWindow.Current != null)
+				Close(RenderImageWindow.Current);
 		});
 	}
 
