@@ -2587,6 +2587,19 @@ public class ColladaExporter
         this._CreateAnimationRotation();
 
         this.m_writer.WriteLine("</library_animations>");
+
+        // The clip gives the animation's whole time: without the rotation the keys end at the last
+        // step's show time, before the clip ends.
+        this.m_writer.WriteLine("<library_animation_clips>");
+        this.m_writer.WriteLine("	<animation_clip id=\"Anim-Clip\" start=\"0\" end=\"" + this.TELBEVEXConfig.Anim_Duration + "\">");
+        if (this.TELBEVEXConfig.Anim_IsShowBuildingSeq)
+            this.m_writer.WriteLine("		<instance_animation url=\"#Anim-Visibility\"/>");
+        if (this.TELBEVEXConfig.Anim_IsShowBuildingSeq && this.TELBEVEXConfig.Anim_BuildingSeqBrickFalling)
+            this.m_writer.WriteLine("		<instance_animation url=\"#Anim-BrickFalling\"/>");
+        if (this.TELBEVEXConfig.Anim_IsShowRotation)
+            this.m_writer.WriteLine("		<instance_animation url=\"#Anim-RotationY\"/>");
+        this.m_writer.WriteLine("	</animation_clip>");
+        this.m_writer.WriteLine("</library_animation_clips>");
     }
 
     private void _CreateAnimationVisiblity()

@@ -566,7 +566,7 @@ public class RenderManager : MonoBehaviour
 		process.StartInfo.FileName = rendererPath;
 		process.StartInfo.Arguments = "\"" + info.daeFile + "\" \"" + info.targetFile + "\" "
 			+ info.config.ImageWidth + " " + info.config.ImageHeight + " " + info.config.Samples + " "
-			+ RenderPref.GetFileExtension(info.config.ImageFormat) + " " + (info.config.IsAnim ? "anim" : "still");
+			+ RenderPref.GetFileExtension(info.config.ImageFormat) + " " + (info.config.IsAnim ? "anim " + info.config.Anim_FPS : "still");
 		process.StartInfo.UseShellExecute = false;
 		process.StartInfo.CreateNoWindow = true;
 		process.StartInfo.WorkingDirectory = Path.GetDirectoryName(info.daeFile);

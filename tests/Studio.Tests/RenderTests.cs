@@ -82,6 +82,30 @@ public class RenderTests : IDisposable, IClassFixture<EmptyModelScene>
 		Assert.True(File.Exists(dir + "photo.png"));
 	}
 
+	// An animation of 6 s at 10 FPS, the model not turning (its keys end at the one step's show
+	// time), writes 60 frames into its folder.
+	[Fact]
+	public void AnimationRenderWritesTheFramesOfItsRateAndTime()
+	{
+		Open(Model);
+		var conf = new TELBEVEXRendererConfig();
+		conf.ImageWidth = 8;
+		conf.ImageHeight = 6;
+		conf.IsAnim = true;
+		conf.ImageFormat = RenderPref.ImageFormatT.PNG_8_BIT_RGBA;
+		conf.Anim_FPS = 10;
+		conf.Anim_Duration = 6;
+		conf.Anim_IsShowRotation = false;
+		conf.IsQueueItem = true;
+		var camera = new TELBEVEXCameraInfo(new GameObject("camera").AddComponent<Camera>());
+
+		ExportTests.Run(BelleMexWrapper.Instance.renderModelByEyesight(dir + "anim", null, conf, camera, true));
+		for (int i = 0; i < 300 && !File.Exists(dir + "anim/frame_0059.png"); i++)
+			Thread.Sleep(100);
+
+		Assert.Equal(60, Directory.GetFiles(dir + "anim").Length);
+	}
+
 	[Fact]
 	public void ColladaSceneDefinesEveryGeometryItPlaces()
 	{
