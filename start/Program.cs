@@ -195,6 +195,7 @@ static class Program
 		{ "UI Root", "UIRoot UIPanel" },
 		{ "UI Root/Camera_UI", "Camera UICamera" },
 		{ "UI Root/Menu", "UIWidget Ins_MenuHandler Ins_MainMenu" },
+		{ "UI Root/Menu/button_Select", "UIWidget BoxCollider SBButton SBPopupListRoot subPopUpListPreFabName=UI_Elements/Toolbar/SelectPopUpList Ins_ToolBar_Select" },
 		{ "UI Root/Menu/m_TabControlForMode", "UIWidget SBTabControl" },
 		{ "UI Root/Menu/m_TabControlForMode/m_tabButtonList0", "UIWidget BoxCollider SBButton" },
 		{ "UI Root/Menu/m_TabControlForMode/m_tabButtonList1", "UIWidget BoxCollider SBButton" },

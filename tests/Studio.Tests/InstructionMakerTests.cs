@@ -13,6 +13,7 @@ using Xunit;
 // Issue 30: Exit, Return to Build Mode, a custom layout's page count, the page panel and the global style.
 // Issue 37: the settings of the session reach the instruction maker.
 // Issue 41: the Exit button, the guide selection dialogs' check boxes, the colour picker with image.
+// Issue 48: the Select button.
 public class InstructionMakerTests
 {
 	[Fact]
@@ -221,6 +222,28 @@ public class InstructionMakerTests
 			Assert.True(Ins_GameWorldForRenderStepPreview.Current.IsOnExitRoutine);
 		}
 		finally { Ins_GameWorldForRenderStepPreview.Current = null; Object.DestroyImmediate(world); Object.DestroyImmediate(menu.transform.root.gameObject); }
+	}
+
+	// The Select button picks the Select tool, and its list the selection mode (issue 48).
+	[Fact]
+	public void TheSelectButtonPicksTheToolAndItsListTheSelectionMode()
+	{
+		StartScene.Build("InstructionMakerScene", path => path.StartsWith("UI Root/Menu") || path == "UI Root/Camera_UI");
+		GameObject menu = GameObject.Find("Menu");
+		BelleMexConfig config = Preferences.Instance.BelleMexConfig;
+		SelectionModeType mode = config.SelectionMode;
+		try
+		{
+			PlayerLoopHost.RunFrame(0.02f);
+			config.ToolMode = ToolModeT.Hinge;
+			GameObject button = menu.GetComponent<Ins_MainMenu>().button_Select.gameObject;
+			UICamera.Click(button);
+			Assert.Equal(ToolModeT.Select, config.ToolMode);
+			PlayerLoopHost.RunFrame(0.02f);
+			UICamera.Click(button.GetComponent<SBPopupListRoot>().PopUpGO.transform.Find("FlowLayout/By Type and Color").gameObject);
+			Assert.Equal(SelectionModeType.ColorNType, config.SelectionMode);
+		}
+		finally { config.SelectionMode = mode; Object.DestroyImmediate(menu.transform.root.gameObject); }
 	}
 
 	[Fact]
