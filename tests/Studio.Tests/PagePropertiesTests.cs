@@ -5,7 +5,7 @@ using Xunit;
 
 // The page design's properties panel as the start's instruction maker scene gives it (its rows of
 // start/Program.cs), with a page view that has a text item selected; and in the whole scene, a page's
-// panel as a user works it (issue 41, item 3).
+// panel as a user works it (issue 41, item 3) and a click on the page that leaves a selected item (issue 48).
 public class PagePropertiesTests : IDisposable
 {
 	GameObject m_uiRoot, m_pageView;
@@ -125,5 +125,17 @@ public class PagePropertiesTests : IDisposable
 		UICamera.Click(number.m_PopUpRoot_Size.gameObject);
 		UICamera.Click(number.m_PopUpRoot_Size.PopUpGO.GetComponentInChildren<UIFlow>().transform.Find("24").gameObject);
 		Assert.Equal(24, ((Ins_StepItemData)step.StepItemMeta.ContentsItemData).StepNumberFontSize);
+
+		// With a text item selected, a click on the page's empty area shows the page's panel again. The
+		// page lies under its slots and the items in them, so it takes no click of theirs.
+		Ins_PageDesign_PageView.Current.AddTextToSelectingSlot(null);
+		EmptyModelScene.Frames(2);
+		Assert.Null(Ins_PageDesign_Properties.current.GetComponentInChildren<Ins_PageDesign_Properties_Page>());
+		GameObject pageItem = Ins_PageDesign_PageView.Current.m_pageItem.gameObject;
+		Assert.NotNull(pageItem.GetComponent<Collider>());
+		Assert.True(pageItem.GetComponent<UIWidget>().raycastDepth < pageItem.GetComponentInChildren<Ins_PageDesign_SlotItem>().GetComponent<UIWidget>().raycastDepth);
+		UICamera.Click(pageItem);
+		EmptyModelScene.Frames(2);
+		Assert.NotNull(Ins_PageDesign_Properties.current.GetComponentInChildren<Ins_PageDesign_Properties_Page>());
 	}
 }
