@@ -193,7 +193,7 @@ static class Program
 		{ "RenderTextureWorld/RenderTextureCamera", "Camera" },
 		{ "RenderTextureWorld/InsRenderTextureCamera", "Camera cakeslice.OutlineEffect" },
 		{ "UI Root", "UIRoot UIPanel" },
-		{ "UI Root/Camera_UI", "Camera UICamera" },
+		{ "UI Root/Camera_UI", "Camera orthographic=true orthographicSize=1 nearClipPlane=-10 farClipPlane=10 UICamera" },
 		{ "UI Root/Menu", "UIWidget Ins_MenuHandler Ins_MainMenu" },
 		{ "UI Root/Menu/m_TabControlForMode", "UIWidget SBTabControl" },
 		{ "UI Root/Menu/m_TabControlForMode/m_tabButtonList0", "UIWidget BoxCollider SBButton" },
@@ -534,7 +534,7 @@ static class Program
 	static readonly string[,] LauncherPage1Scene =
 	{
 		{ "UI Root", "UIRoot UIPanel" },
-		{ "UI Root/Camera_UI", "Camera UICamera" },
+		{ "UI Root/Camera_UI", "Camera orthographic=true orthographicSize=1 nearClipPlane=-10 farClipPlane=10 UICamera" },
 		{ "UI Root/Launcher_Page1", "UIWidget Launcher_Page1" },
 		{ "UI Root/Launcher_Page1/Contents/msgText1", "UILabel" },
 		{ "UI Root/Launcher_Page1/Contents/msgText2", "UILabel" },
@@ -547,7 +547,7 @@ static class Program
 	static readonly string[,] LauncherPage2Scene =
 	{
 		{ "UI Root", "UIRoot UIPanel" },
-		{ "UI Root/Camera_UI", "Camera UICamera" },
+		{ "UI Root/Camera_UI", "Camera orthographic=true orthographicSize=1 nearClipPlane=-10 farClipPlane=10 UICamera" },
 		{ "UI Root/Launcher_Page2", "UIWidget Launcher_Page2" },
 		{ "UI Root/Launcher_Page2/Contents/ProgressBox/ProgressBar", "UIWidget UIProgressBar" },
 		{ "UI Root/Launcher_Page2/Contents/ProgressBox/RemainingTimeLabel", "UILabel" },
