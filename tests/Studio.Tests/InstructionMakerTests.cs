@@ -13,6 +13,7 @@ using Xunit;
 // Issue 30: Exit, Return to Build Mode, a custom layout's page count, the page panel and the global style.
 // Issue 37: the settings of the session reach the instruction maker.
 // Issue 41: the Exit button, the guide selection dialogs' check boxes, the colour picker with image.
+// Issue 48: the scene's UI camera gives the pointer's place, so a page card's more menu takes a click.
 public class InstructionMakerTests
 {
 	[Fact]
@@ -268,5 +269,41 @@ public class InstructionMakerTests
 			Assert.Equal(new Color(1f, 0f, 0f, 0.5f), picked);
 		}
 		finally { Object.DestroyImmediate(dialog.gameObject); Object.DestroyImmediate(tile); }
+	}
+
+	[Fact]
+	public void APageCardsInsertAfterTakesAClickWithThePointerOnIt()
+	{
+		AppDomain domain = AppDomain.CreateDomain("PageCard", null, AppDomain.CurrentDomain.SetupInformation);
+		try { domain.DoCallBack(InsertAfter); }
+		finally { AppDomain.Unload(domain); }
+	}
+
+	static void InsertAfter()
+	{
+		string[,] rows = StartScene.Rows("InstructionMakerScene");
+		UnityEngine.SceneManagement.SceneManager.RegisterScene("InstructionMaker", () => StartScene.Build(rows));
+		StartScene.Load("Main");
+		EmptyModelScene.Frames(30);
+		OpenHouse();
+		MenuHandler.Current.HandleInstMaker2();
+		PlayerLoopHost.LoadRequestedScene();
+		EmptyModelScene.Frames(30);
+		InstructionModeUIManager.Current.Mode = InstructionModeUIManager.ModeT.PageDesign;
+		EmptyModelScene.Frames(10);
+		Ins_PageDesign_PageCardList list = Ins_PageDesign_PageCardList.Current;
+		// The last card shown: the first one's menu holds the origin, which a perspective camera gives for any pointer.
+		Ins_PageDesign_PageCardItem card = list.GetComponentsInChildren<Ins_PageDesign_PageCardItem>().Last();
+		Ins_PageDesign_PageItemMeta page = card.ItemMeta.PageItemMeta;
+		Assert.Equal(5, list.GetTotalNumPages());
+		// The pointer is on each button it clicks: the menu stays open for a click inside it.
+		foreach (SBButton button in new[] { card.m_moreButton, card.m_insertAfterButton })
+		{
+			Input.SetMousePosition(UICamera.list[0].cachedCamera.WorldToScreenPoint(button.transform.position));
+			UICamera.Click(button.gameObject);
+			EmptyModelScene.Frames(2);
+		}
+		Assert.Equal(6, list.GetTotalNumPages());
+		Assert.True(list.m_pageCardMetaList[list.GetPageIndex(page) + 1].PageItemMeta.IsEmptyPage());
 	}
 }
