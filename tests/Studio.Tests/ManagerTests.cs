@@ -175,6 +175,9 @@ public class ManagerTests
 		{
 			Environment.SetEnvironmentVariable("STUDIO_FILE_DIALOG", null);
 			Directory.Delete(dir, true);
+			// The message would take the clicks of the tests after this one (its tag filter).
+			foreach (OkayWindow window in UnityEngine.Object.FindObjectsOfType<OkayWindow>())
+				UnityEngine.Object.DestroyImmediate(window.gameObject);
 		}
 	}
 
