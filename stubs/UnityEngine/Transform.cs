@@ -56,7 +56,17 @@ namespace UnityEngine
 				return m_Parent == null ? local : m_Parent.localToWorldMatrix * local;
 			}
 		}
-		public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
+		// Inverted a level at a time, as Unity does: a zero scale axis inverts to zero, so the other axes still map.
+		public Matrix4x4 worldToLocalMatrix
+		{
+			get
+			{
+				Vector3 s = m_LocalScale;
+				Matrix4x4 local = Matrix4x4.Scale(new Vector3(s.x == 0f ? 0f : 1f / s.x, s.y == 0f ? 0f : 1f / s.y, s.z == 0f ? 0f : 1f / s.z))
+					* Matrix4x4.Rotate(Quaternion.Inverse(m_LocalRotation)) * Matrix4x4.Translate(-m_LocalPosition);
+				return m_Parent == null ? local : local * m_Parent.worldToLocalMatrix;
+			}
+		}
 
 		public void SetPositionAndRotation(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
 
