@@ -238,7 +238,7 @@ static class Program
 		{ "UI Root/InstructionMode/PageDesign/LeftPanel/PageCardList", "UIWidget Ins_PageDesign_PageCardList PageCardItemPrefab=InstructionMaker/PageCardItem" },
 		{ "UI Root/InstructionMode/PageDesign/LeftPanel/PageCardList/info", "UIWidget" },
 		{ "UI Root/InstructionMode/PageDesign/LeftPanel/PageCardList/info/Trash", "UIWidget BoxCollider SBButton" },
-		{ "UI Root/InstructionMode/PageDesign/PageView", "UIWidget Ins_PageDesign_PageView PageItemPrefab=InstructionMaker/PageItem" },
+		{ "UI Root/InstructionMode/PageDesign/PageView", "UIWidget leftAnchor.target=UI_Root leftAnchor.absolute=300 rightAnchor.target=UI_Root rightAnchor.absolute=-300 bottomAnchor.target=UI_Root topAnchor.target=UI_Root Ins_PageDesign_PageView PageItemPrefab=InstructionMaker/PageItem" },
 		{ "UI Root/InstructionMode/PageDesign/PageView/FloatingMenu", "UIWidget Ins_PageDesign_PageView_FloatingMenu" },
 		{ "UI Root/InstructionMode/PageDesign/PageView/FloatingMenu/Button_LockPage", "UIWidget BoxCollider SBButton" },
 		{ "UI Root/InstructionMode/PageDesign/PageView/FloatingMenu/Button_ChangeLayout", "UIWidget BoxCollider SBButton" },
