@@ -14,7 +14,7 @@ using Xunit;
 // Issue 37: the settings of the session reach the instruction maker.
 // Issue 41: the Exit button, the guide selection dialogs' check boxes, the colour picker with image.
 // Issue 48: the Select button; the scene's UI camera gives the pointer's place, so a page card's more
-// menu takes a click.
+// menu takes a click; a page item's drag moves it.
 public class InstructionMakerTests
 {
 	[Fact]
@@ -302,7 +302,8 @@ public class InstructionMakerTests
 		finally { AppDomain.Unload(domain); }
 	}
 
-	static void InsertAfter()
+	// The instruction maker's scene as start/Program.cs builds it, on the house, in page design.
+	static void OpenPageDesign()
 	{
 		string[,] rows = StartScene.Rows("InstructionMakerScene");
 		UnityEngine.SceneManagement.SceneManager.RegisterScene("InstructionMaker", () => StartScene.Build(rows));
@@ -314,6 +315,11 @@ public class InstructionMakerTests
 		EmptyModelScene.Frames(30);
 		InstructionModeUIManager.Current.Mode = InstructionModeUIManager.ModeT.PageDesign;
 		EmptyModelScene.Frames(10);
+	}
+
+	static void InsertAfter()
+	{
+		OpenPageDesign();
 		Ins_PageDesign_PageCardList list = Ins_PageDesign_PageCardList.Current;
 		// The last card shown: the first one's menu holds the origin, which a perspective camera gives for any pointer.
 		Ins_PageDesign_PageCardItem card = list.GetComponentsInChildren<Ins_PageDesign_PageCardItem>().Last();
@@ -328,5 +334,37 @@ public class InstructionMakerTests
 		}
 		Assert.Equal(6, list.GetTotalNumPages());
 		Assert.True(list.m_pageCardMetaList[list.GetPageIndex(page) + 1].PageItemMeta.IsEmptyPage());
+	}
+
+	// A text item follows the pointer that drags it: the page fits the page view at scale 1, its
+	// items are on the page, and the pointer's place is taken back into the page's space.
+	[Fact]
+	public void APageItemFollowsThePointerThatDragsIt()
+	{
+		AppDomain domain = AppDomain.CreateDomain("PageItem", null, AppDomain.CurrentDomain.SetupInformation);
+		try { domain.DoCallBack(DragText); }
+		finally { AppDomain.Unload(domain); }
+	}
+
+	static void DragText()
+	{
+		OpenPageDesign();
+		Ins_PageDesign_PageView.Current.AddTextToSelectingSlot(null);
+		EmptyModelScene.Frames(5);
+		GameObject rect = Ins_PageDesign_PageView.Current.GetComponentInChildren<Ins_PageDesign_TextItem>().m_Rect.gameObject;
+		Vector3 from = rect.transform.localPosition;
+		Vector2 at = UICamera.list[0].cachedCamera.WorldToScreenPoint(rect.transform.position);
+		UICamera.Press(rect);
+		// The first move starts the drag; the item then goes with the pointer.
+		foreach (Vector2 pos in new[] { at + new Vector2(-10, 0), at + new Vector2(-110, -70) })
+		{
+			Input.SetMousePosition(pos);
+			UICamera.MoveMouse(rect, pos);
+			EmptyModelScene.Frames(1);
+		}
+		UICamera.Release(rect);
+		EmptyModelScene.Frames(2);
+		Vector3 moved = rect.transform.localPosition - from;
+		Assert.Equal((-100, -70), (Mathf.RoundToInt(moved.x), Mathf.RoundToInt(moved.y)));
 	}
 }
