@@ -337,7 +337,8 @@ public class InstructionMakerTests
 	}
 
 	// A text item follows the pointer that drags it: the page fits the page view at scale 1, its
-	// items are on the page, and the pointer's place is taken back into the page's space.
+	// items are on the page, and the pointer's place is taken back into the page's space. A step's
+	// picture dragged keeps its move (the render camera is orthographic).
 	[Fact]
 	public void APageItemFollowsThePointerThatDragsIt()
 	{
@@ -346,24 +347,32 @@ public class InstructionMakerTests
 		finally { AppDomain.Unload(domain); }
 	}
 
-	static void DragText()
+	static void Drag(GameObject go)
 	{
-		OpenPageDesign();
-		Ins_PageDesign_PageView.Current.AddTextToSelectingSlot(null);
-		EmptyModelScene.Frames(5);
-		GameObject rect = Ins_PageDesign_PageView.Current.GetComponentInChildren<Ins_PageDesign_TextItem>().m_Rect.gameObject;
-		Vector3 from = rect.transform.localPosition;
-		Vector2 at = UICamera.list[0].cachedCamera.WorldToScreenPoint(rect.transform.position);
-		UICamera.Press(rect);
+		Vector2 at = UICamera.list[0].cachedCamera.WorldToScreenPoint(go.transform.position);
+		UICamera.Press(go);
 		// The first move starts the drag; the item then goes with the pointer.
 		foreach (Vector2 pos in new[] { at + new Vector2(-10, 0), at + new Vector2(-110, -70) })
 		{
 			Input.SetMousePosition(pos);
-			UICamera.MoveMouse(rect, pos);
+			UICamera.MoveMouse(go, pos);
 			EmptyModelScene.Frames(1);
 		}
-		UICamera.Release(rect);
+		UICamera.Release(go);
 		EmptyModelScene.Frames(2);
+	}
+
+	static void DragText()
+	{
+		OpenPageDesign();
+		Ins_PageDesign_StepItem_StepPreview preview = Ins_PageDesign_PageView.Current.GetComponentInChildren<Ins_PageDesign_StepItem_StepPreview>();
+		Drag(preview.gameObject);
+		Assert.NotEqual(Vector3.zero, preview.StepItemMeta.CachedStepItemData.TargetPosOffset);
+		Ins_PageDesign_PageView.Current.AddTextToSelectingSlot(null);
+		EmptyModelScene.Frames(5);
+		GameObject rect = Ins_PageDesign_PageView.Current.GetComponentInChildren<Ins_PageDesign_TextItem>().m_Rect.gameObject;
+		Vector3 from = rect.transform.localPosition;
+		Drag(rect);
 		Vector3 moved = rect.transform.localPosition - from;
 		Assert.Equal((-100, -70), (Mathf.RoundToInt(moved.x), Mathf.RoundToInt(moved.y)));
 	}
