@@ -338,7 +338,7 @@ public class InstructionMakerTests
 
 	// A text item follows the pointer that drags it: the page fits the page view at scale 1, its
 	// items are on the page, and the pointer's place is taken back into the page's space. A step's
-	// picture dragged keeps its move (the render camera is orthographic).
+	// picture dragged keeps its move (the render camera is orthographic); so does an arrow's point.
 	[Fact]
 	public void APageItemFollowsThePointerThatDragsIt()
 	{
@@ -375,5 +375,12 @@ public class InstructionMakerTests
 		Drag(rect);
 		Vector3 moved = rect.transform.localPosition - from;
 		Assert.Equal((-100, -70), (Mathf.RoundToInt(moved.x), Mathf.RoundToInt(moved.y)));
+		// An arrow's end point goes with the pointer that drags its handle.
+		Ins_PageDesign_PageView.Current.AddArrowToSelectingSlot(null);
+		EmptyModelScene.Frames(5);
+		Ins_PageDesign_ArrowItem arrow = Ins_PageDesign_PageView.Current.GetComponentInChildren<Ins_PageDesign_ArrowItem>();
+		Drag(arrow.m_EndSegment.m_EventListener_Controller2.gameObject);
+		Vector2 end = arrow.ItemMeta.ItemData.PointList[1];
+		Assert.Equal((-10, -120), (Mathf.RoundToInt(end.x), Mathf.RoundToInt(end.y)));
 	}
 }
