@@ -213,7 +213,7 @@ static class Program
 		{ "UI Root/InstructionMode/StepEdit/ViewportArea", "UIWidget" },
 		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport", "UIWidget BoxCollider SBPopupListRoot openOn=RightClick subPopUpListPreFabName=UI_Elements/PopUpList/PopUpForInsViewport Ins_StepEditor_Viewport Ins_StepEditor_Viewport_BrickControl" },
 		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport/ViewportCamera", "Camera UIViewport OrbitControl" },
-		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport/AreaSelectionBox", "UISprite" },
+		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport/AreaSelectionBox", "UISprite mPivot=TopLeft" },
 		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport/BoundingBoxes", "BoundBoxes_drawLines" },
 		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport/UI", "UIWidget Ins_StepEditor_Viewport_UI" },
 		{ "UI Root/InstructionMode/StepEdit/ViewportArea/Viewport/UI/MoveToPrev", "UIWidget BoxCollider SBButton" },
