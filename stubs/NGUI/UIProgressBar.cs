@@ -102,12 +102,15 @@ public class UIProgressBar : MonoBehaviour
 	/// <summary>Whether the bar has started and takes values.</summary>
 	public bool IsUpdated { get { return mStarted; } }
 
+	protected bool isHorizontal { get { return mFill == FillDirection.LeftToRight || mFill == FillDirection.RightToLeft; } }
+	protected bool isInverted { get { return mFill == FillDirection.RightToLeft || mFill == FillDirection.TopToBottom; } }
+
 	/// <summary>Sizes the foreground widget to the value.</summary>
 	public virtual void ForceUpdate ()
 	{
 		if (mFG == null || mBG == null) return;
 
-		bool horizontal = (mFill == FillDirection.LeftToRight || mFill == FillDirection.RightToLeft);
+		bool horizontal = isHorizontal;
 		float v = value;
 
 		if (horizontal) mFG.width = Mathf.Max(mFG.minWidth, Mathf.RoundToInt(mBG.width * v));
@@ -140,8 +143,7 @@ public class UISlider : UIProgressBar
 	{
 		if (!enabled) return;
 		float step = (numberOfSteps > 1f) ? 1f / (numberOfSteps - 1) : 0.125f;
-		bool horizontal = (mFill == FillDirection.LeftToRight || mFill == FillDirection.RightToLeft);
-		bool inverted = (mFill == FillDirection.RightToLeft || mFill == FillDirection.TopToBottom);
+		bool horizontal = isHorizontal, inverted = isInverted;
 
 		if (horizontal && key == KeyCode.LeftArrow) value = mValue + (inverted ? step : -step);
 		else if (horizontal && key == KeyCode.RightArrow) value = mValue + (inverted ? -step : step);
@@ -172,8 +174,6 @@ public class UIScrollBar : UISlider
 
 	[System.NonSerialized] float mOffset = 0f;
 
-	bool isInverted { get { return mFill == FillDirection.RightToLeft || mFill == FillDirection.TopToBottom; } }
-
 	/// <summary>As NGUI's: a foreground with a collider of its own is the thumb that the pointer drags.</summary>
 	protected override void OnStart ()
 	{
@@ -195,7 +195,7 @@ public class UIScrollBar : UISlider
 		if (!plane.Raycast(ray, out dist)) return value;
 		Vector3 p = trans.InverseTransformPoint(ray.GetPoint(dist));
 		Vector3[] c = mBG.localCorners;
-		bool horizontal = (mFill == FillDirection.LeftToRight || mFill == FillDirection.RightToLeft);
+		bool horizontal = isHorizontal;
 		float half = mSize * 0.5f, at = horizontal ? p.x : p.y;
 		float v0 = horizontal ? Mathf.Lerp(c[0].x, c[2].x, half) : Mathf.Lerp(c[0].y, c[1].y, half);
 		float v1 = horizontal ? Mathf.Lerp(c[0].x, c[2].x, 1f - half) : Mathf.Lerp(c[0].y, c[1].y, 1f - half);
@@ -208,7 +208,7 @@ public class UIScrollBar : UISlider
 	{
 		if (mFG == null || mBG == null) return;
 
-		bool horizontal = (mFill == FillDirection.LeftToRight || mFill == FillDirection.RightToLeft);
+		bool horizontal = isHorizontal;
 		if (horizontal) mFG.width = Mathf.Max(mFG.minWidth, Mathf.RoundToInt(mBG.width * mSize));
 		else mFG.height = Mathf.Max(mFG.minHeight, Mathf.RoundToInt(mBG.height * mSize));
 		if (mFG.gameObject == gameObject) return;
