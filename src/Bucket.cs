@@ -885,12 +885,11 @@ public class Bucket
 		}
 		else
 		{
-			// Finds the first non-pinned index. If every item is pinned this stops at Count - 1,
-			// not Count.
-			for (int i = 0; i < this.m_allBucketItemList.Count; i++)
+			// Finds the first non-pinned index; Count when every item is pinned.
+			for (int i = 0; i <= this.m_allBucketItemList.Count; i++)
 			{
 				this.m_nonPinStartIndex = i;
-				if (!this.m_allBucketItemList[i].IsPin)
+				if (i == this.m_allBucketItemList.Count || !this.m_allBucketItemList[i].IsPin)
 				{
 					break;
 				}

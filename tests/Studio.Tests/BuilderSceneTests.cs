@@ -310,6 +310,23 @@ public class BuilderSceneTests : IClassFixture<BuilderSceneTests.Scene>
 		});
 	}
 
+	// A part placed again goes to the front of the parts not pinned, behind every pinned part,
+	// also when every other part in the list is pinned.
+	[Fact]
+	public void APartPlacedAgainStaysBehindThePinnedParts()
+	{
+		In(() => {
+			Bucket recent = new Bucket();
+			BucketItem brick = new BucketItem { ModelFileName = "3001.dat", ColorCode = 4 };
+			recent.addItemToFirst(brick);
+			recent.addItemToFirst(new BucketItem { ModelFileName = "3023.dat", ColorCode = 4 });
+			brick.IsPin = true;
+			recent.UpdatePinInfo(brick);
+			recent.addItemToFirst(new BucketItem { ModelFileName = "3023.dat", ColorCode = 4 });
+			Assert.Equal(new[] { "3001.dat", "3023.dat" }, recent.AllBucketItemList.ConvertAll(item => item.ModelFileName));
+		});
+	}
+
 	// The step list's scroll bar: its thumb, dragged down, stays under the pointer and scrolls the
 	// list down by as much of the list as the thumb travels of the bar (twenty empty steps added).
 	[Fact]
