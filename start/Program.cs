@@ -236,6 +236,7 @@ static class Program
 		{ "UI Root/InstructionMode/PageDesign/LeftPanel", "UIWidget Ins_PageDesign_LeftPanel_Menu" },
 		{ "UI Root/InstructionMode/PageDesign/LeftPanel/m_Button_newPages", "UIWidget BoxCollider SBButton" },
 		{ "UI Root/InstructionMode/PageDesign/LeftPanel/PageCardList", "UIWidget Ins_PageDesign_PageCardList PageCardItemPrefab=InstructionMaker/PageCardItem" },
+		{ "UI Root/InstructionMode/PageDesign/LeftPanel/PageCardList/scrollViewWidget", "UIWidget leftAnchor.target=UI_Root rightAnchor.target=UI_Root rightAnchor.relative=0 rightAnchor.absolute=300 bottomAnchor.target=UI_Root topAnchor.target=UI_Root" },
 		{ "UI Root/InstructionMode/PageDesign/LeftPanel/PageCardList/info", "UIWidget" },
 		{ "UI Root/InstructionMode/PageDesign/LeftPanel/PageCardList/info/Trash", "UIWidget BoxCollider SBButton" },
 		{ "UI Root/InstructionMode/PageDesign/PageView", "UIWidget leftAnchor.target=UI_Root leftAnchor.absolute=300 rightAnchor.target=UI_Root rightAnchor.absolute=-300 bottomAnchor.target=UI_Root topAnchor.target=UI_Root Ins_PageDesign_PageView PageItemPrefab=InstructionMaker/PageItem" },

@@ -325,6 +325,9 @@ public class InstructionMakerTests
 		Ins_PageDesign_PageCardItem card = list.GetComponentsInChildren<Ins_PageDesign_PageCardItem>().Last();
 		Ins_PageDesign_PageItemMeta page = card.ItemMeta.PageItemMeta;
 		Assert.Equal(5, list.GetTotalNumPages());
+		// Each card shows its page's number in its own label, not in its delete button's.
+		Assert.Equal(new[] { "1", "2", "3", "4", "5" }, list.GetComponentsInChildren<Ins_PageDesign_PageCardItem>().Select(c => c.m_pageNumber.text));
+		Assert.All(list.GetComponentsInChildren<Ins_PageDesign_PageCardItem>(), c => Assert.Equal("", c.m_deleteButton.transform.Find("Label").GetComponent<UILabel>().text));
 		// The pointer is on each button it clicks: the menu stays open for a click inside it.
 		foreach (SBButton button in new[] { card.m_moreButton, card.m_insertAfterButton })
 		{
