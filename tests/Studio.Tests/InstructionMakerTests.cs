@@ -302,14 +302,14 @@ public class InstructionMakerTests
 		finally { AppDomain.Unload(domain); }
 	}
 
-	// The instruction maker's scene as start/Program.cs builds it, on the house, in page design.
-	static void OpenPageDesign()
+	// The instruction maker's scene as start/Program.cs builds it, on the model that open opens, in page design.
+	internal static void OpenPageDesign(Action open)
 	{
 		string[,] rows = StartScene.Rows("InstructionMakerScene");
 		UnityEngine.SceneManagement.SceneManager.RegisterScene("InstructionMaker", () => StartScene.Build(rows));
 		StartScene.Load("Main");
 		EmptyModelScene.Frames(30);
-		OpenHouse();
+		open();
 		MenuHandler.Current.HandleInstMaker2();
 		PlayerLoopHost.LoadRequestedScene();
 		EmptyModelScene.Frames(30);
@@ -319,15 +319,16 @@ public class InstructionMakerTests
 
 	static void InsertAfter()
 	{
-		OpenPageDesign();
+		OpenPageDesign(() => OpenHouse());
 		Ins_PageDesign_PageCardList list = Ins_PageDesign_PageCardList.Current;
+		Ins_PageDesign_PageCardItem[] cards = list.GetComponentsInChildren<Ins_PageDesign_PageCardItem>();
 		// The last card shown: the first one's menu holds the origin, which a perspective camera gives for any pointer.
-		Ins_PageDesign_PageCardItem card = list.GetComponentsInChildren<Ins_PageDesign_PageCardItem>().Last();
+		Ins_PageDesign_PageCardItem card = cards.Last();
 		Ins_PageDesign_PageItemMeta page = card.ItemMeta.PageItemMeta;
 		Assert.Equal(5, list.GetTotalNumPages());
 		// Each card shows its page's number in its own label, not in its delete button's.
-		Assert.Equal(new[] { "1", "2", "3", "4", "5" }, list.GetComponentsInChildren<Ins_PageDesign_PageCardItem>().Select(c => c.m_pageNumber.text));
-		Assert.All(list.GetComponentsInChildren<Ins_PageDesign_PageCardItem>(), c => Assert.Equal("", c.m_deleteButton.transform.Find("Label").GetComponent<UILabel>().text));
+		Assert.Equal(new[] { "1", "2", "3", "4", "5" }, cards.Select(c => c.m_pageNumber.text));
+		Assert.All(cards, c => Assert.Equal("", c.m_deleteButton.transform.Find("Label").GetComponent<UILabel>().text));
 		// The pointer is on each button it clicks: the menu stays open for a click inside it.
 		foreach (SBButton button in new[] { card.m_moreButton, card.m_insertAfterButton })
 		{
@@ -367,7 +368,7 @@ public class InstructionMakerTests
 
 	static void DragText()
 	{
-		OpenPageDesign();
+		OpenPageDesign(() => OpenHouse());
 		Ins_PageDesign_StepItem_StepPreview preview = Ins_PageDesign_PageView.Current.GetComponentInChildren<Ins_PageDesign_StepItem_StepPreview>();
 		Drag(preview.gameObject);
 		Assert.NotEqual(Vector3.zero, preview.StepItemMeta.CachedStepItemData.TargetPosOffset);

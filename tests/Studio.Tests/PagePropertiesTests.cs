@@ -79,19 +79,12 @@ public class PagePropertiesTests : IDisposable
 
 	static void FillAndRadius()
 	{
-		string[,] rows = StartScene.Rows("InstructionMakerScene");
-		UnityEngine.SceneManagement.SceneManager.RegisterScene("InstructionMaker", () => StartScene.Build(rows));
-		StartScene.Load("Main");
-		EmptyModelScene.Frames(30);
-		string path = System.IO.Path.GetTempFileName() + ".mpd";
-		System.IO.File.WriteAllText(path, "0 FILE h.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n0 NOFILE\n");
-		ExportTests.Load(path, true);
-		System.IO.File.Delete(path);
-		MenuHandler.Current.HandleInstMaker2();
-		PlayerLoopHost.LoadRequestedScene();
-		EmptyModelScene.Frames(30);
-		InstructionModeUIManager.Current.Mode = InstructionModeUIManager.ModeT.PageDesign;
-		EmptyModelScene.Frames(10);
+		InstructionMakerTests.OpenPageDesign(() => {
+			string path = System.IO.Path.GetTempFileName() + ".mpd";
+			System.IO.File.WriteAllText(path, "0 FILE h.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n0 NOFILE\n");
+			ExportTests.Load(path, true);
+			System.IO.File.Delete(path);
+		});
 		Ins_PageItemData page = Ins_PageDesign_PageView.Current.CurrentPageMeta.PageData;
 		Ins_PageDesign_Properties_Page panel = Ins_PageDesign_Properties.current.GetComponentInChildren<Ins_PageDesign_Properties_Page>();
 		Assert.True(page.IsPageUseBgColor);
