@@ -71,6 +71,7 @@ public class BrickTexture : MonoBehaviour
             }
 
 			bucketItem = value;
+            UpdateCollapsingSprite();
 
             if (bucketItem == null)
             {
