@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 using UnityEngine;
 
@@ -14,7 +15,7 @@ public class Assembly {
 
 	/// <summary>
 	/// The ldraw, lego, tx, ty and tz attributes are required; if one is missing the call throws a
-	/// NullReferenceException. Numbers are parsed with the current culture.
+	/// NullReferenceException. Numbers are parsed with the invariant culture.
 	/// </summary>
 	public void insert(XmlNode node) {
 		ldraw = node.Attributes.GetNamedItem("ldraw").InnerText.ToLower();
@@ -23,7 +24,7 @@ public class Assembly {
 		string x = node.Attributes.GetNamedItem("tx").InnerText.ToLower();
 		string y = node.Attributes.GetNamedItem("ty").InnerText.ToLower();
 		string z = node.Attributes.GetNamedItem("tz").InnerText.ToLower();
-		trans = new Vector3(float.Parse(x), float.Parse(y), float.Parse(z));
+		trans = new Vector3(float.Parse(x, CultureInfo.InvariantCulture), float.Parse(y, CultureInfo.InvariantCulture), float.Parse(z, CultureInfo.InvariantCulture));
 
 		// Parts are appended, so calling insert twice accumulates parts from both nodes.
 		var pnodes = node.SelectNodes("Part");
