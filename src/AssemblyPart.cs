@@ -25,7 +25,7 @@ public class AssemblyPart {
 				m[i] = 0;
 			} else {
 				string a = node.Attributes.GetNamedItem(name).InnerText;
-				m[i] = double.Parse(a);
+				m[i] = double.Parse(a, System.Globalization.CultureInfo.InvariantCulture);
 			}
 		}
 	}
