@@ -90,8 +90,8 @@ public class Axle : Connectivity
         isGrabbing = br.ReadBoolean();
         isRequrireGrabbing = br.ReadBoolean();
 
-        // The binary path treats subtypes 6, 7 and 9 as cross-type, but the text path at
-        // parseString treats only 6 and 9. Keep both lists in step if either changes.
+        // The binary path and the text path at parseString both treat subtypes 6, 7 and 9 as
+        // cross-type. Keep both lists in step if either changes.
         if (SubType == 6 || SubType == 7 || SubType == 9) isCrossType = true;
         else isCrossType = false;
 
@@ -111,7 +111,7 @@ public class Axle : Connectivity
         isGrabbing = (int.Parse(tokens[tokenCount + 4]) == 1) ? true : false;
         isRequrireGrabbing = (int.Parse(tokens[tokenCount + 5]) == 1) ? true : false;
 
-        if (SubType == 6 || SubType == 9) isCrossType = true;
+        if (SubType == 6 || SubType == 7 || SubType == 9) isCrossType = true;
         else isCrossType = false;
 
         axleType = (AxleT)SubType;
