@@ -31,7 +31,7 @@ public class BLBrickMetaInfo
     public String write()
 	{
 		if(AvailableColors != null) {
-            return AvailableColors.ToString();
+            return JsonMapper.ToJson(AvailableColors);
         }
         return string.Empty;
 	}
