@@ -588,7 +588,10 @@ public class BelleMexWrapper
             // The submodel is created with undo, then renamed without its own undo entry but still
             // mirrored to the session.
             LDrawPart newPart = createSubmodel(partList, true);
-            renameModel(newPart.Model, name, false, true);
+            if (newPart != null)
+            {
+                renameModel(newPart.Model, name, false, true);
+            }
         };
         // The checker is set after onSubmit and decides which names the window accepts.
         textInputWindow.textChecker = ModelLibrary.Instance.isNewFileName;
@@ -707,7 +710,7 @@ public class BelleMexWrapper
             SelectionManager.Instance.clearSelection();
             foreach (LDrawPart part in part_list)
             {
-                removedStepList = belleMex.partsOutSubmodel(part, true, false, isReleaseRecursively);
+                removedStepList = belleMex.partsOutSubmodel(part, preserveSteps, false, isReleaseRecursively);
                 CollaborationManager.current.partsOutSubModel(part, removedStepList, preserveSteps, isReleaseRecursively, action);
             }
         }
@@ -2724,23 +2727,23 @@ public class BelleMexWrapper
 
         foreach(Ins_BOMItemData itemData in BOMManager.Instacne.GetBomDataList(bomData.ID))
         {
-            bomData.IsShownAsRow = newIsShowAsRows;
-            bomData.OrderType = newOrder;
-            bomData.IsUseBackground = newUseBGColor;
-            bomData.BackgroundColor = newBGColor;
-            bomData.IsUseBorder = newUseBorder;
-            bomData.BorderColor = newBordercolor;
-            bomData.BorderThickness = newBorderThickness;
-            bomData.BorderRadius = newBorderRadius;
-            bomData.ItemScale = newScale;
-            bomData.IdStyle = newIdStyle;
-            bomData.FontFamilty = newFontFamily;
-            bomData.FontStyle = newFontStyle;
-            bomData.FontSize = newFontSize;
-            bomData.FontColor = newFontColor;
-            bomData.PaddingInMili = newPadding;
-            bomData.PaddingUnit = newPaddingUnit;
-            bomData.MarginInMili = newMargin;
+            itemData.IsShownAsRow = newIsShowAsRows;
+            itemData.OrderType = newOrder;
+            itemData.IsUseBackground = newUseBGColor;
+            itemData.BackgroundColor = newBGColor;
+            itemData.IsUseBorder = newUseBorder;
+            itemData.BorderColor = newBordercolor;
+            itemData.BorderThickness = newBorderThickness;
+            itemData.BorderRadius = newBorderRadius;
+            itemData.ItemScale = newScale;
+            itemData.IdStyle = newIdStyle;
+            itemData.FontFamilty = newFontFamily;
+            itemData.FontStyle = newFontStyle;
+            itemData.FontSize = newFontSize;
+            itemData.FontColor = newFontColor;
+            itemData.PaddingInMili = newPadding;
+            itemData.PaddingUnit = newPaddingUnit;
+            itemData.MarginInMili = newMargin;
         }
     }
 
