@@ -157,12 +157,13 @@ public class BrickInfoWidget : MonoBehaviour
             setActiveView(Situation.StandbyView);
         else if (listSelection.Count == 1)
         {
-            // 1 gives the submodel view and 2 the assembly view. Anything else, including 3, falls
-            // to the single brick view.
+            // 1 gives the submodel view, 2 the assembly view and 3 the flexible element view.
+            // Anything else falls to the single brick view.
             switch (containsSubmodelOrAssembly(listSelection))
             {
                 case 1: setActiveView(Situation.SubModelSelectionView); break;
                 case 2: setActiveView(Situation.AssemblySelectionView); break;
+                case 3: setActiveView(Situation.FlexibleElementSelectionView); break;
                 default: setActiveView(Situation.SingleBrickSelectionView); break;
             }
         }
