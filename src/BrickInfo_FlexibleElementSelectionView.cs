@@ -32,7 +32,7 @@ public class BrickInfo_FlexibleElementSelectionView : MonoBehaviour
 
     }
 
-    void Destory()
+    void OnDestroy()
     {
         FlexibleBrickManager.Instance.onActivate -= this.changeInfo;
         FlexibleBrickManager.Instance.onDeactivate -= this.changeInfo;
