@@ -465,8 +465,11 @@ public class Bucket
 									BucketItem bucketItem = new BucketItem();
 									bucketItem.ModelFileName = current;
 									PartInfo firstMappingInfoFromLDraw = PartIdInfoManager.Instance.GetFirstMappingInfoFromLDraw(current);
-									bucketItem.ModelName = firstMappingInfoFromLDraw.blItemNo;
-									bucketItem.Description = firstMappingInfoFromLDraw.description;
+									if (firstMappingInfoFromLDraw != null)
+									{
+										bucketItem.ModelName = firstMappingInfoFromLDraw.blItemNo;
+										bucketItem.Description = firstMappingInfoFromLDraw.description;
+									}
 									this.DefaultBucketItemList.Add(bucketItem);
 								}
 							}
@@ -477,7 +480,7 @@ public class Bucket
 							this.onChange();
 						}
 					}
-					else if (this.m_defaultItemList.Count != 0)
+					else if (this.DefaultBucketItemList.Count != 0)
 					{
 						this.DefaultBucketItemList.Clear();
 						this.cachedBucketItemList = this.DefaultBucketItemList;
@@ -969,6 +972,7 @@ public class Bucket
 	public void clear(bool notify = true)
 	{
 		this.m_allBucketItemList.Clear();
+		this.m_nonPinStartIndex = -1;
 		this.m_defaultItemList = null;
 		this.m_allBucketItemListWODecorated = null;
 		this.m_allBucketItemListWODecoratedNUnAvailable = null;
