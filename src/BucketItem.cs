@@ -129,7 +129,17 @@ public class BucketItem
         }
     }
 
-    public bool IsGroupRepresentative { get; set; }
+    private bool m_IsGroupRepresentative;
+
+    public bool IsGroupRepresentative
+    {
+        get { return m_IsGroupRepresentative; }
+        set
+        {
+            m_IsGroupRepresentative = value;
+            updateHashCode();
+        }
+    }
 
     public bool IsASubmodelItem { get; set; }
 
@@ -217,6 +227,7 @@ public class BucketItem
         set
         {
             colorCode = value;
+            m_StudoiColor = null;
             updateHashCode();
         }
     }
