@@ -116,7 +116,7 @@ public class BucketLibrary
 
         set
         {
-            if (m_CurrentPalette != null)
+            if (m_CurrentPalette != null && m_CurrentPalette != value)
             {
                 m_CurrentPalette.onChange -= new Bucket.VoidDelegate(handleCurrentPaletteUpdated);
             }
@@ -706,10 +706,12 @@ public class BucketLibrary
 			newBucket.BucketName = displayName;
 			newBucket.PalettePath       = f;
 			if (newBucket.CheckFileIsValid (f)) {
-				// Contest palettes use Add without a duplicate check, so a name already in the map
-				// throws here.
-				loadedPaletteMap.Add (newBucket.BucketName.ToLower (), newBucket);
-				m_loadedPalettes.Add (newBucket);
+				// A contest palette whose name is already in the map is skipped; the first one
+				// found is kept.
+				if (!loadedPaletteMap.ContainsKey (newBucket.BucketName.ToLower ())) {
+					loadedPaletteMap.Add (newBucket.BucketName.ToLower (), newBucket);
+					m_loadedPalettes.Add (newBucket);
+				}
 			}
 		}
         
