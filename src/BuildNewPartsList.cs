@@ -191,6 +191,10 @@ public class BuildNewPartsList : MonoBehaviour
                             {
                                 checkSet.Add(s);
                                 info = PartIdInfoManager.Instance.GetFirstMappingInfoFromLDraw((prim as LDrawPart).PartName);
+                                if (info == null)
+                                {
+                                    continue;
+                                }
                                 list.Add(info.blItemNo + '\t' + ColorLibrary.Instance.GetBLColorIdFromLDrawId(prim.ColorCode == 16 ? item.ColorCode : prim.ColorCode) + "\r\n");
                             }
                         }
