@@ -159,11 +159,11 @@ public class BuildingPalettePanel : MonoBehaviour {
 		int loadedCount = 0, totalCount = 0;
 
 		// No waiting is needed when the palette already has coloured bricks, when the option is
-		// being turned on from off, or when all meta info has loaded. In any other case the toggle
+		// being turned off from on, or when all meta info has loaded. In any other case the toggle
 		// waits for loading to finish.
 		bool isReadyForCurrrentColor = 
 			BucketLibrary.Instance.CurrentPalette.IsHavingColoredBricks == true // no need to load for current model yet
-			|| Preferences.Instance.BelleMexConfig.IsHideUnavailableColorInBuildingPalette == false // toggled to false. so no need to load.
+			|| Preferences.Instance.BelleMexConfig.IsHideUnavailableColorInBuildingPalette == true // toggled to false. so no need to load.
 			|| BLBrickMetaInfoManager.Instacne.isAllBrickMetaInfoLoaded(out loadedCount, out totalCount) == true; // all brickmetainfo loaded
 
 		if(isReadyForCurrrentColor == false) {
