@@ -117,8 +117,9 @@ public class BuildingPalette_FolderItem : MonoBehaviour
 				uiInput_Text.value = mBucket.BucketName;
 				uiInput_Text.isSelected = true;
 				
-				// Replaces every other key handler with this one, so Escape can cancel the rename.
-				KeyboardShortCutManager.onKey = this.OnKey;
+				// Adds this key handler alongside the others, so Escape can cancel the rename.
+				KeyboardShortCutManager.onKey -= this.OnKey;
+				KeyboardShortCutManager.onKey += this.OnKey;
 		}
 		
 		private void OnKey (KeyCode keycode)
@@ -197,6 +198,7 @@ public class BuildingPalette_FolderItem : MonoBehaviour
 								BucketLibrary.Instance.renamePalette (mBucket, uiInput_Text.value);
 						}
 						uiInput_Text.isSelected = false;
+						KeyboardShortCutManager.onKey -= this.OnKey;
 				}
 		}
 		
