@@ -37,6 +37,7 @@ public class Collaboration_MessageA
      public static Collaboration_MessageA toMessage(byte[] bytes)
     {
          BinaryFormatter bf = new BinaryFormatter();
+         bf.Binder = new Collaboration_ModelDataBinder();
          MemoryStream mem = new MemoryStream(bytes);
          Collaboration_MessageA mb = bf.Deserialize(mem) as Collaboration_MessageA;
          return mb;
@@ -121,7 +122,7 @@ public class CollaborationClient
     public void connectTo(string hostname, string pwd)
     {
         string sendURI = string.Format("http://{0}:{1}/join?hostname={2}&pwd={3}&clientname={4}", CollaborationManager.GameServerIP, CollaborationManager.GameServerPort,
-            hostname, pwd, PriviNexManager.Instance.UserId);
+            hostname, Uri.EscapeDataString(pwd), PriviNexManager.Instance.UserId);
 
         string receiveURI = string.Format("http://{0}:{1}/client?hostname={2}&clientname={3}", CollaborationManager.GameServerIP, CollaborationManager.GameServerPort,
             hostname, PriviNexManager.Instance.UserId);
