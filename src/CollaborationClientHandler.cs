@@ -216,6 +216,11 @@ public class CollaborationClientHandler
                                 receivedMsgSize = -1;
                                 headerOffset = 0;
                             }
+                            else
+                            {
+                                headerOffset++;
+                                receivedMsgSize = -1;
+                            }
                         }
                         else
                         {
