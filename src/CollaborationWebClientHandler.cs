@@ -214,8 +214,14 @@ public class CollaborationWebClientHandler : CollaborationClientHandler
                 catch (System.Exception e)
                 {
                     Debug.LogException(e);
-                    Thread.Sleep(500);
-                    continue;
+                    if (isTerminated == false)
+                    {
+                        isTerminated = true;
+
+                        if (onDisconnected != null)
+                            onDisconnected(this);
+                    }
+                    break;
                 }
 
                 if (readBytes > 0)
