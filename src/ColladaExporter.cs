@@ -926,7 +926,7 @@ public class ColladaExporter
                                 if (!visitedColorCode.Contains(colorCodeStr))
                                 {
                                     visitedColorCode.Add(colorCodeStr);
-                                    this.WriteEffect(this.GetIdForEffect(colorCodeStr), studioColor.RGBValue[0], studioColor.RGBValue[1], studioColor.RGBValue[2], studioColor.Alpha, imageId);
+                                    this.WriteEffect(this.GetIdForEffect(colorCodeStr), studioColor.RGBValue[0], studioColor.RGBValue[1], studioColor.RGBValue[2], studioColor.Alpha);
                                 }
                                 KeyValuePair<string, string> kv = new KeyValuePair<string, string>(colorCodeStr, string.Empty);
                                 if (!writtenIds.ContainsKey(kv))
@@ -2432,8 +2432,9 @@ public class ColladaExporter
             angle = part.Model.PartInfo.logoRotation;
         }
 
+        float logoAngle = angle;
 		if (IS_FOR_CATALOG) {
-            angle += LOGO_ROTATION_FOR_SOHO_WEB;
+            logoAngle += LOGO_ROTATION_FOR_SOHO_WEB;
         }
 
         foreach (LDrawStep step in part.Model.Steps)
@@ -2470,7 +2471,7 @@ public class ColladaExporter
                             rotation1Look = Quaternion.identity;
                         }
 
-                        float aAngle = angle + additionalAngles[studIndex];
+                        float aAngle = logoAngle + additionalAngles[studIndex];
                         if (aAngle != 0) {
                             rotation1Look = Quaternion.Euler(new Vector3(0, aAngle, 0)) * rotation1Look;
                         }
