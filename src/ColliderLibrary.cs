@@ -173,11 +173,15 @@ public class ColliderLibrary
 
         if (pi != null)
         {
-            // Unlike getColliderForModel, this follows only one base-item step. A longer chain may
-            // give a different key than the lookup.
-            PartInfo baseInfo = PartIdInfoManager.Instance.GetMappingInfoFromStudioItemNo(pi.baseStudioItemNo);
-            if (baseInfo != null)
-                key = baseInfo.ldrawItemNo;
+            // Like getColliderForModel, this follows the base-item chain up to the root, so both
+            // use the same key.
+            PartInfo baseInfo = pi;
+            while (baseInfo != null && baseInfo.studioItemNo.Equals(baseInfo.baseStudioItemNo) == false)
+            {
+                baseInfo = PartIdInfoManager.Instance.GetMappingInfoFromStudioItemNo(baseInfo.baseStudioItemNo);
+                if (baseInfo != null)
+                    key = baseInfo.ldrawItemNo;
+            }
         }
 
         if (key.EndsWith(".dat"))
