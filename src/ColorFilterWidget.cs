@@ -168,10 +168,9 @@ public class ColorFilterWidget : MonoBehaviour {
 			insuffWidgetHeight = Screen.height / 2 - (int)(widget_pos.y + widget.height / 2);
 		}
 
-		int newWidth = widget.width + insuffWidgetWidth;
-		// Height uses the opposite sign from width because an overflow at the bottom gives a
-		// positive shortfall that must shrink the height.
-		int newHeight = widget.height - insuffWidgetHeight;
+		int newWidth = widget.width - Mathf.Abs(insuffWidgetWidth);
+		// Both sizes shrink by the magnitude of the shortfall, whichever edge overflowed.
+		int newHeight = widget.height - Mathf.Abs(insuffWidgetHeight);
 		widget.width = newWidth;
 		widget.height = newHeight;
 		widget.transform.localPosition += new Vector3(insuffWidgetWidth / 2, insuffWidgetHeight / 2, 0);
