@@ -308,7 +308,7 @@ public class ColorPaletteScrollViewPanel : MonoBehaviour
 				string text3 = "-";
 				if (SelectionManager.Instance.SelectingCount == 1)
 				{
-					if (SelectionManager.Instance.SelectingList[0].Model.IsBLItem)
+					if (SelectionManager.Instance.SelectingList[0].Model != null && SelectionManager.Instance.SelectingList[0].Model.IsBLItem)
 					{
 						BLBrickPriceInfo bLBrickPriceInfo = BLBrickMetaInfoManager.Instacne.getBLBrickPriceInfo(SelectionManager.Instance.SelectingList[0].Model.ModelName, current2.BLColorID);
 						if (bLBrickPriceInfo != null)
