@@ -83,6 +83,10 @@ public class ColorPalette_ColorFamily : MonoBehaviour
 			}
 			
 			m_color = value;
+			if(sprite == null)
+			{
+				getComponents();
+			}
 			sprite.color = m_color;
 		}
 	}
