@@ -171,7 +171,10 @@ public class ConnectToolControlInfo : MonoBehaviour {
 			else {
                 // Assumes FromConnectivity was set during the first click; it is read without a
                 // null check.
-                Vector2 fromPos = cam.WorldToScreenPoint(ToolBar_SnapTool.Current.FromConnectivity.Position + ToolBar_SnapTool.Current.FromOffset);
+                Vector3 fromWorldPos = ToolBar_SnapTool.Current.FromConnectivity.Position + ToolBar_SnapTool.Current.FromOffset;
+                if (isEditingSubmodelOrAssembly && ToolBar_SnapTool.Current.FromConnectivity.Length == 0)
+                    fromWorldPos = parentCombinedTransformMatrix.MultiplyPoint3x4(fromWorldPos);
+                Vector2 fromPos = cam.WorldToScreenPoint(fromWorldPos);
 				fromPos = new Vector2(fromPos.x - boxHalfSize, Screen.height - fromPos.y - boxHalfSize);
 			    GUI.Box(new Rect(fromPos, new Vector2(boxSize, boxSize)), GUIContent.none, guiStyle_highlight);
 			
