@@ -172,7 +172,7 @@ public class ConnectivityWorld : MonoBehaviour {
                     }
 
                     GUI.Box(
-                        new Rect(new Vector2(dragScreenPos.x - bloxelHalfSize * bloxelSize, Screen.height - dragScreenPos.y - bloxelHalfSize * bloxelSize),
+                        new Rect(new Vector2(dragScreenPos.x - bloxelHalfSize, Screen.height - dragScreenPos.y - bloxelHalfSize),
                             new Vector2(bloxelSize, bloxelSize)),
                         GUIContent.none, guiStyle);
                 }
