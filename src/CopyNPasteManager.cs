@@ -464,7 +464,7 @@ public class CopyNPasteManager
         MenuHandler.HandleAddSelectedBricksToRecent();
 
         // Without a hover, the pointing position is moved to the center of the new selection.
-        if (!ViewportsManager.Instance.CurrentViewport.ViewportBrickControl.IsHover)
+        if (ViewportsManager.Instance.CurrentViewport == null || !ViewportsManager.Instance.CurrentViewport.ViewportBrickControl.IsHover)
         {
             SelectionManager.Instance.PointingPosInWorld = SelectionManager.Instance.CenterOfSelectingList;
         }
