@@ -180,7 +180,7 @@ public class FileDialogWindow_FolderTreeView:MonoBehaviour
         // Drops the last character, which assumes the home path ends with a separator; an empty
         // value would throw here.
         path0 = path0.Substring( 0,path0.Length - 1  );
-        if ( System.IO.Directory.Exists( path0 ) )
+        if ( System.IO.Directory.Exists( path0 ) && !subFoldersMap.ContainsKey( FileDialogWindow.getFullPath( path0 ) ) )
         {
             drawFolder( path0, trsFlow, -1 );
         }
@@ -211,7 +211,7 @@ public class FileDialogWindow_FolderTreeView:MonoBehaviour
         
         path0 = StudioPathInfoManager.DefaultUserHomeDirectory;
         path0 = path0.Substring( 0,path0.Length - 1  );
-        if ( System.IO.Directory.Exists( path0 ) )
+        if ( System.IO.Directory.Exists( path0 ) && !subFoldersMap.ContainsKey( FileDialogWindow.getFullPath( path0 ) ) )
         {
             drawFolder( path0, trsFlow, -1 );
         }
