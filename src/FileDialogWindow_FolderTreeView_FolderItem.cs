@@ -293,9 +293,9 @@ public class FileDialogWindow_FolderTreeView_FolderItem : MonoBehaviour
     
     public void clear ()
     {
-        // Only the flow's children are destroyed; the subFolders list still holds their
-        // references.
+        // The flow's children are destroyed and the subFolders list drops their references.
         NGUITools.DestroyChildren(flowLayout.transform);
+        subFolders.Clear();
         collapsableWidget.updateOriginalHeight();
     }
     
