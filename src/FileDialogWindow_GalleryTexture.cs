@@ -178,10 +178,11 @@ public class FileDialogWindow_GalleryTexture : MonoBehaviour
 		// typed casing.
 		string	newName	= strNewName.ToLower();
 		
-		// The ".ldr" appended here affects only the comparison with mName, not newPath.
+		// The ".ldr" appended here applies to both the comparison with mName and newPath.
 		if(mIsFolder == false && (newName.EndsWith(".ldr") == false && newName.EndsWith("mpd") == false))
 		{
 			newName += ".ldr";
+			strNewName += ".ldr";
 		}
 		
 		// Everything up to and including the last separator is kept; a path with no separator
