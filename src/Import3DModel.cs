@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Globalization;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 
@@ -132,14 +133,14 @@ public class Import3DModel
             }
             else if (objLine.StartsWith("v "))
             {
-                string[] strs = objLine.Substring(1).Trim().Split(' ');
-                // Only lines with exactly three values add a vertex.
-                if (strs.Length == 3)
+                string[] strs = objLine.Substring(1).Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                // Only lines with at least three values add a vertex; extra values are ignored.
+                if (strs.Length >= 3)
                 {
                     float[] pos = new float[3];
                     for (int i = 0; i < 3; i++)
                     {
-                        pos[i] = float.Parse(strs[i]);
+                        pos[i] = float.Parse(strs[i], CultureInfo.InvariantCulture);
                     }
                     // Stud-up models have height divided by 1.2 (the 5/6 noted below). Cases 3 to
                     // 5 also negate the axes they swap.
@@ -192,16 +193,16 @@ public class Import3DModel
             }
             else if (objLine.StartsWith("vt "))
             {
-                string[] strs = objLine.Substring(2).Trim().Split(' ');
-                // Only lines with exactly two values add a UV.
-                if (strs.Length == 2)
+                string[] strs = objLine.Substring(2).Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                // Only lines with at least two values add a UV; extra values are ignored.
+                if (strs.Length >= 2)
                 {
-                    textureUVList.Add(new Vector2(float.Parse(strs[0]), float.Parse(strs[1])));
+                    textureUVList.Add(new Vector2(float.Parse(strs[0], CultureInfo.InvariantCulture), float.Parse(strs[1], CultureInfo.InvariantCulture)));
                 }
             }
             else if (objLine.StartsWith("f "))
             {
-                string[] strs = objLine.Substring(1).Trim().Split(' ');
+                string[] strs = objLine.Substring(1).Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                 try
                 {
                     if (strs.Length >= 3)
@@ -339,7 +340,7 @@ public class Import3DModel
                         mtlLine = objLine.Substring(7);
                         mtlLine = filePath.Replace(Path.GetFileName(filePath), mtlLine);
                         Texture2D tex = null;
-                        if (mtlLine.ToLower().EndsWith(".bmp"))
+                        if (mtlLine.ToLower().EndsWith(".bmp") && File.Exists(mtlLine))
                         {
                             var bmpLoader = new B83.Image.BMP.BMPLoader();
                             var bmpImage = bmpLoader.LoadBMP(File.ReadAllBytes(mtlLine));
@@ -496,12 +497,13 @@ public class Import3DModel
                     // them.
                     if (textureUVList!=null&& textureUVList.Count>0 && textureMapList[j] >= 0 && textureMapList[j+1] >= 0 && textureMapList[j+2]>=0)
                     {
-                        // The weights use only x and y, so they are the barycentric coordinates of
-                        // the point projected onto the XY plane.
-                        float det = (triangle[1].y - triangle[2].y) * (triangle[0].x - triangle[2].x) + (triangle[2].x - triangle[1].x) * (triangle[0].y - triangle[2].y);  
+                        // The weights are the barycentric coordinates of the point in the
+                        // triangle's own plane.
+                        Vector3 triNormal = Vector3.Cross(triangle[1] - triangle[0], triangle[2] - triangle[0]);
+                        float det = Vector3.Dot(triNormal, triNormal);
 
-                        float w0 = ((triangle[1].y - triangle[2].y) * (position.x - triangle[2].x) + (triangle[2].x - triangle[1].x) * (position.y - triangle[2].y))/det;
-                        float w1 = ((triangle[2].y - triangle[0].y) * (position.x - triangle[2].x) + (triangle[0].x - triangle[2].x) * (position.y - triangle[2].y))/det;
+                        float w0 = Vector3.Dot(Vector3.Cross(triangle[1] - position, triangle[2] - position), triNormal) / det;
+                        float w1 = Vector3.Dot(Vector3.Cross(triangle[2] - position, triangle[0] - position), triNormal) / det;
                         float w2 = 1.0f - w0 - w1;
                         Vector2 uv = w0 * textureUVList[textureMapList[j]] + w1 * textureUVList[textureMapList[j + 1]] + w2 * textureUVList[textureMapList[j + 2]];
                         
