@@ -665,9 +665,9 @@ public class Import3DModelDialog : MonoBehaviour
                             }
                             break;
                         case 4:
-                            if (candidateBrickInfoSet.Contains(getKeyForBrickSize(8, 2)))
+                            if (candidateBrickInfoSet.Contains(getKeyForBrickSize(6, 2)))
                             {
-                                newBrickInfo = new BrickInfo("3007.dat", 8, 2);
+                                newBrickInfo = new BrickInfo("2456.dat", 6, 2);
                             }
                             break;
                         case 2:
