@@ -382,6 +382,8 @@ public class Ins_BOMItemData : Ins_IContentItemData
 		this.m_itemScale = original.m_itemScale;
 		this.m_paddingSize = original.m_paddingSize;
 		this.m_marginSize = original.m_marginSize;
+		this.m_IdStyle = original.m_IdStyle;
+		this.m_OrderType = original.m_OrderType;
 		this.ID = original.ID;
 		this.Depth = original.Depth;
 	}
@@ -485,7 +487,7 @@ public class Ins_BOMItemData : Ins_IContentItemData
 					m_borderRadius = attributeValue;
 			}
 
-			xmlElement2 = xmlElement.SelectSingleNode("Label") as XmlElement;
+			xmlElement2 = (xmlElement.SelectSingleNode("Label") as XmlElement) ?? xmlElement.OwnerDocument.CreateElement("Label");
 			attributeValueStr = xmlElement2.GetAttribute("IdStyle");
 			try
 			{
