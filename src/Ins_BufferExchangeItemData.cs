@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Xml;
+using System.Globalization;
 
 /// <summary>
 /// Step record that shifts one model part by a displacement and can draw an arrow for it. The part
@@ -246,13 +247,13 @@ public class Ins_BufferExchangeItemData : Ins_IContentItemData
         string[] strVector;
         if (!string.IsNullOrEmpty(strAttr)) {
             strVector = strAttr.Split(' ');
-            TargetPartPosition = new Vector3(float.Parse(strVector[0]), float.Parse(strVector[1]), float.Parse(strVector[2]));
+            TargetPartPosition = new Vector3(ParseFloat(strVector[0]), ParseFloat(strVector[1]), ParseFloat(strVector[2]));
         }
 
         strAttr = xmlElement.GetAttribute("targetPartDirection");
         if (!string.IsNullOrEmpty(strAttr)) {
             strVector = strAttr.Split(' ');
-            TargetPartDirection = new Vector3(float.Parse(strVector[0]), float.Parse(strVector[1]), float.Parse(strVector[2]));
+            TargetPartDirection = new Vector3(ParseFloat(strVector[0]), ParseFloat(strVector[1]), ParseFloat(strVector[2]));
         }
 
         strAttr = xmlElement.GetAttribute("showArrow");
@@ -264,8 +265,8 @@ public class Ins_BufferExchangeItemData : Ins_IContentItemData
         if (!string.IsNullOrEmpty(strAttr)) {
             strVector = strAttr.Split(' ');
             PrevScreenSpacePartStart = new Vector2(
-                float.Parse(strVector[0]),
-                float.Parse(strVector[1]));
+                ParseFloat(strVector[0]),
+                ParseFloat(strVector[1]));
             // Either screen-space point on its own is enough to mark the pair as loaded.
             IsInitializedPrevScrrenSpacePart = true;
         }
@@ -274,8 +275,8 @@ public class Ins_BufferExchangeItemData : Ins_IContentItemData
         if (!string.IsNullOrEmpty(strAttr)) {
             strVector = strAttr.Split(' ');
             PrevScreenSpacePartEnd = new Vector2(
-                float.Parse(strVector[0]),
-                float.Parse(strVector[1]));
+                ParseFloat(strVector[0]),
+                ParseFloat(strVector[1]));
             IsInitializedPrevScrrenSpacePart = true;
         }
 
@@ -289,9 +290,9 @@ public class Ins_BufferExchangeItemData : Ins_IContentItemData
                 strVector = strAttr.Split(' ');
                 // These go through the property setters, so loading leaves
                 // IsNeedUpdateArrowPosition set.
-                DisplacementX = float.Parse(strVector[0]);
-                DisplacementY = float.Parse(strVector[1]);
-                DisplacementZ = float.Parse(strVector[2]);
+                DisplacementX = ParseFloat(strVector[0]);
+                DisplacementY = ParseFloat(strVector[1]);
+                DisplacementZ = ParseFloat(strVector[2]);
             }
         }
 
@@ -303,6 +304,14 @@ public class Ins_BufferExchangeItemData : Ins_IContentItemData
             IsInitializedArrowPosition = true;
         }
 
+    }
+
+    private static float ParseFloat(string s) {
+        float f;
+        if (float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out f)) {
+            return f;
+        }
+        return float.Parse(s);
     }
 
     /// <summary>
@@ -320,15 +329,15 @@ public class Ins_BufferExchangeItemData : Ins_IContentItemData
         if (IsActivated) {
             xmlElementRoot.SetAttribute("targetPartName", TargetPartName);
             xmlElementRoot.SetAttribute("targetPartColorCode", TargetPartColorCode.ToString());
-            xmlElementRoot.SetAttribute("targetPartPosition", string.Format("{0} {1} {2}", TargetPartPosition.x, TargetPartPosition.y, TargetPartPosition.z));
-            xmlElementRoot.SetAttribute("targetPartDirection", string.Format("{0} {1} {2}", TargetPartDirection.x, TargetPartDirection.y, TargetPartDirection.z));
+            xmlElementRoot.SetAttribute("targetPartPosition", string.Format(CultureInfo.InvariantCulture, "{0} {1} {2}", TargetPartPosition.x, TargetPartPosition.y, TargetPartPosition.z));
+            xmlElementRoot.SetAttribute("targetPartDirection", string.Format(CultureInfo.InvariantCulture, "{0} {1} {2}", TargetPartDirection.x, TargetPartDirection.y, TargetPartDirection.z));
             xmlElementRoot.SetAttribute("showArrow", IsShowArrow.ToString());
-            xmlElementRoot.SetAttribute("PrevScreenSpacePartStart", string.Format("{0} {1}", PrevScreenSpacePartStart.x, PrevScreenSpacePartStart.y));
-            xmlElementRoot.SetAttribute("PrevScreenSpacePartEnd", string.Format("{0} {1}", PrevScreenSpacePartEnd.x, PrevScreenSpacePartEnd.y));
+            xmlElementRoot.SetAttribute("PrevScreenSpacePartStart", string.Format(CultureInfo.InvariantCulture, "{0} {1}", PrevScreenSpacePartStart.x, PrevScreenSpacePartStart.y));
+            xmlElementRoot.SetAttribute("PrevScreenSpacePartEnd", string.Format(CultureInfo.InvariantCulture, "{0} {1}", PrevScreenSpacePartEnd.x, PrevScreenSpacePartEnd.y));
 
             XmlElement xmlPartElement = xmlDoc.CreateElement("Displacement");
             xmlElementRoot.AppendChild(xmlPartElement);
-            xmlPartElement.SetAttribute("displacement", string.Format("{0} {1} {2}", DisplacementX, DisplacementY, DisplacementZ));
+            xmlPartElement.SetAttribute("displacement", string.Format(CultureInfo.InvariantCulture, "{0} {1} {2}", DisplacementX, DisplacementY, DisplacementZ));
             // ArrowItemData must be non-null here when the record is active.
             ArrowItemData.WriteToXML(xmlDoc, xmlElementRoot);
         }
@@ -343,7 +352,7 @@ public class Ins_BufferExchangeItemData : Ins_IContentItemData
         XmlElement root = xmlDoc.CreateElement("root");
         WriteToXML(xmlDoc, root);
 
-        return new Ins_BufferExchangeItemData(null, root) {
+        return new Ins_BufferExchangeItemData(null, (XmlElement)root.FirstChild) {
             CachedTargetPart = CachedTargetPart,
             CachedParentStepItemData = CachedParentStepItemData
         };
