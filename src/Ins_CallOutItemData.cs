@@ -795,13 +795,13 @@ public class Ins_CallOutItemData : Ins_IContentItemData
 			
 			return m_isShowMultiplier;
 		}
-		// The equality check runs before the global flag is touched. It compares against the local
-		// field, not against the value the getter currently returns.
+		// The global flag is turned off before the equality check, so the comparison sees the
+		// local field after the global values have been copied in.
 		set
 		{
+			IsUseGlobalStyle = false;
 			if ( m_isShowMultiplier == value )
 				return;
-			IsUseGlobalStyle = false;
 			m_isShowMultiplier = value;
 			NotifyCalloutStyleChanged();
 		}
@@ -1409,7 +1409,7 @@ public class Ins_CallOutItemData : Ins_IContentItemData
 		XmlElement rootNode = xmlDoc.CreateElement("root");
 		WriteToXML( xmlDoc, rootNode );
 		
-		Ins_CallOutItemData cloneData = new Ins_CallOutItemData( ParentInsData, rootNode );
+		Ins_CallOutItemData cloneData = new Ins_CallOutItemData( ParentInsData, rootNode.FirstChild as XmlElement );
 		return cloneData;
 	}
 	
