@@ -288,7 +288,7 @@ public class Ins_CalloutStepItemData : Ins_IContentItemData
         WriteToXML(xmlDoc, rootElement);
         // insData is null here, so the old-version scale fix is skipped. This is correct because
         // the scale was just written in the current form.
-        Ins_CalloutStepItemData clonedCallOutStepData = new Ins_CalloutStepItemData(null, rootElement);
+        Ins_CalloutStepItemData clonedCallOutStepData = new Ins_CalloutStepItemData(null, rootElement.FirstChild as XmlElement);
         return clonedCallOutStepData;
     }
     #endregion
