@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Xml;
+using System.Globalization;
 
 /// <summary>
 /// Stores where a callout's arrow points, as four floats. They are saved as one space-separated
@@ -62,11 +63,19 @@ public class Ins_CalloutArrowItemData : Ins_IContentItemData {
             if (strParts.Length == 4) {
                 try {
                     // The field is set directly, so loading sends no change notification.
-                    m_calloutArrowPosition = new Vector4(float.Parse(strParts[0]), float.Parse(strParts[1]), float.Parse(strParts[2]), float.Parse(strParts[3]));
+                    m_calloutArrowPosition = new Vector4(ParseFloat(strParts[0]), ParseFloat(strParts[1]), ParseFloat(strParts[2]), ParseFloat(strParts[3]));
                 } catch {
                 }
             }
         }
+    }
+
+    private static float ParseFloat(string s) {
+        float f;
+        if (float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out f)) {
+            return f;
+        }
+        return float.Parse(s);
     }
 
     public void WriteToXML(XmlDocument xmlDoc, XmlNode parentNode) {
@@ -76,7 +85,7 @@ public class Ins_CalloutArrowItemData : Ins_IContentItemData {
         parentNode.AppendChild(xmlElementRoot);
         parentNode = xmlElementRoot;
 
-        xmlElementRoot.SetAttribute("ArrowPosition", string.Format("{0} {1} {2} {3}", m_calloutArrowPosition.x, m_calloutArrowPosition.y, m_calloutArrowPosition.z, m_calloutArrowPosition.w));
+        xmlElementRoot.SetAttribute("ArrowPosition", string.Format(CultureInfo.InvariantCulture, "{0} {1} {2} {3}", m_calloutArrowPosition.x, m_calloutArrowPosition.y, m_calloutArrowPosition.z, m_calloutArrowPosition.w));
 
     }
 
