@@ -75,8 +75,9 @@ public class Ins_DrawableElement : MonoBehaviour
                     // ExitCollision matches none of the target states in UpdateEnableState, so its
                     // early return cannot skip the element. Each element is therefore recoloured
                     // with materials built under the new setting.
+                    DrawableElement.DrawableElementStateT previousState = pair.Value.State;
                     pair.Value.State = DrawableElement.DrawableElementStateT.ExitCollision;
-                    pair.Value.UpdateEnableState();
+                    pair.Value.UpdateEnableState(previousState);
                 }
             }
 
@@ -84,8 +85,9 @@ public class Ins_DrawableElement : MonoBehaviour
             {
                 foreach (KeyValuePair<LDrawPart, Ins_DrawableElement> pair in Ins_GameWorldForRenderStepPreview.Current.LDrawPartToDrawableElementDic)
                 {
+                    DrawableElement.DrawableElementStateT previousState = pair.Value.State;
                     pair.Value.State = DrawableElement.DrawableElementStateT.ExitCollision;
-                    pair.Value.UpdateEnableState();
+                    pair.Value.UpdateEnableState(previousState);
                 }
             }
         }
@@ -868,12 +870,12 @@ public class Ins_DrawableElement : MonoBehaviour
                 {
                     LDrawPart oldPart = prim as LDrawPart;
 
-                    // Colour code 16 means "inherit the parent colour". It is written into the
-                    // sub-part itself, so the child keeps the parent's current colour from then
-                    // on.
-                    if (oldPart.ColorCode == 16)
+                    // Colour code 16 means "inherit the parent colour". It is resolved for drawing
+                    // only, so the sub-part keeps the marker.
+                    int childColorCode = oldPart.ColorCode;
+                    if (childColorCode == 16)
                     {
-                        oldPart.ColorCode = part.ColorCode;
+                        childColorCode = part.ColorCode;
                     }
 
                     foundPartSet.Add(oldPart);
@@ -881,7 +883,7 @@ public class Ins_DrawableElement : MonoBehaviour
                     if (subPartToDEMap.ContainsKey(oldPart))
                         continue;
 
-                    drawSubPart(oldPart, !part.Model.IsRenderedAsSubModel, oldPart.ColorCode, addToGameWorld: true, drawEdge: Preferences.Instance.Appearance.OutlineEdge);
+                    drawSubPart(oldPart, !part.Model.IsRenderedAsSubModel, childColorCode, addToGameWorld: true, drawEdge: Preferences.Instance.Appearance.OutlineEdge);
                 }
             }
         }
