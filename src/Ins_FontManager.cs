@@ -93,6 +93,9 @@ public class Ins_FontManager
             if (newFont != null)
             {
                 label.ambigiousFont = newFont;
+                label.fontStyle = fontStyle;
+                label.fontSize = fontSize;
+                label.Invalidate(true);
                 return;
             }
         }
