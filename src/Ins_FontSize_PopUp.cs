@@ -37,14 +37,15 @@ public class Ins_FontSize_PopUp : MonoBehaviour
         uiPanel = transform.parent.parent.GetComponent<UIPanel>();
         // The "Input" field, when present, takes precedence over the root's label because it is
         // read second.
-        uiInput = transform.parent.parent.Find("Input").GetComponent<UIInput>();
+        Transform trsInput = transform.parent.parent.Find("Input");
+        uiInput = trsInput != null ? trsInput.GetComponent<UIInput>() : null;
         SBPopupListRoot root = transform.parent.GetComponent<SBPopupListRoot>();
         if (root.valueLabel != null)
         {
             m_currentValue = root.valueLabel.text;
         }
-        // Find returns null when the child is absent, so GetComponent above throws first; this
-        // check only covers a missing UIInput.
+        // uiInput is null when the "Input" child or its UIInput is absent; this check covers
+        // both cases.
         if (uiInput != null)
         {
             m_currentValue = uiInput.value;
