@@ -106,7 +106,7 @@ public class Ins_GameWorldForRenderStepPreview : MonoBehaviour
 		}
 
 
-		if( !ModelLibrary.Instance.isModelOptimized( part.PartName ) || ( part.Model.IsModifiedFlexibleOrAssemblyBrick && !ModelLibrary.Instance.isModelOptimized( part.Model.OriginalFilename ) ) )
+		if( !ModelLibrary.Instance.isModelOptimized( part.PartName ) || ( part.Model != null && part.Model.IsModifiedFlexibleOrAssemblyBrick && !ModelLibrary.Instance.isModelOptimized( part.Model.OriginalFilename ) ) )
 		{
 			waitingPartToAddList.Add( part );
 			return null;
@@ -621,6 +621,12 @@ public class Ins_GameWorldForRenderStepPreview : MonoBehaviour
 			{
 				yield return new WaitForSeconds( 0.1f ) ;
 				continue;
+			}
+
+			if ( this.filesFromMessage.Count > 0 )
+			{
+				this.StopCoroutine( "openFileFromMessageCoroutine" );
+				this.StartCoroutine( "openFileFromMessageCoroutine" );
 			}
 
 			// Cleared before BeginAccept so this loop waits until callback_ReceiveFileOpenMessage
