@@ -89,8 +89,8 @@ public class Ins_GameWorldForStepEditor : MonoBehaviour
         // The part is requeued rather than drawn half-built. Update keeps retrying it each frame
         // until the model library reports it ready.
         if (!ModelLibrary.Instance.isModelOptimized(part.PartName)
-            || !part.Model.IsFullyLoadedWithPhysicalInfo
-            || part.Model.IsModifiedFlexibleOrAssemblyBrick && !ModelLibrary.Instance.isModelOptimized(part.Model.OriginalFilename)
+            || part.Model != null && !part.Model.IsFullyLoadedWithPhysicalInfo
+            || part.Model != null && part.Model.IsModifiedFlexibleOrAssemblyBrick && !ModelLibrary.Instance.isModelOptimized(part.Model.OriginalFilename)
             )
         {
             waitingPartToAddList.Add(part);
