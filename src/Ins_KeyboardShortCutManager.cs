@@ -87,7 +87,21 @@ public class Ins_KeyboardShortCutManager : MonoBehaviour {
 	public bool IgnoreEvent { get; set; }
 
 	// 튜토리얼이 진행될 때의 예외를 처리하기 위한 flag
-	public bool IsTutorialModeOn { get; set; }
+	private bool m_isTutorialModeOn;
+	public bool IsTutorialModeOn
+	{
+		get { return m_isTutorialModeOn; }
+		set
+		{
+			m_isTutorialModeOn = value;
+			// 튜토리얼이 끝나면 키 입력 처리를 다시 등록한다
+			if (!value && current == this)
+			{
+				UICamera.onKey -= OnKey;
+				UICamera.onKey += OnKey;
+			}
+		}
+	}
 
 	public static bool IsCommand
 	{
