@@ -80,6 +80,7 @@ public class Ins_MainMenu : MonoBehaviour {
             button_ZoomOut.isEnabled = true;
 
             button_Export.isEnabled = false;
+            button_Select.isEnabled = true;
         }
         else if( InstructionModeUIManager.Current.Mode == InstructionModeUIManager.ModeT.PageDesign ) {
             m_TabControlForMode.SetActiveTab(1, false);
