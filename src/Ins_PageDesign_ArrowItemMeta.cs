@@ -73,12 +73,9 @@ public class Ins_PageDesign_ArrowItemMeta : Ins_IPageDesign_ContentItemMeta {
         }
     }
 
-    /// <summary>
-    /// This assigns the field directly, so no handlers are attached to this default data and its
-    /// changes will not be forwarded.
-    /// </summary>
     public Ins_PageDesign_ArrowItemMeta() {
         m_ItemData = new Ins_ArrowItemData();
+        AddEventHandler();
     }
 
     public Ins_PageDesign_ArrowItemMeta(Ins_ArrowItemData data) {
@@ -122,6 +119,6 @@ public class Ins_PageDesign_ArrowItemMeta : Ins_IPageDesign_ContentItemMeta {
     /// it.
     /// </summary>
     public void Destroy() {
-        RemoveEventHandler();
+        if (m_ItemData != null) RemoveEventHandler();
     }
 }
