@@ -111,9 +111,8 @@ public class Ins_PageDesign_ArrowItem_Segment : MonoBehaviour {
         m_Sprite_Line.rightAnchor.absolute = Mathf.RoundToInt(length);
         m_Sprite_Line.color = color;
 
-        // The corner sprite sits at length - start, so it moves back with the start offset rather
-        // than staying at p2.
-        m_Sprite_Corner.transform.localPosition = new Vector3(length - start, 0.0f, 0.0f);
+        // The corner sprite sits at length, so it stays at p2 whatever the start offset.
+        m_Sprite_Corner.transform.localPosition = new Vector3(length, 0.0f, 0.0f);
         // With zero thickness the previous scale is kept; otherwise the minimum diameter of 2
         // gives a scale of at least 1.
         if (thickness > 0) {
