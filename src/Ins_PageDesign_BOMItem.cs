@@ -237,7 +237,7 @@ public class Ins_PageDesign_BOMItem : MonoBehaviour {
                 // measure the new row's height from this part onward.
                 if (currentRow + extraWidth > maxWidth) {
                     currentRow = offsetX;
-                    currentColumn = (int)(currentColumn - currentRecordRowHeight - marginV);
+                    currentColumn = (int)(currentColumn - currentRecordRowHeight - height_extra_slice - marginV);
                     currentRecordRowHeight = 0;
 
                     recordWith = currentRow;
@@ -365,10 +365,10 @@ public class Ins_PageDesign_BOMItem : MonoBehaviour {
     /// </summary>
     private void HandleUpdateLayout(bool useUndo = true) {
         Rect rect = new Rect();
-        rect.x = m_MainWidget.transform.localPosition.x;
-        rect.y = m_MainWidget.transform.localPosition.y - m_MainWidget.height;
-        rect.width = m_MainWidget.width;
-        rect.height = m_MainWidget.height;
+        rect.x = m_MainWidget.transform.localPosition.x / ComponentScale;
+        rect.y = (m_MainWidget.transform.localPosition.y - m_MainWidget.height) / ComponentScale;
+        rect.width = (float)m_MainWidget.width / ComponentScale;
+        rect.height = (float)m_MainWidget.height / ComponentScale;
 
         Ins_BOMItemData bomData = ItemMeta.ItemData;
         BelleMexWrapper.Instance.Ins_PageDesign_BOMItem_Translate(bomData, rect, true);
