@@ -22,6 +22,7 @@ public class Ins_PageDesign_BOMItemMeta : Ins_IPageDesign_ContentItemMeta {
 
     public Ins_PageDesign_BOMItemMeta() : base() {
         m_ItemData = new Ins_BOMItemData();
+        AddEventHandler();
     }
 
     /// <summary>
