@@ -391,7 +391,7 @@ public class Ins_PageDesign_BOMProperties : MonoBehaviour
         {
             try
             {
-                ItemData.BorderThickness = int.Parse(m_Input_Colors_Border.value);
+                ItemData.BorderThickness = int.Parse(m_Input_Colors_Border.value.Replace("px", string.Empty));
             }
             catch
             {
@@ -594,7 +594,7 @@ public class Ins_PageDesign_BOMProperties : MonoBehaviour
                 // The field holds a percentage: "150" gives a scale of 1.5. If parsing fails, the
                 // exception is swallowed and the previous scale stays in place, unlike the border
                 // fields, which fall back to 0.
-                ItemData.ItemScale = float.Parse(m_Input_Scale.value) / 100.0f;
+                ItemData.ItemScale = float.Parse(m_Input_Scale.value.Replace("%", string.Empty)) / 100.0f;
             }
             catch
             {
