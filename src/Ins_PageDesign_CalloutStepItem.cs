@@ -166,9 +166,9 @@ public class Ins_PageDesign_CalloutStepItem : MonoBehaviour
     {
         if (Ins_PageDesign_PageView.Current != null)
         {
-            // Clicking selects this sub-step's meta; SelectingComponentT.None is passed as the
+            // Clicking selects this sub-step's meta; SelectingComponentT.CallOutStep is passed as the
             // type.
-            Ins_PageDesign_PageView.Current.SetSelectedComponent(CallOutStepItemMeta, Ins_PageDesign_PageView.SelectingComponentT.None);
+            Ins_PageDesign_PageView.Current.SetSelectedComponent(CallOutStepItemMeta, Ins_PageDesign_PageView.SelectingComponentT.CallOutStep);
         }
     }
     
