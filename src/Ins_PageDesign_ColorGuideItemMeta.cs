@@ -43,7 +43,7 @@ public class Ins_PageDesign_ColorGuideItemMeta : Ins_IPageDesign_ContentItemMeta
 	/// Initializes a new instance of the <see cref="Ins_PageDesign_ColorGuideItemMeta"/> class.
 	/// </summary>
 	public Ins_PageDesign_ColorGuideItemMeta() {
-		m_ItemData = new Ins_ColorGuideItemData();
+		ItemData = new Ins_ColorGuideItemData();
 	}
 
 	/// <summary>
@@ -207,6 +207,7 @@ public class Ins_PageDesign_ColorGuideItemMeta : Ins_IPageDesign_ContentItemMeta
     /// </summary>
     public void Destroy() {
         // Call before dropping the meta, or the global style event keeps a reference to it.
-        RemoveEventHandler();
+        if (m_ItemData != null)
+            RemoveEventHandler();
     }
 }
