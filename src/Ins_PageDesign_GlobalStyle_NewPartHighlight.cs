@@ -94,7 +94,7 @@ public class Ins_PageDesign_GlobalStyle_NewPartHighlight : MonoBehaviour
         {
             try
             {
-                CurrentStyleData.HighlightNewPartThickness = int.Parse(m_Input_Thickness.value);
+                CurrentStyleData.HighlightNewPartThickness = int.Parse(m_Input_Thickness.value.Replace("px", ""));
             }
             catch
             {
