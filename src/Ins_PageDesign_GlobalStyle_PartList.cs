@@ -241,7 +241,7 @@ public class Ins_PageDesign_GlobalStyle_PartList : MonoBehaviour
         // Typing a thickness also switches the border on for the preview.
         EventDelegate.Add(m_Input_Colors_Border.onChange, () => {
             try {
-                CurrentStyleData.PartsListBorderThickness = int.Parse(m_Input_Colors_Border.value);
+                CurrentStyleData.PartsListBorderThickness = int.Parse(m_Input_Colors_Border.value.Replace("px", ""));
             } catch {
                 CurrentStyleData.PartsListBorderThickness = 0;
             }
