@@ -356,9 +356,9 @@ public class Ins_PageDesign_PageCardList : MonoBehaviour {
         }
 
         if (m_pageCardMetaList.Count > 0) {
-            // When pages were removed past the old position, the selection falls back to the first
-            // page.
-            if (curIndex >= m_pageMetaList.Count) {
+            // When pages were removed past the old position, or the old card is gone, the selection
+            // falls back to the first page.
+            if (curIndex < 0 || curIndex >= m_pageMetaList.Count) {
                 curIndex = 0;
             }
             HandleOnClick(m_pageCardMetaList[curIndex]);
