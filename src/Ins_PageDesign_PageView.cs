@@ -420,6 +420,12 @@ public class Ins_PageDesign_PageView : MonoBehaviour {
 		set {
 			if (m_selectedSlotMeta == value) return;
 
+			if (value != null) {
+				// A slot from another page switches the current page first. That setter sets
+				// SelectingSlotMeta back to null, then the new slot value is stored below.
+				CurrentPageMeta = value.ParentPageMeta;
+			}
+
 			// IsSelected is kept on exactly one slot. The old slot is cleared before the new one
 			// is marked.
 			if (m_selectedSlotMeta != null) {
@@ -430,12 +436,6 @@ public class Ins_PageDesign_PageView : MonoBehaviour {
 				m_selectedSlotMeta.IsSelected = true;
 			}
 
-			if (m_selectedSlotMeta != null) {
-				// A slot from another page switches the current page. That setter sets
-				// SelectingSlotMeta back to null, then this line goes on to store the new slot
-				// value.
-				CurrentPageMeta = m_selectedSlotMeta.ParentPageMeta;
-			}
 			if (onChangedSelectingSlot != null)	onChangedSelectingSlot ();
 		}
 	}
