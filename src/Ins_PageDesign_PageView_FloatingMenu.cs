@@ -59,9 +59,16 @@ public class Ins_PageDesign_PageView_FloatingMenu : MonoBehaviour
 					Ins_PageDesign_TemplateT catId = pair.Key;
 					string layoutId = pair.Value;
 
-					// Choosing the page's current template for this page only changes nothing; the
-					// layout id is not compared.
-					if(catId == pageData.Template && !applyToFollowings)
+					// Choosing the template and layout every selected page already has changes
+					// nothing. Only a custom layout is told apart by its id.
+					bool unchanged = catId == pageData.Template && (catId != Ins_PageDesign_TemplateT.Custom || layoutId == pageData.CustomLayoutId);
+					foreach(Ins_PageDesign_PageCardItemMeta selectedPage in Ins_PageDesign_PageCardList.Current.SelectedPageCardMetaList)
+					{
+						Ins_PageItemData selectedData = selectedPage.PageItemMeta.PageData;
+						if(selectedData.Template != catId || catId == Ins_PageDesign_TemplateT.Custom && selectedData.CustomLayoutId != layoutId)
+							unchanged = false;
+					}
+					if(unchanged && !applyToFollowings)
 						return;
 
 					if(applyToFollowings)
