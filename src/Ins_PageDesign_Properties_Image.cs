@@ -211,14 +211,14 @@ public class Ins_PageDesign_Properties_Image : MonoBehaviour
         EventDelegate.Add(m_Input_Opacity.onChange, () =>
         {
             // Only typed input counts; the Set call in initComponent fills the field with a
-            // trailing "%", which float.Parse would reject anyway.
+            // trailing "%", which is stripped before parsing typed input.
             if (!m_Input_Opacity.isSelected) {
                 return;
             }
             try
             {
                 // The field shows percent, the item stores 0..1, e.g. 45 becomes 0.45.
-                CurrentItemData.Opacity = float.Parse(m_Input_Opacity.value) / 100f;
+                CurrentItemData.Opacity = float.Parse(m_Input_Opacity.value.TrimEnd('%')) / 100f;
             }
             catch
             {
