@@ -309,9 +309,9 @@ public class Ins_PageDesign_Properties_PartsList : MonoBehaviour {
 
             try
             {
-                // Text that does not parse, for example "2px" as shown by initComponent, makes the
-                // preview thickness 0.
-                CurrentStepItemData.PartsListBorderThickness = int.Parse(m_Input_Colors_Border.value);
+                // The "px" suffix shown by initComponent is ignored; other text that does not parse
+                // makes the preview thickness 0.
+                CurrentStepItemData.PartsListBorderThickness = int.Parse(m_Input_Colors_Border.value.Replace("px", ""));
             }
             catch {
                 CurrentStepItemData.PartsListBorderThickness = 0;
@@ -435,7 +435,7 @@ public class Ins_PageDesign_Properties_PartsList : MonoBehaviour {
             {
                 // The input is in percent: "150" becomes 1.5, and anything above 1000 is capped at
                 // 10.0. If parsing fails, the preview keeps its last scale.
-                CurrentStepItemData.PartsListPartScale = Mathf.Min(float.Parse(m_Input_Scale.value) / 100, 10.0f);
+                CurrentStepItemData.PartsListPartScale = Mathf.Min(float.Parse(m_Input_Scale.value.Replace("%", "")) / 100, 10.0f);
             }
             catch { }
         });
@@ -1042,6 +1042,11 @@ public class Ins_PageDesign_Properties_PartsList : MonoBehaviour {
         if (Ins_PageDesign_PageView.Current == null || Ins_PageDesign_PageView.Current.SelectingComponentType != Ins_PageDesign_PageView.SelectingComponentT.PartList)
             return;
 
+        // With no step item selected, the current item and its handlers are kept as they are,
+        // so OnDestroy and a later switch still unsubscribe from that same object.
+        if (Ins_PageDesign_PageView.Current.SelectingStepItemMeta == null)
+            return;
+
         // Reselecting the same step item returns here, so the data events are never subscribed
         // twice for one item and the inputs are not refreshed for nothing.
         if (Ins_PageDesign_PageView.Current.SelectingStepItemMeta != null && CurrentStepItemData == Ins_PageDesign_PageView.Current.SelectingStepItemMeta.CachedStepItemData)
@@ -1054,12 +1059,6 @@ public class Ins_PageDesign_Properties_PartsList : MonoBehaviour {
             CurrentStepItemData.onPartListDataChanged -= initComponent;
             CurrentStepItemData.onPartListStyleDataChanged -= initComponent;
         }
-
-        // With no step item selected, the old handlers are already gone but CurrentStepItemData
-        // keeps the old reference, so OnDestroy and a later switch still unsubscribe from that
-        // same object.
-        if (Ins_PageDesign_PageView.Current.SelectingStepItemMeta == null)
-            return;
 
         CurrentStepItemData = Ins_PageDesign_PageView.Current.SelectingStepItemMeta.CachedStepItemData;
 
