@@ -451,7 +451,7 @@ public class Ins_PageDesign_SizeGuideItem : MonoBehaviour {
 			lengthIndicatorObj.transform.localScale = Vector3.one;
 			// The marker sits 8·scale pixels to the right of the preview, centred vertically on
 			// it.
-			lengthIndicatorObj.transform.localPosition = new Vector2(xSize + lengthIndicatorObj_widget.width / 2 + 8 * ComponentScale, -uiTexture.height / 2);
+			lengthIndicatorObj.transform.localPosition = new Vector2(xSize + lengthIndicatorObj_widget.width / 2 + 8 * ComponentScale, -uiTexture.transform.localScale.y * uiTexture.height / 2f);
 		}
 	}
 
