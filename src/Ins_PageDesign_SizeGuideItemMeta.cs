@@ -16,6 +16,7 @@ public class Ins_PageDesign_SizeGuideItemMeta : Ins_IPageDesign_ContentItemMeta 
 
 	public Ins_PageDesign_SizeGuideItemMeta() {
 		m_ItemData = new Ins_SizeGuideItemData();
+		AddEventHandler();
 	}
 
 	public Ins_PageDesign_SizeGuideItemMeta(Ins_SizeGuideItemData data) {
@@ -136,9 +137,11 @@ public class Ins_PageDesign_SizeGuideItemMeta : Ins_IPageDesign_ContentItemMeta 
 
 	#region Inherit Ins_IPageDesign_ContentItemMeta
 	public void Destroy() {
-		// Assumes ItemData is non-null. It also unhooks the global style listener so this meta is
-		// not kept alive after it is destroyed.
-		RemoveEventHandler();
+		// Also unhooks the global style listener, so this meta is not kept alive after it is
+		// destroyed.
+		if (m_ItemData != null) {
+			RemoveEventHandler();
+		}
 	}
 	#endregion
 }
