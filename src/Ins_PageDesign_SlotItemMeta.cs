@@ -111,8 +111,8 @@ public class Ins_PageDesign_SlotItemMeta
     }
 
     /// <summary>
-    /// This slot is built around a single step meta with no SlotData, so NotifyChanged and Destroy
-    /// would touch null data.
+    /// This slot is built around a single step meta with no SlotData, so NotifyChanged would touch
+    /// null data.
     /// </summary>
     public Ins_PageDesign_SlotItemMeta(Ins_PageDesign_StepItemMeta stepItemMeta)
         : this()
@@ -142,7 +142,7 @@ public class Ins_PageDesign_SlotItemMeta
     public void NotifyChanged()
     {
         // Remove deleted contents from meta
-        m_contents.ContentsList.RemoveAll( (obj) => !m_slotData.ContentDataList.Contains(obj.ContentsItemData) );
+        Contents.ContentsList.RemoveAll( (obj) => !m_slotData.ContentDataList.Contains(obj.ContentsItemData) );
 
         // if contents added from Undo, these contents are added to slotmeta.
         List<Ins_IContentItemData> newcontent = new List<Ins_IContentItemData>(m_slotData.ContentDataList);
@@ -229,7 +229,9 @@ public class Ins_PageDesign_SlotItemMeta
 
     public void Destroy()
     {
-        this.RemoveEventHandler();
+        if (m_slotData != null) {
+            this.RemoveEventHandler();
+        }
         foreach (Ins_IPageDesign_ContentItemMeta meta in Contents.ContentsList) {
             meta.Destroy();
         }
