@@ -1057,10 +1057,10 @@ public class Ins_PageDesign_StepItem : MonoBehaviour
                 continue;
             }
 
-            if (distTemp < minimumDistance)
+            if (Mathf.Abs(distTemp) < minimumDistance)
             {
                 found = true;
-                minimumDistance = distTemp;
+                minimumDistance = Mathf.Abs(distTemp);
                 direction = dirTemp;
                 minDistCompLayout = layout;
             }
