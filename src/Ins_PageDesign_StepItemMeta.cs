@@ -841,6 +841,7 @@ public class Ins_PageDesign_StepItemMeta : Ins_IPageDesign_ContentItemMeta
 	/// </summary>
 	public void Destroy()
 	{
-		RemoveEventHandler();
+		if (m_CachedStepItemData != null)
+			RemoveEventHandler();
 	}
 }
