@@ -156,7 +156,7 @@ public class Ins_PageDesign_StepItem_Callout : MonoBehaviour
             // edit. Every other field is passed unchanged.
             UIEventListener.VoidDelegate endDrag = delegate (GameObject go)
             {
-                Vector3 draggingLocalPosition = m_Multiplier.transform.localPosition;
+                Vector3 draggingLocalPosition = m_Multiplier.transform.localPosition / ComponentScale;
                 var itemData = CallOutItemMeta.ItemData;
                 BelleMexWrapper.Instance.Ins_PageDesign_StepItem_ChangeCallOutItem(
                     itemData,
