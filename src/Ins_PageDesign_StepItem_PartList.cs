@@ -355,9 +355,9 @@ public class Ins_PageDesign_StepItem_PartList : MonoBehaviour
                     // edge stays put.
                     m_Widget.transform.localPosition += new Vector3(-(m_Widget.width - width2), 0f, 0f);
                 }
-                // Each destroy moves the next child down to index num, so this loop skips every
-                // other extra child.
-                for (int l = num; l < m_Container.childCount; l++)
+                // Destroys extra children from the last one down, so each destroy leaves the
+                // remaining indexes in place.
+                for (int l = m_Container.childCount - 1; l >= num; l--)
                 {
                     UnityEngine.Object.DestroyImmediate(m_Container.GetChild(l).gameObject);
                 }
