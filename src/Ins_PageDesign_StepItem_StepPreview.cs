@@ -61,8 +61,11 @@ public partial class Ins_PageDesign_StepItem_StepPreview : MonoBehaviour
                 m_StepItemMeta.onStepPreviewChanged -= this.HandleCachedStepPreviewChanged;
             }
             this.m_StepItemMeta = value;
-            // This subscribes even when value is null, and that would throw.
-            m_StepItemMeta.onStepPreviewChanged += this.HandleCachedStepPreviewChanged;
+            // Subscribes only when a value is assigned.
+            if (m_StepItemMeta != null)
+            {
+                m_StepItemMeta.onStepPreviewChanged += this.HandleCachedStepPreviewChanged;
+            }
         }
     }
     public bool IsForRendering
@@ -131,7 +134,10 @@ public partial class Ins_PageDesign_StepItem_StepPreview : MonoBehaviour
                 {
                     foreach (LDrawPrimitive subPrimitive in StepItemMeta.LDrawStep.SubPrimitives)
                     {
-                        m_SelectingBrickListForBufferExchange.Add(subPrimitive as LDrawPart);
+                        if (subPrimitive is LDrawPart subPart && !m_SelectingBrickListForBufferExchange.Contains(subPart))
+                        {
+                            m_SelectingBrickListForBufferExchange.Add(subPart);
+                        }
                     }
                     HandleSelectingBufferExchangeItems();
                 }
