@@ -445,7 +445,7 @@ public class Ins_PageDesign_StepItem_SubModelPreview : MonoBehaviour
 				                         , 0
 				                         );
 				
-				stepItemData.SubModelPreviewMultiplierPos = positionV;
+				stepItemData.SubModelPreviewMultiplierPos = positionV / ComponentScale;
 			}
 				
 			// Set position
