@@ -136,6 +136,8 @@ public class Ins_PageDesign_StepProperties_StepScale : MonoBehaviour
 
         if (currentStepMeta.ContentsItemData is Ins_StepItemData)
             currentStepData = currentStepMeta.ContentsItemData as Ins_StepItemData;
+        else
+            currentStepData = null;
 
         if (currentStepData != null)
         {
