@@ -177,6 +177,7 @@ public class Ins_PageDesign_TextItem : MonoBehaviour {
         });
 
         EventDelegate.Add(m_Input.onDeselected, () => {
+            ItemMeta.IsEditing = false;
             Ins_TextItemData textItemData = ItemMeta.ItemData;
             string newValue = m_Input.value;
 
@@ -352,8 +353,8 @@ public class Ins_PageDesign_TextItem : MonoBehaviour {
         // corner; size is stored in millimetres.
         rect.x = (m_Rect.transform.localPosition.x - m_Rect.width / 2) / m_MainWidget.width;
         rect.y = (m_Rect.transform.localPosition.y - m_Rect.height/2)/m_MainWidget.height;
-        rect.width = Ins_StyleHelper.LengthUnit.ConvertUnitsFromPixelToMili(m_Rect.width,-1);
-        rect.height = Ins_StyleHelper.LengthUnit.ConvertUnitsFromPixelToMili(m_Rect.height,-1);
+        rect.width = Ins_StyleHelper.LengthUnit.ConvertUnitsFromPixelToMili(m_Rect.width,-1) / ComponentScale;
+        rect.height = Ins_StyleHelper.LengthUnit.ConvertUnitsFromPixelToMili(m_Rect.height,-1) / ComponentScale;
 
         BelleMexWrapper.Instance.Ins_PageDesign_ChangeTextItem(orgTextValue, 
             orgTextValue.TextValue, rect, orgTextValue.Rotation, orgTextValue.FontFamily, 
@@ -367,8 +368,8 @@ public class Ins_PageDesign_TextItem : MonoBehaviour {
         // recorded change stored.
         m_Rect.SetRect(orgTextValue.ContentRect.x * m_MainWidget.width,
             orgTextValue.ContentRect.y * m_MainWidget.height,
-            Ins_StyleHelper.LengthUnit.ConvertUnitsFromMiliToPixel(orgTextValue.ContentRect.width, -1),
-            Ins_StyleHelper.LengthUnit.ConvertUnitsFromMiliToPixel(orgTextValue.ContentRect.height, -1));
+            Ins_StyleHelper.LengthUnit.ConvertUnitsFromMiliToPixel(orgTextValue.ContentRect.width, -1) * ComponentScale,
+            Ins_StyleHelper.LengthUnit.ConvertUnitsFromMiliToPixel(orgTextValue.ContentRect.height, -1) * ComponentScale);
     }
     public void UpdateAll()
     {
