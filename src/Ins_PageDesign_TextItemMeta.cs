@@ -14,6 +14,7 @@ public class Ins_PageDesign_TextItemMeta : Ins_IPageDesign_ContentItemMeta
     public Ins_PageDesign_TextItemMeta()
     {
         m_ItemData = new Ins_TextItemData();
+        AddEventHandler();
     }
 
     public Ins_PageDesign_TextItemMeta(Ins_TextItemData data)
@@ -156,6 +157,9 @@ public class Ins_PageDesign_TextItemMeta : Ins_IPageDesign_ContentItemMeta
 
     public void Destroy()
     {
-        RemoveEventHandler();
+        if (m_ItemData != null)
+        {
+            RemoveEventHandler();
+        }
     }
 }
