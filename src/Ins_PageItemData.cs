@@ -769,6 +769,8 @@ public class Ins_PageItemData
             } else {
                 data = Preferences.Instance.InstructionMakerPref.GetCustomLayoutData(CustomLayoutId);
             }
+            if(data == null)
+                break;
 
             if(!isUpdate) {
                 for(int i=0; i< data.resizeBars.Count; i++) {
