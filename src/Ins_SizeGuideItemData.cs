@@ -757,6 +757,7 @@ public class Ins_SizeGuideItemData : Ins_IContentItemData
         m_PartSizeGuidePaddingInMili = original.m_PartSizeGuidePaddingInMili;
         m_PartSizeGuideAssemblyMarginInMili = original.m_PartSizeGuideAssemblyMarginInMili;
 
+        m_isPartSizeGuideUseLengthIndicator = original.m_isPartSizeGuideUseLengthIndicator;
         m_isPartSizeGuideUseLengthBackground = original.m_isPartSizeGuideUseLengthBackground;
         m_PartSizeGuideLengthBgColor = original.m_PartSizeGuideLengthBgColor;
         m_PartSizeGuideUseLengthBorder = original.m_PartSizeGuideUseLengthBorder;
@@ -1186,8 +1187,10 @@ public class Ins_SizeGuideItemData : Ins_IContentItemData
         this.PartSizeGuidePaddingInMili = this.ParentInsData.StyleData.PartSizeGuidePaddingInMili;
         this.PartSizeGuideAssemblyMarginInMili = this.ParentInsData.StyleData.PartSizeGuideAssemblyMarginInMili;
 
-        // The length-indicator flag and the length-background flag are not copied here, so they
-        // keep this item's own values.
+        // The length-indicator flag and the length-background flag are copied here too, so they
+        // match the shared values.
+        this.IsPartSizeGuideUseLengthIndicator = this.ParentInsData.StyleData.IsPartSizeGuideUseLengthIndicator;
+        this.IsPartSizeGuideUseLengthBackground = this.ParentInsData.StyleData.IsPartSizeGuideUseLengthBgColor;
         this.PartSizeGuideLengthBgColor = this.ParentInsData.StyleData.m_PartSizeGuideLengthBgColor;
         this.IsPartSizeGuideUseLengthBorder = this.ParentInsData.StyleData.IsPartSizeGuideUseLengthBorder;
         this.PartSizeGuideLengthBorderColor = this.ParentInsData.StyleData.m_PartSizeGuideLengthBorderColor;
@@ -1223,6 +1226,8 @@ public class Ins_SizeGuideItemData : Ins_IContentItemData
         this.ParentInsData.StyleData.PartSizeGuidePaddingInMili = this.PartSizeGuidePaddingInMili;
         this.ParentInsData.StyleData.PartSizeGuideAssemblyMarginInMili = this.PartSizeGuideAssemblyMarginInMili;
 
+        this.ParentInsData.StyleData.IsPartSizeGuideUseLengthIndicator = this.IsPartSizeGuideUseLengthIndicator;
+        this.ParentInsData.StyleData.IsPartSizeGuideUseLengthBgColor = this.IsPartSizeGuideUseLengthBackground;
         this.ParentInsData.StyleData.PartSizeGuideLengthBgColor = this.PartSizeGuideLengthBgColor;
         this.ParentInsData.StyleData.IsPartSizeGuideUseLengthBorder = this.IsPartSizeGuideUseLengthBorder;
         this.ParentInsData.StyleData.PartSizeGuideLengthBorderColor = this.PartSizeGuideLengthBorderColor;
@@ -1263,6 +1268,7 @@ public class Ins_SizeGuideItemData : Ins_IContentItemData
             m_PartSizeGuidePaddingInMili = this.m_PartSizeGuidePaddingInMili,
             m_PartSizeGuideAssemblyMarginInMili = this.m_PartSizeGuideAssemblyMarginInMili,
 
+            m_isPartSizeGuideUseLengthIndicator = this.m_isPartSizeGuideUseLengthIndicator,
             m_isPartSizeGuideUseLengthBackground = this.m_isPartSizeGuideUseLengthBackground,
             m_PartSizeGuideLengthBgColor = this.m_PartSizeGuideLengthBgColor,
             m_PartSizeGuideUseLengthBorder = this.m_PartSizeGuideUseLengthBorder,
