@@ -260,12 +260,12 @@ public class Ins_SlotItemData
 	}
 
 	/// <summary>
-	/// Only the list is cleared. m_stepItemData is not reset, so a previous step item stays
-	/// referenced unless the meta contains a new one.
+	/// The list and the kept step item are cleared, then refilled from the meta.
 	/// </summary>
 	public void InitWithMeta(Ins_PageDesign_SlotItemMeta slotMeta)
 	{
 		m_contentDataList.Clear();
+		m_stepItemData = null;
 		
 		foreach (var contentMeta in slotMeta.Contents.ContentsList)
 		{
