@@ -123,6 +123,7 @@ public class Ins_StepEditor_StepCardItem : MonoBehaviour {
 		int expectedStepIndex = StepItemMeta.Index - 1;
 		if (expectedStepIndex < 0) { expectedStepIndex = 0; }
 
+		BelleMex.Instance.LoadedFile.ActiveModel = Ins_StepEditor.Current.ActiveModel;
 		BelleMexWrapper.Instance.removeStep(StepItemMeta.Step);
 		Ins_StepEditor.Current.CurrentStep = BelleMex.Instance.LoadedFile.ActiveModel.Steps[expectedStepIndex];
 	}
