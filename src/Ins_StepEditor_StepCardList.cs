@@ -373,7 +373,8 @@ public class Ins_StepEditor_StepCardList : MonoBehaviour
     /// <summary>
     /// Rebuilds the target step's part list. Unselected parts come first in their existing order,
     /// then the selected parts in SortedSelectingList order, and the result is committed through
-    /// updateStepInfo. targetPartItemMeta only changes whether non-part primitives are skipped.
+    /// updateStepInfo. With a target part, the selected parts go in front of it and non-part
+    /// primitives are skipped.
     /// </summary>
     public void MoveSelectedBricks(Ins_StepEditor_StepItemMeta targetStepItemMeta, Ins_StepEditor_PartItemMeta targetPartItemMeta)
     {
@@ -396,20 +397,25 @@ public class Ins_StepEditor_StepCardList : MonoBehaviour
         else
         {
             List<LDrawPrimitive> stepSubprimitiveList = targetStepItemMeta.Step.SubPrimitives;
-            int t = 0;
+            int t = stepSubprimitiveList.Count;
             for (int i = 0; i < stepSubprimitiveList.Count; i++)
             {
                 if (!(stepSubprimitiveList[i] is LDrawPart))
                     continue;
 
                 LDrawPart currPart = stepSubprimitiveList[i] as LDrawPart;
+                if (currPart == targetPartItemMeta.Part)
+                {
+                    t = i;
+                    break;
+                }
                 if (!SelectionManager.Instance.isAlreadySelecting(currPart))
                 {
                     committedList.Add(currPart);
                 }
             }
             committedList.AddRange(SelectionManager.Instance.SortedSelectingList);
-            // t is always 0, so this pass appends the target's unselected parts a second time.
+            // The unselected parts from the target part on follow the selected parts.
             for (int i = t; i < stepSubprimitiveList.Count; i++)
             {
                 if (!(stepSubprimitiveList[i] is LDrawPart))
