@@ -302,13 +302,14 @@ public class Ins_StepEditor_Viewport_BrickControl : MonoBehaviour {
             return;
         }
 
-        // Releasing the button always resets the drag state. A drag in progress is committed by
-        // OnClick or OnDragEnd.
+        // Releasing the button resets the drag state unless a drag is in progress. A drag in
+        // progress is committed by OnClick or OnDragEnd.
         if (!isDown) {
-            SelectionManager.Instance.IsOnDraggingBrick = false;
-            SelectionManager.Instance.DraggingBrick = null;
-            SelectionManager.Instance.StartBrickPosInWorld = Vector3.zero;
-            SelectionManager.Instance.StartHitPosInWorld = Vector3.zero;
+            if (!(SelectionManager.Instance.IsOnDraggingBrick)) {
+                SelectionManager.Instance.DraggingBrick = null;
+                SelectionManager.Instance.StartBrickPosInWorld = Vector3.zero;
+                SelectionManager.Instance.StartHitPosInWorld = Vector3.zero;
+            }
         } else {
             if (SelectionManager.Instance.PointingBrick != null) {
                 Ray ray = viewportCamera.ScreenPointToRay(Input.mousePosition);
