@@ -623,8 +623,9 @@ public class Ins_StepItemData : Ins_IContentItemData {
 			return m_isShowPartList;
 		}
 		set	{ 
-			// The equality check comes before the global flag is cleared, so assigning the current
-			// local value keeps the global style on.
+			// The global flag is cleared before the equality check, so even assigning the current
+			// local value switches this step to local visibility.
+			IsStepComponentsUseGlobalStyle = false;
 			if(m_isShowPartList == value){
 				return;
 			}
@@ -2353,7 +2354,7 @@ public class Ins_StepItemData : Ins_IContentItemData {
 
 		// A null parent makes the copy fall back to Ins_InsData.Current on first use, and skips
 		// the old-save scale adjustment.
-		Ins_StepItemData cloned = new Ins_StepItemData (null, rootElement);
+		Ins_StepItemData cloned = new Ins_StepItemData (null, rootElement.SelectSingleNode ("Step") as XmlElement);
 
 		return cloned;
 	}
