@@ -16,9 +16,8 @@ public class StyleHelper {
 	};
 	/// <summary>
 	/// Indexed by (int)LengthUnitT, so order must match Pixels, Inch, MilliMeter. A conversion
-	/// multiplies by the source entry and divides by the target entry: 25.4 mm to Inch is 25.4 * 1
-	/// / (1/25.4)... note the ratio is org/dst, so MilliMeter (1) to Inch (1/25.4) gives 25.4 *
-	/// 25.4, which is what this table yields as written.
+	/// multiplies by the target entry and divides by the source entry: 25.4 mm to Inch is
+	/// 25.4 * (1/25.4) / 1 = 1.
 	/// </summary>
 	public static readonly float[] LengthUnitMultiplier 
 		=	new float[]{1								, 1f/25.4f	, 1f};
@@ -93,8 +92,8 @@ public class StyleHelper {
 			nv = v;
 		}
 		else{
-			// Ratio of source to target multiplier, e.g. Pixels (1) to Inch (1/25.4) gives 25.4.
-			float mul = LengthUnitMultiplier [orgUnit] / LengthUnitMultiplier [dstUnit];
+			// Ratio of target to source multiplier, e.g. MilliMeter (1) to Inch (1/25.4) gives 1/25.4.
+			float mul = LengthUnitMultiplier [dstUnit] / LengthUnitMultiplier [orgUnit];
 			nv = v * mul;
 		}
 		
@@ -117,7 +116,7 @@ public class StyleHelper {
 	/// Unlike the overload above, this one never rounds and takes the target as an enum.
 	/// </summary>
 	public static Vector3 LengthTransferLengthUnit (LengthUnitT unit, Vector3 step, int orgUnit){
-		float mul = LengthUnitMultiplier [orgUnit] / LengthUnitMultiplier [(int)unit];
+		float mul = LengthUnitMultiplier [(int)unit] / LengthUnitMultiplier [orgUnit];
 		return step * mul;
 	}
 
@@ -137,8 +136,9 @@ public class StyleHelper {
 		if(customPageHeigthLen < 1) heightPixelLength = 1; // if page height is wrong, set height 1 for no warnings.
 
 		Vector3 pixelLength 		= new Vector3 (widthPixelLength, heightPixelLength, 1);
-		// z of the scale is 1, so only x and y carry page dimensions.
-		return StyleHelper.LengthTransferLengthUnit(pixelLength, orgUnit, (int)LengthUnitT.Pixels);
+		// z of the scale is 1, so only x and y carry page dimensions. A per-unit scale converts
+		// the opposite way to a length, so the two units are passed swapped.
+		return StyleHelper.LengthTransferLengthUnit(pixelLength, (int)LengthUnitT.Pixels, orgUnit);
 
 	}
 
