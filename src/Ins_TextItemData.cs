@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using UnityEngine;
 
@@ -309,12 +310,12 @@ public class Ins_TextItemData : Ins_IContentItemData
         split = s.Split(' ');
         if (split.Length == 4)
         {
-            m_ContentRect = new Rect(float.Parse(split[0]), float.Parse(split[1]), float.Parse(split[2]), float.Parse(split[3]));
+            m_ContentRect = new Rect(ParseFloat(split[0]), ParseFloat(split[1]), ParseFloat(split[2]), ParseFloat(split[3]));
         }
 
         s = xmlElement.GetAttribute("Rotation");
         float rotationTemp;
-        if (float.TryParse(s, out rotationTemp))
+        if (TryParseFloat(s, out rotationTemp))
         {
             m_rotation = rotationTemp;
         }
@@ -351,7 +352,7 @@ public class Ins_TextItemData : Ins_IContentItemData
         split = s.Split(' ');
         // Colours are stored as "r g b" with no alpha, so the loaded colour always has alpha 1.
         if (split.Length == 3)
-            m_fontColor = new Color(float.Parse(split[0]), float.Parse(split[1]), float.Parse(split[2]));
+            m_fontColor = new Color(ParseFloat(split[0]), ParseFloat(split[1]), ParseFloat(split[2]));
 
         if (int.TryParse(xmlElement.GetAttribute("LetterSpacing"), out temp))
         {
@@ -370,7 +371,7 @@ public class Ins_TextItemData : Ins_IContentItemData
         s = xmlElement.GetAttribute("BorderColor");
         split = s.Split(' ');
         if (split.Length == 3)
-            m_borderColor = new Color(float.Parse(split[0]), float.Parse(split[1]), float.Parse(split[2]));
+            m_borderColor = new Color(ParseFloat(split[0]), ParseFloat(split[1]), ParseFloat(split[2]));
         s = xmlElement.GetAttribute("ShowBorder");
 
 		bool temp2;
@@ -389,6 +390,17 @@ public class Ins_TextItemData : Ins_IContentItemData
             m_borderRadius = 0;
     }
 
+    private static bool TryParseFloat(string s, out float value)
+    {
+        return float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out value) || float.TryParse(s, out value);
+    }
+
+    private static float ParseFloat(string s)
+    {
+        float value;
+        return TryParseFloat(s, out value) ? value : float.Parse(s);
+    }
+
     /// <summary>
     /// Appends one element named by NodeName under parentNode; the attribute formats match what
     /// InitWithXml reads, and TextValue is always written escaped, so it loads through the newer
@@ -402,21 +414,21 @@ public class Ins_TextItemData : Ins_IContentItemData
 
         textCellXmlElement.SetAttribute("Depth", Depth.ToString());
 
-        // Numbers use the current culture's ToString, and InitWithXml reads them back with the
-        // current culture too.
-        textCellXmlElement.SetAttribute("Rect", $"{ContentRect.x} {ContentRect.y} {ContentRect.width} {ContentRect.height}");
-        textCellXmlElement.SetAttribute("Rotation", Rotation.ToString());
+        // Floats are written with the invariant culture, and InitWithXml reads them with the
+        // invariant culture first and the current culture after.
+        textCellXmlElement.SetAttribute("Rect", string.Format(CultureInfo.InvariantCulture, "{0} {1} {2} {3}", ContentRect.x, ContentRect.y, ContentRect.width, ContentRect.height));
+        textCellXmlElement.SetAttribute("Rotation", Rotation.ToString(CultureInfo.InvariantCulture));
         textCellXmlElement.SetAttribute("TextValue", Uri.EscapeDataString(TextValue));
         textCellXmlElement.SetAttribute("FontFamily", FontFamily);
         textCellXmlElement.SetAttribute("FontStyle", FontStyle.ToString());
         textCellXmlElement.SetAttribute("FontSize", FontSize.ToString());
-        textCellXmlElement.SetAttribute("FontColor", $"{FontColor.r} {FontColor.g} {FontColor.b}");
+        textCellXmlElement.SetAttribute("FontColor", string.Format(CultureInfo.InvariantCulture, "{0} {1} {2}", FontColor.r, FontColor.g, FontColor.b));
         textCellXmlElement.SetAttribute("LetterSpacing", LetterSpacing.ToString());
         textCellXmlElement.SetAttribute("LineHeight", LineHeight.ToString());
         textCellXmlElement.SetAttribute("HAlign", HorizontalAlignment.ToString());
         textCellXmlElement.SetAttribute("VAlign", VerticalAlignment.ToString());
         textCellXmlElement.SetAttribute("ShowBorder", ShowBorder.ToString());
-        textCellXmlElement.SetAttribute("BorderColor", $"{BorderColor.r} {BorderColor.g} {BorderColor.b}");
+        textCellXmlElement.SetAttribute("BorderColor", string.Format(CultureInfo.InvariantCulture, "{0} {1} {2}", BorderColor.r, BorderColor.g, BorderColor.b));
         textCellXmlElement.SetAttribute("BorderThickness", BorderThickness.ToString());
         textCellXmlElement.SetAttribute("BorderRadius", BorderRadius.ToString());
     }
