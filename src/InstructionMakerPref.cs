@@ -491,7 +491,10 @@ public class InstructionMakerPref : KeyValuePreferences
 	public string ReplaceCustomStyle(string name, Ins_StyleData customStyleData)
 	{
 		string customStyleId = GetCustomStyleId(name);
-		RemoveCustomStyle(customStyleId);
+		if (customStyleId != null)
+		{
+			RemoveCustomStyle(customStyleId);
+		}
 		string result = AddCustomStyle(name, customStyleData);
 		return result;
 	}
