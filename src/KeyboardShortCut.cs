@@ -265,7 +265,8 @@ public class KeyboardShortCut : MonoBehaviour {
             //S
             case KeyCode.S:
             case KeyCode.DownArrow:
-                handleArrowKey(key, true, isCmd, isCtrl, isAlt, isShift);
+                if (key == KeyCode.DownArrow || !isCmd)
+                    handleArrowKey(key, true, isCmd, isCtrl, isAlt, isShift);
                 break;
 
             // The BackQuote and number keys are checked without Command, so Command plus a number
