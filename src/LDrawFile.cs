@@ -494,7 +494,11 @@ public class LDrawFile
                             continue;
                         }
                         hashedModelNames.Add(modelFile);
-                        queue.Add(getModelForPart(part));
+                        LDrawModel partModel = getModelForPart(part);
+                        if (partModel != null)
+                        {
+                            queue.Add(partModel);
+                        }
                     }
                 }
             }
