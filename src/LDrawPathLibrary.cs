@@ -279,6 +279,23 @@ public class LDrawPathLibrary {
         }
         else {
 
+            string lod1Directory = StudioPathInfoManager.LDrawHomeDirectory + (libraryMode < 4 ? "p/4" : "p");
+
+            if (fileService.ExistsDirectory(lod1Directory))
+            {
+                foreach (string path in fileService.GetFiles(lod1Directory))
+                {
+                    fileKey = extractFileNameFromPath(path.Replace("\\", "/").Trim());
+
+                    if (!nameToPathMap_LOD1.ContainsKey(fileKey))
+                    {
+                        nameToPathMap_LOD1.Add(fileKey, path.Replace("\\", "/").Trim());
+                    }
+                }
+            }
+
+            LoadCustomParts();
+
              //cache loaded for a low res mode: render paths still come from the high res directories.
             if (libraryMode < 4)
             {
