@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
@@ -132,14 +133,14 @@ public abstract class LDrawPrimitive
 		{
 			// Values are rounded to 4 decimals, so 1.23456 becomes 1.2346. If float parsing
 			// throws, double parsing is tried, and anything unparseable yields 0.
-			float ret = Mathf.Round( float.Parse( str ) * 10000 ) / 10000;
+			float ret = Mathf.Round( float.Parse( str, CultureInfo.InvariantCulture ) * 10000 ) / 10000;
 			return ret;
 		}
 		catch
 		{
 			try
 			{
-				float ret = Mathf.Round( (float)double.Parse( str ) * 10000 ) / 10000;
+				float ret = Mathf.Round( (float)double.Parse( str, CultureInfo.InvariantCulture ) * 10000 ) / 10000;
 				return ret;
 			}
 			catch{}
