@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Text;
+using System.Globalization;
 using System.Collections.Generic;
 
 public class LDrawQuad : LDrawPrimitive
@@ -94,7 +95,7 @@ public class LDrawQuad : LDrawPrimitive
 		if( colorCode < 0 )
 			colorStr = "0x2" + ColorLibrary.Instance.GetStudioColorForLDrawCode( colorCode ).toRGBHexString();
 		
-		stringBuilder.AppendFormat( "4 {0} {1:f3} {2:f3} {3:f3} {4:f3} {5:f3} {6:f3} {7:f3} {8:f3} {9:f3} {10:f3} {11:f3} {12:f3}",
+		stringBuilder.AppendFormat( CultureInfo.InvariantCulture, "4 {0} {1:f3} {2:f3} {3:f3} {4:f3} {5:f3} {6:f3} {7:f3} {8:f3} {9:f3} {10:f3} {11:f3} {12:f3}",
 		                           colorStr,
 		                           vertices[3].x,
 		                           vertices[3].y,
