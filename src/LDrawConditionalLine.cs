@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 
 /// <summary>
@@ -14,7 +15,7 @@ public class LDrawConditionalLine : LDrawPrimitive
         vertices = new Vector3[2];
     }
 
-    public LDrawConditionalLine(LDrawLine original) : base(original)
+    public LDrawConditionalLine(LDrawConditionalLine original) : base(original)
     {
     }
 
@@ -53,6 +54,6 @@ public class LDrawConditionalLine : LDrawPrimitive
         {
             colorId = ColorLibrary.Instance.GetBLColorIdFromLDrawId(colorCode);
         }
-        stringBuilder.AppendFormat("5 {0} {1:f3} {2:f3} {3:f3} {4:f3} {5:f3} {6:f3}", colorId, vertices[0].x, vertices[0].y, -vertices[0].z, vertices[1].x, vertices[1].y, -vertices[1].z);
+        stringBuilder.AppendFormat(CultureInfo.InvariantCulture, "5 {0} {1:f3} {2:f3} {3:f3} {4:f3} {5:f3} {6:f3}", colorId, vertices[0].x, vertices[0].y, -vertices[0].z, vertices[1].x, vertices[1].y, -vertices[1].z);
     }
 }
