@@ -2,6 +2,7 @@ using Ionic.Zip;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.Text;
 using UnityEngine;
 
@@ -152,11 +153,31 @@ public class LDrawStep : ICollapsable
 		this.Index = -1;
 		foreach (LDrawPrimitive lDrawPrimitive in original.subPrimitives)
 		{
-			// Only parts are copied. Faces, lines and comments are not carried into the new step.
+			// Each primitive is copied through its own copy constructor.
 			LDrawPrimitive copy = null;
 			if (lDrawPrimitive is LDrawPart)
 			{
 				copy = new LDrawPart(lDrawPrimitive as LDrawPart, false, null);
+			}
+			else if (lDrawPrimitive is LDrawQuad)
+			{
+				copy = new LDrawQuad(lDrawPrimitive as LDrawQuad);
+			}
+			else if (lDrawPrimitive is LDrawTriangle)
+			{
+				copy = new LDrawTriangle(lDrawPrimitive as LDrawTriangle);
+			}
+			else if (lDrawPrimitive is LDrawLine)
+			{
+				copy = new LDrawLine(lDrawPrimitive as LDrawLine);
+			}
+			else if (lDrawPrimitive is LDrawConditionalLine)
+			{
+				copy = new LDrawConditionalLine(lDrawPrimitive as LDrawConditionalLine);
+			}
+			else if (lDrawPrimitive is LDrawComment)
+			{
+				copy = new LDrawComment(lDrawPrimitive as LDrawComment);
 			}
 			if (copy != null)
 			{
@@ -374,10 +395,10 @@ public class LDrawStep : ICollapsable
 						// ROTSTEP ABS angles are in degrees; 0.0174532924 is pi/180, so 90 gives
 						// fai = -1.5708 rad. The sign of x is flipped to match the export in
 						// ApplyCurrentCameraRotation.
-						this.CameraControlInfo.fai = -float.Parse(array[2]) * 0.0174532924f;
-						this.CameraControlInfo.theta = float.Parse(array[3]) * 0.0174532924f;
+						this.CameraControlInfo.fai = -float.Parse(array[2], CultureInfo.InvariantCulture) * 0.0174532924f;
+						this.CameraControlInfo.theta = float.Parse(array[3], CultureInfo.InvariantCulture) * 0.0174532924f;
 						this.stepRotationT = LDrawStep.StepRotationType.LDrawStepRotationAbsolute;
-						this.rotAngle = new Vector3(float.Parse(array[2]), float.Parse(array[3]));
+						this.rotAngle = new Vector3(float.Parse(array[2], CultureInfo.InvariantCulture), float.Parse(array[3], CultureInfo.InvariantCulture));
 						// Skips the rest of the loop body, so a ROTSTEP line adds no primitive. A
 						// ROTSTEP without ABS falls through and is dropped, and its rotation is
 						// not kept.
@@ -501,7 +522,7 @@ public class LDrawStep : ICollapsable
 				stringBuilder.AppendFormat("0 {0}\r\n", "STEP");
 				break;
 			case LDrawStep.StepRotationType.LDrawStepRotationRelative:
-				stringBuilder.AppendFormat("0 {0} {1:f3} {2:f3} {3:f3} {4}\r\n", new object[]
+				stringBuilder.AppendFormat(CultureInfo.InvariantCulture, "0 {0} {1:f3} {2:f3} {3:f3} {4}\r\n", new object[]
 				{
 					"ROTSTEP",
 					this.rotAngle.x,
@@ -511,7 +532,7 @@ public class LDrawStep : ICollapsable
 				});
 				break;
 			case LDrawStep.StepRotationType.LDrawStepRotationAbsolute:
-				stringBuilder.AppendFormat("0 {0} {1:f3} {2:f3} {3:f3} {4}\r\n", new object[]
+				stringBuilder.AppendFormat(CultureInfo.InvariantCulture, "0 {0} {1:f3} {2:f3} {3:f3} {4}\r\n", new object[]
 				{
 					"ROTSTEP",
 					this.rotAngle.x,
@@ -521,7 +542,7 @@ public class LDrawStep : ICollapsable
 				});
 				break;
 			case LDrawStep.StepRotationType.LDrawStepRotationAdditive:
-				stringBuilder.AppendFormat("0 {0} {1:f3} {2:f3} {3:f3} {4}\r\n", new object[]
+				stringBuilder.AppendFormat(CultureInfo.InvariantCulture, "0 {0} {1:f3} {2:f3} {3:f3} {4}\r\n", new object[]
 				{
 					"ROTSTEP",
 					this.rotAngle.x,
