@@ -116,15 +116,15 @@ public class LDrawTextureInfo
             // mirrors the matrix across Z to move from the file's coordinate handedness to
             // Unity's.
             mat.m23 = -LDrawPrimitive.parseFloat(items[2]);
-            mat.m00 = float.Parse(items[3]);
-            mat.m01 = float.Parse(items[4]);
-            mat.m02 = -float.Parse(items[5]);
-            mat.m10 = float.Parse(items[6]);
-            mat.m11 = float.Parse(items[7]);
-            mat.m12 = -float.Parse(items[8]);
-            mat.m20 = -float.Parse(items[9]);
-            mat.m21 = -float.Parse(items[10]);
-            mat.m22 = float.Parse(items[11]);
+            mat.m00 = LDrawPrimitive.parseFloat(items[3]);
+            mat.m01 = LDrawPrimitive.parseFloat(items[4]);
+            mat.m02 = -LDrawPrimitive.parseFloat(items[5]);
+            mat.m10 = LDrawPrimitive.parseFloat(items[6]);
+            mat.m11 = LDrawPrimitive.parseFloat(items[7]);
+            mat.m12 = -LDrawPrimitive.parseFloat(items[8]);
+            mat.m20 = -LDrawPrimitive.parseFloat(items[9]);
+            mat.m21 = -LDrawPrimitive.parseFloat(items[10]);
+            mat.m22 = LDrawPrimitive.parseFloat(items[11]);
             mat.m30 = 0;
             mat.m31 = 0;
             mat.m32 = 0;
@@ -555,7 +555,7 @@ public class LDrawTextureInfo
         // 3. Face normal and box intersection Test
         var faceNormalPos = Vector3.Dot(faceNormal, triangle[0]);
         radiusXYZ = m_boxExtents.x * Mathf.Abs(faceNormal.x) + m_boxExtents.y * Mathf.Abs(faceNormal.y) + m_boxExtents.z * Mathf.Abs(faceNormal.z);
-        if (faceNormalPos > radiusXYZ) return false;
+        if (Mathf.Abs(faceNormalPos) > radiusXYZ) return false;
 
         return true;
     }
