@@ -596,6 +596,9 @@ public class LDrawTextureMeshInfo
                 if (baseVertex.colorCode != coloredVertexList[j].colorCode)
                     continue;
 
+                if (Vector3.Dot(baseVertex.uv, coloredVertexList[j].uv) <= 0.71f)
+                    continue;
+
                 newUV += coloredVertexList[j].uv;
 
                 baseVertex.refIMeshList.AddRange(coloredVertexList[j].refIMeshList);
