@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using UnityEngine;
 
@@ -97,6 +98,13 @@ public class LDrawTriangle : LDrawPrimitive
         Vector3 swap = vertices[2];
         vertices[2] = vertices[0];
         vertices[0] = swap;
+
+        if (m_uvs != null)
+        {
+            Vector2 uvSwap = m_uvs[2];
+            m_uvs[2] = m_uvs[0];
+            m_uvs[0] = uvSwap;
+        }
     }
 
     public override void writeToBuilder(bool withBLId, StringBuilder stringBuilder, bool oldVersion = true, Dictionary<string, string> nameConversionDic = null)
@@ -114,10 +122,10 @@ public class LDrawTriangle : LDrawPrimitive
             colorCodeString = "0x2" + ColorLibrary.Instance.GetStudioColorForLDrawCode(colorCode).toRGBHexString(false, false);
         }
 
-        stringBuilder.AppendFormat("3 {0} {1:f3} {2:f3} {3:f3} {4:f3} {5:f3} {6:f3} {7:f3} {8:f3} {9:f3}", colorCodeString, vertices[2].x, vertices[2].y, -vertices[2].z, vertices[1].x, vertices[1].y, -vertices[1].z, vertices[0].x, vertices[0].y, -vertices[0].z);
+        stringBuilder.AppendFormat(CultureInfo.InvariantCulture, "3 {0} {1:f3} {2:f3} {3:f3} {4:f3} {5:f3} {6:f3} {7:f3} {8:f3} {9:f3}", colorCodeString, vertices[2].x, vertices[2].y, -vertices[2].z, vertices[1].x, vertices[1].y, -vertices[1].z, vertices[0].x, vertices[0].y, -vertices[0].z);
         if (m_hasUV)
         {
-            stringBuilder.AppendFormat(" {0:f3} {1:f3} {2:f3} {3:f3} {4:f3} {5:f3}", m_uvs[2].x, m_uvs[2].y, m_uvs[1].x, m_uvs[1].y, m_uvs[0].x, m_uvs[0].y);
+            stringBuilder.AppendFormat(CultureInfo.InvariantCulture, " {0:f3} {1:f3} {2:f3} {3:f3} {4:f3} {5:f3}", m_uvs[2].x, m_uvs[2].y, m_uvs[1].x, m_uvs[1].y, m_uvs[0].x, m_uvs[0].y);
         }
     }
 }
