@@ -190,6 +190,14 @@ public class Launcher_Page2 : MonoBehaviour
         
         // Reached on both success and failure of the download; with state false nothing is started
         // and the queue stops here.
+        if (!state)
+        {
+            isAbortWithError = true;
+
+            msgString = "Unknown Error";
+            remainingTimeString = "Updating is aborted";
+        }
+
         isNeedUpdateState = true;
 	}
 
@@ -266,6 +274,13 @@ public class Launcher_Page2 : MonoBehaviour
 
             Thread newThead = new Thread(patchWorker.doWork);
             newThead.Start();
+        }
+        else
+        {
+            isAbortWithError = true;
+
+            msgString = "Unknown Error";
+            remainingTimeString = "Updating is aborted";
         }
         
         isNeedUpdateState = true;
