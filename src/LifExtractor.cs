@@ -52,6 +52,10 @@ public class LifExtractor
 	*/
     public List<string> extract(string fileName)
     {
+        if (!File.Exists(fileName))
+        {
+            return null;
+        }
         fs = new FileStream(fileName, FileMode.Open, FileAccess.Read);
 
         if (File.Exists(fileName) && fs.Length > 4)
