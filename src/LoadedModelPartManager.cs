@@ -152,7 +152,7 @@ public class LoadedModelPartManager
         }
 
         var partRemoved = primitive as LDrawPart;
-        if (partRemoved.Model.IsUserLevelSubModel)
+        if (partRemoved.Model != null && partRemoved.Model.IsUserLevelSubModel)
         {
             var subModelCompositeParts = ModelInfoWindow.partsoutModel(partRemoved.Model);
             var subModelCompleteParts = ModelInfoWindow.calculateQtyOfPart(subModelCompositeParts);
