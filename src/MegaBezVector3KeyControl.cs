@@ -46,8 +46,6 @@ public class MegaBezVector3KeyControl : MegaControl
         for (int i = 0; i < Keys.Length; i++)
         {
             Keys[i].val += scl;
-            Keys[i].intan += scl;
-            Keys[i].outtan += scl;
         }
         InitKeys();
     }
@@ -57,8 +55,8 @@ public class MegaBezVector3KeyControl : MegaControl
         for (int i = 0; i < Keys.Length; i++)
         {
             Keys[i].val = tm.MultiplyPoint3x4(Keys[i].val);
-            Keys[i].intan = tm.MultiplyPoint3x4(Keys[i].intan);
-            Keys[i].outtan = tm.MultiplyPoint3x4(Keys[i].outtan);
+            Keys[i].intan = tm.MultiplyVector(Keys[i].intan);
+            Keys[i].outtan = tm.MultiplyVector(Keys[i].outtan);
         }
         InitKeys();
     }
