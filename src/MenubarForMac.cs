@@ -119,14 +119,6 @@ public class MenubarForMac : MonoBehaviour {
 		if (command == null)
 			return;
 		
-		// While filterEventNotifyByTag is non-empty, Undo and Redo are dropped unless
-		// PassUndoRedoForDialog is set.
-		if( UICamera.filterEventNotifyByTag.Count > 0 ) {
-			if( !PassUndoRedoForDialog ) {
-				if( command == "Undo" || command == "Redo" ) return;
-			}
-		}
-
 		string[] commandTokens = command.Split( new char[]{':'} );
 
 		if (commandTokens.Length != 
@@ -140,6 +132,14 @@ public class MenubarForMac : MonoBehaviour {
 		string menuPath = commandTokens[ 1 ];
 		string[] menuPathTokens = menuPath.Split( '\n' );
 		string name = menuPathTokens[ menuPathTokens.Length - 1 ];
+
+		// While filterEventNotifyByTag is non-empty, Undo and Redo are dropped unless
+		// PassUndoRedoForDialog is set.
+		if( UICamera.filterEventNotifyByTag.Count > 0 ) {
+			if( !PassUndoRedoForDialog ) {
+				if( name == "Undo" || name == "Redo" ) return;
+			}
+		}
 
 		if( menuPathTokens.Length > 1 ) {
 			// Items under Open Recent are model paths and are opened directly, not through
@@ -354,7 +354,7 @@ public class MenubarForMac : MonoBehaviour {
 				}
 			}
 			if( isAllHided ) setName( "Hide", "Show" );
-			else setName( "Show", "Hide" );
+			else setName( "Hide", "Hide" );
 
 			enable( "Show Only Selected Bricks" );
 		}
@@ -365,6 +365,7 @@ public class MenubarForMac : MonoBehaviour {
 				// A user-level submodel enables both Release and Edit. An assembly enables Release
 				// only.
 				if( SelectionManager.Instance.HeaderBrick.Model.IsUserLevelSubModel ) enable( "Edit Submodel" );
+				else disable( "Edit Submodel" );
 			}
 			else {
 				disable( "Release Submodel" );
@@ -373,6 +374,7 @@ public class MenubarForMac : MonoBehaviour {
 		}
 		else {
 			disable( "Release Submodel" );
+			disable( "Edit Submodel" );
 		}
 
 		// Creating a submodel needs at least two selected parts.
