@@ -50,8 +50,6 @@ public class MergeStepsAction : UndoAction {
     public override void redo () {
         setEditingPart ();
         // merge steps
-        foreach (LDrawStep step in stepList) {
-            BelleMexWrapper.Instance.mergeSteps (stepList, false);
-        }
+        BelleMexWrapper.Instance.mergeSteps (stepList, false);
     }
 }
