@@ -109,9 +109,8 @@ public class ModelInfoWindow : MonoBehaviour
 				continue;
 			foreach (LDrawPart child in partoutList)
 			{
-				// Nested children are not null-checked, so a nested part whose Model is null
-				// throws here.
-				if (child.Model.IsUserLevelSubModel)
+				// Nested children whose Model is null are kept as leaf parts.
+				if (child.Model != null && child.Model.IsUserLevelSubModel)
 				{
 					submodelList.Add(child);
 				}
