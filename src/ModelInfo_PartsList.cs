@@ -65,7 +65,7 @@ public class ModelInfo_PartsList : MonoBehaviour
 		{
 			// Parts that are not BL items add nothing to the price but still count toward the part
 			// and lot totals.
-			if (!part.Model.IsBLItem)
+			if (part.Model == null || !part.Model.IsBLItem)
 			{
 				continue;
 			}
@@ -113,7 +113,7 @@ public class ModelInfo_PartsList : MonoBehaviour
 
 		foreach (LDrawPart part in dictForPartQty.Keys)
 		{
-			if (!part.Model.IsBLItem)
+			if (part.Model == null || !part.Model.IsBLItem)
 			{
 				continue;
 			}
