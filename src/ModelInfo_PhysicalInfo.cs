@@ -137,7 +137,10 @@ public class ModelInfo_PhysicalInfo : MonoBehaviour
 				continue;
 			foreach (LDrawPart child in partoutList)
 			{
-				// Children are not null-checked here, so a child whose Model is null throws.
+				// Children with no model are dropped here, like top-level parts.
+				if (child.Model == null)
+					continue;
+
 				if (child.Model.IsUserLevelSubModel)
 				{
 					submodelList.Add(child);
