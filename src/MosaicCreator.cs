@@ -62,9 +62,9 @@ public class MosaicCreator
         if (config == null)
             config = new MosaicConfig();
 
+        this.nColorTheme = config.ColorPalette;
         this.BrickType = config.BrickType;
         this.bOptimizeParts = config.OptimizeParts;
-        this.nColorTheme = config.ColorPalette;
 
         // Only the brick-type custom tables are cleared when the palette name changes. Their being
         // null is what triggers InitCustomPalette to rebuild all types.
@@ -104,9 +104,9 @@ public class MosaicCreator
         if (availableColorDic == null)
             availableColorDic = ColorLibrary.Instance.GetLDrawColorCodeToColorDic();
 
+        this.nColorTheme = nColorTheme;
         this.BrickType = bType;
         this.bOptimizeParts = bOptimizeParts;
-        this.nColorTheme = nColorTheme;
         this.imagePath = strImgPath;
         this.m_width = n4MosaicWidth;
         this.m_height = n4MosaicHeight;
@@ -481,9 +481,9 @@ public class MosaicCreator
         if (config == null)
             return;
 
+        this.nColorTheme = config.ColorPalette;
         this.BrickType = config.BrickType;
         this.bOptimizeParts = config.OptimizeParts;
-        this.nColorTheme = config.ColorPalette;
 
         if (customPaletteName != config.CustomColorPaletteName)
         {
@@ -561,9 +561,14 @@ public class MosaicCreator
         if (availableColorDic == null)
             availableColorDic = ColorLibrary.Instance.GetLDrawColorCodeToColorDic();
 
+        this.nColorTheme = nColorTheme;
         this.BrickType = bType;
         this.bOptimizeParts = bOptimizeParts;
-        this.nColorTheme = nColorTheme;
+        if (this.imagePath != strImgPath)
+        {
+            this.TextureOriginalImage = null;
+            this.TextureOriginalResizedImage = null;
+        }
         this.imagePath = strImgPath;
         this.m_width = n4MosaicWidth;
         this.m_height = n4MosaicHeight;
@@ -584,6 +589,8 @@ public class MosaicCreator
     {
         if (TextureOriginalResizedImage == null)
             TextureOriginalResizedImage = loadImage(imagePath);
+        if (TextureOriginalImage == null)
+            TextureOriginalImage = LoadImage(imagePath) ?? TextureOriginalResizedImage;
 
         // Earlier textures are destroyed before being replaced, because Unity textures are not
         // reclaimed by garbage collection.
@@ -611,6 +618,8 @@ public class MosaicCreator
         {
             TextureOriginalImage = LoadImage(imagePath);
             TextureOriginalResizedImage = ResizeImage(TextureOriginalImage);
+            if (TextureOriginalResizedImage != null)
+                setMosaicCropPos(0, 0, TextureOriginalResizedImage.width, TextureOriginalResizedImage.height);
         }
 
         if (TextureCroppedImg != null)
