@@ -47,6 +47,10 @@ public class PartInfo {
         this.easyCategoryIndex = original.easyCategoryIndex;
         this.isAssembly = original.isAssembly;
         this.isFlexible = original.isFlexible;
+        this.flexibleType = original.flexibleType;
+        this.flexiblePartType = original.flexiblePartType;
+        this.isDecorated = original.isDecorated;
+        this.isNew = original.isNew;
         this.renderAngleOffset = original.renderAngleOffset;
         this.logoRotation = original.logoRotation;
     }
@@ -98,6 +102,7 @@ public class PartInfo {
                 // Only the six listed names mark a part as flexible. Any other non-empty or empty
                 // value resets the entry to not flexible.
                 string flexType = attr[12].Trim().ToLower();
+                this.flexibleType = flexType;
                 if(flexType.Equals("chain")) {
                     this.isFlexible = true;
                     this.flexiblePartType = FlexiblePartType.Chain;
