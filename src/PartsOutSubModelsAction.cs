@@ -65,7 +65,7 @@ public class PartsOutSubModelsAction : UndoAction {
         setEditingPart ();
         SelectionManager.Instance.clearSelection ();
         foreach (KeyValuePair<LDrawPart, List<LDrawPart>> keyValuePair in partToPartsOutedPartListDic) {
-            BelleMexWrapper.Instance.removeBricks (keyValuePair.Value, false, true, true);
+            BelleMexWrapper.Instance.removeBricks (keyValuePair.Value, false, preserveSteps, true);
         }
         if (preserveSteps) {
             foreach (KeyValuePair<LDrawPart, List<LDrawStep>> keyValuePair in partToPartsOutedStepListDic) {
@@ -85,7 +85,7 @@ public class PartsOutSubModelsAction : UndoAction {
         setEditingPart ();
         SelectionManager.Instance.clearSelection ();
         foreach (KeyValuePair<LDrawPart, List<LDrawPart>> keyValuePair in partToPartsOutedPartListDic) {
-            BelleMexWrapper.Instance.removeBricks (keyValuePair.Value, false, true, true);
+            BelleMexWrapper.Instance.removeBricks (keyValuePair.Value, false, preserveSteps, true);
         }
         if (preserveSteps) {
             foreach (KeyValuePair<LDrawPart, List<LDrawStep>> keyValuePair in partToPartsOutedStepListDic) {
