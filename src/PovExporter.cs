@@ -1653,9 +1653,9 @@ public class PovExporter
         // Texture Atlas
         else
         {
-            // The check uses declareName but the add below uses model.ModelName as the key, so the
-            // check only matches when the two strings are equal.
-            if (!m_textureImage.ContainsKey(declareName))
+            // The check and the add below both use model.ModelName as the key, so each model's
+            // atlas image is written once even when it has several declare variants.
+            if (!m_textureImage.ContainsKey(model.ModelName))
             {
                 byte[] pngData = model.Atlas.AtlasTexture.EncodeToPNG();
                 string directory = System.IO.Path.GetDirectoryName(conf.povPath);
