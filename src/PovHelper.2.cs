@@ -56,7 +56,7 @@ public class PovHelper {
         } catch {
         }
 
-        return value.ToString();
+        return value.ToString(System.Globalization.CultureInfo.InvariantCulture);
     }
 
     /// <summary>
@@ -240,7 +240,9 @@ public class PovHelper {
                         // model; recursion then needs a non-null model.
                         LDrawModel renderingModel = LoadModelForRendering(partNameLower, partModel);
                         m_modelForRender[partNameLower] = renderingModel;
-                        _StartLoading(renderingModel);
+                        if (renderingModel != null) {
+                            _StartLoading(renderingModel);
+                        }
                     }
                 }
             }
