@@ -238,18 +238,18 @@ public class PovrayPref : KeyValuePreferences
 	}
 
 	/// <summary>
-	/// Writes the live detail values, not the custom copies, so a preset's values are saved under
-	/// the custom keys.
+	/// Writes the saved custom detail values, not the live ones, so a preset's values never replace
+	/// them under the custom keys.
 	/// </summary>
 	public void flush()
 	{
 		SetPlayerPrefBool(PovrayPrefType.IsFloorTrans.ToString(), m_isFloorTrans);
 		SetPlayerPrefInt(PovrayPrefType.LightPositionType.ToString(), (int)m_lightPositionType);
 		SetPlayerPrefInt(PovrayPrefType.RenderQuality.ToString(), (int)renderQuality);
-		SetPlayerPrefBool(PovrayPrefType.IsUseLgeo.ToString(), m_isUseLgeo);
-		SetPlayerPrefBool(PovrayPrefType.IsStudLogo.ToString(), m_isStudLogo);
-		SetPlayerPrefInt(PovrayPrefType.ShadowSoftness.ToString(), m_shadowSoftness);
-		SetPlayerPrefInt(PovrayPrefType.MaxTraceLevel.ToString(), m_maxTraceLevel);
+		SetPlayerPrefBool(PovrayPrefType.IsUseLgeo.ToString(), m_isUseLgeoCustom);
+		SetPlayerPrefBool(PovrayPrefType.IsStudLogo.ToString(), m_isStudLogoCustom);
+		SetPlayerPrefInt(PovrayPrefType.ShadowSoftness.ToString(), m_shadowSoftnessCustom);
+		SetPlayerPrefInt(PovrayPrefType.MaxTraceLevel.ToString(), m_maxTraceLevelCustom);
 	}
 
 	/// <summary>
