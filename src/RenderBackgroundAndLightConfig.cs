@@ -1,4 +1,6 @@
 using UnityEngine;
+using System.Globalization;
+using System.Threading;
 
 public class RenderBackgroundAndLightConfig {
 	private RenderPref.BackgroundT Eyesight_BackgroundType;
@@ -26,7 +28,11 @@ public class RenderBackgroundAndLightConfig {
 			return;
 		}
 
-		{
+		// Colours and floats are read under the invariant culture, as ToString writes them, so a
+		// comma decimal separator never splits a field.
+		CultureInfo prevCulture = Thread.CurrentThread.CurrentCulture;
+		Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+		try {
 			int i = 0;
 			// Enum names are read as written by ToString, so renaming an enum member breaks
 			// parsing of saved text.
@@ -34,12 +40,12 @@ public class RenderBackgroundAndLightConfig {
 			this.Eyesight_FloorColor = MyColorUtil.ParseStringToColor( strs[i++] );
 			this.Eyesight_LightType = (RenderPref.LightT_Eyesight)System.Enum.Parse( typeof(RenderPref.LightT_Eyesight), strs[i++]);
 			this.Eyesight_LightPositoinType = (RenderPref.LightPositionT)System.Enum.Parse(typeof(RenderPref.LightPositionT), strs[i++]);
-			// float.Parse and ToString both use the current culture, so saved text read under a
-			// culture with a comma decimal separator would split into extra fields.
 			this.Eyesight_LightRotX = float.Parse( strs[i++] );
 			this.Eyesight_LightRotY = float.Parse( strs[i++] );
 			this.Eyesight_LightIntensity = float.Parse( strs[i++] );
 			this.Eyesight_IsFloorTransShadow = bool.Parse( strs[i++] );
+		} finally {
+			Thread.CurrentThread.CurrentCulture = prevCulture;
 		}
 
 	}
@@ -130,6 +136,8 @@ public class RenderBackgroundAndLightConfig {
 
 	public override string ToString ()
 	{
+		CultureInfo prevCulture = Thread.CurrentThread.CurrentCulture;
+		Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
 		string str = string.Empty;
 		str += this.Eyesight_BackgroundType;
 		str += ","; 
@@ -146,6 +154,7 @@ public class RenderBackgroundAndLightConfig {
 		str += this.Eyesight_LightIntensity;
 		str += ","; 
 		str += this.Eyesight_IsFloorTransShadow;
+		Thread.CurrentThread.CurrentCulture = prevCulture;
 		return str;
 	}
 
