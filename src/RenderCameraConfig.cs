@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Globalization;
 
 public class RenderCameraConfig {
 	public RenderPref.CameraPresetT Eyesight_CameraPreset;
@@ -25,11 +26,11 @@ public class RenderCameraConfig {
 		{
 			int i = 0;
 			Eyesight_CameraPreset = (RenderPref.CameraPresetT)System.Enum.Parse( typeof(RenderPref.CameraPresetT), strs[i++]);
-			rotationX = float.Parse( strs[i++] );
-			rotationY = float.Parse( strs[i++] );
-			panX = float.Parse( strs[i++] );
-			panY = float.Parse( strs[i++] );
-			zoomScale = float.Parse( strs[i++] );
+			rotationX = float.Parse( strs[i++], CultureInfo.InvariantCulture );
+			rotationY = float.Parse( strs[i++], CultureInfo.InvariantCulture );
+			if( i < strs.Length ) panX = float.Parse( strs[i++], CultureInfo.InvariantCulture );
+			if( i < strs.Length ) panY = float.Parse( strs[i++], CultureInfo.InvariantCulture );
+			if( i < strs.Length ) zoomScale = float.Parse( strs[i++], CultureInfo.InvariantCulture );
 		}
 	}
 	
@@ -75,15 +76,15 @@ public class RenderCameraConfig {
 		string str = string.Empty;
 		str += this.Eyesight_CameraPreset;
 		str += ","; 
-		str += this.rotationX;
+		str += this.rotationX.ToString( CultureInfo.InvariantCulture );
 		str += ","; 
-		str += this.rotationY;
+		str += this.rotationY.ToString( CultureInfo.InvariantCulture );
 		str += ","; 
-		str += this.panX;
+		str += this.panX.ToString( CultureInfo.InvariantCulture );
 		str += ","; 
-		str += this.panY;
+		str += this.panY.ToString( CultureInfo.InvariantCulture );
 		str += ","; 
-		str += this.zoomScale;
+		str += this.zoomScale.ToString( CultureInfo.InvariantCulture );
 		return str;
 	}
 	
