@@ -494,10 +494,10 @@ public class RenderImage_Contents_Animation : MonoBehaviour
 
         //Zoom
         float minZoomScale = OrbitControl.ConvertZoomDistanceToZoomScale(10f);
-        // The upper bound comes from ConvertZoomScaleToZoomDistance, while the lower bound uses
-        // ConvertZoomDistanceToZoomScale. Values outside the range are ignored while typing;
-        // AdjustZoomScale clamps them when the field is submitted or deselected.
-        float maxZoomScale = OrbitControl.ConvertZoomScaleToZoomDistance(50000f);
+        // Both bounds come from ConvertZoomDistanceToZoomScale. Values outside the range are
+        // ignored while typing; AdjustZoomScale clamps them when the field is submitted or
+        // deselected.
+        float maxZoomScale = OrbitControl.ConvertZoomDistanceToZoomScale(50000f);
         m_CameraZoomScale.onChange.Add(new EventDelegate(delegate
         {
             float value;
@@ -1152,7 +1152,7 @@ public class RenderImage_Contents_Animation : MonoBehaviour
     {
         float value;
         float minZoomScale = OrbitControl.ConvertZoomDistanceToZoomScale(10f);
-        float maxZoomScale = OrbitControl.ConvertZoomScaleToZoomDistance(50000f);
+        float maxZoomScale = OrbitControl.ConvertZoomDistanceToZoomScale(50000f);
         if (!float.TryParse(m_CameraZoomScale.value, out value))
         {
             // An unparsable entry resets the field to the minimum. A value already in range is
