@@ -548,9 +548,9 @@ public class RenderImage_Contents_Eyesight : MonoBehaviour
 					theta = m_orbitControl.theta;
 				}
 
-				// float.Parse throws if a pan field holds text that does not parse, for example
-				// while it is still empty mid-edit.
-				OnChangeRotation(fai, theta, float.Parse(m_CameraPanX.value), float.Parse(m_CameraPanY.value));
+				// A pan field that does not parse, for example while it is still empty mid-edit,
+				// keeps the current pan.
+				OnChangeRotation(fai, theta, ParsePan(m_CameraPanX, true), ParsePan(m_CameraPanY, false));
 
 				IsModifiedCameraSetting = true;
 			};
@@ -561,7 +561,7 @@ public class RenderImage_Contents_Eyesight : MonoBehaviour
 				{
 					// The remainder keeps the sign, so -400 becomes -40 and 725 becomes 5.
 					x = x % 360;
-					OnChangeRotation(x * Mathf.Deg2Rad, m_orbitControl.theta, float.Parse(m_CameraPanX.value), float.Parse(m_CameraPanY.value));
+					OnChangeRotation(x * Mathf.Deg2Rad, m_orbitControl.theta, ParsePan(m_CameraPanX, true), ParsePan(m_CameraPanY, false));
 				}
 				IsModifiedCameraSetting = true;
 			});
@@ -571,7 +571,7 @@ public class RenderImage_Contents_Eyesight : MonoBehaviour
 				if (float.TryParse(m_CameraRotY.value, out y))
 				{
 					y = y % 360;
-					OnChangeRotation(m_orbitControl.fai, y * Mathf.Deg2Rad, float.Parse(m_CameraPanX.value), float.Parse(m_CameraPanY.value));
+					OnChangeRotation(m_orbitControl.fai, y * Mathf.Deg2Rad, ParsePan(m_CameraPanX, true), ParsePan(m_CameraPanY, false));
 				}
 				IsModifiedCameraSetting = true;
 			});
@@ -583,7 +583,7 @@ public class RenderImage_Contents_Eyesight : MonoBehaviour
 					// Pan is applied along the orbit's current right and up axes, measured from
 					// the model bounds centre.
 					Vector3 targetPos = CalcTargetPosFromPan(
-						result, float.Parse(m_CameraPanY.value),
+						result, ParsePan(m_CameraPanY, false),
 						m_orbitControl.transform.right, m_orbitControl.transform.up);
 					m_orbitControl.TargetPos = targetPos;
 				}
@@ -595,7 +595,7 @@ public class RenderImage_Contents_Eyesight : MonoBehaviour
 				if (float.TryParse(m_CameraPanY.value, out result))
 				{
 					Vector3 targetPos = CalcTargetPosFromPan(
-						float.Parse(m_CameraPanX.value), result,
+						ParsePan(m_CameraPanX, true), result,
 						m_orbitControl.transform.right, m_orbitControl.transform.up);
 					m_orbitControl.TargetPos = targetPos;
 				}
@@ -604,10 +604,10 @@ public class RenderImage_Contents_Eyesight : MonoBehaviour
 
 			// m_ZoomScaleInput
 			{
-				// The lower limit converts a distance of 10 into a scale, but the upper limit
-				// converts 50000 in the opposite direction; AdjustZoomScale uses the same pair.
+				// Both limits convert zoom distances of 10 and 50000 into scales; AdjustZoomScale
+				// uses the same pair.
 				float limitZoomScaleMin = OrbitControl.ConvertZoomDistanceToZoomScale(10f);
-				float limitZoomScaleMax = OrbitControl.ConvertZoomScaleToZoomDistance(50000f);
+				float limitZoomScaleMax = OrbitControl.ConvertZoomDistanceToZoomScale(50000f);
 
 				EventDelegate.Add(m_CameraZoomScale.onChange, () =>
 				{
@@ -820,6 +820,14 @@ public class RenderImage_Contents_Eyesight : MonoBehaviour
 								_quat * Vector3.right, _quat * new Vector3(0, -1, 0));
 
 		m_orbitControl.IsNeedToSetTransform = true;
+	}
+
+	float ParsePan(UIInput input, bool isX)
+	{
+		float result;
+		if (float.TryParse(input.value, out result)) return result;
+		Vector2 pan = CalcPan();
+		return isX ? pan.x : pan.y;
 	}
 
 	// (카메라 position - target position) 로 구한 벡터를 target에 적용시키는 것으로 역산
@@ -1155,7 +1163,7 @@ public class RenderImage_Contents_Eyesight : MonoBehaviour
 	{
 		float zoomScale;
 		float minZoomScale = OrbitControl.ConvertZoomDistanceToZoomScale(10f);
-		float maxZoomScale = OrbitControl.ConvertZoomScaleToZoomDistance(50000f);
+		float maxZoomScale = OrbitControl.ConvertZoomDistanceToZoomScale(50000f);
 
 		if (float.TryParse(m_CameraZoomScale.value, out zoomScale) == false)
 		{
