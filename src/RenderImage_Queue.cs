@@ -631,7 +631,9 @@ public class RenderImage_Queue : MonoBehaviour
 			int indexMin = Mathf.Min(index, firstIndex);
 			int indexMax = Mathf.Max(index, firstIndex);
 			for (int i=indexMin;i<=indexMax;i++) {
-				m_selectedRowIndexes.Add(i);
+				if (!m_selectedRowIndexes.Contains(i)) {
+					m_selectedRowIndexes.Add(i);
+				}
 			}
 
 			m_lastShiftSelectedRowIndex = index;
