@@ -428,7 +428,7 @@ public class RenderTextureWorld : MonoBehaviour {
                 if (drawEdge) {
                     Graphics.DrawMesh(subPartForDividingVertex.Model.meshForEdge, combinedMatrix * subPartForDividingVertex.TransformMatrix, DrawableElement.getMaterialForEdge(part.ColorCode), 0, mCamera);
                 }
-                if (part.Model.MeshForColoredFace != null) {
+                if (subPartForDividingVertex.Model.MeshForColoredFace != null) {
                     Graphics.DrawMesh(subPartForDividingVertex.Model.MeshForColoredFace, combinedMatrix * subPartForDividingVertex.TransformMatrix, DrawableElement.MaterialForColoredFace, 0, mCamera);
                 }
             }
@@ -440,12 +440,16 @@ public class RenderTextureWorld : MonoBehaviour {
                     if (primitive is LDrawPart) {
                         LDrawPart subPart = primitive as LDrawPart;
                         // In the LDraw format, colour 16 means that the part inherits its parent's
-                        // colour. The inherited code is written back into the sub part, so the
-                        // change persists after this call.
-                        if (subPart.ColorCode == 16) {
+                        // colour. The inherited code is written into the sub part only while it
+                        // is drawn, and 16 is restored afterwards.
+                        bool inheritsColor = subPart.ColorCode == 16;
+                        if (inheritsColor) {
                             subPart.ColorCode = part.ColorCode;
                         }
                         DrawMesh(subPart, combinedMatrix * subPart.TransformMatrix, drawEdge);
+                        if (inheritsColor) {
+                            subPart.ColorCode = 16;
+                        }
                     }
                 }
             }
@@ -779,11 +783,13 @@ public class RenderTextureWorld : MonoBehaviour {
         bool isHighlightNewPart = false;
         if (currentStep != null && Ins_InsData.Current != null) {
             isHighlightNewPart = Ins_InsData.Current.StyleData.IsHighlightNewPart;
-            cakeslice.OutlineEffect.Instance.lineColor0 = Ins_InsData.Current.StyleData.HighlightNewPartColor;
-            cakeslice.OutlineEffect.Instance.lineThickness = Ins_InsData.Current.StyleData.HighlightNewPartThickness * componentScale;
-            // Corner outlines are enabled only from a thickness of 3 upward. The thickness already
-            // includes componentScale, so this threshold applies after scaling.
-            cakeslice.OutlineEffect.Instance.cornerOutlines = cakeslice.OutlineEffect.Instance.lineThickness >= 3;
+            if (cakeslice.OutlineEffect.Instance != null) {
+                cakeslice.OutlineEffect.Instance.lineColor0 = Ins_InsData.Current.StyleData.HighlightNewPartColor;
+                cakeslice.OutlineEffect.Instance.lineThickness = Ins_InsData.Current.StyleData.HighlightNewPartThickness * componentScale;
+                // Corner outlines are enabled only from a thickness of 3 upward. The thickness
+                // already includes componentScale, so this threshold applies after scaling.
+                cakeslice.OutlineEffect.Instance.cornerOutlines = cakeslice.OutlineEffect.Instance.lineThickness >= 3;
+            }
         }
 
         if (cakeslice.OutlineEffect.Instance != null) {
