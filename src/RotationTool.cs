@@ -835,10 +835,10 @@ public class RotationTool : MonoBehaviour
         Vector3 j = circle_Tr.up;
 
         Vector3 mousePointOnPlane = getWorldPositionOnPlane(Input.mousePosition, p1.z);
-        Vector3 cameraPosition = targetCamera.ScreenPointToRay(mousePointOnPlane).origin;
+        Vector3 cameraPosition = targetCamera.ScreenPointToRay(Input.mousePosition).origin;
 
         Vector3 projectionDegreePoint = lineToPlaneIntersection(p1, j, cameraPosition, mousePointOnPlane);
-        Vector3 originalPlusDegreePoint = lineToPlaneIntersection(p1, j, targetCamera.ScreenPointToRay(mHitPoint).origin, mHitPoint);
+        Vector3 originalPlusDegreePoint = lineToPlaneIntersection(p1, j, targetCamera.ScreenPointToRay(targetCamera.WorldToScreenPoint(mHitPoint)).origin, mHitPoint);
 
         Vector3 v = projectionDegreePoint - p1;
         v.Normalize();
@@ -1352,8 +1352,11 @@ public class RotationTool : MonoBehaviour
 
     void OnDestroy()
     {
-        // MouseCursorManager.Current is used without a null check here, unlike in OnMouseMove.
-        MouseCursorManager.Current.UpdateCursor(MouseCursorManager.MouseState.Normal);
+        // MouseCursorManager.Current is null-checked here, as in OnMouseMove.
+        if (MouseCursorManager.Current != null)
+        {
+            MouseCursorManager.Current.UpdateCursor(MouseCursorManager.MouseState.Normal);
+        }
 
         BelleMex.Instance.onTransformPrimitive -= OnUpdateLDrawPrimitiveTransform;
         instanceList.Remove(this);
