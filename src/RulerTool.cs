@@ -38,6 +38,7 @@ public class RulerTool : MonoBehaviour {
                 RulerTool rulerTool = rulerToolGO.transform.GetChild(0).GetComponent<RulerTool>();
                 rulerTool.parentViewport = ViewportsManager.Instance.CurrentViewport;
                 rulerTool.State = RulerStateT.None;
+                rulerTool.ownedPanelGO = rulerToolGO;
 
                 // generate mControl
                 rulerToolGO = (GameObject)Instantiate(Resources.Load("RulerTool/RulerToolControl"));
@@ -53,6 +54,7 @@ public class RulerTool : MonoBehaviour {
 
 
     public Viewport parentViewport;
+    private GameObject ownedPanelGO;
     private Transform mControlTr;
     private UIPanel uiPanel;
     private Camera targetCamera;
@@ -208,7 +210,9 @@ public class RulerTool : MonoBehaviour {
     }
 
     void OnDestroy() {
-        MouseCursorManager.Current.UpdateCursor(MouseCursorManager.MouseState.Normal);
+        if(MouseCursorManager.Current != null) {
+            MouseCursorManager.Current.UpdateCursor(MouseCursorManager.MouseState.Normal);
+        }
         if(mControlTr != null) {
             Destroy(mControlTr.gameObject);
         }
@@ -221,7 +225,7 @@ public class RulerTool : MonoBehaviour {
     public static void Destroy() {
         if(IsInstantiated) {
             current.IsDestroyed = true;
-            DestroyImmediate(current.gameObject);
+            DestroyImmediate(current.ownedPanelGO != null ? current.ownedPanelGO : current.gameObject);
         }
         current = null;
     }
