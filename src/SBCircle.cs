@@ -28,6 +28,7 @@ public class SBCircle : MonoBehaviour
 	private Color currBgColor = Color.white;
 	private Color currBorderColor = Color.black;
 	private int currBorderSize = -1;
+	private Texture2D m_generatedTexture;
   
 	/// <summary>
 	/// 리사이징 시에 텍스쳐 업데이트를 위한 callback function
@@ -113,13 +114,14 @@ public class SBCircle : MonoBehaviour
             int texSize = borderSize + roundSizeInner;
 
             // The old generated texture is destroyed to avoid leaking one texture per resize, but
-            // the shared white texture must never be destroyed.
+            // only a texture this component generated is ever destroyed.
             if (m_uiTexture.mainTexture != null
-                && m_uiTexture.mainTexture != Texture2D.whiteTexture)
+                && m_uiTexture.mainTexture == m_generatedTexture)
             {
                 DestroyImmediate(m_uiTexture.mainTexture, true);
             }
-            m_uiTexture.mainTexture = CreateTexture(texSize * 2, texSize * 2, borderSize, roundSizeInner, roundSizeOuter);
+            m_generatedTexture = CreateTexture(texSize * 2, texSize * 2, borderSize, roundSizeInner, roundSizeOuter);
+            m_uiTexture.mainTexture = m_generatedTexture;
             m_uiTexture.color = Color.white;
         }
         else
@@ -133,11 +135,12 @@ public class SBCircle : MonoBehaviour
             // e.g. 30 for a 100x60 widget.
             int roundSize = (int)(Mathf.Min(width, height) / 2.0f);
             if (m_uiTexture.mainTexture != null
-                && m_uiTexture.mainTexture != Texture2D.whiteTexture)
+                && m_uiTexture.mainTexture == m_generatedTexture)
             {
                 DestroyImmediate(m_uiTexture.mainTexture, true);
             }
-            m_uiTexture.mainTexture = CreateTexture(roundSize * 2, roundSize * 2, 0, roundSize, roundSize);
+            m_generatedTexture = CreateTexture(roundSize * 2, roundSize * 2, 0, roundSize, roundSize);
+            m_uiTexture.mainTexture = m_generatedTexture;
             m_uiTexture.color = Color.white;
         }
 
