@@ -27,6 +27,8 @@ public class SBRoundedRect : MonoBehaviour
     public bool m_isInsideRect;
     bool currIsInsideRect;
 
+    Texture2D m_generatedTex;
+
     /// <summary>
     /// Resamples a texture with bilinear filtering. Pixels come in rows from the bottom, so index %
     /// width is the column and index / width is the row. Each sample is taken at the pixel's
@@ -106,12 +108,12 @@ public class SBRoundedRect : MonoBehaviour
             m_uiTexture.border = new Vector4(sliceOffset + sliceFix, sliceOffset + sliceFix, sliceOffset + sliceFix, sliceOffset + sliceFix);
             // The shared built-in white texture must not be destroyed. Any earlier generated
             // texture is freed before it is replaced.
-            if (m_uiTexture.mainTexture != null && m_uiTexture.mainTexture != Texture2D.whiteTexture)
+            if (m_uiTexture.mainTexture != null && m_uiTexture.mainTexture != Texture2D.whiteTexture && m_uiTexture.mainTexture == m_generatedTex)
             {
                 DestroyImmediate(m_uiTexture.mainTexture, true);
             }
             // Two corner squares plus 8 middle pixels that the nine-slice stretches.
-            m_uiTexture.mainTexture = CreateTexture(sliceOffset * 2 + 8, sliceOffset * 2 + 8, borderSize, realRoundSizeInner, realRoundSizeOuter);
+            m_uiTexture.mainTexture = m_generatedTex = CreateTexture(sliceOffset * 2 + 8, sliceOffset * 2 + 8, borderSize, realRoundSizeInner, realRoundSizeOuter);
             // White tint keeps the baked colours unchanged.
             m_uiTexture.color = Color.white;
         }
@@ -129,11 +131,11 @@ public class SBRoundedRect : MonoBehaviour
 
                 int sliceFix = 1;
                 m_uiTexture.border = new Vector4(roundSize + sliceFix, roundSize + sliceFix, roundSize + sliceFix, roundSize + sliceFix);
-                if (m_uiTexture.mainTexture != null && m_uiTexture.mainTexture != Texture2D.whiteTexture)
+                if (m_uiTexture.mainTexture != null && m_uiTexture.mainTexture != Texture2D.whiteTexture && m_uiTexture.mainTexture == m_generatedTex)
                 {
                     DestroyImmediate(m_uiTexture.mainTexture, true);
                 }
-                m_uiTexture.mainTexture = CreateTexture(roundSize * 2 + 8, roundSize * 2 + 8, 0, roundSize, roundSize);
+                m_uiTexture.mainTexture = m_generatedTex = CreateTexture(roundSize * 2 + 8, roundSize * 2 + 8, 0, roundSize, roundSize);
                 m_uiTexture.color = Color.white;
 
             }
