@@ -113,6 +113,7 @@ public class SBTable : MonoBehaviour
 	{
 		headerDataList.Clear();
 		rowDataList.Clear();
+		mLastColumnLeftAnchorOffset = 0;
 		
 		m_isNeedRedrawHeader = true;
 		m_isNeedRebuildAll = true;
@@ -593,10 +594,10 @@ public class SBTable : MonoBehaviour
 	
 	public void updateScrollPosForRow(SBTable_Row table_row)
 	{
-		int rowIndex = rowList.IndexOf(table_row);
+		int rowIndex = int.Parse(table_row.name);
 		float newScrollPos;
 
-		int maxIndex = rowList.Count;
+		int maxIndex = rowDataList.Count;
 		float visibleRowPanelHeight = uiScrollViewForBody.panel.height;
 		// Assumes the row has at least one cell and that all rows have the height of its first
 		// cell.
