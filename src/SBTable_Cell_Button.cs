@@ -17,6 +17,9 @@ public class SBTable_Cell_Button : MonoBehaviour, SBTable_ICell
 		
 		set
 		{
+			if(m_CellData != null && m_CellData.onClickButton != null) {
+				EventDelegate.Remove(m_Button.onClick, m_CellData.onClickButton);
+			}
 			m_CellData = value;
 			updateData();
 		}
@@ -36,8 +39,8 @@ public class SBTable_Cell_Button : MonoBehaviour, SBTable_ICell
 		m_uiWidget.height = m_CellData.Height;
 		m_Button.normalSprite = m_CellData.SpriteName;
 		
-		// Each time CellData is set, the handler is added again, so setting the same cell twice
-		// adds it twice.
+		// Each time CellData is set, the handler of the previous data is removed before this one
+		// is added.
 		if(m_CellData.onClickButton != null) {
 			EventDelegate.Add(m_Button.onClick, m_CellData.onClickButton);
 		}
