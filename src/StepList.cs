@@ -483,7 +483,7 @@ public class StepList : MonoBehaviour
 			}
 			SelectionManager.Instance.clearSelection();
 			SelectionManager.Instance.addToSelection(selectingPartItemMeta.Part, false);
-			for (int i = minSelectingItemIndex; i <= maxSelectingItemIndex; ++i) {
+			for (int i = Mathf.Max(minSelectingItemIndex, 0); i <= maxSelectingItemIndex; ++i) {
 				IStepList_ItemMeta itemMeta = m_allMetaList[i];
 				if ((itemMeta.MetaType == MetaTypeT.BrickItem) || (itemMeta.MetaType == MetaTypeT.SubModelItem)) {
 					SelectionManager.Instance.addToSelection((itemMeta as StepList_PartItemMeta).Part, false);
