@@ -33,7 +33,7 @@ public class StepList_SubModelItemMeta : StepList_PartItemMeta
     {        
         Part = part;
         Depth = depth;
-        collapsingHistory = initialCollapsingInfoSet;
+        collapsingHistory = initialCollapsingInfoSet ?? new CollapsingInfoSet();
 
         // Root parts without a model use the part name; user submodels use the model name; other
         // models use their description.
@@ -51,7 +51,7 @@ public class StepList_SubModelItemMeta : StepList_PartItemMeta
         }
 
         // Steps are numbered from 1, and child parts sit one level deeper than this row.
-        List<LDrawStep> stepList = part.Model.Steps;
+        List<LDrawStep> stepList = part.Model != null ? part.Model.Steps : new List<LDrawStep>();
         for (int stepIndex = 0; stepIndex < stepList.Count; stepIndex++)
         {
             LDrawStep step = stepList[stepIndex];
@@ -139,7 +139,7 @@ public class StepList_SubModelItemMeta : StepList_PartItemMeta
 
             OnHandleStateChanged();
 
-            if (m_part.Model.isNullModel)
+            if (m_part.Model != null && m_part.Model.isNullModel)
             {
                 m_isShowWarningIcon = true;
             }
