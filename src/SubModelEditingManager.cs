@@ -86,10 +86,9 @@ public class SubModelEditingManager {
     }
 
     public void updateParentCombinedTransfom(){
-        // This rebuilds the combined transform from scratch as the assembly part's transform
-        // followed by each chain entry in order. The setter instead adds one level at a time
-        // without the assembly transform.
-        Matrix4x4 curCombinedTransfrom = AssemblyManager.Instance.EditingPart == null ? Matrix4x4.identity : AssemblyManager.Instance.EditingPart.TransformMatrix;
+        // This rebuilds the combined transform from scratch as each chain entry in order. The
+        // setter instead adds one level at a time. Neither stores the assembly transform.
+        Matrix4x4 curCombinedTransfrom = Matrix4x4.identity;
         if(EditingPartHList != null){
             foreach(var part in EditingPartHList){
                 curCombinedTransfrom *= part.TransformMatrix;
@@ -119,10 +118,9 @@ public class SubModelEditingManager {
             }else{
                 mat = modelToParentCombinedTransformMatrixMap[BelleMex.Instance.LoadedFile.ActiveModel];
             }
-            // The assembly transform is applied after the stored submodel chain here, while
-            // updateParentCombinedTransfom puts it first. The two orders give different matrices
-            // unless they commute.
-            return AssemblyManager.Instance.EditingPart == null ? mat : mat * AssemblyManager.Instance.EditingPart.TransformMatrix;
+            // The assembly transform is applied before the stored submodel chain here, which
+            // holds only the chain itself.
+            return AssemblyManager.Instance.EditingPart == null ? mat : AssemblyManager.Instance.EditingPart.TransformMatrix * mat;
         }
     }
 
