@@ -394,7 +394,7 @@ public class TELBEVEXColorSettingUI : MonoBehaviour
 		}
 		catch { }
 		XmlElement element3 = (this.m_selectingMaterialNode.SelectSingleNode("shader/color[@name=\"" + "RGB" + "\"]") as XmlElement);
-		element3.SetAttribute("value", "" + r + " " + g + " " + b);
+		if (element3 != null) element3.SetAttribute("value", "" + r + " " + g + " " + b);
 		this.updateSelectingMaterialInfo();
 	}
 
@@ -426,7 +426,7 @@ public class TELBEVEXColorSettingUI : MonoBehaviour
 		catch { }
 		this.HSVToRGB(h, s, v, out r, out g, out b);
 		XmlElement element3 = (this.m_selectingMaterialNode.SelectSingleNode("shader/color[@name=\"" + "RGB" + "\"]") as XmlElement);
-		element3.SetAttribute("value", "" + r + " " + g + " " + b);
+		if (element3 != null) element3.SetAttribute("value", "" + r + " " + g + " " + b);
 		this.updateSelectingMaterialInfo();
 	}
 
@@ -441,7 +441,7 @@ public class TELBEVEXColorSettingUI : MonoBehaviour
 			return;
 		}
 		XmlElement element3 = (this.m_selectingMaterialNode.SelectSingleNode("shader/color[@name=\"" + "RGB" + "\"]") as XmlElement);
-		element3.SetAttribute("value", this.input_telbevexRgbValue.value);
+		if (element3 != null) element3.SetAttribute("value", this.input_telbevexRgbValue.value);
 		this.updateSelectingMaterialInfo();
 	}
 
@@ -816,7 +816,12 @@ public class TELBEVEXColorSettingUI : MonoBehaviour
 			xpathStr += "//*[@name=\"" + part + "\"]";
 		}
 
-		XmlElement element = (this.m_selectingMaterialNode.SelectSingleNode(xpathStr) as XmlElement);
+		XmlNode root = isForMaterial ? this.m_selectingMaterialNode : this.m_xmlDocument;
+		if (root == null)
+		{
+			return null;
+		}
+		XmlElement element = (root.SelectSingleNode(xpathStr) as XmlElement);
 
 		if (element == null && parts.Length > 1)
 		{
