@@ -397,6 +397,18 @@ public class TELBEVEXRenderDialog : MonoBehaviour
             }
             this.input_panoLatMax.value = string.Empty + r.PanoLatMax;
         });
+        EventDelegate.Add(this.input_panoLongMin.onDeselected, delegate
+        {
+            try
+            {
+                r.PanoLongMin = float.Parse(this.input_panoLongMin.value);
+            }
+            catch
+            {
+                r.PanoLongMin = 0f;
+            }
+            this.input_panoLongMin.value = string.Empty + r.PanoLongMin;
+        });
         EventDelegate.Add(this.input_panoLongMax.onDeselected, delegate
         {
             try
@@ -1091,9 +1103,9 @@ public class TELBEVEXRenderDialog : MonoBehaviour
         if (config.IsShowGround && !config.IsUsingHdr)
         {
             stringBuilder.Append(",--ground");
-            stringBuilder.Append(",--ground-red," + config.GroundColor.r);
-            stringBuilder.Append(",--ground-green," + config.GroundColor.g);
-            stringBuilder.Append(",--ground-blue," + config.GroundColor.b);
+            stringBuilder.Append(",--ground-red," + config.GroundColor.r.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            stringBuilder.Append(",--ground-green," + config.GroundColor.g.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            stringBuilder.Append(",--ground-blue," + config.GroundColor.b.ToString(System.Globalization.CultureInfo.InvariantCulture));
         }
         else if (config.IsShowShadowGround)
         {
@@ -1110,7 +1122,7 @@ public class TELBEVEXRenderDialog : MonoBehaviour
             // With an environment map, the default light is combined with the NO_LIGHT preset, and
             // --env-effect carries the HDR intensity from the dialog.
             stringBuilder.Append(",--defaultlight,--preset,NO_LIGHT");
-            stringBuilder.Append(",--env-effect," + config.HdrEffect);
+            stringBuilder.Append(",--env-effect," + config.HdrEffect.ToString(System.Globalization.CultureInfo.InvariantCulture));
         }
 
         if (!string.IsNullOrEmpty(cachedCustomOption))
@@ -1217,9 +1229,9 @@ public class TELBEVEXRenderDialog : MonoBehaviour
 		}
 		HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(url);
 		
-		HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
-		Stream responseStream = httpWebResponse.GetResponseStream();
 		byte[] bytes;
+		using (HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse())
+		using (Stream responseStream = httpWebResponse.GetResponseStream())
 		using (MemoryStream memoryStream = new MemoryStream())
 		{
 			int count;
