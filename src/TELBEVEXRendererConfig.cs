@@ -1,5 +1,7 @@
 using UnityEngine;
 using System;
+using System.Globalization;
+using System.Threading;
 
 /// <summary>
 /// The class is an attribute only in form. Instances are built directly and used as a settings
@@ -107,6 +109,8 @@ public class TELBEVEXRendererConfig : Attribute {
 
 		// A bad token throws out of the whole block. Fields read before it keep their parsed
 		// values, and every later field keeps its default. The exception is only logged.
+		CultureInfo prevCulture = Thread.CurrentThread.CurrentCulture;
+		Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
 		try {
 			int index = 0;
 
@@ -173,8 +177,8 @@ public class TELBEVEXRendererConfig : Attribute {
 
 			// DOF Refractive
 			if (splits.Length > index) {
-				// float.Parse and ToString both use the thread's current culture. Text stays
-				// readable only under a culture that formats and parses the same way.
+				// float.Parse and ToString both run under the invariant culture, so text reads
+				// back the same whatever the user's locale.
 				DOF_Fstop = float.Parse(splits[index++]);
 			}
 
@@ -463,6 +467,8 @@ public class TELBEVEXRendererConfig : Attribute {
 			}
 		} catch (Exception e) {
 			Debug.Log(e);
+		} finally {
+			Thread.CurrentThread.CurrentCulture = prevCulture;
 		}
 	}
 
@@ -863,6 +869,8 @@ public class TELBEVEXRendererConfig : Attribute {
 	/// in step with it, end with LightType and write no trailing comma.
 	/// </summary>
 	public override string ToString() {
+		CultureInfo prevCulture = Thread.CurrentThread.CurrentCulture;
+		Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
 		string retStr = string.Empty;
 
 		retStr += MailTo + ","
@@ -959,6 +967,7 @@ public class TELBEVEXRendererConfig : Attribute {
 		+ IOPath + ","
 		+ LightType;
 
+		Thread.CurrentThread.CurrentCulture = prevCulture;
 		return retStr;
 	}
 } //class 
