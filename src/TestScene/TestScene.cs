@@ -203,8 +203,8 @@ namespace TestScene
             mappingElem.SetAttribute("versionMajor", "1");
             mappingElem.SetAttribute("versionMinor", "0");
 
-            // Every LEGO→LDraw entry is written. It is tagged "from_lego" when the LDraw side maps
-            // back to a different LEGO id, so the reverse lookup is not overwritten on load.
+            // Every LEGO→LDraw entry is written. It is tagged "from_lego" when the LDraw side does
+            // not map back to the same LEGO id, so the reverse lookup is not changed on load.
             foreach (var kv in LEGOToLDrawMaterial)
             {
                 XmlElement materialItem = xmlDocument.CreateElement("Material");
@@ -216,7 +216,7 @@ namespace TestScene
                 materialItem.SetAttribute("lego", lego);
 
                 string type = string.Empty;
-                if (LDrawToLEGOMaterial.ContainsKey(ldraw) && LDrawToLEGOMaterial[ldraw] != lego)
+                if (!LDrawToLEGOMaterial.ContainsKey(ldraw) || LDrawToLEGOMaterial[ldraw] != lego)
                 {
                     type = "from_lego";
                 }
@@ -241,9 +241,9 @@ namespace TestScene
                 materialItem.SetAttribute("lego", lego);
 
                 string type = string.Empty;
-                // If the LEGO id already points to another LDraw id, the row becomes "to_lego", so
-                // loading it does not replace that forward mapping.
-                if (LEGOToLDrawMaterial.ContainsKey(lego) && LEGOToLDrawMaterial[lego] != ldraw)
+                // If the LEGO id does not point back to this LDraw id, the row becomes "to_lego", so
+                // loading it does not change the forward mapping.
+                if (!LEGOToLDrawMaterial.ContainsKey(lego) || LEGOToLDrawMaterial[lego] != ldraw)
                 {
                     type = "to_lego";
                 }
@@ -261,7 +261,7 @@ namespace TestScene
                 transformationItem.SetAttribute("lego", lego);
 
                 string type = string.Empty;
-                if (LDrawToLEGOBrick.ContainsKey(ldraw) && LDrawToLEGOBrick[ldraw] != lego)
+                if (!LDrawToLEGOBrick.ContainsKey(ldraw) || LDrawToLEGOBrick[ldraw] != lego)
                 {
                     type = "from_lego";
                 }
@@ -282,13 +282,13 @@ namespace TestScene
 
                 // ToAngleAxis returns degrees. It is written in radians to match the Rad2Deg
                 // applied when loading.
-                transformationItem.SetAttribute("angle", (angle * Mathf.Deg2Rad).ToString());
-                transformationItem.SetAttribute("ax", axis.x.ToString());
-                transformationItem.SetAttribute("ay", axis.y.ToString());
-                transformationItem.SetAttribute("az", axis.z.ToString());
-                transformationItem.SetAttribute("tx", pos.x.ToString());
-                transformationItem.SetAttribute("ty", pos.y.ToString());
-                transformationItem.SetAttribute("tz", pos.z.ToString());
+                transformationItem.SetAttribute("angle", (angle * Mathf.Deg2Rad).ToString(CultureInfo.InvariantCulture));
+                transformationItem.SetAttribute("ax", axis.x.ToString(CultureInfo.InvariantCulture));
+                transformationItem.SetAttribute("ay", axis.y.ToString(CultureInfo.InvariantCulture));
+                transformationItem.SetAttribute("az", axis.z.ToString(CultureInfo.InvariantCulture));
+                transformationItem.SetAttribute("tx", pos.x.ToString(CultureInfo.InvariantCulture));
+                transformationItem.SetAttribute("ty", pos.y.ToString(CultureInfo.InvariantCulture));
+                transformationItem.SetAttribute("tz", pos.z.ToString(CultureInfo.InvariantCulture));
 
             }
 
@@ -313,7 +313,7 @@ namespace TestScene
                 transformationItem.SetAttribute("lego", lego);
 
                 string type = string.Empty;
-                if (LEGOToLDrawBrick.ContainsKey(lego) && LEGOToLDrawBrick[lego] != ldraw)
+                if (!LEGOToLDrawBrick.ContainsKey(lego) || LEGOToLDrawBrick[lego] != ldraw)
                 {
                     type = "to_lego";
                 }
@@ -329,13 +329,13 @@ namespace TestScene
                 mat.rotation.ToAngleAxis(out angle, out axis);
                 Vector3 pos = mat.GetColumn(3);
 
-                transformationItem.SetAttribute("angle", (angle * Mathf.Deg2Rad).ToString());
-                transformationItem.SetAttribute("ax", axis.x.ToString());
-                transformationItem.SetAttribute("ay", axis.y.ToString());
-                transformationItem.SetAttribute("az", axis.z.ToString());
-                transformationItem.SetAttribute("tx", pos.x.ToString());
-                transformationItem.SetAttribute("ty", pos.y.ToString());
-                transformationItem.SetAttribute("tz", pos.z.ToString());
+                transformationItem.SetAttribute("angle", (angle * Mathf.Deg2Rad).ToString(CultureInfo.InvariantCulture));
+                transformationItem.SetAttribute("ax", axis.x.ToString(CultureInfo.InvariantCulture));
+                transformationItem.SetAttribute("ay", axis.y.ToString(CultureInfo.InvariantCulture));
+                transformationItem.SetAttribute("az", axis.z.ToString(CultureInfo.InvariantCulture));
+                transformationItem.SetAttribute("tx", pos.x.ToString(CultureInfo.InvariantCulture));
+                transformationItem.SetAttribute("ty", pos.y.ToString(CultureInfo.InvariantCulture));
+                transformationItem.SetAttribute("tz", pos.z.ToString(CultureInfo.InvariantCulture));
             }
 
             foreach (KeyValuePair<string, string> kv in LDrawAssembly)
@@ -1586,7 +1586,7 @@ namespace TestScene
                 string key = blItemNo + "_" + blColor;
                 // Once an item/colour key has passed the date filter, later rows with the same key
                 // skip the date check.
-                if (!passedSet.Contains(key) && ((int.Parse(tokens[0]) > 2018 || int.Parse(tokens[1]) > 7 || int.Parse(tokens[2]) > 31)))
+                if (!passedSet.Contains(key) && (int.Parse(tokens[0]) * 10000 + int.Parse(tokens[1]) * 100 + int.Parse(tokens[2]) > 20180731))
                 {
                     continue;
                 }
@@ -3258,6 +3258,9 @@ namespace TestScene
         /// </summary>
         void generateArchive()
         {
+            // A ZipFile opened on an existing archive reads its entries, so the last archive is
+            // removed first.
+            File.Delete(StudioPathInfoManager.AppFolderPath + "stud.io.dat");
             Ionic.Zip.ZipFile file = new Ionic.Zip.ZipFile(StudioPathInfoManager.AppFolderPath + "stud.io.dat");
             file.CompressionLevel = Ionic.Zlib.CompressionLevel.Level0;
 
@@ -3434,12 +3437,13 @@ namespace TestScene
 
                 }
             }
-            // These lookups assume all four counter files exist. If one is missing its type has no
-            // entry in newCounterDic.
-            sliderCounter = newCounterDic[PhysicalT.Slider];
-            hingeCounter = newCounterDic[PhysicalT.Hinge];
-            ballCounter = newCounterDic[PhysicalT.Ball];
-            fixedCounter = newCounterDic[PhysicalT.Fixed];
+            // A type whose counter file is missing has no entry in newCounterDic and keeps its
+            // current counter.
+            int savedCounter;
+            if (newCounterDic.TryGetValue(PhysicalT.Slider, out savedCounter)) sliderCounter = savedCounter;
+            if (newCounterDic.TryGetValue(PhysicalT.Hinge, out savedCounter)) hingeCounter = savedCounter;
+            if (newCounterDic.TryGetValue(PhysicalT.Ball, out savedCounter)) ballCounter = savedCounter;
+            if (newCounterDic.TryGetValue(PhysicalT.Fixed, out savedCounter)) fixedCounter = savedCounter;
 
             foreach (string file in fileList)
             {
@@ -3482,6 +3486,10 @@ namespace TestScene
             {
                 string filePath = counterPathDic[type];
                 File.WriteAllText(filePath, string.Empty);
+                if (!subTypeMappingDic.ContainsKey(type))
+                {
+                    continue;
+                }
                 foreach (int key in subTypeMappingDic[type].Keys)
                 {
                     File.AppendAllText(filePath, key.ToString() + "," + subTypeMappingDic[type][key].ToString() + "\n");
