@@ -179,6 +179,7 @@ public class ThickEdgeEffect : MonoBehaviour
         // Also copy the fields that CopyFrom doesn't
         edgeCamera.cullingMask = (1 << LayerMask.NameToLayer("GameWorldForStepPreview_Edge"));
         edgeCamera.backgroundColor = new Color(1, 1, 1, 0);
+        edgeCamera.clearFlags = CameraClearFlags.SolidColor;
         edgeCamera.rect = new Rect(0, 0, 1, 1);
         edgeCamera.depthTextureMode = DepthTextureMode.Depth;
         edgeCamera.depth = 0;
