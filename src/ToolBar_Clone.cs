@@ -76,6 +76,9 @@ public class ToolBar_Clone : MonoBehaviour {
 					}
 				}
 			}
+			if( !m_isCloneOn ) {
+				SetState( SBButtonColor.State.Normal, false );
+			}
 		}
 	}
 	
