@@ -225,8 +225,9 @@ public class ToolBar_SnapTool : MonoBehaviour
                     // ToConnDistance apart. For example, |o1| = |o2| = 10 and a target distance of
                     // 10 give cos = 0.5, which is 60 degrees.
                     float cosValue = (Mathf.Pow(o1.magnitude, 2) + Mathf.Pow(o2.magnitude, 2) - Mathf.Pow(ToConnDistance, 2) ) / (2 * o1.magnitude * o2.magnitude);
-                    // Mathf.Acos returns NaN when cosValue falls outside [-1, 1]. That happens
-                    // when the target distance cannot be reached by swinging about this hinge.
+                    cosValue = Mathf.Clamp(cosValue, -1f, 1f);
+                    // cosValue falls outside [-1, 1] when the target distance cannot be reached by
+                    // swinging about this hinge, so it is clamped to the nearest reachable angle.
                     float angleR = Mathf.Acos(cosValue) * Mathf.Rad2Deg;
                     float finalRot = 0f;
                     // The sign of the current angle picks which side of it the solved angle lies
@@ -444,7 +445,7 @@ public class ToolBar_SnapTool : MonoBehaviour
                 if ((firstKey.Position - conn.Position).magnitude > 0.01f)
                 {
                     if (Mathf.Abs(Vector3.Dot(firstKey.DirectionVector, conn.DirectionVector)) < 0.999f ||
-                        Mathf.Abs(Vector3.Dot(firstKey.Position - conn.Position, firstKey.DirectionVector)) < 0.999f)
+                        Mathf.Abs(Vector3.Dot((firstKey.Position - conn.Position).normalized, firstKey.DirectionVector)) < 0.999f)
                     {
                         continue;
                     }
