@@ -27,8 +27,8 @@ public class TransformBricksAction : UndoAction {
     /// </summary>
     public TransformBricksAction (List<LDrawPart> partList, List<Matrix4x4> fromTransforms, List<Matrix4x4> toTransforms) : this () {
         for (int i = 0; i < partList.Count; i++) {
-            partToFromTransform.Add (partList [i], fromTransforms [i]);
-            partToToTransform.Add (partList [i], toTransforms [i]);
+            partToFromTransform [partList [i]] = fromTransforms [i];
+            partToToTransform [partList [i]] = toTransforms [i];
         }
     }
 
