@@ -8,6 +8,7 @@ public class TutorialManager
 	private static object syncRoot = new System.Object ();
 	private int m_stage;
 	private List<BoxCollider> m_initialBoxColliders;
+	private List<MeshCollider> m_initialMeshColliders;
 	private LDrawFile m_ldrawfileForTutorial;
 	
 	bool originalBuildingPaletteLayout;
@@ -494,7 +495,7 @@ public class TutorialManager
 	
 	/// <summary>
 	/// Disables every enabled BoxCollider and MeshCollider in the scene. Only the box colliders are
-	/// returned, so they are the only ones restoreColliders can bring back.
+	/// returned; the mesh colliders are kept in a field so restoreColliders can bring them back.
 	/// </summary>
 	public List<BoxCollider> disableAllColliders ()
 	{
@@ -509,9 +510,11 @@ public class TutorialManager
 			}
 		}
 		
+		m_initialMeshColliders = new List<MeshCollider> ();
 		foreach (MeshCollider meshcollider in GameObject.FindObjectsOfType<MeshCollider>()) {
 			
 			if (meshcollider.enabled) {
+				m_initialMeshColliders.Add (meshcollider);
 				meshcollider.enabled = false;
 			}
 		}
@@ -533,6 +536,15 @@ public class TutorialManager
 		foreach (BoxCollider boxcollider in boxCollidersBackup) {
 			if (boxcollider != null) {
 				boxcollider.enabled = true;
+			}
+		}
+		
+		// restore mesh colliders
+		if (m_initialMeshColliders != null) {
+			foreach (MeshCollider meshcollider in m_initialMeshColliders) {
+				if (meshcollider != null) {
+					meshcollider.enabled = true;
+				}
 			}
 		}
 	}
