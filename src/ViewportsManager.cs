@@ -265,6 +265,7 @@ public class ViewportsManager
 		// NumOfViewport entries are meaningful afterwards.
 		for (int i = selectingViewportIndex ; i < viewportsLayoutInfo.NumOfViewport-1; i++) {
 			viewportsLayoutInfo.Positions[i] = viewportsLayoutInfo.Positions[i+1];
+			viewportsLayoutInfo.CameraOrientations[i] = viewportsLayoutInfo.CameraOrientations[i+1];
 		}
 		
 		viewportsLayoutInfo.NumOfViewport--;
