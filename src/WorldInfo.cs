@@ -190,12 +190,14 @@ public class WorldInfo
 
     public WorldInfo Clone()
     {
-        // The clone gets a zero combining count, so its first combine replaces the colour
-        // outright. Its cached direction is left empty and recomputed from the copied vector.
+        // The clone keeps the combining count, so later combines keep blending into the
+        // averaged colour. Its cached direction is left empty and recomputed from the copied vector.
         WorldInfo clone = new WorldInfo( state );
         clone.normalVector = this.normalVector;
         clone.color = this.color;
+        clone.colorCombiningCount = this.colorCombiningCount;
         clone.Depth = new bool[3, 3];
+        if ( this.Depth != null )
         for ( int a = 0; a < 3; a++ )
         {
             for ( int b = 0; b < 3; b++ )
