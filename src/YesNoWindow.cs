@@ -53,7 +53,8 @@ public class YesNoWindow : MonoBehaviour {
 		}
 		
 		// Two above the parent panel, so the window draws over it.
-		yesnoWindow.transform.Find("Panel").GetComponent<UIPanel>().depth = parentObj.GetComponent<UIPanel>().depth + 2;
+		if(parentObj != null)
+			yesnoWindow.transform.Find("Panel").GetComponent<UIPanel>().depth = parentObj.GetComponent<UIPanel>().depth + 2;
 		return component;
 	}
 	
