@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using UnityEngine;
 
@@ -93,7 +94,7 @@ public class LDrawLine : LDrawPrimitive
             colorCodeStr = "0x2" + ColorLibrary.Instance.GetStudioColorForLDrawCode(colorCode).toRGBHexString(false, false);
         }
         // Three decimals: a coordinate of 0.5 is written as 0.500.
-        stringBuilder.AppendFormat("2 {0} {1:f3} {2:f3} {3:f3} {4:f3} {5:f3} {6:f3}", colorCodeStr,
+        stringBuilder.AppendFormat(CultureInfo.InvariantCulture, "2 {0} {1:f3} {2:f3} {3:f3} {4:f3} {5:f3} {6:f3}", colorCodeStr,
             vertices[0].x, vertices[0].y, -vertices[0].z,
             vertices[1].x, vertices[1].y, -vertices[1].z);
     }
