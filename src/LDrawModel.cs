@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using UnityEngine;
 
@@ -1358,7 +1359,7 @@ public class LDrawModel
 			Vector3 v1 = vertices[triangles[i + 1]];
 			Vector3 v2 = vertices[triangles[i]];
 			stringBuilder.Length = 0;
-			stringBuilder.AppendFormat("3 16 {0} {1} {2} {3} {4} {5} {6} {7} {8}", v0.x, v0.y, -v0.z, v1.x, v1.y, -v1.z, v2.x, v2.y, -v2.z);
+			stringBuilder.AppendFormat(CultureInfo.InvariantCulture, "3 16 {0} {1} {2} {3} {4} {5} {6} {7} {8}", v0.x, v0.y, -v0.z, v1.x, v1.y, -v1.z, v2.x, v2.y, -v2.z);
 			LDrawTriangle triangle = new LDrawTriangle();
 			triangle.initWithLine(stringBuilder.ToString());
 			step.addSubPrimitive(triangle, false);
