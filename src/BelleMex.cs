@@ -2101,6 +2101,14 @@ public class BelleMex
                             primitive.ColorCode = originalPart.ColorCode;
                         }
                     }
+                    else if (!(primitive is LDrawComment))
+                    {
+                        primitive.applyTransform(originalPart.TransformMatrix);
+                        if (primitive.ColorCode == 16)
+                        {
+                            primitive.ColorCode = originalPart.ColorCode;
+                        }
+                    }
                 }
             }
 
