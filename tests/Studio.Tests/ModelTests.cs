@@ -48,6 +48,24 @@ public class ModelTests
 	}
 
 	[Fact]
+	public void UnlinkedSubmodelKeepsItsFaces()
+	{
+		// The submodel's step holds a triangle beside its plate; the instance's own copy holds both.
+		const string Triangle = "3 4 0.000 0.000 0.000 20.000 0.000 0.000 0.000 0.000 20.000";
+		var lines = new System.Collections.Generic.List<string>(Lines);
+		lines.Insert(13, Triangle);
+		ModelLibrary.Instance.clearSubModelLibrary();
+		LDrawFile file = new LDrawFile();
+		file.initWithLines(lines.ToArray());
+		LDrawPart sub = (LDrawPart)file.SubModels[0].Steps[1].SubPrimitives[0];
+
+		LDrawModel copy = BelleMex.Instance.unlinkFromSubModel(file, sub);
+
+		Assert.NotSame(file.SubModels[1], copy);
+		Assert.Contains("\r\n" + Triangle + "\r\n", copy.write(false));
+	}
+
+	[Fact]
 	public void PartMatrixAndColourSurviveWritingAndReading()
 	{
 		LDrawFile file = new LDrawFile();
