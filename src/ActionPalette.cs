@@ -1465,7 +1465,10 @@ public class ActionPalette : MonoBehaviour
 	{
 		// Setting None unsubscribes the key handler and notifies onStateChanged listeners.
 		State = ActionPaletteStateT.None;
-		MouseCursorManager.Current.UpdateCursor(MouseCursorManager.MouseState.Normal);
+		if( MouseCursorManager.Current != null )
+		{
+			MouseCursorManager.Current.UpdateCursor(MouseCursorManager.MouseState.Normal);
+		}
 		BelleMex.Instance.onTransformPrimitive -= OnUpdateLDrawPrimitiveTransform;
 		SelectionManager.Instance.onChangeHeaderBrick -= OnUpdateHeaderBrick;
 		Preferences.Instance.BelleMexConfig.onChangedSnapIn -= handleChangeSnapInUse;
