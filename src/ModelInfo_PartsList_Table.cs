@@ -98,12 +98,12 @@ public class ModelInfo_PartsList_Table : MonoBehaviour
 		ColumnInfo columnInfo = new ColumnInfo();
 
 		columnInfo.part = partInSelectedModel;
-		columnInfo.partName = partInSelectedModel.Model.Description;
+		columnInfo.partName = partInSelectedModel.Model == null ? partInSelectedModel.PartName : partInSelectedModel.Model.Description;
 		columnInfo.partColor = partInSelectedModel.LDrawColor.ColorName;
 		// Non-BL items, and colours with no BL colour info for that item, are both marked
 		// unavailable.
 		bool isValidColor = true;
-		if (!partInSelectedModel.Model.IsBLItem)
+		if (partInSelectedModel.Model == null || !partInSelectedModel.Model.IsBLItem)
 		{
 			isValidColor = false;
 		}
@@ -112,7 +112,7 @@ public class ModelInfo_PartsList_Table : MonoBehaviour
 			isValidColor = false;
 		}
 		columnInfo.isUnAvailableColor = !isValidColor;
-		columnInfo.partNo = partInSelectedModel.Model.ModelName;
+		columnInfo.partNo = partInSelectedModel.Model == null ? partInSelectedModel.PartName : partInSelectedModel.Model.ModelName;
 		columnInfo.partEachPrice = getPartPrice(partInSelectedModel, qty);
 		return columnInfo;
 
@@ -124,7 +124,7 @@ public class ModelInfo_PartsList_Table : MonoBehaviour
 	private double getPartPrice(LDrawPart part, int qty)
 	{
 		double partPrice = 0.0;
-		if (part.Model.IsBLItem)
+		if (part.Model != null && part.Model.IsBLItem)
 		{
 			string modelName = part.Model.ModelName;
 			int colorId = ColorLibrary.Instance.GetBLColorIdFromLDrawId(part.ColorCode);
