@@ -9,7 +9,7 @@ public class Change_Ins_PageDesign_BOMItemAction : Ins_PageDesign_UndoAction
 {
     /// <summary>
     /// Held by reference, so undo and redo write back into the same live item object that was
-    /// passed in.
+    /// passed in, and into the other pages of its bill of materials.
     /// </summary>
     private Ins_BOMItemData m_itemData;
 
@@ -134,31 +134,7 @@ public class Change_Ins_PageDesign_BOMItemAction : Ins_PageDesign_UndoAction
     public override void undo()
     {
         ApplyCurrentSelectingItemMeta();
-        m_itemData.IsShownAsRow = m_oldIsShowAsRows;
-        m_itemData.OrderType = m_oldOrderType;
-
-        m_itemData.IsUseBackground = m_oldIsUsingBackground;
-        m_itemData.BackgroundColor = m_oldBgColor;
-
-        m_itemData.IsUseBorder = m_oldIsUsingBorder;
-        m_itemData.BorderColor = m_oldBorderColor;
-        m_itemData.BorderThickness = m_oldBorderThickness;
-        m_itemData.BorderRadius = m_oldBorderRadius;
-
-        m_itemData.ItemScale = m_oldItemScale;
-
-        m_itemData.IdStyle = m_oldIdStyle;
-
-        m_itemData.FontFamilty = m_oldFontFamily;
-        m_itemData.FontStyle = m_oldFontStyle;
-        m_itemData.FontSize = m_oldFontSize;
-        m_itemData.FontColor = m_oldFontColor;
-
-        m_itemData.PaddingInMili = m_oldPaddingInMili;
-
-        m_itemData.PaddingUnit = m_oldPaddingUnit;
-
-        m_itemData.MarginInMili = m_oldMarginInMili;
+        BelleMexWrapper.Instance.Ins_PageDesign_ChangeBOMItem(m_itemData, m_oldIsShowAsRows, m_oldOrderType, m_oldIsUsingBackground, m_oldBgColor, m_oldIsUsingBorder, m_oldBorderColor, m_oldBorderThickness, m_oldBorderRadius, m_oldItemScale, m_oldIdStyle, m_oldFontFamily, m_oldFontStyle, m_oldFontSize, m_oldFontColor, m_oldPaddingInMili, m_oldPaddingUnit, m_oldMarginInMili, false);
     }
 
     /// <summary>
@@ -167,29 +143,6 @@ public class Change_Ins_PageDesign_BOMItemAction : Ins_PageDesign_UndoAction
     public override void redo()
     {
         ApplyCurrentSelectingItemMeta();
-        m_itemData.IsShownAsRow = m_newIsShowAsRows;
-        m_itemData.OrderType = m_newOrderType;
-
-        m_itemData.IsUseBackground = m_newIsUsingBackground;
-        m_itemData.BackgroundColor = m_newBgColor;
-
-        m_itemData.IsUseBorder = m_newIsUsingBorder;
-        m_itemData.BorderColor = m_newBorderColor;
-        m_itemData.BorderThickness = m_newBorderThickness;
-        m_itemData.BorderRadius = m_newBorderRadius;
-
-        m_itemData.ItemScale = m_newItemScale;
-
-        m_itemData.IdStyle = m_newIdStyle;
-
-        m_itemData.FontFamilty = m_newFontFamily;
-        m_itemData.FontStyle = m_newFontStyle;
-        m_itemData.FontSize = m_newFontSize;
-        m_itemData.FontColor = m_newFontColor;
-
-        m_itemData.PaddingInMili = m_newPaddingInMili;
-        m_itemData.PaddingUnit = m_newPaddingUnit;
-
-        m_itemData.MarginInMili = m_newMarginInMili;
+        BelleMexWrapper.Instance.Ins_PageDesign_ChangeBOMItem(m_itemData, m_newIsShowAsRows, m_newOrderType, m_newIsUsingBackground, m_newBgColor, m_newIsUsingBorder, m_newBorderColor, m_newBorderThickness, m_newBorderRadius, m_newItemScale, m_newIdStyle, m_newFontFamily, m_newFontStyle, m_newFontSize, m_newFontColor, m_newPaddingInMili, m_newPaddingUnit, m_newMarginInMili, false);
     }
 }
