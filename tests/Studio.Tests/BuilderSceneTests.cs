@@ -222,6 +222,32 @@ public class BuilderSceneTests : IClassFixture<BuilderSceneTests.Scene>
 		});
 	}
 
+	// Removing the left of two views leaves the right one with the camera it was set to.
+	[Fact]
+	public void RemovingTheLeftViewKeepsTheRightViewsCamera()
+	{
+		In(() => {
+			CameraOrientationT before = Preferences.Instance.ViewportsLayoutInfo.CameraOrientations[0];
+			CameraOrientationT chosen = before == CameraOrientationT.Top ? CameraOrientationT.Front : CameraOrientationT.Top;
+			ViewportsManager.Instance.AddNewViewport(0);
+			Frames(5);
+			ViewportsManager.Instance.ViewportList[1].SetCameraOrientation(chosen);
+			Frames(2);
+			ViewportsManager.Instance.removeViewport(0);
+			Frames(5);
+			try
+			{
+				Assert.Equal(1, Preferences.Instance.ViewportsLayoutInfo.NumOfViewport);
+				Assert.Equal(chosen, Preferences.Instance.ViewportsLayoutInfo.CameraOrientations[0]);
+			}
+			finally
+			{
+				ViewportsManager.Instance.ViewportList[0].SetCameraOrientation(before);
+				Frames(5);
+			}
+		});
+	}
+
 	[Fact]
 	public void EachToolbarToolEntersItsOwnMode()
 	{
