@@ -60,4 +60,37 @@ public class TutorialEndTests : System.IDisposable
 		Assert.Equal("Start Tutorial", screen.m_Button_StartTutorial.GetComponentInChildren<UILabel>().text);
 		Assert.NotSame(screen.m_Button_StartTutorial, screen.m_Button_CreateNew);
 	}
+
+	// The tutorial turned down at its start window leaves the bricks of the open model clickable,
+	// as they were before it began (in an application domain of its own, as TutorialPlacingTests).
+	[Fact]
+	public void TutorialTurnedDownLeavesTheModelsBricksClickable()
+	{
+		System.AppDomain domain = System.AppDomain.CreateDomain("TutorialEndTests", null, System.AppDomain.CurrentDomain.SetupInformation);
+		try
+		{
+			domain.DoCallBack(() => {
+				StartScene.Load("TutorialEndTests");
+				for (int i = 0; i < 3000 && UICamera.filterEventNotifyByTag.Count > 0; i++) { System.Threading.Thread.Sleep(10); PlayerLoopHost.RunFrame(0.02f); }
+				BelleMexWrapper.Instance.newEmptyModel();
+				LDrawPart part = new LDrawPart("3001.dat");
+				BelleMexWrapper.Instance.addBrick(part, false);
+				for (int i = 0; i < 10; i++) PlayerLoopHost.RunFrame(0.02f);
+				MeshCollider collider = GameWorld.Current.LDrawPartToDrawableElementDic[part].GetComponent<MeshCollider>();
+				Assert.True(collider.enabled);
+
+				TutorialManager.Instance.StartTutorial();
+				for (int i = 0; i < 3000 && (GameObject.Find("TutorialWidget_Start(Clone)") == null || GameObject.Find("ProgressBox(Clone)") != null); i++) { System.Threading.Thread.Sleep(10); PlayerLoopHost.RunFrame(0.02f); }
+				UICamera.Click(GameObject.Find("TutorialWidget_Start(Clone)").GetComponent<Tutorial_Start>().notNowButton.gameObject);
+				for (int i = 0; i < 5; i++) PlayerLoopHost.RunFrame(0.02f);
+				Assert.False(TutorialManager.IsOnTutorialMode);
+				Assert.True(collider.enabled);
+			});
+		}
+		finally
+		{
+			try { System.AppDomain.Unload(domain); }
+			catch (System.CannotUnloadAppDomainException) { }
+		}
+	}
 }
