@@ -807,11 +807,11 @@ public class ActionPalette : MonoBehaviour
 		float viewportZ = target.z;
 		Vector3 mouseWorldPos = getWorldPositionOnPlane (Input.mousePosition, viewportZ);
 		
-		Ray ray = targetCamera.ScreenPointToRay(mouseWorldPos);
+		Ray ray = targetCamera.ScreenPointToRay(Input.mousePosition);
 		Vector3 startRotatePoint = ray.origin;
 		
 		Vector3 currentPoint = lineToPlaneIntersection (target, axis, startRotatePoint, mouseWorldPos);
-		Vector3 prevPoint = lineToPlaneIntersection( target, axis, targetCamera.ScreenPointToRay(mHitPoint).origin, mHitPoint );
+		Vector3 prevPoint = lineToPlaneIntersection( target, axis, targetCamera.ScreenPointToRay(targetCamera.WorldToScreenPoint(mHitPoint)).origin, mHitPoint );
 		Vector3 startVector = (currentPoint - target);
 		Vector3 slideVector = (prevPoint - target);
 		
