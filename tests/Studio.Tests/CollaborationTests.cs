@@ -176,4 +176,22 @@ public class CollaborationTests : IDisposable
 			UnityEngine.Object.DestroyImmediate(intruder.gameObject);
 		}
 	}
+
+	// A builder who joined through the relay is closed when the relay goes away.
+	[Fact]
+	public void BuilderThroughTheRelayIsClosedWhenTheRelayStops()
+	{
+		bool closed = false;
+		builder.onClosed += () => closed = true;
+		using (StandIn ownRelay = new StandIn("GameServer"))
+		{
+			CollaborationManager.GameServerPort = ownRelay.Port;
+			CollaborationManager.current = host;
+			host.host(StandIn.FreePort(), "pw");
+			builder.join(PriviNexManager.Instance.UserId, "pw");
+			RunFramesUntil(() => builder.isConnected);
+		}
+		RunFramesUntil(() => closed);
+		Assert.False(builder.isConnected);
+	}
 }
