@@ -375,4 +375,23 @@ public class MosaicImportTests
 		Assert.Equal(WorldStateT.ESurface, world[2, 6, 6].state);
 		Assert.Equal(WorldStateT.Outside, world[0, 6, 6].state);
 	}
+
+	// The same box as an exporter writes it: each vertex with its colour after it, a doubled space
+	// here and there; it gives the same grid.
+	[Fact]
+	public void VoxelGridOfAnObjWithVertexColoursIsTheSame()
+	{
+		string box = TempFile("box.obj", "v 0 0 0\nv 11 0 0\nv 11 0 11\nv 0 0 11\nv 0 13.2 0\nv 11 13.2 0\nv 11 13.2 11\nv 0 13.2 11\n" +
+			"f 1 2 3 4\nf 5 8 7 6\nf 1 5 6 2\nf 2 6 7 3\nf 3 7 8 4\nf 4 8 5 1\n");
+		string coloured = TempFile("coloured.obj", "v 0 0 0 1 0 0\nv 11  0 0 1 0 0\nv 11 0 11 1 0 0\nv 0 0 11 1 0 0\nv 0 13.2 0 1 0 0\nv 11 13.2 0 1 0 0\nv 11 13.2 11 1 0 0\nv 0 13.2 11 1 0 0\n" +
+			"f 1 2 3 4\nf 5 8  7 6\nf 1 5 6 2\nf 2 6 7 3\nf 3 7 8 4\nf 4 8 5 1\n");
+		WorldInfo[,,] expected = Import3DModel.Voxelize(box, 12, 1, 4, true, 1);
+		WorldInfo[,,] world = Import3DModel.Voxelize(coloured, 12, 1, 4, true, 1);
+
+		Assert.Equal(new[] { expected.GetLength(0), expected.GetLength(1), expected.GetLength(2) }, new[] { world.GetLength(0), world.GetLength(1), world.GetLength(2) });
+		for (int x = 0; x < world.GetLength(0); x++)
+			for (int y = 0; y < world.GetLength(1); y++)
+				for (int z = 0; z < world.GetLength(2); z++)
+					Assert.Equal(expected[x, y, z] == null ? null : (object)expected[x, y, z].state, world[x, y, z] == null ? null : (object)world[x, y, z].state);
+	}
 }
