@@ -1,4 +1,6 @@
 using UnityEngine;
+using System.Globalization;
+using System.Threading;
 
 /// <summary>
 /// Display settings. They round-trip through ToString and the string constructor as
@@ -45,7 +47,18 @@ public class Appearance
         {
             return;
         }
-        backGroundColor = MyColorUtil.ParseStringToColor(pairs[0]);
+        // The colour is read under the invariant culture, as ToString writes it, so a comma
+        // decimal separator never splits a field.
+        CultureInfo prevCulture = Thread.CurrentThread.CurrentCulture;
+        Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+        try
+        {
+            backGroundColor = MyColorUtil.ParseStringToColor(pairs[0]);
+        }
+        finally
+        {
+            Thread.CurrentThread.CurrentCulture = prevCulture;
+        }
         outlineEdge = bool.Parse(pairs[1]);
         brickRenderingQuality = int.Parse(pairs[2]);
         if (pairs.Length > 3)
@@ -171,11 +184,14 @@ public class Appearance
     /// </summary>
     override public string ToString()
     {
+        CultureInfo prevCulture = Thread.CurrentThread.CurrentCulture;
+        Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
         string ret = MyColorUtil.ColorToString(this.backGroundColor)
             + "," + outlineEdge
             + "," + brickRenderingQuality
             + "," + useDuplexGround
             + "," + use60MaxFrameRate;
+        Thread.CurrentThread.CurrentCulture = prevCulture;
 
         return ret;
     }
