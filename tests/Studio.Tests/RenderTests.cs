@@ -132,6 +132,24 @@ public class RenderTests : IDisposable, IClassFixture<EmptyModelScene>
 		Assert.Contains(dir + "out.mpd", Preferences.Instance.RecentlyOpenedModels.RecentlyOpenedModelPathList);
 	}
 
+	// The mosaic export draws its thumbnail through the submodel, whose part of colour 16 takes the
+	// placed colour only while it is drawn: the model keeps 16.
+	[Fact]
+	public void MosaicExportKeepsTheInheritedColourOfASubmodelsPart()
+	{
+		EmptyModelScene.Domain.DoCallBack(() => {
+			string at = Path.Combine(Path.GetTempPath(), "render-" + Guid.NewGuid().ToString("N")) + "/";
+			Directory.CreateDirectory(at);
+			File.WriteAllText(at + "m.mpd", "0 FILE m.ldr\n0 Name: m.ldr\n1 4 0 -24 0 1 0 0 0 1 0 0 0 1 tower\n0 NOFILE\n" +
+				"0 FILE tower\n0 Name: tower\n1 16 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 NOFILE\n");
+			LDrawFile file = ExportTests.Load(at + "m.mpd", true);
+			BelleMexWrapper.Instance.exportModelToLocalFileSystemAsMosaic(at + "m.mo");
+
+			Assert.Contains("1 16 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat", file.write(false));
+			Directory.Delete(at, true);
+		});
+	}
+
 	// A queue row as the queue makes it (the render window's row prefab) shows a photo-real job:
 	// its thumbnail and its renderer.
 	[Fact]
