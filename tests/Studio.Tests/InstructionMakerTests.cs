@@ -207,6 +207,33 @@ public class InstructionMakerTests
 		finally { Object.DestroyImmediate(root); Object.DestroyImmediate(pageView); Ins_PageDesign_PageView.Current = null; }
 	}
 
+	// The global style's Save keeps an edited style whose name is not yet stored here, as one read
+	// with a model made elsewhere.
+	[Fact]
+	public void TheGlobalStylesSaveStoresAStyleUnderANameNotYetStored()
+	{
+		TestWindows.CloseAll();
+		string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".ldr");
+		File.WriteAllText(path, "0 FILE m.ldr\n1 4 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n");
+		LDrawFile file = ExportTests.Load(path, true);
+		GameObject pageView = PageDesignOf(file);
+		string name = "Shared " + Guid.NewGuid().ToString("N");
+		file.InsData.StyleData.Name = name;
+		file.InsData.StyleData.IsModified = true;
+		StartScene.Build("InstructionMakerScene", path => path == "UI Root/Camera_UI" || path.StartsWith("UI Root/InstructionMode/PageDesign/Properties"));
+		GameObject root = Ins_PageDesign_Properties.current.transform.root.gameObject;
+		InstructionMakerPref pref = Preferences.Instance.InstructionMakerPref;
+		try
+		{
+			PlayerLoopHost.RunFrame(0.02f);
+			UICamera.Click(Ins_PageDesign_Properties.current.transform.Find("TabControl/m_tabButtonList1").gameObject);
+			PlayerLoopHost.RunFrame(0.02f);
+			UICamera.Click(root.GetComponentInChildren<Ins_PageDesign_GlobalStyle>().m_Button_StyleSave.gameObject);
+			Assert.True(pref.IsExistCustomStyleName(name));
+		}
+		finally { if (pref.GetCustomStyleId(name) != null) pref.RemoveCustomStyle(pref.GetCustomStyleId(name)); Object.DestroyImmediate(root); Object.DestroyImmediate(pageView); Ins_PageDesign_PageView.Current = null; File.Delete(path); }
+	}
+
 	// The Exit button starts the program's exit routine, which asks about modified models and quits.
 	[Fact]
 	public void TheExitButtonStartsTheProgramsExit()
