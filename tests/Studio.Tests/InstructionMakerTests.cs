@@ -396,6 +396,33 @@ public class InstructionMakerTests
 		finally { AppDomain.Unload(domain); }
 	}
 
+	// A text item's typed text left for a field of the properties panel is kept, and the field keeps the
+	// keyboard: the recorded text does not take the item back into editing.
+	[Fact]
+	public void ATextItemLeftForAPropertiesFieldStaysOutOfEditing()
+	{
+		AppDomain domain = AppDomain.CreateDomain("TextItem", null, AppDomain.CurrentDomain.SetupInformation);
+		try { domain.DoCallBack(LeaveText); }
+		finally { AppDomain.Unload(domain); }
+	}
+
+	static void LeaveText()
+	{
+		OpenPageDesign(() => OpenHouse());
+		Ins_PageDesign_PageView.Current.AddTextToSelectingSlot(null);
+		EmptyModelScene.Frames(5);
+		Ins_PageDesign_TextItem text = Ins_PageDesign_PageView.Current.GetComponentInChildren<Ins_PageDesign_TextItem>();
+		// A click on the selected box starts typing in it.
+		UICamera.Click(text.m_Rect.gameObject);
+		Assert.True(text.m_Input.isSelected);
+		UIInput.selection.Insert("Hello");
+		Ins_PageDesign_Properties_Text panel = Ins_PageDesign_Properties.current.GetComponentInChildren<Ins_PageDesign_Properties_Text>();
+		UICamera.Click(panel.m_Input_Size.gameObject);
+		EmptyModelScene.Frames(5);
+		Assert.Equal("Hello", text.ItemMeta.ItemData.TextValue);
+		Assert.True(panel.m_Input_Size.isSelected);
+	}
+
 	static void Drag(GameObject go)
 	{
 		Vector2 at = UICamera.list[0].cachedCamera.WorldToScreenPoint(go.transform.position);
