@@ -41,9 +41,8 @@ public class Ins_PageDesign_ImageItemMeta : Ins_IPageDesign_ContentItemMeta
 	
 	public Ins_PageDesign_ImageItemMeta()
 	{
-		// The default constructor sets the field directly, so no change is notified and no data
-		// handlers are attached.
 		m_ItemData = new Ins_ImageItemData();
+		AddEventHandler();
 	}
 	
 	public Ins_PageDesign_ImageItemMeta(Ins_ImageItemData data)
