@@ -194,8 +194,10 @@ public class Ins_PageDesign_CallOutItemMeta : Ins_IPageDesign_ContentItemMeta
 
     public void Destroy()
     {
-        // Assumes ItemData is set; with null data RemoveEventHandler would throw.
-        RemoveEventHandler();
+        if (m_ItemData != null)
+        {
+            RemoveEventHandler();
+        }
 
         foreach (var i in m_calloutStepMetaList)
         {
