@@ -91,12 +91,12 @@ public class Ins_PageDesign_CalloutArrowItemMeta : Ins_IPageDesign_ContentItemMe
     #endregion
 
     #region Destroy
-    /// <summary>
-    /// Assumes ItemData is non-null; with null data this throws.
-    /// </summary>
     public void Destroy()
     {
-        RemoveEventHandler();
+        if (m_ItemData != null)
+        {
+            RemoveEventHandler();
+        }
     }
     #endregion
 }
