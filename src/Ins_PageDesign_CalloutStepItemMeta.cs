@@ -138,7 +138,9 @@ public class Ins_PageDesign_CalloutStepItemMeta : Ins_IPageDesign_ContentItemMet
 
     public void Destroy()
     {
-        // Assumes ItemData is not null; with null data this would throw.
-        RemoveEventHandler();
+        if (m_ItemData != null)
+        {
+            RemoveEventHandler();
+        }
     }
 }
