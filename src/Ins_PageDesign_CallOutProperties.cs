@@ -528,7 +528,7 @@ public class Ins_PageDesign_CallOutProperties : MonoBehaviour
 
             try
             {
-                this.CurrentCallOutItemData.BorderThickness = int.Parse(m_Input_Colors_Border.value);
+                this.CurrentCallOutItemData.BorderThickness = int.Parse(m_Input_Colors_Border.value.Replace("px", ""));
             }
             catch
             {
@@ -810,7 +810,7 @@ public class Ins_PageDesign_CallOutProperties : MonoBehaviour
         EventDelegate.Add(m_Input_Divider_Thickness.onChange, () => {
             try
             {
-                this.CurrentCallOutItemData.DividerThickness = int.Parse(m_Input_Divider_Thickness.value);
+                this.CurrentCallOutItemData.DividerThickness = int.Parse(m_Input_Divider_Thickness.value.Replace("px", ""));
             }
             catch
             {
