@@ -286,14 +286,14 @@ public class Ins_PageDesign_GlobalStyle_CallOut : MonoBehaviour
                 CurrentStyleData.CalloutPaddingInMili, CurrentStyleData.CalloutMarginInMili, CurrentStyleData.PaddingUnit,
                 true);
         };
-        // Live preview while typing. Text that does not parse, such as the "3px" form that
-        // initComponent writes, leaves the thickness at its last value. The border is still
+        // Live preview while typing. The "px" suffix that initComponent writes is ignored; other
+        // text that does not parse leaves the thickness at its last value. The border is still
         // switched on.
         EventDelegate.Add(m_Input_Colors_Border.onChange, delegate
         {
             try
             {
-                CurrentStyleData.CalloutBorderThickness = int.Parse(m_Input_Colors_Border.value);
+                CurrentStyleData.CalloutBorderThickness = int.Parse(m_Input_Colors_Border.value.Replace("px", ""));
             }
             catch
             {
@@ -451,13 +451,13 @@ public class Ins_PageDesign_GlobalStyle_CallOut : MonoBehaviour
                 CurrentStyleData.CalloutPaddingInMili, CurrentStyleData.CalloutMarginInMili, CurrentStyleData.PaddingUnit,
                 true);
         };
-        // Unparseable text such as the "1px" form written by initComponent keeps the previous
-        // thickness. The divider is still shown.
+        // The "px" suffix written by initComponent is ignored; other unparseable text keeps the
+        // previous thickness. The divider is still shown.
         EventDelegate.Add(m_Input_Colors_Divider.onChange, delegate
         {
             try
             {
-                CurrentStyleData.CalloutDividerThickness = int.Parse(m_Input_Colors_Divider.value);
+                CurrentStyleData.CalloutDividerThickness = int.Parse(m_Input_Colors_Divider.value.Replace("px", ""));
             }
             catch
             {
@@ -1029,8 +1029,7 @@ public class Ins_PageDesign_GlobalStyle_CallOut : MonoBehaviour
         // text being typed.
         if (!m_Input_Colors_Border.isSelected)
         {
-            // The "px" suffix makes this text unparseable by the border onChange handler until the
-            // user replaces it.
+            // The border onChange handler ignores the "px" suffix.
             m_Input_Colors_Border.Set(CurrentStyleData.CalloutBorderThickness + "px", false);
         }
         m_Sprite_Colors_Border_Tile.color = CurrentStyleData.m_calloutBorderColor;
