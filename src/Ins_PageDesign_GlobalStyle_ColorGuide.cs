@@ -272,7 +272,7 @@ public class Ins_PageDesign_GlobalStyle_ColorGuide : MonoBehaviour
 
             try
             {
-                CurrentStyleData.PartColorGuideBorderThickness = int.Parse(m_Input_Colors_Border.value);
+                CurrentStyleData.PartColorGuideBorderThickness = int.Parse(m_Input_Colors_Border.value.Replace("px", ""));
             }
             catch { }
             CurrentStyleData.IsPartColorGuideUseBorder = true;
