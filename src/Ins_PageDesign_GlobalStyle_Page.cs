@@ -179,11 +179,10 @@ public class Ins_PageDesign_GlobalStyle_Page : MonoBehaviour {
 		};
 
 		EventDelegate.Add (m_Input_Colors_Border.onChange				, delegate {
-			// int.Parse rejects a suffix. The panel shows this field as "<n>px", so the thickness
-			// stays at its last parsed value until the text is a plain integer. Any text that
-			// fails to parse leaves the value unchanged.
+			// The panel shows this field as "<n>px"; the suffix is ignored. Any text that fails
+			// to parse leaves the value unchanged.
 			try {
-				CurrentStyleData.PageBorderThickness = int.Parse(m_Input_Colors_Border.value);
+				CurrentStyleData.PageBorderThickness = int.Parse(m_Input_Colors_Border.value.Replace("px", ""));
 			}catch {
 
 			}
@@ -403,9 +402,9 @@ public class Ins_PageDesign_GlobalStyle_Page : MonoBehaviour {
 
 		EventDelegate.Add (m_Input_LineSeparator.onChange				, delegate {
 			try {
-				// Text that fails to parse, including the "<n>px" form the panel writes, keeps the
-				// previous separator thickness.
-				CurrentStyleData.PageLineSeparatorThickness = int.Parse(m_Input_LineSeparator.value);
+				// The "px" suffix the panel writes is ignored; other text that fails to parse keeps
+				// the previous separator thickness.
+				CurrentStyleData.PageLineSeparatorThickness = int.Parse(m_Input_LineSeparator.value.Replace("px", ""));
 			}catch {
 				
 			}
