@@ -212,10 +212,9 @@ public class Ins_PageDesign_GlobalStyle_SizeGuide : MonoBehaviour {
 
 		EventDelegate.Add(m_Input_Colors_Border.onChange, delegate () {
 			try {
-				// Text that does not parse leaves the last valid thickness in place. initComponent
-				// shows the value with a "px" suffix, and int.Parse rejects text that still
-				// carries it.
-				CurrentStyleData.PartSizeGuideBorderThickness = int.Parse (m_Input_Colors_Border.value);
+				// Text that does not parse leaves the last valid thickness in place. The "px" suffix
+				// that initComponent shows is ignored.
+				CurrentStyleData.PartSizeGuideBorderThickness = int.Parse (m_Input_Colors_Border.value.Replace ("px", ""));
 			} catch {}
 			// Typing anything switches the border on for the preview, even when the text did not
 			// parse. onDeselected restores the saved flag and then commits with the border on.
@@ -726,7 +725,7 @@ public class Ins_PageDesign_GlobalStyle_SizeGuide : MonoBehaviour {
 
 		EventDelegate.Add(m_Input_Length_Border.onChange, delegate () {
 			try {
-				CurrentStyleData.PartSizeGuideLengthBorderThickness = int.Parse (m_Input_Length_Border.value);
+				CurrentStyleData.PartSizeGuideLengthBorderThickness = int.Parse (m_Input_Length_Border.value.Replace ("px", ""));
 			} catch {}
 
 			// As with the main border, typing switches the length border on for the preview even
