@@ -176,9 +176,9 @@ public class Ins_PageDesign_GlobalStyle_SubmodelPreview : MonoBehaviour
 			try
 			{
 
-				// The field is shown as, for example, "2px", which int.Parse rejects; such edits
-				// are ignored and only bare numbers update the thickness.
-				CurrentStyleData.SubmodelPreviewBorderThickness = int.Parse(m_Input_Colors_Border.value);
+				// The field is shown as, for example, "2px"; the suffix is ignored. Other text that
+				// does not parse leaves the thickness as it is.
+				CurrentStyleData.SubmodelPreviewBorderThickness = int.Parse(m_Input_Colors_Border.value.Replace("px", ""));
 				
 			}
 			catch{}
