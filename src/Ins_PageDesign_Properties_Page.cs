@@ -187,7 +187,7 @@ public class Ins_PageDesign_Properties_Page : MonoBehaviour
             {
                 // Partial or non-numeric text such as "3p" leaves the last parsed thickness in
                 // place instead of throwing mid-typing.
-                CurrentPageItemData.PageBorderThickness = int.Parse(m_Input_Colors_Border.value);
+                CurrentPageItemData.PageBorderThickness = int.Parse(m_Input_Colors_Border.value.Replace("px", ""));
             }
             catch
             {
@@ -317,7 +317,7 @@ public class Ins_PageDesign_Properties_Page : MonoBehaviour
         {
             try
             {
-                CurrentPageItemData.PageLineSeparatorThickness = int.Parse(m_Input_LineSeparator.value);
+                CurrentPageItemData.PageLineSeparatorThickness = int.Parse(m_Input_LineSeparator.value.Replace("px", ""));
             }
             catch
             {
@@ -484,8 +484,7 @@ public class Ins_PageDesign_Properties_Page : MonoBehaviour
         // Inputs being typed into are left alone so a refresh does not overwrite the user's text.
         if (!m_Input_Colors_Border.isSelected)
         {
-            // Shown with a "px" suffix; int.Parse on that text fails, so onChange keeps the
-            // previous value until the suffix is removed.
+            // Shown with a "px" suffix, which onChange ignores.
             m_Input_Colors_Border.Set(string.Empty + CurrentPageItemData.PageBorderThickness + "px", false);
         }
         if (!m_Input_Border_Radius.isSelected)
