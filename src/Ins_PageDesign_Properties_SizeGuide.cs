@@ -466,13 +466,13 @@ public class Ins_PageDesign_Properties_SizeGuide : MonoBehaviour {
 		};
 
 		// This only runs while the input has focus, so programmatic Set calls from initComponent
-		// are ignored. Text that is not an integer, such as the "px" suffix added for display,
-		// becomes thickness 0. Typing also enables the border for the preview.
+		// are ignored. The "px" suffix added for display is dropped; other text that is not an
+		// integer becomes thickness 0. Typing also enables the border for the preview.
 		EventDelegate.Add(m_Input_Colors_Border.onChange, () => {
 			if (!m_Input_Colors_Border.isSelected) return;
 
 			try {
-				CurrentSizeGuideItemData.PartSizeGuideBorderThickness = int.Parse(m_Input_Colors_Border.value);
+				CurrentSizeGuideItemData.PartSizeGuideBorderThickness = int.Parse(m_Input_Colors_Border.value.Replace("px", ""));
 			}
 			catch {
 				CurrentSizeGuideItemData.PartSizeGuideBorderThickness = 0;
@@ -1422,7 +1422,7 @@ public class Ins_PageDesign_Properties_SizeGuide : MonoBehaviour {
 			if (!m_Input_Length_Border.isSelected) return;
 
 			try {
-				CurrentSizeGuideItemData.PartSizeGuideLengthBorderThickness = int.Parse(m_Input_Length_Border.value);
+				CurrentSizeGuideItemData.PartSizeGuideLengthBorderThickness = int.Parse(m_Input_Length_Border.value.Replace("px", ""));
 			}
 			catch {
 				CurrentSizeGuideItemData.PartSizeGuideLengthBorderThickness = 0;
