@@ -370,13 +370,13 @@ public class Ins_PageDesign_Properties_Text : MonoBehaviour
         };
 
         // Typing a thickness turns the border on for preview even when the text does not parse.
-        // The field shows a "px" suffix, and text like "3px" fails int.Parse, which leaves the
-        // thickness unchanged.
+        // The field shows a "px" suffix, which is ignored; other text that fails int.Parse leaves
+        // the thickness unchanged.
         EventDelegate.Add(this.m_Input_Colors_Border.onChange, delegate
         {
             try
             {
-                CurrentItemData.BorderThickness = int.Parse(m_Input_Colors_Border.value);
+                CurrentItemData.BorderThickness = int.Parse(m_Input_Colors_Border.value.Replace("px", ""));
             }
             catch
             {
