@@ -383,7 +383,7 @@ public class Ins_PageDesign_StepProperties_SubModel_Style : MonoBehaviour
 		EventDelegate.Add(m_Input_Colors_Border.onChange, delegate
 		{
             try {
-                CurrentStepItemData.SubmodelPreviewBorderThickness = int.Parse(m_Input_Colors_Border.value);
+                CurrentStepItemData.SubmodelPreviewBorderThickness = int.Parse(m_Input_Colors_Border.value.Replace("px", ""));
             } catch {
                 CurrentStepItemData.SubmodelPreviewBorderThickness = 0;
             }
