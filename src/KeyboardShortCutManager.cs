@@ -17,7 +17,21 @@ public class KeyboardShortCutManager : MonoBehaviour
     private TransformBricksAction transformBricksAction = null;
 
     public bool IgnoreEvent { get; set; }
-    public bool IsTutorialModeOn { get; set; }
+    private bool m_isTutorialModeOn;
+    public bool IsTutorialModeOn
+    {
+        get { return m_isTutorialModeOn; }
+        set
+        {
+            m_isTutorialModeOn = value;
+            // The key handler that a shortcut during the tutorial detached comes back when it ends.
+            if (!value && current == this)
+            {
+                UICamera.onKey -= OnKey;
+                UICamera.onKey += OnKey;
+            }
+        }
+    }
 
     public static bool IsCommand
     {
@@ -1057,7 +1071,7 @@ public class KeyboardShortCutManager : MonoBehaviour
             return;
         }
         // In tutorial mode any mapped key in a text box unsubscribes OnKey from UICamera, so all
-        // shortcuts stop until something subscribes it again.
+        // shortcuts stop until the tutorial ends.
         if (this.IsTutorialModeOn)
         {
             HandleUnSupportedShortcut(keycode);
