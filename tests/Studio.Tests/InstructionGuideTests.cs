@@ -5,8 +5,8 @@ using UnityEngine;
 using Object = UnityEngine.Object;
 using Xunit;
 
-// Issue 92: a size guide added to a page (Insert > Size Guide) is drawn by the slot's item prefab.
-// Issue 41: the global style panels of the start's instruction maker scene take a user's clicks.
+// A size guide added to a page (Insert > Size Guide) is drawn by the slot's item prefab.
+// The global style panels of the start's instruction maker scene take a user's clicks.
 public class InstructionGuideTests
 {
 	[Fact]

@@ -8,12 +8,12 @@ using UnityEngine;
 using Object = UnityEngine.Object;
 using Xunit;
 
-// Issue 26: the instruction maker's page view from its prefabs, its layout dialog and a read custom
+// The instruction maker's page view from its prefabs, its layout dialog and a read custom
 // layout; the step editor viewport's right-click menu.
-// Issue 30: Exit, Return to Build Mode, a custom layout's page count, the page panel and the global style.
-// Issue 37: the settings of the session reach the instruction maker.
-// Issue 41: the Exit button, the guide selection dialogs' check boxes, the colour picker with image.
-// Issue 48: the Select button; the scene's UI camera gives the pointer's place, so a page card's more
+// Exit, Return to Build Mode, a custom layout's page count, the page panel and the global style.
+// The settings of the session reach the instruction maker.
+// The Exit button, the guide selection dialogs' check boxes, the colour picker with image.
+// The Select button; the scene's UI camera gives the pointer's place, so a page card's more
 // menu takes a click; a page item's drag moves it.
 public class InstructionMakerTests
 {
@@ -270,7 +270,7 @@ public class InstructionMakerTests
 		finally { Ins_GameWorldForRenderStepPreview.Current = null; Object.DestroyImmediate(world); Object.DestroyImmediate(menu.transform.root.gameObject); }
 	}
 
-	// The Select button picks the Select tool, and its list the selection mode (issue 48).
+	// The Select button picks the Select tool, and its list the selection mode.
 	[Fact]
 	public void TheSelectButtonPicksTheToolAndItsListTheSelectionMode()
 	{

@@ -11,7 +11,7 @@ using System.Threading;
 using UnityEngine;
 using Xunit;
 
-// Issue 14: the mosaic maker, the 3D-model import and the LDD import, with the mosaic settings
+// The mosaic maker, the 3D-model import and the LDD import, with the mosaic settings
 // kept among the recently opened mosaics.
 public class MosaicImportTests
 {
@@ -232,7 +232,7 @@ public class MosaicImportTests
 		Assert.Equal(new List<string> { "3023.dat 14 turned", "3023.dat 15", "3023.dat 15 turned", "3024.dat 15" }, MakeMosaic(config, out creator));
 	}
 
-	// Issue 34: a width typed for an 8 x 4 picture gives the height of its proportion, though the
+	// A width typed for an 8 x 4 picture gives the height of its proportion, though the
 	// creator has replaced the cropped texture the panel was filled with (as createMosaic does).
 	[Fact]
 	public void WidthTypedForWidePictureGivesHeightInItsProportion()

@@ -6,7 +6,7 @@ using System.Threading;
 using UnityEngine;
 using Xunit;
 
-// Issue 24: the online jobs against the services stand-in (stubs/OnlineServices, its own data.json) and
+// The online jobs against the services stand-in (stubs/OnlineServices, its own data.json) and
 // the relay (stubs/GameServer): the upload's answer, prices reaching the views, the mosaic's catalogue,
 // leaving Build Together, and the launcher installing an update.
 public class OnlineJobsTests : IDisposable

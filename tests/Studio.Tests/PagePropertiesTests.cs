@@ -5,7 +5,7 @@ using Xunit;
 
 // The page design's properties panel as the start's instruction maker scene gives it (its rows of
 // start/Program.cs), with a page view that has a text item selected; and in the whole scene, a page's
-// panel as a user works it (issue 41, item 3) and a click on the page that leaves a selected item (issue 48).
+// panel as a user works it and a click on the page that leaves a selected item.
 public class PagePropertiesTests : IDisposable
 {
 	GameObject m_uiRoot, m_pageView;

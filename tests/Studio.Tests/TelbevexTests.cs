@@ -4,7 +4,7 @@ using System.Text;
 using UnityEngine;
 using Xunit;
 
-// Issue 31, items 4 and 5: the TELBEVEX render request's scene, and its requests to the render
+// The TELBEVEX render request's scene, and its requests to the render
 // servers (stubs/RenderServer, on the fixed ports the dialog names).
 public class TelbevexTests : IDisposable
 {
