@@ -485,16 +485,17 @@ public class BrickTexture : MonoBehaviour
     }
 
     /// <summary>
-    /// itemHistory[0] is the top-level menu entry, and a count of 1 means a leaf was picked at the
-    /// root. Only "Delete" acts at that level; deeper picks choose a target palette.
+    /// itemHistory[0] is the picked entry and the list runs up to the top-level menu, so a count of 1
+    /// means a leaf was picked at the root. Only "Delete" acts at that level; deeper picks choose a
+    /// target palette.
     /// </summary>
     void OnSelectionPopUpMenuItemWithHierarchy(List<SBMenuItem> itemHistory)
     {
-        SBMenuItem rootItem = itemHistory[0];
+        SBMenuItem chosenItem = itemHistory[0];
 
         if (itemHistory.Count == 1)
         {
-            if (rootItem.mValue != null && rootItem.mValue.Equals("Delete"))
+            if (chosenItem.mValue != null && chosenItem.mValue.Equals("Delete"))
             {
                 OnClickDelelete();
             }
@@ -504,11 +505,11 @@ public class BrickTexture : MonoBehaviour
         {
             // Palette entries carry no mValue, so an empty value means an existing palette name
             // was chosen.
-            if (String.IsNullOrEmpty(rootItem.mValue))
+            if (String.IsNullOrEmpty(chosenItem.mValue))
             {
-                OnClickAddToBucket(rootItem.OriginalText);
+                OnClickAddToBucket(chosenItem.OriginalText);
             }
-            else if (rootItem.OriginalText.Equals("New Palette..."))
+            else if (chosenItem.OriginalText.Equals("New Palette..."))
             {
                 // Picks the first free default name, e.g. if "Custom Palette 1" and "Custom
                 // Palette 2" already exist, this yields "Custom Palette 3".
