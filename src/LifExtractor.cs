@@ -58,7 +58,7 @@ public class LifExtractor
         }
         fs = new FileStream(fileName, FileMode.Open, FileAccess.Read);
 
-        if (File.Exists(fileName) && fs.Length > 4)
+        if (fs.Length > 4)
         {
             try
             {
