@@ -282,9 +282,9 @@ public class LDrawStep : ICollapsable
 		}
 		orbitControl.exportTo(this.CameraControlInfo);
 		this.stepRotationT = LDrawStep.StepRotationType.LDrawStepRotationAbsolute;
-		// Stores the camera's angles in degrees (57.29578 is 180/pi); fai is negated, so 0.5 rad
+		// Stores the camera's angles in degrees; fai is negated, so 0.5 rad
 		// gives x = -28.648. The loader negates array[2] into fai, so the value read back matches.
-		this.rotAngle = new Vector3(-this.CameraControlInfo.fai * 57.29578f, this.CameraControlInfo.theta * 57.29578f, 0f);
+		this.rotAngle = new Vector3(-this.CameraControlInfo.fai * Mathf.Rad2Deg, this.CameraControlInfo.theta * Mathf.Rad2Deg, 0f);
 		BelleMex.Instance.LoadedFile.IsModified = true;
 	}
 
@@ -392,11 +392,11 @@ public class LDrawStep : ICollapsable
 							' '
 						});
 						this.CameraControlInfo = new CameraControlInfo();
-						// ROTSTEP ABS angles are in degrees; 0.0174532924 is pi/180, so 90 gives
+						// ROTSTEP ABS angles are in degrees, so 90 gives
 						// fai = -1.5708 rad. The sign of x is flipped to match the export in
 						// ApplyCurrentCameraRotation.
-						this.CameraControlInfo.fai = -float.Parse(array[2], CultureInfo.InvariantCulture) * 0.0174532924f;
-						this.CameraControlInfo.theta = float.Parse(array[3], CultureInfo.InvariantCulture) * 0.0174532924f;
+						this.CameraControlInfo.fai = -float.Parse(array[2], CultureInfo.InvariantCulture) * Mathf.Deg2Rad;
+						this.CameraControlInfo.theta = float.Parse(array[3], CultureInfo.InvariantCulture) * Mathf.Deg2Rad;
 						this.stepRotationT = LDrawStep.StepRotationType.LDrawStepRotationAbsolute;
 						this.rotAngle = new Vector3(float.Parse(array[2], CultureInfo.InvariantCulture), float.Parse(array[3], CultureInfo.InvariantCulture));
 						// Skips the rest of the loop body, so a ROTSTEP line adds no primitive. A
