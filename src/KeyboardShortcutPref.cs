@@ -25,29 +25,28 @@ public class KeyboardShortcutPref
 		{
 			return;
 		}
-		string[] array = contents.Split(',');
-		if (array == null || array.Length == 0)
+		string[] pairs = contents.Split(',');
+		if (pairs == null || pairs.Length == 0)
 		{
 			return;
 		}
-		string[] array2 = array;
-		foreach (string text in array2)
+		foreach (string pair in pairs)
 		{
-			string[] array3 = text.Split(':');
-			if (array3 == null || array3.Length == 0 || array3.Length != 2)
+			string[] keyAndValue = pair.Split(':');
+			if (keyAndValue == null || keyAndValue.Length == 0 || keyAndValue.Length != 2)
 			{
 				continue;
 			}
-			if (array3[0].Equals("UpdateData"))
+			if (keyAndValue[0].Equals("UpdateData"))
 			{
 				// A non-numeric value throws out of the constructor, since this parse is outside
 				// the try.
-				UpdateDate = int.Parse(array3[1]);
+				UpdateDate = int.Parse(keyAndValue[1]);
 				continue;
 			}
 			try
 			{
-				m_keyStringToShortcutItemDic.Add(array3[0], (KeyboardShortcutItemT)System.Enum.Parse(typeof(KeyboardShortcutItemT), array3[1]));
+				m_keyStringToShortcutItemDic.Add(keyAndValue[0], (KeyboardShortcutItemT)System.Enum.Parse(typeof(KeyboardShortcutItemT), keyAndValue[1]));
 			}
 			catch
 			{
@@ -57,15 +56,15 @@ public class KeyboardShortcutPref
 
 	public override string ToString()
 	{
-		string text = "UpdateData:" + UpdateDate + ",";
+		string result = "UpdateData:" + UpdateDate + ",";
 		foreach (KeyValuePair<string, KeyboardShortcutItemT> item in m_keyStringToShortcutItemDic)
 		{
 			// Static shortcuts are not saved, so only user bindings round-trip.
 			if (!KeyboardShortCutExtenstions.IsStaticShortcut(item.Value))
 			{
-				text = text + item.Key + ":" + item.Value + ",";
+				result = result + item.Key + ":" + item.Value + ",";
 			}
 		}
-		return text;
+		return result;
 	}
 }
