@@ -60,17 +60,16 @@ public class BuildingPalette_Config : MonoBehaviour
 		{
 				FileBrowserHelper.OpenDialog ("Import a wanted list", new string[]{ "xml" }, "Import", delegate(string filePath) {
 						string xmlContents = System.IO.File.ReadAllText (filePath);
-						Dictionary<LDrawPart, int> dic = PriviNexManager.ParseWantedListXMLString (xmlContents);
+						Dictionary<LDrawPart, int> partQuantities = PriviNexManager.ParseWantedListXMLString (xmlContents);
 						// A file that fails to parse and one with no parts both get the same
 						// error.
-						if (dic == null || dic.Count == 0) {
+						if (partQuantities == null || partQuantities.Count == 0) {
 								OkayWindow.Instantiate ("Invalid xml. \nPlease check the contents", "Error", true, null);
 								return;
 						}
             
 						Bucket newBucket = new Bucket ();
-                                                string str = System.IO.Path.GetFileNameWithoutExtension (filePath);
-						string folderName = str;
+						string folderName = System.IO.Path.GetFileNameWithoutExtension (filePath);
 						int i = 1;
 						
 						while (BucketLibrary.Instance.isNewPaletteName (folderName) == false) { //ensure it is a unique name
@@ -85,7 +84,7 @@ public class BuildingPalette_Config : MonoBehaviour
 						newBucket.IsHavingColoredBricks = true;
 						newBucket.IsUsingBrickCounting = withQuantity;
 						
-						foreach (LDrawPart part in dic.Keys) {
+						foreach (LDrawPart part in partQuantities.Keys) {
 								PartInfo info = PartIdInfoManager.Instance.GetFirstMappingInfoFromLDraw (part.PartName);
 								// Parts with no catalog mapping are dropped without any notice.
 								if (info == null) {
@@ -100,7 +99,7 @@ public class BuildingPalette_Config : MonoBehaviour
 								if (withQuantity) {
 										// Without quantities, qty stays at whatever BucketItem
 										// starts with.
-										item.qty = dic [part];
+										item.qty = partQuantities [part];
 								}
 								newBucket.addItem (item,false,true);
 						}
@@ -148,8 +147,7 @@ public class BuildingPalette_Config : MonoBehaviour
 				if (paletteItemPrefFab == null) {
 						paletteItemPrefFab = Resources.Load ("BuildingPalette_PaletteItem") as GameObject;
 				}
-				GameObject go = null;
-				go = (GameObject)Instantiate (paletteItemPrefFab);
+				GameObject go = (GameObject)Instantiate (paletteItemPrefFab);
 				go.transform.Find ("Label").GetComponent<UILabel> ().text = bucket.BucketName;
 				go.name = bucket.BucketName;
 				go.transform.SetParent (flowlayout.transform);
@@ -164,8 +162,8 @@ public class BuildingPalette_Config : MonoBehaviour
 		
 		private void updateFolderList ()
 		{
-				List<Transform> list = flowlayout.GetChildList ();
-				foreach (Transform tran in list) {
+				List<Transform> children = flowlayout.GetChildList ();
+				foreach (Transform tran in children) {
 						DestroyImmediate (tran.gameObject);
 				}
 				
