@@ -141,7 +141,7 @@ public class Mosaic_LeftPanel : MonoBehaviour
         }
     }
 
-    public void OnClickNew(GameObject obj)
+    public void OnClickNew(GameObject clickedItem)
     {
         FileBrowserHelper.OpenFile(new FileBrowserHelper.StringDelegator((string filePath) => 
         {
@@ -182,7 +182,7 @@ public class Mosaic_LeftPanel : MonoBehaviour
         MosaicWindow.Current.Show();
     }
 
-    void OnClickRecentImage(GameObject obj)
+    void OnClickRecentImage(GameObject clickedItem)
     {
         // Only mouse input with touch id -1 opens an image, so other buttons or touches are
         // ignored.
@@ -190,7 +190,7 @@ public class Mosaic_LeftPanel : MonoBehaviour
             return;
 
         string path = null;
-        if (m_GameObjToPathDic.TryGetValue(obj, out path))
+        if (m_GameObjToPathDic.TryGetValue(clickedItem, out path))
         {
             NotifyOpenImage(true, path);
         }
@@ -217,8 +217,8 @@ public class Mosaic_LeftPanel : MonoBehaviour
     /// </summary>
     void InitComponentsAndEventHandler()
     {
-        List<Transform> list = m_flowLayout.GetChildList();
-        foreach (Transform child in list)
+        List<Transform> children = m_flowLayout.GetChildList();
+        foreach (Transform child in children)
         {
             // DestroyImmediate, not Destroy, so the old children are gone before Reposition lays
             // out the new ones.
@@ -231,12 +231,12 @@ public class Mosaic_LeftPanel : MonoBehaviour
         newObj.GetComponent<UIEventListener>().onClick += OnClickNew;
 
         m_GameObjToPathDic.Clear();
-        List<string> list1 = Preferences.Instance.RecentlyOpenedMosaics.RecentlyOpenedMosaicPathList;
+        List<string> recentPaths = Preferences.Instance.RecentlyOpenedMosaics.RecentlyOpenedMosaicPathList;
         // The loop runs backwards so the most recently added entry appears first. The index i also
         // picks the matching config from the parallel config list.
-        for (int i = list1.Count - 1; i >= 0; i--)
+        for (int i = recentPaths.Count - 1; i >= 0; i--)
         {
-            string path = list1[i];
+            string path = recentPaths[i];
 
             newObj = Instantiate(PreFab_Image);
             newObj.transform.SetParent(m_flowLayout.transform);
