@@ -247,7 +247,7 @@ public class FileDialogWindow_GalleryTexture : MonoBehaviour
 		nameDupli.Text = "This name is duplication. Please, try rename.";
 		nameDupli.Rename = strRename;
 		// Choosing the dialog's option reopens the editor on this item.
-		nameDupli.onSubmit += (string str) =>
+		nameDupli.onSubmit += (string name) =>
 		{
 			startRename();
 		};
