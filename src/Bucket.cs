@@ -153,14 +153,14 @@ public class Bucket
 		{
 			while (enumerator.MoveNext())
 			{
-				BucketItem current = enumerator.Current;
-				HashSet<int> hashSet;
-				if (!this.m_AvailableColorDic.TryGetValue(current.ModelFileName, out hashSet))
+				BucketItem item = enumerator.Current;
+				HashSet<int> colorCodes;
+				if (!this.m_AvailableColorDic.TryGetValue(item.ModelFileName, out colorCodes))
 				{
-					hashSet = new HashSet<int>();
-					this.m_AvailableColorDic.Add(current.ModelFileName, hashSet);
+					colorCodes = new HashSet<int>();
+					this.m_AvailableColorDic.Add(item.ModelFileName, colorCodes);
 				}
-				hashSet.Add(current.ColorCode);
+				colorCodes.Add(item.ColorCode);
 			}
 		}
 	}
@@ -214,11 +214,11 @@ public class Bucket
 				{
 					while (enumerator.MoveNext())
 					{
-						BucketItem current = enumerator.Current;
-						PartInfo firstMappingInfoFromLDraw = PartIdInfoManager.Instance.GetFirstMappingInfoFromLDraw(current.ModelFileName);
-						if (firstMappingInfoFromLDraw == null || !firstMappingInfoFromLDraw.isDecorated)
+						BucketItem item = enumerator.Current;
+						PartInfo partInfo = PartIdInfoManager.Instance.GetFirstMappingInfoFromLDraw(item.ModelFileName);
+						if (partInfo == null || !partInfo.isDecorated)
 						{
-							this.m_allBucketItemListWODecorated.Add(current);
+							this.m_allBucketItemListWODecorated.Add(item);
 						}
 					}
 				}
@@ -238,31 +238,31 @@ public class Bucket
 				{
 					while (enumerator.MoveNext())
 					{
-						BucketItem current = enumerator.Current;
+						BucketItem item = enumerator.Current;
 						// Colour 16 marks an uncoloured item. It is kept if the part's metadata
 						// lists the current palette colour among its available colours; a coloured
 						// item is kept only if its colour equals the current palette colour.
-						if (current.ColorCode == 16)
+						if (item.ColorCode == 16)
 						{
-							if (BLBrickMetaInfoManager.Instacne.getBrickMetaInfo(current.ModelName) != null && BLBrickMetaInfoManager.Instacne.getBrickMetaInfo(current.ModelName).AvailableColors != null)
+							if (BLBrickMetaInfoManager.Instacne.getBrickMetaInfo(item.ModelName) != null && BLBrickMetaInfoManager.Instacne.getBrickMetaInfo(item.ModelName).AvailableColors != null)
 							{
-								using (List<BLBrickColorInfo>.Enumerator enumerator2 = BLBrickMetaInfoManager.Instacne.getBrickMetaInfo(current.ModelName).AvailableColors.GetEnumerator())
+								using (List<BLBrickColorInfo>.Enumerator colorEnumerator = BLBrickMetaInfoManager.Instacne.getBrickMetaInfo(item.ModelName).AvailableColors.GetEnumerator())
 								{
-									while (enumerator2.MoveNext())
+									while (colorEnumerator.MoveNext())
 									{
-										BLBrickColorInfo current2 = enumerator2.Current;
-										if (current2.colorId == BelleMex.Instance.BuildingPaletteColor.BLColorID)
+										BLBrickColorInfo colorInfo = colorEnumerator.Current;
+										if (colorInfo.colorId == BelleMex.Instance.BuildingPaletteColor.BLColorID)
 										{
-											this.m_allBucketItemListWOUnAvailable.Add(current);
+											this.m_allBucketItemListWOUnAvailable.Add(item);
 											break;
 										}
 									}
 								}
 							}
 						}
-						else if (current.ColorCode == BelleMex.Instance.BuildingPaletteColor.LDrawColorCode)
+						else if (item.ColorCode == BelleMex.Instance.BuildingPaletteColor.LDrawColorCode)
 						{
-							this.m_allBucketItemListWOUnAvailable.Add(current);
+							this.m_allBucketItemListWOUnAvailable.Add(item);
 						}
 					}
 				}
@@ -282,35 +282,35 @@ public class Bucket
 				{
 					while (enumerator.MoveNext())
 					{
-						BucketItem current = enumerator.Current;
-						PartInfo firstMappingInfoFromLDraw = PartIdInfoManager.Instance.GetFirstMappingInfoFromLDraw(current.ModelFileName);
+						BucketItem item = enumerator.Current;
+						PartInfo partInfo = PartIdInfoManager.Instance.GetFirstMappingInfoFromLDraw(item.ModelFileName);
 						// Unlike AllBucketItemListWODecorated, parts without a mapping are dropped
 						// here, not kept.
-						if (firstMappingInfoFromLDraw != null)
+						if (partInfo != null)
 						{
-							if (!firstMappingInfoFromLDraw.isDecorated)
+							if (!partInfo.isDecorated)
 							{
-								if (current.ColorCode == 16)
+								if (item.ColorCode == 16)
 								{
-									if (BLBrickMetaInfoManager.Instacne.getBrickMetaInfo(current.ModelName) != null && BLBrickMetaInfoManager.Instacne.getBrickMetaInfo(current.ModelName).AvailableColors != null)
+									if (BLBrickMetaInfoManager.Instacne.getBrickMetaInfo(item.ModelName) != null && BLBrickMetaInfoManager.Instacne.getBrickMetaInfo(item.ModelName).AvailableColors != null)
 									{
-										using (List<BLBrickColorInfo>.Enumerator enumerator2 = BLBrickMetaInfoManager.Instacne.getBrickMetaInfo(current.ModelName).AvailableColors.GetEnumerator())
+										using (List<BLBrickColorInfo>.Enumerator colorEnumerator = BLBrickMetaInfoManager.Instacne.getBrickMetaInfo(item.ModelName).AvailableColors.GetEnumerator())
 										{
-											while (enumerator2.MoveNext())
+											while (colorEnumerator.MoveNext())
 											{
-												BLBrickColorInfo current2 = enumerator2.Current;
-												if (current2.colorId == BelleMex.Instance.BuildingPaletteColor.BLColorID)
+												BLBrickColorInfo colorInfo = colorEnumerator.Current;
+												if (colorInfo.colorId == BelleMex.Instance.BuildingPaletteColor.BLColorID)
 												{
-													this.m_allBucketItemListWODecoratedNUnAvailable.Add(current);
+													this.m_allBucketItemListWODecoratedNUnAvailable.Add(item);
 													break;
 												}
 											}
 										}
 									}
 								}
-								else if (current.ColorCode == BelleMex.Instance.BuildingPaletteColor.LDrawColorCode)
+								else if (item.ColorCode == BelleMex.Instance.BuildingPaletteColor.LDrawColorCode)
 								{
-									this.m_allBucketItemListWODecoratedNUnAvailable.Add(current);
+									this.m_allBucketItemListWODecoratedNUnAvailable.Add(item);
 								}
 							}
 						}
@@ -333,68 +333,66 @@ public class Bucket
 			if (this.m_GroupedBucketItemList == null)
 			{
 				this.m_GroupedBucketItemList = new Dictionary<BucketItem, List<BucketItem>>();
-				Dictionary<string, List<BucketItem>> dictionary = new Dictionary<string, List<BucketItem>>();
-				List<BucketItem> list;
-				int num = 0;
-				foreach (BucketItem current in this.CachedBucketItemList)
+				Dictionary<string, List<BucketItem>> itemsByBaseItemNo = new Dictionary<string, List<BucketItem>>();
+				List<BucketItem> group;
+				foreach (BucketItem item in this.CachedBucketItemList)
 				{
-					PartInfo firstMappingInfoFromLDraw = PartIdInfoManager.Instance.GetFirstMappingInfoFromLDraw(current.ModelFileName);
-					if (firstMappingInfoFromLDraw != null)
+					PartInfo partInfo = PartIdInfoManager.Instance.GetFirstMappingInfoFromLDraw(item.ModelFileName);
+					if (partInfo != null)
 					{
-						if (!dictionary.TryGetValue(firstMappingInfoFromLDraw.baseStudioItemNo, out list))
+						if (!itemsByBaseItemNo.TryGetValue(partInfo.baseStudioItemNo, out group))
 						{
-							list = new List<BucketItem>();
-							dictionary.Add(firstMappingInfoFromLDraw.baseStudioItemNo, list);
+							group = new List<BucketItem>();
+							itemsByBaseItemNo.Add(partInfo.baseStudioItemNo, group);
 						}
-						list.Add(current);
-						num++;
+						group.Add(item);
 					}
 				}
-				foreach (KeyValuePair<string, List<BucketItem>> current2 in dictionary)
+				foreach (KeyValuePair<string, List<BucketItem>> entry in itemsByBaseItemNo)
 				{
-					BucketItem bucketItem = new BucketItem();
-					bool flag = true;
-					for (int i = 0; i < current2.Value.Count; i++)
+					BucketItem representative = new BucketItem();
+					bool noOpaqueMember = true;
+					for (int i = 0; i < entry.Value.Count; i++)
 					{
-						BucketItem bucketItem2 = current2.Value[i];
+						BucketItem member = entry.Value[i];
 						// An alpha of exactly 1 counts as opaque; one opaque member is enough to
 						// show the group with colour 15.
-						if (ColorLibrary.Instance.GetColorForLDrawCode(bucketItem2.ColorCode).a == 1f)
+						if (ColorLibrary.Instance.GetColorForLDrawCode(member.ColorCode).a == 1f)
 						{
-							flag = false;
+							noOpaqueMember = false;
 							break;
 						}
 					}
-					if (flag)
+					if (noOpaqueMember)
 					{
-						bucketItem.ColorCode = 47;
+						representative.ColorCode = 47;
 					}
 					else
 					{
-						bucketItem.ColorCode = 15;
+						representative.ColorCode = 15;
 					}
-					bucketItem.IsGroupRepresentative = true;
-					PartInfo mappingInfoFromStudioItemNo = PartIdInfoManager.Instance.GetMappingInfoFromStudioItemNo(current2.Key);
-					if (mappingInfoFromStudioItemNo != null && !string.IsNullOrEmpty(mappingInfoFromStudioItemNo.ldrawItemNo))
+					representative.IsGroupRepresentative = true;
+					PartInfo basePartInfo = PartIdInfoManager.Instance.GetMappingInfoFromStudioItemNo(entry.Key);
+					if (basePartInfo != null && !string.IsNullOrEmpty(basePartInfo.ldrawItemNo))
 					{
-						bucketItem.ModelFileName = mappingInfoFromStudioItemNo.ldrawItemNo;
-						bucketItem.Description = mappingInfoFromStudioItemNo.description;
+						representative.ModelFileName = basePartInfo.ldrawItemNo;
+						representative.Description = basePartInfo.description;
 					}
 					else
 					{
-						bucketItem.ModelFileName = current2.Value[0].ModelFileName;
+						representative.ModelFileName = entry.Value[0].ModelFileName;
 					}
 					// The representative is a new object used as a dictionary key, so Add can
 					// throw only if BucketItem equality makes two representatives equal. The error
 					// is logged and that group is skipped.
 					try
 					{
-						this.m_GroupedBucketItemList.Add(bucketItem, current2.Value);
+						this.m_GroupedBucketItemList.Add(representative, entry.Value);
 					}
 					catch (Exception exception)
 					{
 						Debug.LogException(exception);
-						Debug.Log(this.bucketName + ": " + bucketItem.ModelFileName);
+						Debug.Log(this.bucketName + ": " + representative.ModelFileName);
 					}
 				}
 			}
@@ -461,14 +459,14 @@ public class Bucket
 							{
 								while (enumerator.MoveNext())
 								{
-									string current = enumerator.Current;
+									string partName = enumerator.Current;
 									BucketItem bucketItem = new BucketItem();
-									bucketItem.ModelFileName = current;
-									PartInfo firstMappingInfoFromLDraw = PartIdInfoManager.Instance.GetFirstMappingInfoFromLDraw(current);
-									if (firstMappingInfoFromLDraw != null)
+									bucketItem.ModelFileName = partName;
+									PartInfo partInfo = PartIdInfoManager.Instance.GetFirstMappingInfoFromLDraw(partName);
+									if (partInfo != null)
 									{
-										bucketItem.ModelName = firstMappingInfoFromLDraw.blItemNo;
-										bucketItem.Description = firstMappingInfoFromLDraw.description;
+										bucketItem.ModelName = partInfo.blItemNo;
+										bucketItem.Description = partInfo.description;
 									}
 									this.DefaultBucketItemList.Add(bucketItem);
 								}
@@ -641,18 +639,18 @@ public class Bucket
 				if (BelleMex.Instance.LoadedFile != null && this.IsUsingBrickCounting)
 				{
 					Dictionary<string, int> itemToQtyDic = LoadedModelPartManager.Instance.itemToQtyDic;
-					List<BucketItem> list = new List<BucketItem>();
+					List<BucketItem> remainingItems = new List<BucketItem>();
 					for (int i = 0; i < this.cachedBucketItemList.Count; i++)
 					{
-						int num = 0;
-						itemToQtyDic.TryGetValue(this.cachedBucketItemList[i].ModelFileName + "_" + this.cachedBucketItemList[i].ColorCode, out num);
-						this.cachedBucketItemList[i].usedQty = num;
-						if (this.cachedBucketItemList[i].qty > num)
+						int usedQty = 0;
+						itemToQtyDic.TryGetValue(this.cachedBucketItemList[i].ModelFileName + "_" + this.cachedBucketItemList[i].ColorCode, out usedQty);
+						this.cachedBucketItemList[i].usedQty = usedQty;
+						if (this.cachedBucketItemList[i].qty > usedQty)
 						{
-							list.Add(this.cachedBucketItemList[i]);
+							remainingItems.Add(this.cachedBucketItemList[i]);
 						}
 					}
-					return list;
+					return remainingItems;
 				}
 			}
 			return this.cachedBucketItemList;
@@ -674,52 +672,52 @@ public class Bucket
 	/// </summary>
 	public static int BucketCompare(BucketItem x, BucketItem y)
 	{
-		int num = 0;
+		int result = 0;
 		if (!x.ModelFileName.Equals(y.ModelFileName))
 		{
 			if (x.ParentCategory != null && y.ParentCategory != null)
 			{
-				num = x.ParentCategory.Index - y.ParentCategory.Index;
-				if (num != 0)
+				result = x.ParentCategory.Index - y.ParentCategory.Index;
+				if (result != 0)
 				{
-					return num;
+					return result;
 				}
 			}
-			bool flag = x.DescriptionLowerCase.Contains("pattern");
-			bool flag2 = y.DescriptionLowerCase.Contains("pattern");
-			if (!flag && flag2)
+			bool xHasPattern = x.DescriptionLowerCase.Contains("pattern");
+			bool yHasPattern = y.DescriptionLowerCase.Contains("pattern");
+			if (!xHasPattern && yHasPattern)
 			{
 				return -1;
 			}
-			if (flag && !flag2)
+			if (xHasPattern && !yHasPattern)
 			{
 				return 1;
 			}
 			// Numbers are compared pairwise only up to the shorter list, so "2 x 4" and "2 x 4 x
 			// 3" tie here and fall through to the later checks.
-			int num2 = Mathf.Min(x.NumberList.Count, y.NumberList.Count);
-			for (int i = 0; i < num2; i++)
+			int sharedNumberCount = Mathf.Min(x.NumberList.Count, y.NumberList.Count);
+			for (int i = 0; i < sharedNumberCount; i++)
 			{
-				num = x.NumberList[i] - y.NumberList[i];
-				if (num != 0)
+				result = x.NumberList[i] - y.NumberList[i];
+				if (result != 0)
 				{
-					return num;
+					return result;
 				}
 			}
-			bool flag3 = x.DescriptionLowerCase.StartsWith("~");
-			bool flag4 = y.DescriptionLowerCase.StartsWith("~");
-			if (!flag3 && flag4)
+			bool xStartsWithTilde = x.DescriptionLowerCase.StartsWith("~");
+			bool yStartsWithTilde = y.DescriptionLowerCase.StartsWith("~");
+			if (!xStartsWithTilde && yStartsWithTilde)
 			{
 				return -1;
 			}
-			if (flag3 && !flag4)
+			if (xStartsWithTilde && !yStartsWithTilde)
 			{
 				return 1;
 			}
-			num = x.DescriptionLowerCase.CompareTo(y.DescriptionLowerCase);
-			if (num != 0)
+			result = x.DescriptionLowerCase.CompareTo(y.DescriptionLowerCase);
+			if (result != 0)
 			{
-				return num;
+				return result;
 			}
 		}
 		// Any item without a StudioColor compares equal on colour, so the order among those items
@@ -728,43 +726,43 @@ public class Bucket
 		{
 			return 0;
 		}
-		num = x.StudioColor.CategoryIndex - y.StudioColor.CategoryIndex;
-		if (num != 0)
+		result = x.StudioColor.CategoryIndex - y.StudioColor.CategoryIndex;
+		if (result != 0)
 		{
-			return num;
+			return result;
 		}
-		num = x.StudioColor.ColorGroupIndex - y.StudioColor.ColorGroupIndex;
-		if (num != 0)
+		result = x.StudioColor.ColorGroupIndex - y.StudioColor.ColorGroupIndex;
+		if (result != 0)
 		{
-			return num;
+			return result;
 		}
-		num = ((x.StudioColor.Brightness - y.StudioColor.Brightness <= 0f) ? ((x.StudioColor.Brightness - y.StudioColor.Brightness >= 0f) ? 0 : -1) : 1);
-		if (num != 0)
+		result = ((x.StudioColor.Brightness - y.StudioColor.Brightness <= 0f) ? ((x.StudioColor.Brightness - y.StudioColor.Brightness >= 0f) ? 0 : -1) : 1);
+		if (result != 0)
 		{
-			return num;
+			return result;
 		}
-		num = x.ColorCode - y.ColorCode;
-		if (num != 0)
+		result = x.ColorCode - y.ColorCode;
+		if (result != 0)
 		{
-			return num;
+			return result;
 		}
 		return 0;
 	}
 
 	private void OnHandleCurrentColorChaged(int colorCode)
 	{
-		bool flag = false;
+		bool defaultListDropped = false;
 		// Reference comparison: the cached default list only needs rebuilding when it is one of
 		// the colour-dependent lists. Both of those lists are always dropped so they are
 		// recomputed for the new colour.
 		if (this.DefaultBucketItemList == this.m_allBucketItemListWOUnAvailable || this.DefaultBucketItemList == this.m_allBucketItemListWODecoratedNUnAvailable)
 		{
 			this.m_defaultItemList = null;
-			flag = true;
+			defaultListDropped = true;
 		}
 		this.m_allBucketItemListWOUnAvailable = null;
 		this.m_allBucketItemListWODecoratedNUnAvailable = null;
-		if (flag && this.onChange != null)
+		if (defaultListDropped && this.onChange != null)
 		{
 			this.onChange();
 		}
@@ -1003,17 +1001,17 @@ public class Bucket
 		{
 			return false;
 		}
-		byte[] array;
-		if (!StudioArchiveManager.Instance.ReadBytes(path, out array, 2))
+		byte[] header;
+		if (!StudioArchiveManager.Instance.ReadBytes(path, out header, 2))
 		{
 			return false;
 		}
-		if (array[0] != Bucket.PALETTE_FLAG0_COLORED[0] && array[0] != Bucket.PALETTE_FLAG0_NON_COLORED[0])
+		if (header[0] != Bucket.PALETTE_FLAG0_COLORED[0] && header[0] != Bucket.PALETTE_FLAG0_NON_COLORED[0])
 		{
 			return false;
 		}
 		this.isChanged = false;
-		if (array[0] == Bucket.PALETTE_FLAG0_COLORED[0])
+		if (header[0] == Bucket.PALETTE_FLAG0_COLORED[0])
 		{
 			this.IsHavingColoredBricks = true;
 		}
@@ -1023,15 +1021,15 @@ public class Bucket
 		}
 		// PALETTE_FLAG1_SUBMODEL and PALETTE_FLAG0_NON_COLORED are both "-". They are told apart
 		// only by position: byte 1 here, byte 0 above.
-		if (array[1] == Bucket.PALETTE_FLAG1_SUBMODEL[0])
+		if (header[1] == Bucket.PALETTE_FLAG1_SUBMODEL[0])
 		{
 			this.IsASubmodelPalette = true;
 		}
-		if (array[1] == Bucket.PALETTE_FLAG1_GROUPED[0])
+		if (header[1] == Bucket.PALETTE_FLAG1_GROUPED[0])
 		{
 			this.IsUsingGroupedBrick = true;
 		}
-		if (array[1] == Bucket.PALETTE_FLAG1_COUNTING[0])
+		if (header[1] == Bucket.PALETTE_FLAG1_COUNTING[0])
 		{
 			this.IsUsingBrickCounting = true;
 		}
@@ -1044,12 +1042,12 @@ public class Bucket
 		{
 			return false;
 		}
-		byte[] array;
-		if (!StudioArchiveManager.Instance.ReadBytes(path, out array, 2))
+		byte[] header;
+		if (!StudioArchiveManager.Instance.ReadBytes(path, out header, 2))
 		{
 			return false;
 		}
-		if (array[0] != Bucket.PALETTE_FLAG_FINISHED_CONTEST[0])
+		if (header[0] != Bucket.PALETTE_FLAG_FINISHED_CONTEST[0])
 		{
 			return false;
 		}
@@ -1072,26 +1070,26 @@ public class Bucket
 		{
 			return;
 		}
-		int num = 0;
+		int lineIndex = 0;
 		BucketItem bucketItem = null;
-		string[] array = StudioArchiveManager.Instance.ReadAllLines(path);
-		if (array.Length == 0)
+		string[] lines = StudioArchiveManager.Instance.ReadAllLines(path);
+		if (lines.Length == 0)
 		{
 			return;
 		}
-		if (!array[num].StartsWith(Bucket.PALETTE_FLAG0_COLORED) && !array[num].StartsWith(Bucket.PALETTE_FLAG0_NON_COLORED))
+		if (!lines[lineIndex].StartsWith(Bucket.PALETTE_FLAG0_COLORED) && !lines[lineIndex].StartsWith(Bucket.PALETTE_FLAG0_NON_COLORED))
 		{
 			return;
 		}
-		if (array[num].StartsWith(Bucket.PALETTE_FLAG0_COLORED + Bucket.PALETTE_FLAG1_GROUPED) || array[num].StartsWith(Bucket.PALETTE_FLAG0_NON_COLORED + Bucket.PALETTE_FLAG1_GROUPED))
+		if (lines[lineIndex].StartsWith(Bucket.PALETTE_FLAG0_COLORED + Bucket.PALETTE_FLAG1_GROUPED) || lines[lineIndex].StartsWith(Bucket.PALETTE_FLAG0_NON_COLORED + Bucket.PALETTE_FLAG1_GROUPED))
 		{
 			this.IsUsingGroupedBrick = true;
 		}
-		if (array[num].StartsWith(Bucket.PALETTE_FLAG0_COLORED + Bucket.PALETTE_FLAG1_SUBMODEL) || array[num].StartsWith(Bucket.PALETTE_FLAG0_NON_COLORED + Bucket.PALETTE_FLAG1_SUBMODEL))
+		if (lines[lineIndex].StartsWith(Bucket.PALETTE_FLAG0_COLORED + Bucket.PALETTE_FLAG1_SUBMODEL) || lines[lineIndex].StartsWith(Bucket.PALETTE_FLAG0_NON_COLORED + Bucket.PALETTE_FLAG1_SUBMODEL))
 		{
 			this.IsASubmodelPalette = true;
 		}
-		if (array[num].StartsWith(Bucket.PALETTE_FLAG0_COLORED + Bucket.PALETTE_FLAG1_COUNTING) || array[num].StartsWith(Bucket.PALETTE_FLAG0_NON_COLORED + Bucket.PALETTE_FLAG1_COUNTING))
+		if (lines[lineIndex].StartsWith(Bucket.PALETTE_FLAG0_COLORED + Bucket.PALETTE_FLAG1_COUNTING) || lines[lineIndex].StartsWith(Bucket.PALETTE_FLAG0_NON_COLORED + Bucket.PALETTE_FLAG1_COUNTING))
 		{
 			this.IsUsingBrickCounting = true;
 		}
@@ -1099,147 +1097,142 @@ public class Bucket
 		{
 			// The name starts after the two flag characters; write emits a space in the second
 			// slot when no mode flag applies.
-			this.bucketName = array[num].Substring(2);
+			this.bucketName = lines[lineIndex].Substring(2);
 		}
-		num = 1;
-		// Index lines are optional. A parse failure leaves the default and num unchanged, so that
+		lineIndex = 1;
+		// Index lines are optional. A parse failure leaves the default and lineIndex unchanged, so that
 		// line is then read as content.
 		try
 		{
-			this.mIndex = int.Parse(array[num]);
-			num++;
+			this.mIndex = int.Parse(lines[lineIndex]);
+			lineIndex++;
 		}
 		catch
 		{
 		}
 		try
 		{
-			this.mSubIndex = int.Parse(array[num]);
-			num++;
+			this.mSubIndex = int.Parse(lines[lineIndex]);
+			lineIndex++;
 		}
 		catch
 		{
 		}
-		HashSet<string> hashSet = new HashSet<string>();
-		string[] array3;
-		for (int i = num; i < array.Length; i++)
+		HashSet<string> addedKeys = new HashSet<string>();
+		for (int i = lineIndex; i < lines.Length; i++)
 		{
-			string text = array[i];
-			if (text.StartsWith("Favorite_"))
+			string line = lines[i];
+			if (line.StartsWith("Favorite_"))
 			{
 				// The values follow the first space; an empty tail after the final ';' is skipped.
 				// A non-numeric entry throws from int.Parse and aborts the load.
-				string[] array2 = text.Substring(text.IndexOf(' ')).Split(new char[]
+				string[] values = line.Substring(line.IndexOf(' ')).Split(new char[]
 				{
 					';'
 				});
-				if (text.StartsWith("Favorite_Shape "))
+				if (line.StartsWith("Favorite_Shape "))
 				{
-					array3 = array2;
-					for (int j = 0; j < array3.Length; j++)
+					for (int j = 0; j < values.Length; j++)
 					{
-						string text2 = array3[j];
-						if (!string.IsNullOrEmpty(text2))
+						string value = values[j];
+						if (!string.IsNullOrEmpty(value))
 						{
-							this.FavoriteCategoryList_Shape.Add(int.Parse(text2));
+							this.FavoriteCategoryList_Shape.Add(int.Parse(value));
 						}
 					}
 				}
-				else if (text.StartsWith("Favorite_BL "))
+				else if (line.StartsWith("Favorite_BL "))
 				{
-					array3 = array2;
-					for (int j = 0; j < array3.Length; j++)
+					for (int j = 0; j < values.Length; j++)
 					{
-						string text2 = array3[j];
-						if (!string.IsNullOrEmpty(text2))
+						string value = values[j];
+						if (!string.IsNullOrEmpty(value))
 						{
-							string[] array4 = text2.Split(new char[]
+							string[] pair = value.Split(new char[]
 							{
 								','
 							});
-							if (array4.Length == 2)
+							if (pair.Length == 2)
 							{
-								this.FavoriteCategoryList_BL.Add(new KeyValuePair<int, int>(int.Parse(array4[0]), int.Parse(array4[1])));
+								this.FavoriteCategoryList_BL.Add(new KeyValuePair<int, int>(int.Parse(pair[0]), int.Parse(pair[1])));
 							}
 						}
 					}
 				}
-				else if (text.StartsWith("Favorite_Color "))
+				else if (line.StartsWith("Favorite_Color "))
 				{
-					array3 = array2;
-					for (int j = 0; j < array3.Length; j++)
+					for (int j = 0; j < values.Length; j++)
 					{
-						string text2 = array3[j];
-						if (!string.IsNullOrEmpty(text2))
+						string value = values[j];
+						if (!string.IsNullOrEmpty(value))
 						{
-							this.FavoriteCategoryList_Color.Add(int.Parse(text2));
+							this.FavoriteCategoryList_Color.Add(int.Parse(value));
 						}
 					}
 				}
 			}
-			else if (text.StartsWith("0 "))
+			else if (line.StartsWith("0 "))
 			{
 				if (bucketItem != null)
 				{
-					string bLItemNoFromLDraw = PartIdInfoManager.Instance.GetBLItemNoFromLDraw(bucketItem.ModelFileName);
-					string bLDescriptionFromLDrawItemNo = PartIdInfoManager.Instance.GetBLDescriptionFromLDrawItemNo(bucketItem.ModelFileName);
-					if (!string.IsNullOrEmpty(bLItemNoFromLDraw))
+					string blItemNo = PartIdInfoManager.Instance.GetBLItemNoFromLDraw(bucketItem.ModelFileName);
+					string blDescription = PartIdInfoManager.Instance.GetBLDescriptionFromLDrawItemNo(bucketItem.ModelFileName);
+					if (!string.IsNullOrEmpty(blItemNo))
 					{
-						bucketItem.ModelName = bLItemNoFromLDraw;
-						bucketItem.Description = bLDescriptionFromLDrawItemNo;
+						bucketItem.ModelName = blItemNo;
+						bucketItem.Description = blDescription;
 					}
 					// Duplicates of the same file and colour are dropped. The check lower-cases
 					// the file name, which the "0 " handler already made lower case.
-					if (!hashSet.Contains(bucketItem.ModelFileName.ToLower() + "_" + bucketItem.ColorCode))
+					if (!addedKeys.Contains(bucketItem.ModelFileName.ToLower() + "_" + bucketItem.ColorCode))
 					{
-						hashSet.Add(bucketItem.ModelFileName + "_" + bucketItem.ColorCode);
+						addedKeys.Add(bucketItem.ModelFileName + "_" + bucketItem.ColorCode);
 						bucketItem.IsASubmodelItem = this.IsASubmodelPalette;
 						this.m_allBucketItemList.Add(bucketItem);
 					}
 					bucketItem = null;
 				}
 				bucketItem = new BucketItem();
-				bucketItem.ModelFileName = text.Substring(2).ToLower();
+				bucketItem.ModelFileName = line.Substring(2).ToLower();
 			}
-			else if (text.StartsWith("1 "))
+			else if (line.StartsWith("1 "))
 			{
 				if (bucketItem != null)
 				{
-					bucketItem.Description = text.Substring(2).Replace("  ", " ");
+					bucketItem.Description = line.Substring(2).Replace("  ", " ");
 				}
 			}
-			else if (text.StartsWith("2 "))
+			else if (line.StartsWith("2 "))
 			{
 				if (bucketItem != null)
 				{
-					bucketItem.ColorCode = int.Parse(text.Substring(2).ToLower().Replace("  ", " "));
+					bucketItem.ColorCode = int.Parse(line.Substring(2).ToLower().Replace("  ", " "));
 				}
 			}
-			else if (text.StartsWith("3 "))
+			else if (line.StartsWith("3 "))
 			{
 				if (bucketItem != null)
 				{
-					bucketItem.ColorCode = int.Parse(text.Substring(2).ToLower().Replace("  ", " "));
+					bucketItem.ColorCode = int.Parse(line.Substring(2).ToLower().Replace("  ", " "));
 				}
 			}
-			else if (text.StartsWith("4 "))
+			else if (line.StartsWith("4 "))
 			{
 				if (bucketItem != null)
 				{
-					bucketItem.qty = int.Parse(text.Substring(2).ToLower().Replace("  ", " "));
+					bucketItem.qty = int.Parse(line.Substring(2).ToLower().Replace("  ", " "));
 				}
 			}
-			else if (text.StartsWith("5 ") && bucketItem != null)
+			else if (line.StartsWith("5 ") && bucketItem != null)
 			{
-				string[] array5 = text.Substring(2).ToLower().Trim().Split(new char[]
+				string[] options = line.Substring(2).ToLower().Trim().Split(new char[]
 				{
 					' '
 				});
-				string[] array6 = array5;
-				for (int k = 0; k < array6.Length; k++)
+				for (int k = 0; k < options.Length; k++)
 				{
-					string a = array6[k];
-					if (a == "pin")
+					string option = options[k];
+					if (option == "pin")
 					{
 						bucketItem.IsPin = true;
 					}
@@ -1250,12 +1243,12 @@ public class Bucket
 		// skips the duplicate check and applies the BL mapping whenever it is non-null.
 		if (bucketItem != null)
 		{
-			string bLItemNoFromLDraw2 = PartIdInfoManager.Instance.GetBLItemNoFromLDraw(bucketItem.ModelFileName);
-			string bLDescriptionFromLDrawItemNo2 = PartIdInfoManager.Instance.GetBLDescriptionFromLDrawItemNo(bucketItem.ModelFileName);
-			if (bLItemNoFromLDraw2 != null)
+			string blItemNo = PartIdInfoManager.Instance.GetBLItemNoFromLDraw(bucketItem.ModelFileName);
+			string blDescription = PartIdInfoManager.Instance.GetBLDescriptionFromLDrawItemNo(bucketItem.ModelFileName);
+			if (blItemNo != null)
 			{
-				bucketItem.ModelName = bLItemNoFromLDraw2;
-				bucketItem.Description = bLDescriptionFromLDrawItemNo2;
+				bucketItem.ModelName = blItemNo;
+				bucketItem.Description = blDescription;
 			}
 			bucketItem.IsASubmodelItem = this.IsASubmodelPalette;
 			this.m_allBucketItemList.Add(bucketItem);
@@ -1312,20 +1305,20 @@ public class Bucket
 			this.m_GroupedBucketItemList = null;
 			string itemNo = input.Substring(12);
 			itemNo = itemNo.Substring(0, itemNo.Length - 1);
-			PartInfo firstMappingInfoFromBLItemNo = PartIdInfoManager.Instance.GetFirstMappingInfoFromBLItemNo(itemNo);
-			if (firstMappingInfoFromBLItemNo != null && !string.IsNullOrEmpty(firstMappingInfoFromBLItemNo.ldrawItemNo))
+			PartInfo partInfo = PartIdInfoManager.Instance.GetFirstMappingInfoFromBLItemNo(itemNo);
+			if (partInfo != null && !string.IsNullOrEmpty(partInfo.ldrawItemNo))
 			{
-				ICollection<string> coupledItems = CoupledBrickManager.Instacne.getCoupledItems(firstMappingInfoFromBLItemNo.ldrawItemNo);
+				ICollection<string> coupledItems = CoupledBrickManager.Instacne.getCoupledItems(partInfo.ldrawItemNo);
 				if (coupledItems != null)
 				{
 					using (List<BucketItem>.Enumerator enumerator = this.DefaultBucketItemList.GetEnumerator())
 					{
 						while (enumerator.MoveNext())
 						{
-							BucketItem current = enumerator.Current;
-							if (coupledItems.Contains(current.ModelFileName))
+							BucketItem item = enumerator.Current;
+							if (coupledItems.Contains(item.ModelFileName))
 							{
-								this.cachedBucketItemList.Add(current);
+								this.cachedBucketItemList.Add(item);
 							}
 						}
 					}
@@ -1345,54 +1338,54 @@ public class Bucket
 			this.m_GroupedBucketItemList = null;
 			// "=id(x)" keeps items whose file name equals the LDraw number mapped from x.
 			// Substring(4, Length - 5) drops the 4-character "=id(" and the closing ")".
-			string text = input.Substring(4, input.Length - 5);
-			if (string.IsNullOrEmpty(text))
+			string itemNo = input.Substring(4, input.Length - 5);
+			if (string.IsNullOrEmpty(itemNo))
 			{
 				return this.cachedBucketItemList;
 			}
-			PartInfo firstMappingInfoFromBLItemNo2 = PartIdInfoManager.Instance.GetFirstMappingInfoFromBLItemNo(text);
-			if (firstMappingInfoFromBLItemNo2 != null && !string.IsNullOrEmpty(firstMappingInfoFromBLItemNo2.ldrawItemNo))
+			PartInfo partInfo = PartIdInfoManager.Instance.GetFirstMappingInfoFromBLItemNo(itemNo);
+			if (partInfo != null && !string.IsNullOrEmpty(partInfo.ldrawItemNo))
 			{
 				using (List<BucketItem>.Enumerator enumerator = this.DefaultBucketItemList.GetEnumerator())
 				{
 					while (enumerator.MoveNext())
 					{
-						BucketItem current2 = enumerator.Current;
-						if (firstMappingInfoFromBLItemNo2.ldrawItemNo.Equals(current2.ModelFileName))
+						BucketItem item = enumerator.Current;
+						if (partInfo.ldrawItemNo.Equals(item.ModelFileName))
 						{
-							this.cachedBucketItemList.Add(current2);
+							this.cachedBucketItemList.Add(item);
 						}
 					}
 				}
 			}
 			return this.cachedBucketItemList;
 		}
-		string[] array = keyword.Split(new char[]
+		string[] words = keyword.Split(new char[]
 		{
 			' '
 		});
 		keyword = string.Empty;
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < words.Length; i++)
 		{
 			// Inserts spaces around an "x" that follows a digit, so "2x4" becomes "2 x 4" and
 			// matches descriptions written with spaced dimensions.
-			matchCollection = Regex.Matches(array[i], "[0-9][x]");
+			matchCollection = Regex.Matches(words[i], "[0-9][x]");
 			foreach (Match match in matchCollection)
 			{
-				array[i] = array[i].Replace(match.Value, match.Value.Replace("x", " x "));
+				words[i] = words[i].Replace(match.Value, match.Value.Replace("x", " x "));
 			}
-			keyword += array[i];
-			if (i + 1 != array.Length)
+			keyword += words[i];
+			if (i + 1 != words.Length)
 			{
 				keyword += " ";
 			}
 		}
-		List<BucketItem> list;
+		List<BucketItem> cachedResult;
 		// Results are cached by the normalised keyword; OnChanged and clear empty this cache
 		// whenever the source list can change.
-		if (this.cachedSearchResultMap.TryGetValue(keyword, out list))
+		if (this.cachedSearchResultMap.TryGetValue(keyword, out cachedResult))
 		{
-			this.cachedBucketItemList = list;
+			this.cachedBucketItemList = cachedResult;
 			this.m_GroupedBucketItemList = null;
 			return this.cachedBucketItemList;
 		}
@@ -1400,76 +1393,75 @@ public class Bucket
 		// The new list is stored in the cache before it is filled; updateCachedBucketItems clears
 		// and refills this same instance.
 		this.cachedSearchResultMap[keyword] = this.cachedBucketItemList;
-		array = keyword.Split(new char[]
+		words = keyword.Split(new char[]
 		{
 			' '
 		});
 		// Maps each distinct word to how many times it occurs in the query. Example: "2 x 2" gives
 		// {"2":2, "x":1}.
-		Dictionary<string, int> dictionary = new Dictionary<string, int>();
-		int num = 1;
-		string[] array2 = array;
-		for (int i = 0; i < array2.Length; i++)
+		Dictionary<string, int> wordCounts = new Dictionary<string, int>();
+		int occurrences = 1;
+		for (int i = 0; i < words.Length; i++)
 		{
-			string key = array2[i];
-			if (dictionary.TryGetValue(key, out num))
+			string word = words[i];
+			if (wordCounts.TryGetValue(word, out occurrences))
 			{
-				num++;
+				occurrences++;
 			}
-			// TryGetValue sets num to 0 when the key is missing, so it is reset to 1 for a word
+			// TryGetValue sets occurrences to 0 when the key is missing, so it is reset to 1 for a word
 			// seen for the first time.
-			if (num < 1)
+			if (occurrences < 1)
 			{
-				num = 1;
+				occurrences = 1;
 			}
-			dictionary[key] = num;
+			wordCounts[word] = occurrences;
 		}
 		Dictionary<string, int> keywordNumberMap = new Dictionary<string, int>();
 		matchCollection = Regex.Matches(keyword, "\\d+");
-		foreach (Match match2 in matchCollection)
+		foreach (Match numberMatch in matchCollection)
 		{
-			string key2 = match2.Value;
-			if (keywordNumberMap.TryGetValue(key2, out num))
+			string number = numberMatch.Value;
+			if (keywordNumberMap.TryGetValue(number, out occurrences))
 			{
-				keywordNumberMap[key2] = num + 1;
+				keywordNumberMap[number] = occurrences + 1;
 			}
 			else
 			{
-				keywordNumberMap[key2] = 1;
+				keywordNumberMap[number] = 1;
 			}
 		}
 		// For multi-word queries the search starts from the smallest cached result of any single
-		// word, since every match must also contain that word. num2 starts one above the default
+		// word, since every match must also contain that word. smallestCount starts one above the default
 		// list size so any cached list can win.
-		if (dictionary.Count > 1)
+		if (wordCounts.Count > 1)
 		{
-			List<BucketItem> list2;
-			int num2 = this.DefaultBucketItemList.Count + 1;
-			List<BucketItem> list3 = null;
-			using (Dictionary<string, int>.KeyCollection.Enumerator enumerator2 = dictionary.Keys.GetEnumerator())
+			List<BucketItem> wordResult;
+			int smallestCount = this.DefaultBucketItemList.Count + 1;
+			List<BucketItem> smallestResult = null;
+			using (Dictionary<string, int>.KeyCollection.Enumerator wordEnumerator = wordCounts.Keys.GetEnumerator())
 			{
-				while (enumerator2.MoveNext())
+				while (wordEnumerator.MoveNext())
 				{
-					string current3 = enumerator2.Current;
-					if (this.cachedSearchResultMap.TryGetValue(current3, out list2) && num2 > list2.Count)
+					string word = wordEnumerator.Current;
+					if (this.cachedSearchResultMap.TryGetValue(word, out wordResult) && smallestCount > wordResult.Count)
 					{
-						num2 = list2.Count;
-						list3 = list2;
+						smallestCount = wordResult.Count;
+						smallestResult = wordResult;
 					}
 				}
 			}
-			if (list3 != null)
+			if (smallestResult != null)
 			{
 				lock (Bucket.syncRoot)
 				{
-					this.updateCachedBucketItems(list3, dictionary, keywordNumberMap);
+					this.updateCachedBucketItems(smallestResult, wordCounts, keywordNumberMap);
 				}
 			}
 			else
 			{
 				lock (Bucket.syncRoot)
 				{
-					this.updateCachedBucketItems(this.DefaultBucketItemList, dictionary, keywordNumberMap);
+					this.updateCachedBucketItems(this.DefaultBucketItemList, wordCounts, keywordNumberMap);
 				}
 			}
 		}
@@ -1477,7 +1469,7 @@ public class Bucket
 		{
 			lock (Bucket.syncRoot)
 			{
-				this.updateCachedBucketItems(this.DefaultBucketItemList, dictionary, keywordNumberMap);
+				this.updateCachedBucketItems(this.DefaultBucketItemList, wordCounts, keywordNumberMap);
 			}
 		}
 		return this.cachedBucketItemList;
@@ -1493,9 +1485,9 @@ public class Bucket
 			return;
 		}
 		List<BucketItem> bucketItems = repository;
-		foreach (string current in keywordMap.Keys)
+		foreach (string word in keywordMap.Keys)
 		{
-			bucketItems = this.getBucketItems(bucketItems, keywordMap.Count, current, keywordMap[current], keywordNumberMap);
+			bucketItems = this.getBucketItems(bucketItems, keywordMap.Count, word, keywordMap[word], keywordNumberMap);
 		}
 		this.cachedBucketItemList.AddRange(bucketItems);
 	}
@@ -1508,86 +1500,86 @@ public class Bucket
 	/// </summary>
 	private List<BucketItem> getBucketItems(List<BucketItem> repository, int numOfKeyword, string keyword, int count, Dictionary<string, int> keywordNumberMap)
 	{
-		bool flag = false;
-		bool flag2 = false;
-		bool flag3 = false;
-		bool flag4 = false;
-		List<BucketItem> list = new List<BucketItem>();
-		foreach (BucketItem current in repository)
+		bool descriptionMatches = false;
+		bool modelNameMatches = false;
+		bool fileNameMatches = false;
+		bool colorMatches = false;
+		List<BucketItem> matches = new List<BucketItem>();
+		foreach (BucketItem item in repository)
 		{
-			flag = false;
-			flag2 = false;
-			flag3 = false;
-			flag4 = false;
-			if (current.Description != null)
+			descriptionMatches = false;
+			modelNameMatches = false;
+			fileNameMatches = false;
+			colorMatches = false;
+			if (item.Description != null)
 			{
-				flag = true;
+				descriptionMatches = true;
 			}
-			if (numOfKeyword == 1 && current.ModelName != null)
+			if (numOfKeyword == 1 && item.ModelName != null)
 			{
-				flag2 = true;
+				modelNameMatches = true;
 			}
-			if (numOfKeyword == 1 && current.ModelFileName != null)
+			if (numOfKeyword == 1 && item.ModelFileName != null)
 			{
-				flag3 = true;
+				fileNameMatches = true;
 			}
 			// Colour code 16 and -1 have no specific colour to match, so only concretely coloured
 			// items can match by colour name.
-			if (current.ColorCode != 16 && current.ColorCode != -1 && ColorLibrary.Instance.GetStudioColorForLDrawCode(current.ColorCode) != null)
+			if (item.ColorCode != 16 && item.ColorCode != -1 && ColorLibrary.Instance.GetStudioColorForLDrawCode(item.ColorCode) != null)
 			{
-				flag4 = true;
+				colorMatches = true;
 			}
-			if (current.Description != null && flag)
+			if (item.Description != null && descriptionMatches)
 			{
-				if (!current.DescriptionLowerCase.Contains(keyword))
+				if (!item.DescriptionLowerCase.Contains(keyword))
 				{
-					flag = false;
+					descriptionMatches = false;
 				}
-				else if (current.DescriptionLowerCase.Split(new string[]
+				else if (item.DescriptionLowerCase.Split(new string[]
 				{
 					keyword
 				}, StringSplitOptions.None).Length <= count)
 				{
-					flag = false;
+					descriptionMatches = false;
 				}
 				// The description also has to satisfy the per-number counts gathered from the
 				// whole query, not only this keyword.
-				if (flag && !current.isValidForNumberCount(keywordNumberMap))
+				if (descriptionMatches && !item.isValidForNumberCount(keywordNumberMap))
 				{
-					flag = false;
+					descriptionMatches = false;
 				}
 			}
-			if (current.ModelFileName != null && flag3)
+			if (item.ModelFileName != null && fileNameMatches)
 			{
-				if (!current.ModelFileName.Contains(keyword))
+				if (!item.ModelFileName.Contains(keyword))
 				{
-					flag3 = false;
+					fileNameMatches = false;
 				}
-				else if (current.ModelFileName.Split(new string[]
+				else if (item.ModelFileName.Split(new string[]
 				{
 					keyword
 				}, StringSplitOptions.None).Length <= count)
 				{
-					flag3 = false;
+					fileNameMatches = false;
 				}
 			}
-			if (current.ModelName != null && flag2)
+			if (item.ModelName != null && modelNameMatches)
 			{
-				if (!current.ModelName.Contains(keyword))
+				if (!item.ModelName.Contains(keyword))
 				{
-					flag2 = false;
+					modelNameMatches = false;
 				}
-				else if (current.ModelName.Split(new string[]
+				else if (item.ModelName.Split(new string[]
 				{
 					keyword
 				}, StringSplitOptions.None).Length <= count)
 				{
-					flag2 = false;
+					modelNameMatches = false;
 				}
 			}
-			if (flag4)
+			if (colorMatches)
 			{
-				string colorName = ColorLibrary.Instance.GetStudioColorForLDrawCode(current.ColorCode).ColorName;
+				string colorName = ColorLibrary.Instance.GetStudioColorForLDrawCode(item.ColorCode).ColorName;
 				colorName = colorName.ToLower();
 				// A colour matches on an exact name or on any occurrence of the keyword, since "<=
 				// 1" needs at least one split.
@@ -1596,119 +1588,114 @@ public class Bucket
 					keyword
 				}, StringSplitOptions.None).Length <= 1)
 				{
-					flag4 = false;
+					colorMatches = false;
 				}
 			}
-			if (flag3 || flag || flag2 || flag4)
+			if (fileNameMatches || descriptionMatches || modelNameMatches || colorMatches)
 			{
-				list.Add(current);
+				matches.Add(item);
 			}
 		}
-		return list;
+		return matches;
 	}
 
 	public string write()
 	{
 		// Writes the format read by loadFromLocal. Only one mode flag fits in the second
 		// character, so grouped takes priority over submodel and submodel over counting.
-		string text = this.IsHavingColoredBricks ? Bucket.PALETTE_FLAG0_COLORED : Bucket.PALETTE_FLAG0_NON_COLORED;
+		string contents = this.IsHavingColoredBricks ? Bucket.PALETTE_FLAG0_COLORED : Bucket.PALETTE_FLAG0_NON_COLORED;
 		if (this.IsUsingGroupedBrick)
 		{
-			text += Bucket.PALETTE_FLAG1_GROUPED;
+			contents += Bucket.PALETTE_FLAG1_GROUPED;
 		}
 		else if (this.IsASubmodelPalette)
 		{
-			text += Bucket.PALETTE_FLAG1_SUBMODEL;
+			contents += Bucket.PALETTE_FLAG1_SUBMODEL;
 		}
 		else if (this.IsUsingBrickCounting)
 		{
-			text += Bucket.PALETTE_FLAG1_COUNTING;
+			contents += Bucket.PALETTE_FLAG1_COUNTING;
 		}
 		else
 		{
-			text += " ";
+			contents += " ";
 		}
-		text = text + this.bucketName + "\r\n";
-		string text2 = text;
-		text = string.Concat(new object[]
+		contents = contents + this.bucketName + "\r\n";
+		contents = string.Concat(new object[]
 		{
-			text2,
+			contents,
 			string.Empty,
 			this.mIndex,
 			"\r\n"
 		});
-		text2 = text;
-		text = string.Concat(new object[]
+		contents = string.Concat(new object[]
 		{
-			text2,
+			contents,
 			string.Empty,
 			this.mSubIndex,
 			"\r\n"
 		});
 		if (this.FavoriteCategoryList_Shape.Count != 0)
 		{
-			text += "Favorite_Shape ";
-			foreach (int current in this.FavoriteCategoryList_Shape)
+			contents += "Favorite_Shape ";
+			foreach (int shapeFavorite in this.FavoriteCategoryList_Shape)
 			{
-				text = text + current + ";";
+				contents = contents + shapeFavorite + ";";
 			}
-			text += "\r\n";
+			contents += "\r\n";
 		}
 		if (this.FavoriteCategoryList_BL.Count != 0)
 		{
-			text += "Favorite_BL ";
-			foreach (KeyValuePair<int, int> current2 in this.FavoriteCategoryList_BL)
+			contents += "Favorite_BL ";
+			foreach (KeyValuePair<int, int> blFavorite in this.FavoriteCategoryList_BL)
 			{
-				text2 = text;
-				text = string.Concat(new object[]
+				contents = string.Concat(new object[]
 				{
-					text2,
-					current2.Key,
+					contents,
+					blFavorite.Key,
 					",",
-					current2.Value,
+					blFavorite.Value,
 					";"
 				});
 			}
-			text += "\r\n";
+			contents += "\r\n";
 		}
 		if (this.FavoriteCategoryList_Color.Count != 0)
 		{
-			text += "Favorite_Color ";
-			foreach (int current3 in this.FavoriteCategoryList_Color)
+			contents += "Favorite_Color ";
+			foreach (int colorFavorite in this.FavoriteCategoryList_Color)
 			{
-				text = text + current3 + ";";
+				contents = contents + colorFavorite + ";";
 			}
-			text += "\r\n";
+			contents += "\r\n";
 		}
-		using (List<BucketItem>.Enumerator enumerator4 = this.m_allBucketItemList.GetEnumerator())
+		using (List<BucketItem>.Enumerator enumerator = this.m_allBucketItemList.GetEnumerator())
 		{
-			while (enumerator4.MoveNext())
+			while (enumerator.MoveNext())
 			{
-				BucketItem current4 = enumerator4.Current;
-				text = text + "0 " + current4.ModelFileName + "\r\n";
-				if (current4.Description != null)
+				BucketItem item = enumerator.Current;
+				contents = contents + "0 " + item.ModelFileName + "\r\n";
+				if (item.Description != null)
 				{
-					text = text + "1 " + current4.Description + "\r\n";
+					contents = contents + "1 " + item.Description + "\r\n";
 				}
 				// Colour 16 is the default and is omitted; the reader leaves ColorCode at its
 				// default when no colour line appears.
-				if (current4.ColorCode != 16)
+				if (item.ColorCode != 16)
 				{
-					text2 = text;
-					text = text2 + "2 " + current4.ColorCode + "\r\n";
+					contents = contents + "2 " + item.ColorCode + "\r\n";
 				}
-				if (current4.qty > 0)
+				if (item.qty > 0)
 				{
-					text2 = text;
-					text = text2 + "4 " + current4.qty + "\r\n";
+					contents = contents + "4 " + item.qty + "\r\n";
 				}
-				if (current4.IsPin)
+				if (item.IsPin)
 				{
-					text += "5 Pin\r\n";
+					contents += "5 Pin\r\n";
 				}
 			}
 		}
 		this.isChanged = false;
-		return text;
+		return contents;
 	}
 }
