@@ -117,8 +117,8 @@ public class Ins_PageDesign_StepItem_PartItem : MonoBehaviour
     /// </summary>
     public void UpdateLayout()
     {
-        UIWidget component = GetComponent<UIWidget>();
-        m_texture.SetRect((component.width - TextureWidth) / 2, -component.height + (component.height - TextureHeight) / 2, TextureWidth, TextureHeight);
+        UIWidget widget = GetComponent<UIWidget>();
+        m_texture.SetRect((widget.width - TextureWidth) / 2, -widget.height + (widget.height - TextureHeight) / 2, TextureWidth, TextureHeight);
         UpdateFontStyle();
     }
 
@@ -139,26 +139,26 @@ public class Ins_PageDesign_StepItem_PartItem : MonoBehaviour
         {
             // Point size is turned into pixels and then scaled, e.g. a 14 pt font at scale 2 gives
             // twice the pixel size.
-            int num = Ins_FontManager.ConvertFontSizePointsToPixels(m_fontSize) * m_componentScale;
+            int fontSizePx = Ins_FontManager.ConvertFontSizePointsToPixels(m_fontSize) * m_componentScale;
             // Swapping the font is only asked for when family, style or size differ, so an
             // unchanged label is not reloaded.
-            if (!m_count.ambigiousFont.name.Equals(m_fontFamily) || m_count.fontStyle != m_fontStyle || m_count.fontSize != num)
+            if (!m_count.ambigiousFont.name.Equals(m_fontFamily) || m_count.fontStyle != m_fontStyle || m_count.fontSize != fontSizePx)
             {
-                Ins_FontManager.Instance.ChangeFontForLabel(m_count, m_fontFamily, m_fontStyle, num);
+                Ins_FontManager.Instance.ChangeFontForLabel(m_count, m_fontFamily, m_fontStyle, fontSizePx);
             }
-            if (m_count.fontSize != num)
+            if (m_count.fontSize != fontSizePx)
             {
-                m_count.fontSize = num;
+                m_count.fontSize = fontSizePx;
             }
             m_count.color = m_fontcolor;
-            UIWidget component = GetComponent<UIWidget>();
+            UIWidget widget = GetComponent<UIWidget>();
             // Inset of 4 px per scale step on the left and right; the label width drops by twice
             // this.
-            float num2 = 4 * m_componentScale;
-            Vector2 vector = (Ins_StyleHelper.LengthUnit.ConvertUnits(StepItemData.PartsListFontOffsetInMili, Ins_StyleHelper.LengthUnitT.Millimeters, Ins_StyleHelper.LengthUnitT.Pixels)) * (float)m_componentScale;
+            float inset = 4 * m_componentScale;
+            Vector2 fontOffset = (Ins_StyleHelper.LengthUnit.ConvertUnits(StepItemData.PartsListFontOffsetInMili, Ins_StyleHelper.LengthUnitT.Millimeters, Ins_StyleHelper.LengthUnitT.Pixels)) * (float)m_componentScale;
             // Puts the label at the bottom of the cell, raised by 4 px per scale step and moved by
             // the millimetre offset.
-            m_count.SetRect(num2 + vector.x, (float)(-(int)component.height + 4 * m_componentScale) - (num + vector.y), component.width - 2f * num2, num);
+            m_count.SetRect(inset + fontOffset.x, -widget.height + 4 * m_componentScale - (fontSizePx + fontOffset.y), widget.width - 2f * inset, fontSizePx);
         }
     }
 
