@@ -108,9 +108,9 @@ public class Ins_PageDesign_StepItem_PartList : MonoBehaviour
         {
             List<LDrawPart> partList = StepItemMeta.PartList;
             IsHidedByEmptyPartsList = true;
-            foreach (LDrawPart item in partList)
+            foreach (LDrawPart part in partList)
             {
-                if (!(item.Model == null) && !item.Model.IsUserLevelSubModel)
+                if (!(part.Model == null) && !part.Model.IsUserLevelSubModel)
                 {
                     IsHidedByEmptyPartsList = false;
                     break;
@@ -129,213 +129,213 @@ public class Ins_PageDesign_StepItem_PartList : MonoBehaviour
         m_Widget.gameObject.SetActive(cachedStepItemData.IsShow_PartList);
         if (cachedStepItemData.IsShow_PartList)
         {
-            List<LDrawPart> list = new List<LDrawPart>(StepItemMeta.PartList);
+            List<LDrawPart> parts = new List<LDrawPart>(StepItemMeta.PartList);
             // Works on a copy so that the filtering and sorting leave StepItemMeta.PartList as it
             // is.
-            list.RemoveAll((LDrawPart part) => part.Model == null || part.Model.IsUserLevelSubModel);
-            int num = 0;
+            parts.RemoveAll((LDrawPart part) => part.Model == null || part.Model.IsUserLevelSubModel);
+            int shownCount = 0;
             // Weighted size first, with height (y) counted most, then colour code, then name, so
             // equal parts sort the same way each time.
-            list.Sort(delegate(LDrawPart a, LDrawPart b)
+            parts.Sort(delegate(LDrawPart a, LDrawPart b)
             {
-                Vector3 vector = a.getRightBottomFarCorner() - a.getLeftTopNearCorner();
-                float num4 = vector.x * 0.3f + vector.z * 0.35f + vector.y * 0.6f;
-                Vector3 vector2 = b.getRightBottomFarCorner() - b.getLeftTopNearCorner();
-                float num5 = vector2.x * 0.3f + vector2.z * 0.35f + vector2.y * 0.6f;
-                if (num4 > num5)
+                Vector3 sizeA = a.getRightBottomFarCorner() - a.getLeftTopNearCorner();
+                float weightA = sizeA.x * 0.3f + sizeA.z * 0.35f + sizeA.y * 0.6f;
+                Vector3 sizeB = b.getRightBottomFarCorner() - b.getLeftTopNearCorner();
+                float weightB = sizeB.x * 0.3f + sizeB.z * 0.35f + sizeB.y * 0.6f;
+                if (weightA > weightB)
                 {
                     return 1;
                 }
-                if (num4 < num5)
+                if (weightA < weightB)
                 {
                     return -1;
                 }
-                int num6 = a.ColorCode - b.ColorCode;
-                if (num6 != 0)
+                int colorDiff = a.ColorCode - b.ColorCode;
+                if (colorDiff != 0)
                 {
-                    return num6;
+                    return colorDiff;
                 }
                 return a.PartName.CompareTo(b.PartName);
             });
-            List<Rect> list2 = new List<Rect>();
-            List<Texture> list3 = new List<Texture>();
-            float num2 = 0f;
-            float num3 = 0f;
+            List<Rect> cellRects = new List<Rect>();
+            List<Texture> cellTextures = new List<Texture>();
+            float cursorX = 0f;
+            float cursorY = 0f;
             float height = 0f;
             float width = 0f;
-            float num4 = 0f;
-            float num5 = Ins_FontManager.ConvertFontSizePointsToPixels(cachedStepItemData.PartsListFontSize) * ComponentScale;
+            float contentWidth = 0f;
+            float fontSizePx = Ins_FontManager.ConvertFontSizePointsToPixels(cachedStepItemData.PartsListFontSize) * ComponentScale;
             // Padding is a Vector4 used as x = left, y = right, z = bottom and w = top by the code
             // below.
-            Vector4 vector = (Ins_StyleHelper.LengthUnit.ConvertUnits(cachedStepItemData.PartsListPaddingInMili, Ins_StyleHelper.LengthUnitT.Millimeters, Ins_StyleHelper.LengthUnitT.Pixels, 3)) * (float)ComponentScale;
-            float x = vector.x;
-            float y = vector.y;
-            float z = vector.z;
-            float w = vector.w;
-            Vector2 vector2 = (Ins_StyleHelper.LengthUnit.ConvertUnits(cachedStepItemData.PartsListSpacingInMili, Ins_StyleHelper.LengthUnitT.Millimeters, Ins_StyleHelper.LengthUnitT.Pixels, 3)) * (float)ComponentScale;
-            float x2 = vector2.x;
-            float y2 = vector2.y;
-            float num6 = 0f;
+            Vector4 padding = (Ins_StyleHelper.LengthUnit.ConvertUnits(cachedStepItemData.PartsListPaddingInMili, Ins_StyleHelper.LengthUnitT.Millimeters, Ins_StyleHelper.LengthUnitT.Pixels, 3)) * (float)ComponentScale;
+            float paddingLeft = padding.x;
+            float paddingRight = padding.y;
+            float paddingBottom = padding.z;
+            float paddingTop = padding.w;
+            Vector2 spacing = (Ins_StyleHelper.LengthUnit.ConvertUnits(cachedStepItemData.PartsListSpacingInMili, Ins_StyleHelper.LengthUnitT.Millimeters, Ins_StyleHelper.LengthUnitT.Pixels, 3)) * (float)ComponentScale;
+            float spacingX = spacing.x;
+            float spacingY = spacing.y;
+            float rowWidthLimit = 0f;
             Ins_StepItem_CornerT stepItemCorner = ParentStepItem.GetStepItemCorner(m_Widget);
             // When anchored on the right, the panel grows leftward, so the free width is measured
             // from its right edge.
-            bool flag = stepItemCorner == Ins_StepItem_CornerT.RightBottom || stepItemCorner == Ins_StepItem_CornerT.RightTop;
+            bool isRightAnchored = stepItemCorner == Ins_StepItem_CornerT.RightBottom || stepItemCorner == Ins_StepItem_CornerT.RightTop;
             if (stepItemCorner == Ins_StepItem_CornerT.None)
             {
-                num6 = StepWidth;
+                rowWidthLimit = StepWidth;
             }
             else
             {
                 // Free width is the room left between the panel and the far edge of the step,
                 // minus padding.
-                num6 = ((!flag) ? ((float)Mathf.CeilToInt(StepWidth - m_Widget.transform.localPosition.x) - y) : ((float)Mathf.CeilToInt(m_Widget.transform.localPosition.x + (float)m_Widget.localSize.x) - x));
+                rowWidthLimit = ((!isRightAnchored) ? ((float)Mathf.CeilToInt(StepWidth - m_Widget.transform.localPosition.x) - paddingRight) : ((float)Mathf.CeilToInt(m_Widget.transform.localPosition.x + (float)m_Widget.localSize.x) - paddingLeft));
                 // A stored relative width of nearly zero means the user never resized, so only the
                 // free room applies.
                 if (!Vertex.FastApproximately(cachedStepItemData.PartListRect.width, 0f, 0.001f))
                 {
-                    num6 = (int)Mathf.Min(Mathf.RoundToInt(cachedStepItemData.PartListRect.width * StepWidth), num6);
+                    rowWidthLimit = (int)Mathf.Min(Mathf.RoundToInt(cachedStepItemData.PartListRect.width * StepWidth), rowWidthLimit);
                 }
             }
-            Rect rect = default(Rect);
-            bool flag2 = true;
-            Texture item = default(Texture);
+            Rect referenceRect = default(Rect);
+            bool isFirstRow = true;
+            Texture texture = default(Texture);
             float partsListPartScale = Ins_PageDesign_StepItem_PartItem.PartItemScaleBase * cachedStepItemData.PartsListPartScale;
-            float b = StepWidth;
-            float num7 = 0f;
-            Vector2 nonEmptyAvgInMili = Ins_StyleHelper.LengthUnit.ConvertUnits(StepItemMeta.CachedStepItemData.PartsListFontOffsetInMili, Ins_StyleHelper.LengthUnitT.Millimeters, Ins_StyleHelper.LengthUnitT.Pixels);
-            nonEmptyAvgInMili = nonEmptyAvgInMili * (float)ComponentScale;
+            float minRowWidth = StepWidth;
+            float lowestY = 0f;
+            Vector2 fontOffset = Ins_StyleHelper.LengthUnit.ConvertUnits(StepItemMeta.CachedStepItemData.PartsListFontOffsetInMili, Ins_StyleHelper.LengthUnitT.Millimeters, Ins_StyleHelper.LengthUnitT.Pixels);
+            fontOffset = fontOffset * (float)ComponentScale;
             // A negative step index lays out no parts, which leaves the count at zero and hides
             // the panel.
             if (cachedStepItemData.SerializedStepIndex >= 0)
             {
-                for (int i = 0; i < list.Count; i++)
+                for (int i = 0; i < parts.Count; i++)
                 {
-                    LDrawPart lDrawPart = list[i];
-                    if (lDrawPart.Model == null || lDrawPart.Model.IsUserLevelSubModel)
+                    LDrawPart part = parts[i];
+                    if (part.Model == null || part.Model.IsUserLevelSubModel)
                     {
                         continue;
                     }
                     Vector2 textureSize;
-                    item = TextureSizeManager.CreateTexture(lDrawPart, partsListPartScale, ComponentScale, out textureSize);
+                    texture = TextureSizeManager.CreateTexture(part, partsListPartScale, ComponentScale, out textureSize);
                     width = textureSize.x + (float)(8 * ComponentScale);
                     height = textureSize.y + (float)(8 * ComponentScale);
                     // The cell must be wide enough for the count label: (2 + digits) characters
                     // wide, e.g. a count of 12 gives 4 font-size widths.
-                    width = Mathf.Max(width, num5 * (float)(2 + Mathf.FloorToInt(Mathf.Log10(StepItemMeta.GetPartCount(lDrawPart)))));
-                    // b is the narrowest cell plus padding, and the row width limit never goes
-                    // below it, so one cell always fits in a row.
-                    b = Mathf.Min(b, width + x + y);
-                    if (num6 < b)
+                    width = Mathf.Max(width, fontSizePx * (float)(2 + Mathf.FloorToInt(Mathf.Log10(StepItemMeta.GetPartCount(part)))));
+                    // minRowWidth is the narrowest cell plus padding, and the row width limit never
+                    // goes below it, so one cell always fits in a row.
+                    minRowWidth = Mathf.Min(minRowWidth, width + paddingLeft + paddingRight);
+                    if (rowWidthLimit < minRowWidth)
                     {
-                        num6 = b;
+                        rowWidthLimit = minRowWidth;
                     }
                     if (i == 0)
                     {
-                        num2 = x;
-                        num3 = 0f - height - w;
+                        cursorX = paddingLeft;
+                        cursorY = -height - paddingTop;
                     }
                     // Wraps to a new row when this cell would run past the row width limit.
-                    if (num2 + width > num6)
+                    if (cursorX + width > rowWidthLimit)
                     {
-                        num2 = x;
-                        num3 -= height + y2;
-                        flag2 = false;
+                        cursorX = paddingLeft;
+                        cursorY -= height + spacingY;
+                        isFirstRow = false;
                     }
-                    num4 = Mathf.Max(num4, num2 + width + y);
-                    Rect rect2 = new Rect(num2, num3, width, height);
+                    contentWidth = Mathf.Max(contentWidth, cursorX + width + paddingRight);
+                    Rect cellRect = new Rect(cursorX, cursorY, width, height);
                     // Moves the cell down 2 px per scale step until it overlaps no cell already
                     // placed; it always moves at least one step, even with no overlap.
                     while (true)
                     {
-                        bool flag3 = false;
-                        foreach (Rect item2 in list2)
+                        bool overlaps = false;
+                        foreach (Rect placedRect in cellRects)
                         {
-                            if (rect2.Overlaps(item2))
+                            if (cellRect.Overlaps(placedRect))
                             {
-                                flag3 = true;
+                                overlaps = true;
                                 break;
                             }
                         }
-                        rect2.y -= 2 * ComponentScale;
-                        if (!flag3)
+                        cellRect.y -= 2 * ComponentScale;
+                        if (!overlaps)
                         {
                             break;
                         }
                     }
                     // Leaves room below the image for the count label and its offset.
-                    rect2.y -= num5 + nonEmptyAvgInMili.y;
-                    num2 += width + x2;
-                    list2.Add(rect2);
-                    list3.Add(item);
+                    cellRect.y -= fontSizePx + fontOffset.y;
+                    cursorX += width + spacingX;
+                    cellRects.Add(cellRect);
+                    cellTextures.Add(texture);
                     // Records the first cell, or a taller one while still on the first row; its
                     // top is used below to align the rows.
-                    if (i == 0 || (flag2 && rect.height < rect2.height))
+                    if (i == 0 || (isFirstRow && referenceRect.height < cellRect.height))
                     {
-                        rect.Set(rect2.x, rect2.y, rect2.width, rect2.height);
+                        referenceRect.Set(cellRect.x, cellRect.y, cellRect.width, cellRect.height);
                     }
                 }
                 // Shifts every cell so the top of that reference cell sits the top padding below
                 // the panel top, and tracks the lowest edge.
-                int num8 = (int)(rect.y + rect.height + w);
-                for (int j = 0; j < list2.Count; j++)
+                int shiftY = (int)(referenceRect.y + referenceRect.height + paddingTop);
+                for (int j = 0; j < cellRects.Count; j++)
                 {
-                    list2[j] = new Rect(list2[j].x, list2[j].y - num8, list2[j].width, list2[j].height);
-                    if (list2[j].yMin < num7)
+                    cellRects[j] = new Rect(cellRects[j].x, cellRects[j].y - shiftY, cellRects[j].width, cellRects[j].height);
+                    if (cellRects[j].yMin < lowestY)
                     {
-                        num7 = list2[j].yMin;
+                        lowestY = cellRects[j].yMin;
                     }
                 }
-                // list and list2 share indexes because the filtered list skips no part in the loop
-                // above.
-                for (int k = 0; k < list2.Count; k++)
+                // parts and cellRects share indexes because the filtered list skips no part in the
+                // loop above.
+                for (int k = 0; k < cellRects.Count; k++)
                 {
-                    LDrawPart lDrawPart2 = list[k];
-                    if (!(lDrawPart2.Model == null) && !lDrawPart2.Model.IsUserLevelSubModel)
+                    LDrawPart part = parts[k];
+                    if (!(part.Model == null) && !part.Model.IsUserLevelSubModel)
                     {
-                        Rect rect3 = list2[k];
-                        Transform transform = null;
+                        Rect cellRect = cellRects[k];
+                        Transform child = null;
                         // Existing children are reused by index and new cells are made only as
                         // needed; extra ones are destroyed after layout.
                         if (k < m_Container.childCount)
                         {
-                            transform = m_Container.GetChild(k);
+                            child = m_Container.GetChild(k);
                         }
-                        Ins_PageDesign_StepItem_PartItem ins_PageDesign_StepItem_PartItem;
-                        if (transform == null)
+                        Ins_PageDesign_StepItem_PartItem partItem;
+                        if (child == null)
                         {
-                            GameObject gameObject = UnityEngine.Object.Instantiate(PartItemPrefab);
-                            gameObject.SetActive(true);
-                            gameObject.transform.SetParent(m_Container);
-                            gameObject.transform.localScale = Vector3.one;
-                            ins_PageDesign_StepItem_PartItem = gameObject.GetComponent<Ins_PageDesign_StepItem_PartItem>();
-                            ins_PageDesign_StepItem_PartItem.IsForRendering = IsForRendering;
+                            GameObject cellObject = UnityEngine.Object.Instantiate(PartItemPrefab);
+                            cellObject.SetActive(true);
+                            cellObject.transform.SetParent(m_Container);
+                            cellObject.transform.localScale = Vector3.one;
+                            partItem = cellObject.GetComponent<Ins_PageDesign_StepItem_PartItem>();
+                            partItem.IsForRendering = IsForRendering;
                         }
                         else
                         {
-                            ins_PageDesign_StepItem_PartItem = transform.GetComponent<Ins_PageDesign_StepItem_PartItem>();
+                            partItem = child.GetComponent<Ins_PageDesign_StepItem_PartItem>();
                         }
-                        ins_PageDesign_StepItem_PartItem.TextureWidth = Mathf.Max(list3[k].width, 8 * ComponentScale);
-                        ins_PageDesign_StepItem_PartItem.TextureHeight = Mathf.Max(list3[k].height, 8 * ComponentScale);
-                        ins_PageDesign_StepItem_PartItem.m_texture.mainTexture = list3[k];
-                        UIWidget component = ins_PageDesign_StepItem_PartItem.GetComponent<UIWidget>();
-                        component.SetRect(rect3.x, rect3.y, rect3.width, rect3.height);
+                        partItem.TextureWidth = Mathf.Max(cellTextures[k].width, 8 * ComponentScale);
+                        partItem.TextureHeight = Mathf.Max(cellTextures[k].height, 8 * ComponentScale);
+                        partItem.m_texture.mainTexture = cellTextures[k];
+                        UIWidget widget = partItem.GetComponent<UIWidget>();
+                        widget.SetRect(cellRect.x, cellRect.y, cellRect.width, cellRect.height);
                         // SetComponentScale lays out only when the scale changes, so UpdateLayout
                         // is called again after the size change.
-                        ins_PageDesign_StepItem_PartItem.SetComponentScale(ComponentScale);
-                        ins_PageDesign_StepItem_PartItem.SetFontStyle(cachedStepItemData.PartsListFontFamily, cachedStepItemData.PartsListFontStyle, cachedStepItemData.PartsListFontSize, cachedStepItemData.PartsListFontColor);
-                        ins_PageDesign_StepItem_PartItem.UpdateLayout();
-                        ins_PageDesign_StepItem_PartItem.Count = StepItemMeta.GetPartCount(lDrawPart2);
-                        ins_PageDesign_StepItem_PartItem.Part = lDrawPart2;
-                        ins_PageDesign_StepItem_PartItem.StepItemData = StepItemMeta.CachedStepItemData;
+                        partItem.SetComponentScale(ComponentScale);
+                        partItem.SetFontStyle(cachedStepItemData.PartsListFontFamily, cachedStepItemData.PartsListFontStyle, cachedStepItemData.PartsListFontSize, cachedStepItemData.PartsListFontColor);
+                        partItem.UpdateLayout();
+                        partItem.Count = StepItemMeta.GetPartCount(part);
+                        partItem.Part = part;
+                        partItem.StepItemData = StepItemMeta.CachedStepItemData;
                         // Forces the count text to be rewritten even when the count itself is the
                         // same as before.
-                        ins_PageDesign_StepItem_PartItem.IsNeedUpdateAll = true;
-                        ins_PageDesign_StepItem_PartItem.UpdateAll();
-                        num++;
+                        partItem.IsNeedUpdateAll = true;
+                        partItem.UpdateAll();
+                        shownCount++;
                     }
                 }
             }
-            if (num == 0)
+            if (shownCount == 0)
             {
                 m_Widget.gameObject.SetActive(false);
                 IsHidedByEmptyPartsList = true;
@@ -344,20 +344,20 @@ public class Ins_PageDesign_StepItem_PartList : MonoBehaviour
             {
                 IsHidedByEmptyPartsList = false;
                 m_Widget.gameObject.SetActive(true);
-                int width2 = m_Widget.width;
+                int oldWidth = m_Widget.width;
                 // Height covers the lowest cell, its label and offset, 4 px per scale step and the
                 // bottom padding.
-                m_Widget.height = Mathf.CeilToInt((int)(0f - num7) + 4 * ComponentScale + z + (num5 + nonEmptyAvgInMili.y));
-                m_Widget.width = (int)Mathf.Ceil(Mathf.Max(num4, b));
-                if (flag)
+                m_Widget.height = Mathf.CeilToInt((int)(-lowestY) + 4 * ComponentScale + paddingBottom + (fontSizePx + fontOffset.y));
+                m_Widget.width = (int)Mathf.Ceil(Mathf.Max(contentWidth, minRowWidth));
+                if (isRightAnchored)
                 {
                     // For a right anchored panel the change in width is taken off x so the right
                     // edge stays put.
-                    m_Widget.transform.localPosition += new Vector3(-(m_Widget.width - width2), 0f, 0f);
+                    m_Widget.transform.localPosition += new Vector3(-(m_Widget.width - oldWidth), 0f, 0f);
                 }
                 // Destroys extra children from the last one down, so each destroy leaves the
                 // remaining indexes in place.
-                for (int l = m_Container.childCount - 1; l >= num; l--)
+                for (int l = m_Container.childCount - 1; l >= shownCount; l--)
                 {
                     UnityEngine.Object.DestroyImmediate(m_Container.GetChild(l).gameObject);
                 }
@@ -434,16 +434,16 @@ public class Ins_PageDesign_StepItem_PartList : MonoBehaviour
         // depths given to the wrapper.
         m_PopUpListRoot_ContextMenu.onSelectMenuItem += delegate(SBMenuItem item)
         {
-            int partsListDepth = StepItemMeta.CachedStepItemData.PartsListDepth;
+            int oldDepth = StepItemMeta.CachedStepItemData.PartsListDepth;
             GetComponent<DepthController>().HandleDepthControlCmd(item.OriginalText);
-            int partsListDepth2 = StepItemMeta.CachedStepItemData.PartsListDepth;
-            if (partsListDepth2 > partsListDepth)
+            int newDepth = StepItemMeta.CachedStepItemData.PartsListDepth;
+            if (newDepth > oldDepth)
             {
-                BelleMexWrapper.Instance.Ins_PageDesign_StepItem_ChangeComponentDepth(StepItemMeta.CachedStepItemData, Ins_StepItem_ComponentT.PartsList, partsListDepth - 1, partsListDepth2 + 1);
+                BelleMexWrapper.Instance.Ins_PageDesign_StepItem_ChangeComponentDepth(StepItemMeta.CachedStepItemData, Ins_StepItem_ComponentT.PartsList, oldDepth - 1, newDepth + 1);
             }
             else
             {
-                BelleMexWrapper.Instance.Ins_PageDesign_StepItem_ChangeComponentDepth(StepItemMeta.CachedStepItemData, Ins_StepItem_ComponentT.PartsList, partsListDepth + 1, partsListDepth2 - 1);
+                BelleMexWrapper.Instance.Ins_PageDesign_StepItem_ChangeComponentDepth(StepItemMeta.CachedStepItemData, Ins_StepItem_ComponentT.PartsList, oldDepth + 1, newDepth - 1);
             }
         };
         Ins_PageDesign_PageView.onChangedSelectingComponent += HandleSelectingComponentChanged;
@@ -462,11 +462,11 @@ public class Ins_PageDesign_StepItem_PartList : MonoBehaviour
     {
         if (!(StepItemMeta == null))
         {
-            Ins_StepItemData ins_StepItemData = StepItemMeta.ContentsItemData as Ins_StepItemData;
+            Ins_StepItemData stepItemData = StepItemMeta.ContentsItemData as Ins_StepItemData;
             // Turning off both background and border hides the rounded rect as well as drawing it
             // clear.
-            m_RoundedRect_Background.UpdateTexture(m_Widget.width, m_Widget.height, ins_StepItemData.IsPartsListUseBackground ? ins_StepItemData.PartsListBgColor : Color.clear, ins_StepItemData.IsPartsListUseBorder ? (ins_StepItemData.PartsListBorderThickness * ComponentScale) : 0, ins_StepItemData.IsPartsListUseBorder ? ins_StepItemData.PartsListBorderColor : Color.clear, ins_StepItemData.PartsListBorderRadius * ComponentScale);
-            if (!ins_StepItemData.IsPartsListUseBackground && !ins_StepItemData.IsPartsListUseBorder)
+            m_RoundedRect_Background.UpdateTexture(m_Widget.width, m_Widget.height, stepItemData.IsPartsListUseBackground ? stepItemData.PartsListBgColor : Color.clear, stepItemData.IsPartsListUseBorder ? (stepItemData.PartsListBorderThickness * ComponentScale) : 0, stepItemData.IsPartsListUseBorder ? stepItemData.PartsListBorderColor : Color.clear, stepItemData.PartsListBorderRadius * ComponentScale);
+            if (!stepItemData.IsPartsListUseBackground && !stepItemData.IsPartsListUseBorder)
             {
                 m_RoundedRect_Background.gameObject.SetActive(false);
             }
@@ -481,15 +481,15 @@ public class Ins_PageDesign_StepItem_PartList : MonoBehaviour
     {
         if (!(StepItemMeta == null))
         {
-            Ins_StepItemData ins_StepItemData = StepItemMeta.ContentsItemData as Ins_StepItemData;
+            Ins_StepItemData stepItemData = StepItemMeta.ContentsItemData as Ins_StepItemData;
             int childCount = m_Container.childCount;
             for (int i = 0; i < childCount; i++)
             {
-                Ins_PageDesign_StepItem_PartItem component = m_Container.GetChild(i).GetComponent<Ins_PageDesign_StepItem_PartItem>();
-                if (!(component == null))
+                Ins_PageDesign_StepItem_PartItem partItem = m_Container.GetChild(i).GetComponent<Ins_PageDesign_StepItem_PartItem>();
+                if (!(partItem == null))
                 {
-                    component.SetFontStyle(ins_StepItemData.PartsListFontFamily, ins_StepItemData.PartsListFontStyle, ins_StepItemData.PartsListFontSize, ins_StepItemData.PartsListFontColor);
-                    component.UpdateFontStyle();
+                    partItem.SetFontStyle(stepItemData.PartsListFontFamily, stepItemData.PartsListFontStyle, stepItemData.PartsListFontSize, stepItemData.PartsListFontColor);
+                    partItem.UpdateFontStyle();
                 }
             }
         }
