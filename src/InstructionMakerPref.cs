@@ -229,17 +229,17 @@ public class InstructionMakerPref : KeyValuePreferences
 			}
 			Vector2 paperSize = Ins_InsData.Current.PageSetupData.GetPaperSize(Ins_StyleHelper.LengthUnitT.Pixels);
 			paperSize *= 8f;
-			float num = Math.Max(paperSize.x, paperSize.y);
+			float longSide = Math.Max(paperSize.x, paperSize.y);
 			// E.g. a 2000 px long side gives 16000; with a 16384 limit that fits and returns 4,
 			// with an 8192 limit the ratio is 0.512 and returns 2.
-			if (num > (float)SystemInfo.maxTextureSize)
+			if (longSide > SystemInfo.maxTextureSize)
 			{
-				float num2 = (float)SystemInfo.maxTextureSize / num;
-				if (num2 < 0.5f)
+				float fitRatio = SystemInfo.maxTextureSize / longSide;
+				if (fitRatio < 0.5f)
 				{
 					return 1;
 				}
-				if (num2 < 1f)
+				if (fitRatio < 1f)
 				{
 					return 2;
 				}
@@ -293,27 +293,27 @@ public class InstructionMakerPref : KeyValuePreferences
 		m_pageSetupPaperType = (Ins_PageSetupData.PaperT)GetPlayerPrefInt(InstructionMakerPrefType.PageSetupPaperType.ToString(), 5);
 		m_defaultLengthUnit = (Ins_StyleHelper.LengthUnitT)GetPlayerPrefInt(InstructionMakerPrefType.DefaultLengthUnit.ToString(), 2);
 		m_pageSetupIsPortrait = GetPlayerPrefBool(InstructionMakerPrefType.PageSetupOrientation.ToString(), defaultValue: false);
-		string playerPrefString = GetPlayerPrefString(InstructionMakerPrefType.PageSetupCustomSize.ToString());
+		string savedValue = GetPlayerPrefString(InstructionMakerPrefType.PageSetupCustomSize.ToString());
 		// Anything but exactly two parts, including an empty or missing value, falls back to the
 		// A4 size in mm; a non-numeric part throws out of the constructor.
-		string[] array = playerPrefString.Split(' ');
-		if (array.Length == 2)
+		string[] parts = savedValue.Split(' ');
+		if (parts.Length == 2)
 		{
 			// float.Parse uses the current culture, as does the interpolated write, so a value
 			// saved under one decimal separator may fail to parse under another.
-			m_pageSetupCustomSize = new Vector2(float.Parse(array[0]), float.Parse(array[1]));
+			m_pageSetupCustomSize = new Vector2(float.Parse(parts[0]), float.Parse(parts[1]));
 		}
 		else
 		{
 			m_pageSetupCustomSize = Ins_PageSetupData.PaperSizeTable_mm[Ins_PageSetupData.PaperT.A4];
 		}
 		m_pageSetupCustomSizeUnit = (Ins_StyleHelper.LengthUnitT)GetPlayerPrefInt(InstructionMakerPrefType.PageSetupCustomSizeUnit.ToString(), 1);
-		playerPrefString = GetPlayerPrefString(InstructionMakerPrefType.PageSetupMargins.ToString());
-		array = playerPrefString.Split(' ');
+		savedValue = GetPlayerPrefString(InstructionMakerPrefType.PageSetupMargins.ToString());
+		parts = savedValue.Split(' ');
 		// Needs all four margin parts; otherwise margins reset to zero.
-		if (array.Length == 4)
+		if (parts.Length == 4)
 		{
-			m_pageSetupMargins = new Vector4(float.Parse(array[0]), float.Parse(array[1]), float.Parse(array[2]), float.Parse(array[3]));
+			m_pageSetupMargins = new Vector4(float.Parse(parts[0]), float.Parse(parts[1]), float.Parse(parts[2]), float.Parse(parts[3]));
 		}
 		else
 		{
@@ -375,14 +375,14 @@ public class InstructionMakerPref : KeyValuePreferences
 	public string AddCustomLayout(string name, List<Vector4> rectRefs)
 	{
 		string newCustomLayoutId = GetNewCustomLayoutId();
-		Ins_CustomLayoutData ins_CustomLayoutData = new Ins_CustomLayoutData(newCustomLayoutId, name, rectRefs);
+		Ins_CustomLayoutData layoutData = new Ins_CustomLayoutData(newCustomLayoutId, name, rectRefs);
 		// Dictionary.Add throws on a duplicate id; GetNewCustomLayoutId avoids one.
 		m_customLayoutIdToName.Add(newCustomLayoutId, name);
-		m_customLayoutDataList.Add(ins_CustomLayoutData);
+		m_customLayoutDataList.Add(layoutData);
 		SetPlayerPrefString(InstructionMakerPrefType.CustomLayoutIdToName.ToString(), ToStringCustomLayoutIdToNameMap());
 		// The map is saved before the file, so a failed write leaves a map entry that
 		// LoadCustomLayouts drops next start because the file is missing.
-		WriteCustomLayoutToFile(ins_CustomLayoutData);
+		WriteCustomLayoutToFile(layoutData);
 		return newCustomLayoutId;
 	}
 
@@ -413,8 +413,7 @@ public class InstructionMakerPref : KeyValuePreferences
 	{
 		string customLayoutId = GetCustomLayoutId(name);
 		RemoveCustomLayout(customLayoutId);
-		string result = AddCustomLayout(name, rectList);
-		return result;
+		return AddCustomLayout(name, rectList);
 	}
 
 	public bool IsExistCustomLayoutName(string name)
@@ -424,30 +423,30 @@ public class InstructionMakerPref : KeyValuePreferences
 
 	public string GetNewCustomLayoutName(string prefix)
 	{
-		int num = 1;
-		string text;
+		int number = 1;
+		string candidate;
 		// Starts at "prefix 1" and counts up until the name is unused.
 		do
 		{
-			text = prefix + " " + num;
-			num++;
+			candidate = prefix + " " + number;
+			number++;
 		}
-		while (IsExistCustomLayoutName(text));
-		return text;
+		while (IsExistCustomLayoutName(candidate));
+		return candidate;
 	}
 
 	public string GetNewCustomLayoutId()
 	{
 		// Ids combine device id and UTC time to the second; two layouts made in the same second
 		// get "_1", "_2" suffixes.
-		string text = "Layout_" + SystemInfo.deviceUniqueIdentifier + "_" + DateTime.UtcNow.ToString("yyyyMMdd_HHmmss");
-		string text2 = text;
-		int num = 1;
-		while (m_customLayoutIdToName.ContainsKey(text2))
+		string baseId = "Layout_" + SystemInfo.deviceUniqueIdentifier + "_" + DateTime.UtcNow.ToString("yyyyMMdd_HHmmss");
+		string id = baseId;
+		int suffix = 1;
+		while (m_customLayoutIdToName.ContainsKey(id))
 		{
-			text2 = text + "_" + num++;
+			id = baseId + "_" + suffix++;
 		}
-		return text2;
+		return id;
 	}
 
 	public string AddCustomStyle(string name, Ins_StyleData customStyleData)
@@ -495,17 +494,16 @@ public class InstructionMakerPref : KeyValuePreferences
 		{
 			RemoveCustomStyle(customStyleId);
 		}
-		string result = AddCustomStyle(name, customStyleData);
-		return result;
+		return AddCustomStyle(name, customStyleData);
 	}
 
 	public string GetCustomStyleId(string name)
 	{
-		foreach (KeyValuePair<string, string> item in m_customStyleIdToName)
+		foreach (KeyValuePair<string, string> entry in m_customStyleIdToName)
 		{
-			if (item.Value.Equals(name))
+			if (entry.Value.Equals(name))
 			{
-				return item.Key;
+				return entry.Key;
 			}
 		}
 		return null;
@@ -521,11 +519,11 @@ public class InstructionMakerPref : KeyValuePreferences
 	/// </summary>
 	public bool IsExistCustomStyleName(string name)
 	{
-		string a = name.ToLower();
-		foreach (KeyValuePair<string, string> item in m_customStyleIdToName)
+		string lowerName = name.ToLower();
+		foreach (KeyValuePair<string, string> entry in m_customStyleIdToName)
 		{
-			string b = item.Value.ToLower();
-			if (a.Equals(b))
+			string lowerEntryName = entry.Value.ToLower();
+			if (lowerName.Equals(lowerEntryName))
 			{
 				return true;
 			}
@@ -535,62 +533,61 @@ public class InstructionMakerPref : KeyValuePreferences
 
 	public string GetNewCustomStyleId()
 	{
-		string text = "Style_" + SystemInfo.deviceUniqueIdentifier + "_" + DateTime.UtcNow.ToString("yyyyMMdd_HHmmss");
-		string text2 = text;
+		string baseId = "Style_" + SystemInfo.deviceUniqueIdentifier + "_" + DateTime.UtcNow.ToString("yyyyMMdd_HHmmss");
+		string id = baseId;
 		// Style suffixes start at 2, unlike layout ids which start at 1.
-		int num = 2;
-		while (m_customStyleIdToName.ContainsKey(text2))
+		int suffix = 2;
+		while (m_customStyleIdToName.ContainsKey(id))
 		{
-			text2 = text + "_" + num;
-			num++;
+			id = baseId + "_" + suffix;
+			suffix++;
 		}
-		return text2;
+		return id;
 	}
 
 	private string ToStringCustomLayoutIdToNameMap()
 	{
-		string text = string.Empty;
+		string lines = string.Empty;
 		for (int i = 0; i < m_customLayoutDataList.Count; i++)
 		{
 			// One "id<TAB>name" line per layout; the loader splits on the first tab only, so names
 			// may contain tabs but not newlines.
-			text = text + m_customLayoutDataList[i].id + "\t" + m_customLayoutDataList[i].name + "\n";
+			lines = lines + m_customLayoutDataList[i].id + "\t" + m_customLayoutDataList[i].name + "\n";
 		}
-		return text;
+		return lines;
 	}
 
-	private void LoadCustomLayouts(string str)
+	private void LoadCustomLayouts(string savedMap)
 	{
-		string[] array = str.Split('\n');
-		if (array.Length < 1)
+		string[] lines = savedMap.Split('\n');
+		if (lines.Length < 1)
 		{
 			return;
 		}
-		string[] array2 = array;
-		foreach (string text in array2)
+		foreach (string line in lines)
 		{
-			if (text.Length == 0)
+			if (line.Length == 0)
 			{
 				continue;
 			}
 			try
 			{
-				string[] array3 = text.Split(new char[1]
+				string[] fields = line.Split(new char[1]
 				{
 					'\t'
 				}, 2);
-				string key = array3[0];
-				string value = array3[1];
+				string key = fields[0];
+				string value = fields[1];
 				string path = StudioPathInfoManager.InstructionCustomLayoutDirectory + key;
 				if (File.Exists(path))
 				{
-					Ins_CustomLayoutData ins_CustomLayoutData = new Ins_CustomLayoutData(File.ReadAllBytes(path));
+					Ins_CustomLayoutData layoutData = new Ins_CustomLayoutData(File.ReadAllBytes(path));
 					// A layout whose name is already loaded is skipped, so the first entry with a
 					// given name wins.
-					if (!string.IsNullOrEmpty(ins_CustomLayoutData.id) && !IsExistCustomLayoutName(ins_CustomLayoutData.name))
+					if (!string.IsNullOrEmpty(layoutData.id) && !IsExistCustomLayoutName(layoutData.name))
 					{
 						m_customLayoutIdToName.Add(key, value);
-						m_customLayoutDataList.Add(ins_CustomLayoutData);
+						m_customLayoutDataList.Add(layoutData);
 					}
 				}
 			}
@@ -602,48 +599,47 @@ public class InstructionMakerPref : KeyValuePreferences
 
 	private string ToStringCustomStyleIdToNameMap()
 	{
-		string text = string.Empty;
-		foreach (KeyValuePair<string, string> item in m_customStyleIdToName)
+		string lines = string.Empty;
+		foreach (KeyValuePair<string, string> entry in m_customStyleIdToName)
 		{
-			string text2 = item.Value;
 			// The built-in default style is always added at load, so it is left out of the saved
 			// map.
-			if (!text2.Equals(Ins_StyleData.INS_STYLEDATA_STYLE_NAME_DEFAULT))
+			if (!entry.Value.Equals(Ins_StyleData.INS_STYLEDATA_STYLE_NAME_DEFAULT))
 			{
-				text = text + item.Key + "\t" + item.Value + "\n";
+				lines = lines + entry.Key + "\t" + entry.Value + "\n";
 			}
 		}
-		return text;
+		return lines;
 	}
 
-	public void LoadCustomStyleNames(string str)
+	public void LoadCustomStyleNames(string savedMap)
 	{
 		string defaultStyleId = Ins_StyleData.GetDefaultStyleId();
 		// Added first so a saved entry or file with the default name can never take its place.
 		m_customStyleIdToName.Add(defaultStyleId, Ins_StyleData.INS_STYLEDATA_STYLE_NAME_DEFAULT);
-		string[] array = str.Split('\n');
-		foreach (string text in array)
+		string[] lines = savedMap.Split('\n');
+		foreach (string line in lines)
 		{
-			if (text.Length == 0)
+			if (line.Length == 0)
 			{
 				continue;
 			}
 			try
 			{
-				string[] array2 = text.Split(new char[1]
+				string[] fields = line.Split(new char[1]
 				{
 					'\t'
 				}, 2);
-				string text2 = array2[0];
-				string text3 = array2[1];
-				if (text3.Equals(Ins_StyleData.INS_STYLEDATA_STYLE_NAME_DEFAULT))
+				string id = fields[0];
+				string name = fields[1];
+				if (name.Equals(Ins_StyleData.INS_STYLEDATA_STYLE_NAME_DEFAULT))
 				{
 					continue;
 				}
-				string path = StudioPathInfoManager.InstructionCustomStyleDirectory + text2;
+				string path = StudioPathInfoManager.InstructionCustomStyleDirectory + id;
 				if (File.Exists(path))
 				{
-					m_customStyleIdToName.Add(text2, text3);
+					m_customStyleIdToName.Add(id, name);
 				}
 			}
 			catch
@@ -656,11 +652,10 @@ public class InstructionMakerPref : KeyValuePreferences
 			return;
 		}
 		string[] files = Directory.GetFiles(StudioPathInfoManager.InstructionCustomStyleDirectory);
-		bool flag = false;
-		string[] array3 = files;
-		foreach (string text4 in array3)
+		bool isAnyAdopted = false;
+		foreach (string filePath in files)
 		{
-			string fileName = Path.GetFileName(text4);
+			string fileName = Path.GetFileName(filePath);
 			if (m_customStyleIdToName.ContainsKey(fileName))
 			{
 				continue;
@@ -668,45 +663,45 @@ public class InstructionMakerPref : KeyValuePreferences
 			try
 			{
 				XmlDocument xmlDocument = new XmlDocument();
-				xmlDocument.Load(text4);
+				xmlDocument.Load(filePath);
 				XmlNodeList elementsByTagName = xmlDocument.GetElementsByTagName("GlobalStyle");
 				if (elementsByTagName.Count != 1)
 				{
 					continue;
 				}
 				XmlElement xmlElement = elementsByTagName.Item(0) as XmlElement;
-				string attribute = xmlElement.GetAttribute("ID");
-				string text5 = xmlElement.GetAttribute("Name");
-				if (text5.Length == 0)
+				string storedId = xmlElement.GetAttribute("ID");
+				string styleName = xmlElement.GetAttribute("Name");
+				if (styleName.Length == 0)
 				{
-					text5 = Ins_StyleData.INS_STYLEDATA_STYLE_NAME_UNTITLED;
+					styleName = Ins_StyleData.INS_STYLEDATA_STYLE_NAME_UNTITLED;
 				}
-				string text6 = text5;
-				int num = 2;
+				string uniqueName = styleName;
+				int suffix = 2;
 				// Makes the name unique ignoring case, e.g. "Blue" taken gives "Blue (2)", then
 				// "Blue (3)".
-				while (IsExistCustomStyleName(text6))
+				while (IsExistCustomStyleName(uniqueName))
 				{
-					text6 = text5 + " (" + num + ")";
-					num++;
+					uniqueName = styleName + " (" + suffix + ")";
+					suffix++;
 				}
 				// The file is rewritten so its ID matches its file name and its Name matches the
 				// unique name it is registered under.
-				if (!text5.Equals(text6) || !attribute.Equals(fileName))
+				if (!styleName.Equals(uniqueName) || !storedId.Equals(fileName))
 				{
 					xmlElement.SetAttribute("ID", fileName);
-					xmlElement.SetAttribute("Name", text6);
-					xmlDocument.Save(text4);
+					xmlElement.SetAttribute("Name", uniqueName);
+					xmlDocument.Save(filePath);
 				}
-				m_customStyleIdToName.Add(fileName, text6);
-				flag = true;
+				m_customStyleIdToName.Add(fileName, uniqueName);
+				isAnyAdopted = true;
 			}
 			catch
 			{
 			}
 		}
 		// Saves the map only when files were adopted.
-		if (flag)
+		if (isAnyAdopted)
 		{
 			SetPlayerPrefString(InstructionMakerPrefType.CustomStyleIdToName.ToString(), ToStringCustomStyleIdToNameMap());
 		}
@@ -716,10 +711,9 @@ public class InstructionMakerPref : KeyValuePreferences
 	{
 		try
 		{
-			string key = styleId;
 			if (m_customStyleIdToName.TryGetValue(styleId, out var styleName))
 			{
-				string path = StudioPathInfoManager.InstructionCustomStyleDirectory + key;
+				string path = StudioPathInfoManager.InstructionCustomStyleDirectory + styleId;
 				if (File.Exists(path))
 				{
 					return new Ins_StyleData(File.ReadAllBytes(path));
