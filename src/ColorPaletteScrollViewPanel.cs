@@ -63,112 +63,111 @@ public class ColorPaletteScrollViewPanel : MonoBehaviour
 		{
 			this.lastSearchResult.Clear();
 		}
-		Dictionary<StudioColor.ColorFamilyT, List<StudioColor>> dictionary = ColorLibrary.Instance.ColorFamilyDic;
+		Dictionary<StudioColor.ColorFamilyT, List<StudioColor>> colorFamilyDic = ColorLibrary.Instance.ColorFamilyDic;
 		// Distinct models of the selected parts, gathered only when unavailable colours are
 		// hidden; with nothing selected it stays empty and every colour passes the availability
 		// test.
-		List<LDrawModel> list = new List<LDrawModel>();
+		List<LDrawModel> selectedModels = new List<LDrawModel>();
 		if (Preferences.Instance.BelleMexConfig.IsHideUnAvailableColor)
 		{
-			using (List<LDrawPart>.Enumerator enumerator = SelectionManager.Instance.SelectingList.GetEnumerator())
+			using (List<LDrawPart>.Enumerator partEnumerator = SelectionManager.Instance.SelectingList.GetEnumerator())
 			{
-				while (enumerator.MoveNext())
+				while (partEnumerator.MoveNext())
 				{
-					LDrawPart current = enumerator.Current;
-					if (current.Model != null)
+					LDrawPart part = partEnumerator.Current;
+					if (part.Model != null)
 					{
-						if (!list.Contains(current.Model))
+						if (!selectedModels.Contains(part.Model))
 						{
-							list.Add(current.Model);
+							selectedModels.Add(part.Model);
 						}
 					}
 				}
 			}
 		}
-		string[] array = null;
+		string[] filterWords = null;
 		if (!string.IsNullOrEmpty(filterText))
 		{
 			// Splitting on single spaces yields empty words for doubled spaces; those are skipped
 			// below, so "red  brick" acts as "red" and "brick".
-			array = filterText.Split(new char[]
+			filterWords = filterText.Split(new char[]
 			{
 				' '
 			});
 		}
-		foreach (StudioColor.ColorFamilyT current2 in dictionary.Keys)
+		foreach (StudioColor.ColorFamilyT family in colorFamilyDic.Keys)
 		{
-			foreach (StudioColor current3 in dictionary[current2])
+			foreach (StudioColor color in colorFamilyDic[family])
 			{
-				if (array != null)
+				if (filterWords != null)
 				{
-					bool flag = true;
-					string[] array2 = array;
-					for (int i = 0; i < array2.Length; i++)
+					bool matchesAllWords = true;
+					for (int i = 0; i < filterWords.Length; i++)
 					{
-						string text = array2[i];
-						if (!string.IsNullOrEmpty(text))
+						string word = filterWords[i];
+						if (!string.IsNullOrEmpty(word))
 						{
 							// A word passes if it matches the colour name; otherwise it must match
 							// both the category nickname (when set) and the category name. Every
 							// word must pass.
-							if (!current3.ColorName.ToLower().Contains(text.ToLower()))
+							if (!color.ColorName.ToLower().Contains(word.ToLower()))
 							{
-								if ((!string.IsNullOrEmpty(current3.CategoryNickName) && !current3.CategoryNickName.ToLower().Contains(text.ToLower())) || !current3.CategoryName.ToLower().Contains(text.ToLower()))
+								if ((!string.IsNullOrEmpty(color.CategoryNickName) && !color.CategoryNickName.ToLower().Contains(word.ToLower())) || !color.CategoryName.ToLower().Contains(word.ToLower()))
 								{
-									flag = false;
+									matchesAllWords = false;
 								}
 							}
 						}
 					}
-					if (!flag)
+					if (!matchesAllWords)
 					{
 						continue;
 					}
 				}
 				if (Preferences.Instance.BelleMexConfig.IsHideUnAvailableColor)
 				{
-					bool flag2 = true;
-					using (List<LDrawModel>.Enumerator enumerator3 = list.GetEnumerator())
+					bool isAvailable = true;
+					using (List<LDrawModel>.Enumerator modelEnumerator = selectedModels.GetEnumerator())
 					{
-						while (enumerator3.MoveNext())
+						while (modelEnumerator.MoveNext())
 						{
-							LDrawModel current4 = enumerator3.Current;
+							LDrawModel model = modelEnumerator.Current;
 							// User-level submodels are ignored; any other model without a BL item,
 							// meta info or this colour's colour info hides the colour.
-							if (!current4.IsUserLevelSubModel)
+							if (!model.IsUserLevelSubModel)
 							{
-								if (!current4.IsBLItem)
+								if (!model.IsBLItem)
 								{
-									flag2 = false;
+									isAvailable = false;
 									break;
 								}
-								if (BLBrickMetaInfoManager.Instacne.getBrickMetaInfo(current4.ModelName) == null)
+								if (BLBrickMetaInfoManager.Instacne.getBrickMetaInfo(model.ModelName) == null)
 								{
 									// Meta info is not loaded yet: subscribe so that its arrival
 									// clears isNeedRedraw and Update redraws. Each redraw that
 									// still finds it missing adds another subscription.
-									EventDelegate.Add(current4.onMetaInfoModified, new EventDelegate.Callback(this.OnHandleMetaInfoUpdated));
-									flag2 = false;
+									EventDelegate.Add(model.onMetaInfoModified, new EventDelegate.Callback(this.OnHandleMetaInfoUpdated));
+									isAvailable = false;
 									break;
 								}
-								if (BLBrickMetaInfoManager.Instacne.getBLBrickColorInfo(current4.ModelName, ColorLibrary.Instance.GetBLColorIdFromLDrawId(current3.LDrawColorCode)) == null)
+								if (BLBrickMetaInfoManager.Instacne.getBLBrickColorInfo(model.ModelName, ColorLibrary.Instance.GetBLColorIdFromLDrawId(color.LDrawColorCode)) == null)
 								{
-									flag2 = false;
+									isAvailable = false;
 									break;
 								}
 							}
 						}
 					}
-					if (!flag2)
+					if (!isAvailable)
 					{
 						continue;
 					}
 				}
-				if (!this.lastSearchResult.ContainsKey(current2))
+				if (!this.lastSearchResult.ContainsKey(family))
 				{
-					this.lastSearchResult.Add(current2, new List<StudioColor>());
+					this.lastSearchResult.Add(family, new List<StudioColor>());
 				}
-				this.lastSearchResult[current2].Add(current3);
+				this.lastSearchResult[family].Add(color);
 			}
 		}
 		// Only the first family child is drawn after the search, so a search always lands on that
@@ -176,12 +175,12 @@ public class ColorPaletteScrollViewPanel : MonoBehaviour
 		this.drawColorFamilies(this.lastSearchResult);
 		List<Transform> childList = this.flowLayout_colorFamilies.GetChildList();
 		ColorPalette_ColorFamily colorFamily = null;
-		using (List<Transform>.Enumerator enumerator4 = childList.GetEnumerator())
+		using (List<Transform>.Enumerator childEnumerator = childList.GetEnumerator())
 		{
-			if (enumerator4.MoveNext())
+			if (childEnumerator.MoveNext())
 			{
-				Transform current5 = enumerator4.Current;
-				colorFamily = current5.GetComponent<ColorPalette_ColorFamily>();
+				Transform firstChild = childEnumerator.Current;
+				colorFamily = firstChild.GetComponent<ColorPalette_ColorFamily>();
 			}
 		}
 		this.drawColorTile(colorFamily, this.lastSearchResult);
@@ -199,19 +198,19 @@ public class ColorPaletteScrollViewPanel : MonoBehaviour
 	{
 		this.updateTileSet_Price.Clear();
 		List<Transform> childList = this.flowLayout_colorTiles.GetChildList();
-		foreach (Transform current in childList)
+		foreach (Transform child in childList)
 		{
-			current.SetParent(ColorFinder.current.TempTrForHide);
+			child.SetParent(ColorFinder.current.TempTrForHide);
 		}
 		if (colorFamily == null)
 		{
 			return;
 		}
-		List<StudioColor> list = searchResult[colorFamily.LDrawColorFamily];
-		GameObject gameObject = null;
-		string text = null;
+		List<StudioColor> colors = searchResult[colorFamily.LDrawColorFamily];
+		GameObject containerGO = null;
+		string lastCategoryName = null;
 		ColorTileContainerWidget colorTileContainerWidget = null;
-		List<ColorTileContainerWidget> list2 = new List<ColorTileContainerWidget>();
+		List<ColorTileContainerWidget> shownContainers = new List<ColorTileContainerWidget>();
 		if (ColorPaletteScrollViewPanel.ColorContainerPrefab == null)
 		{
 			ColorPaletteScrollViewPanel.ColorContainerPrefab = (Resources.Load("ColorTileContainerPrefab") as GameObject);
@@ -220,131 +219,131 @@ public class ColorPaletteScrollViewPanel : MonoBehaviour
 		{
 			ColorPaletteScrollViewPanel.ColorTilePrefab = (Resources.Load("ColorTile") as GameObject);
 		}
-		foreach (StudioColor current2 in list)
+		foreach (StudioColor color in colors)
 		{
 			// A new container starts whenever the category changes between neighbouring colours.
 			// If colours of one category are not adjacent, its container is fetched again and its
 			// earlier tiles are parked, so only the last run of that category stays shown.
-			string text2 = string.IsNullOrEmpty(current2.CategoryNickName) ? current2.CategoryName : current2.CategoryNickName;
-			if (text != text2)
+			string categoryName = string.IsNullOrEmpty(color.CategoryNickName) ? color.CategoryName : color.CategoryNickName;
+			if (lastCategoryName != categoryName)
 			{
-				text = text2;
-				if (this.colorCategoryNameToCotainerGODic.TryGetValue(text2, out gameObject))
+				lastCategoryName = categoryName;
+				if (this.colorCategoryNameToCotainerGODic.TryGetValue(categoryName, out containerGO))
 				{
-					gameObject.transform.SetParent(this.flowLayout_colorTiles.transform);
-					colorTileContainerWidget = gameObject.GetComponent<ColorTileContainerWidget>();
-					foreach (Transform current3 in colorTileContainerWidget.getChildList())
+					containerGO.transform.SetParent(this.flowLayout_colorTiles.transform);
+					colorTileContainerWidget = containerGO.GetComponent<ColorTileContainerWidget>();
+					foreach (Transform tile in colorTileContainerWidget.getChildList())
 					{
-						current3.SetParent(ColorFinder.current.TempTrForHide);
+						tile.SetParent(ColorFinder.current.TempTrForHide);
 					}
 				}
 				else
 				{
-					gameObject = UnityEngine.Object.Instantiate<GameObject>(ColorPaletteScrollViewPanel.ColorContainerPrefab);
-					gameObject.transform.SetParent(this.flowLayout_colorTiles.transform);
-					gameObject.transform.localScale = Vector3.one;
-					gameObject.name = text2;
-					colorTileContainerWidget = gameObject.GetComponent<ColorTileContainerWidget>();
+					containerGO = UnityEngine.Object.Instantiate<GameObject>(ColorPaletteScrollViewPanel.ColorContainerPrefab);
+					containerGO.transform.SetParent(this.flowLayout_colorTiles.transform);
+					containerGO.transform.localScale = Vector3.one;
+					containerGO.name = categoryName;
+					colorTileContainerWidget = containerGO.GetComponent<ColorTileContainerWidget>();
 					// The title is shown with "Colours" changed to "Colors"; the cache key and
 					// object name keep the raw category text, and the custom sort looks up the
 					// category index by that name.
-					colorTileContainerWidget.setTitle(text2.Replace("Colours", "Colors"));
+					colorTileContainerWidget.setTitle(categoryName.Replace("Colours", "Colors"));
 					colorTileContainerWidget.onResizeWidget = new ColorTileContainerWidget.VoidDelegator(this.UpdateFlowLayout);
-					BoxCollider[] componentsInChildren = gameObject.GetComponent<CollapsableWidget>().goTitle.GetComponentsInChildren<BoxCollider>();
-					for (int i = 0; i < componentsInChildren.Length; i++)
+					BoxCollider[] titleColliders = containerGO.GetComponent<CollapsableWidget>().goTitle.GetComponentsInChildren<BoxCollider>();
+					for (int i = 0; i < titleColliders.Length; i++)
 					{
-						BoxCollider boxCollider = componentsInChildren[i];
+						BoxCollider boxCollider = titleColliders[i];
 						// Title colliders take the panel's tag, like the tiles below.
 						boxCollider.tag = base.gameObject.tag;
 					}
-					UIWidget component = gameObject.GetComponent<UIWidget>();
-					component.leftAnchor.target = this.flowLayout_colorTiles.transform.parent;
-					component.rightAnchor.target = this.flowLayout_colorTiles.transform.parent;
-					component.leftAnchor.absolute = 0;
-					component.rightAnchor.absolute = 0;
-					component.topAnchor.absolute = 0;
-					component.bottomAnchor.absolute = 0;
-					this.colorCategoryNameToCotainerGODic.Add(text2, gameObject);
+					UIWidget containerUIWidget = containerGO.GetComponent<UIWidget>();
+					containerUIWidget.leftAnchor.target = this.flowLayout_colorTiles.transform.parent;
+					containerUIWidget.rightAnchor.target = this.flowLayout_colorTiles.transform.parent;
+					containerUIWidget.leftAnchor.absolute = 0;
+					containerUIWidget.rightAnchor.absolute = 0;
+					containerUIWidget.topAnchor.absolute = 0;
+					containerUIWidget.bottomAnchor.absolute = 0;
+					this.colorCategoryNameToCotainerGODic.Add(categoryName, containerGO);
 				}
-				list2.Add(colorTileContainerWidget);
+				shownContainers.Add(colorTileContainerWidget);
 			}
-			GameObject gameObject2;
-			if (this.colorCodeToColorTileGODic.TryGetValue(current2.LDrawColorCode, out gameObject2))
+			GameObject tileGO;
+			if (this.colorCodeToColorTileGODic.TryGetValue(color.LDrawColorCode, out tileGO))
 			{
-				colorTileContainerWidget.addTileGO(gameObject2);
+				colorTileContainerWidget.addTileGO(tileGO);
 			}
 			else
 			{
-				gameObject2 = UnityEngine.Object.Instantiate<GameObject>(ColorPaletteScrollViewPanel.ColorTilePrefab);
-				gameObject2.name = string.Empty + current2.LDrawColorCode;
-				gameObject2.tag = base.gameObject.tag;
-				UIWidget component2 = gameObject2.GetComponent<UIWidget>();
+				tileGO = UnityEngine.Object.Instantiate<GameObject>(ColorPaletteScrollViewPanel.ColorTilePrefab);
+				tileGO.name = string.Empty + color.LDrawColorCode;
+				tileGO.tag = base.gameObject.tag;
+				UIWidget tileUIWidget = tileGO.GetComponent<UIWidget>();
 				// A tile anchors to the container it was first created in. A cached tile keeps
 				// those anchors even when it is later added to another container.
-				component2.leftAnchor.target = gameObject.transform;
-				component2.rightAnchor.target = gameObject.transform;
-				component2.leftAnchor.absolute = 0;
-				component2.rightAnchor.absolute = 0;
-				UISprite component3 = gameObject2.transform.Find("Tile").GetComponent<UISprite>();
-				component3.depth = 2;
-				UILabel component4 = gameObject2.transform.Find("Text").GetComponent<UILabel>();
-				component4.text = current2.ColorName;
-				component4.depth = 3;
-				gameObject2.GetComponent<ColorTile>().LDrawColorCode = current2.LDrawColorCode;
-				gameObject2.GetComponent<ColorTile>().onHover += new ColorTile.BoolIntDelegate(this.OnColorHover);
-				UIEventListener component5 = gameObject2.GetComponent<UIEventListener>();
-				component5.onSelect = new UIEventListener.BoolDelegate(this.OnColorSelected);
-				colorTileContainerWidget.addTileGO(gameObject2);
-				this.colorCodeToColorTileGODic.Add(current2.LDrawColorCode, gameObject2);
+				tileUIWidget.leftAnchor.target = containerGO.transform;
+				tileUIWidget.rightAnchor.target = containerGO.transform;
+				tileUIWidget.leftAnchor.absolute = 0;
+				tileUIWidget.rightAnchor.absolute = 0;
+				UISprite tileSprite = tileGO.transform.Find("Tile").GetComponent<UISprite>();
+				tileSprite.depth = 2;
+				UILabel tileLabel = tileGO.transform.Find("Text").GetComponent<UILabel>();
+				tileLabel.text = color.ColorName;
+				tileLabel.depth = 3;
+				tileGO.GetComponent<ColorTile>().LDrawColorCode = color.LDrawColorCode;
+				tileGO.GetComponent<ColorTile>().onHover += new ColorTile.BoolIntDelegate(this.OnColorHover);
+				UIEventListener tileListener = tileGO.GetComponent<UIEventListener>();
+				tileListener.onSelect = new UIEventListener.BoolDelegate(this.OnColorSelected);
+				colorTileContainerWidget.addTileGO(tileGO);
+				this.colorCodeToColorTileGODic.Add(color.LDrawColorCode, tileGO);
 			}
-			ColorTile component6 = gameObject2.GetComponent<ColorTile>();
+			ColorTile colorTile = tileGO.GetComponent<ColorTile>();
 			// Price text is cleared on every draw, so a stale price from another selection never
 			// shows in the tooltip.
-			component6.PriceStr = null;
+			colorTile.PriceStr = null;
 			if (Preferences.Instance.BelleMexConfig.IsHideUnAvailableColor)
 			{
 				// "-" stays as the sub-text whenever the selection is not a single BL part or its
 				// price is not yet known.
-				string text3 = "-";
+				string priceMarks = "-";
 				if (SelectionManager.Instance.SelectingCount == 1)
 				{
 					if (SelectionManager.Instance.SelectingList[0].Model != null && SelectionManager.Instance.SelectingList[0].Model.IsBLItem)
 					{
-						BLBrickPriceInfo bLBrickPriceInfo = BLBrickMetaInfoManager.Instacne.getBLBrickPriceInfo(SelectionManager.Instance.SelectingList[0].Model.ModelName, current2.BLColorID);
-						if (bLBrickPriceInfo != null)
+						BLBrickPriceInfo priceInfo = BLBrickMetaInfoManager.Instacne.getBLBrickPriceInfo(SelectionManager.Instance.SelectingList[0].Model.ModelName, color.BLColorID);
+						if (priceInfo != null)
 						{
-							text3 = ColorLibrary.Instance.GetMarksForPrice((float)bLBrickPriceInfo.getPrice(Preferences.Instance.BelleMexConfig.PriceGuideIsUsingStock));
+							priceMarks = ColorLibrary.Instance.GetMarksForPrice((float)priceInfo.getPrice(Preferences.Instance.BelleMexConfig.PriceGuideIsUsingStock));
 							CurrencyInfo defaultCurrency = Preferences.Instance.BelleMexConfig.DefaultCurrency;
-							component6.PriceStr = string.Format("Price: {0:0.###} {1}", bLBrickPriceInfo.getPrice(Preferences.Instance.BelleMexConfig.PriceGuideIsUsingStock) * defaultCurrency.exRate, defaultCurrency.code);
+							colorTile.PriceStr = string.Format("Price: {0:0.###} {1}", priceInfo.getPrice(Preferences.Instance.BelleMexConfig.PriceGuideIsUsingStock) * defaultCurrency.exRate, defaultCurrency.code);
 						}
 						else
 						{
 							// The price is not loaded yet; Update keeps retrying this tile until
 							// it is found.
-							this.updateTileSet_Price.Add(component6);
+							this.updateTileSet_Price.Add(colorTile);
 						}
 					}
 				}
 				// Room is left on the right for the price-mark sub-label.
-				component6.m_Label_Text.rightAnchor.absolute = -32;
-				component6.m_Label_SubText.text = text3;
-				component6.m_Label_SubText.gameObject.SetActive(true);
+				colorTile.m_Label_Text.rightAnchor.absolute = -32;
+				colorTile.m_Label_SubText.text = priceMarks;
+				colorTile.m_Label_SubText.gameObject.SetActive(true);
 			}
 			else
 			{
-				component6.m_Label_Text.rightAnchor.absolute = 0;
-				component6.m_Label_SubText.gameObject.SetActive(false);
+				colorTile.m_Label_Text.rightAnchor.absolute = 0;
+				colorTile.m_Label_SubText.gameObject.SetActive(false);
 			}
-			component6.m_GO_CustomColor.SetActive(current2.IsCustomColor);
+			colorTile.m_GO_CustomColor.SetActive(color.IsCustomColor);
 		}
 		// Containers are laid out only after all their tiles are added, so each container's height
 		// comes from its full tile set.
-		using (List<ColorTileContainerWidget>.Enumerator enumerator5 = list2.GetEnumerator())
+		using (List<ColorTileContainerWidget>.Enumerator containerEnumerator = shownContainers.GetEnumerator())
 		{
-			while (enumerator5.MoveNext())
+			while (containerEnumerator.MoveNext())
 			{
-				ColorTileContainerWidget current4 = enumerator5.Current;
-				current4.UpdateFlowLayout();
+				ColorTileContainerWidget container = containerEnumerator.Current;
+				container.UpdateFlowLayout();
 			}
 		}
 		this.flowLayout_colorTiles.Reposition();
@@ -360,46 +359,46 @@ public class ColorPaletteScrollViewPanel : MonoBehaviour
 			this.getChildComponents();
 		}
 		List<Transform> childList = this.flowLayout_colorFamilies.GetChildList();
-		foreach (Transform current in childList)
+		foreach (Transform child in childList)
 		{
-			current.SetParent(ColorFinder.current.TempTrForHide);
+			child.SetParent(ColorFinder.current.TempTrForHide);
 		}
 		if (ColorPaletteScrollViewPanel.ColorFamilyPrefab == null)
 		{
 			ColorPaletteScrollViewPanel.ColorFamilyPrefab = (Resources.Load("ColorFamily") as GameObject);
 		}
-		foreach (StudioColor.ColorFamilyT current2 in searchResult.Keys)
+		foreach (StudioColor.ColorFamilyT family in searchResult.Keys)
 		{
-			GameObject gameObject;
-			if (this.colorFamilyTypeToGODic.TryGetValue(current2, out gameObject))
+			GameObject familyGO;
+			if (this.colorFamilyTypeToGODic.TryGetValue(family, out familyGO))
 			{
-				gameObject.transform.SetParent(this.flowLayout_colorFamilies.transform);
+				familyGO.transform.SetParent(this.flowLayout_colorFamilies.transform);
 			}
 			else
 			{
-				gameObject = UnityEngine.Object.Instantiate<GameObject>(ColorPaletteScrollViewPanel.ColorFamilyPrefab);
-				gameObject.transform.SetParent(this.flowLayout_colorFamilies.transform);
-				gameObject.transform.localScale = Vector3.one;
-				gameObject.tag = this.tag;
-				ColorPalette_ColorFamily component = gameObject.GetComponent<ColorPalette_ColorFamily>();
-				component.Text = string.Empty;
-				component.LDrawColorFamily = current2;
-				if (component.LDrawColorFamily == StudioColor.ColorFamilyT.All)
+				familyGO = UnityEngine.Object.Instantiate<GameObject>(ColorPaletteScrollViewPanel.ColorFamilyPrefab);
+				familyGO.transform.SetParent(this.flowLayout_colorFamilies.transform);
+				familyGO.transform.localScale = Vector3.one;
+				familyGO.tag = this.tag;
+				ColorPalette_ColorFamily familyButton = familyGO.GetComponent<ColorPalette_ColorFamily>();
+				familyButton.Text = string.Empty;
+				familyButton.LDrawColorFamily = family;
+				if (familyButton.LDrawColorFamily == StudioColor.ColorFamilyT.All)
 				{
-					component.Text = "All";
-					component.Color = Color.clear;
+					familyButton.Text = "All";
+					familyButton.Color = Color.clear;
 				}
-				else if (component.LDrawColorFamily == StudioColor.ColorFamilyT.Neutral)
+				else if (familyButton.LDrawColorFamily == StudioColor.ColorFamilyT.Neutral)
 				{
-					component.Color = Color.white;
-					component.SpriteName = "color-palette-bw";
+					familyButton.Color = Color.white;
+					familyButton.SpriteName = "color-palette-bw";
 				}
 				else
 				{
-					component.Color = ColorLibrary.Instance.GetColorForFamily(current2);
+					familyButton.Color = ColorLibrary.Instance.GetColorForFamily(family);
 				}
-				component.onSelected = new ColorPalette_ColorFamily.ColorFamilyDelegate(this.OnSelectingColorFamily);
-				this.colorFamilyTypeToGODic.Add(current2, gameObject);
+				familyButton.onSelected = new ColorPalette_ColorFamily.ColorFamilyDelegate(this.OnSelectingColorFamily);
+				this.colorFamilyTypeToGODic.Add(family, familyGO);
 			}
 		}
 		this.flowLayout_colorFamilies.repositionNow = true;
@@ -411,9 +410,9 @@ public class ColorPaletteScrollViewPanel : MonoBehaviour
 	/// </summary>
 	private int OnCustomSortForColorCategory(Transform a, Transform b)
 	{
-		int num = ColorLibrary.IndexOfCategoryName(a.name);
-		int num2 = ColorLibrary.IndexOfCategoryName(b.name);
-		return num - num2;
+		int indexA = ColorLibrary.IndexOfCategoryName(a.name);
+		int indexB = ColorLibrary.IndexOfCategoryName(b.name);
+		return indexA - indexB;
 	}
 	private void getChildComponents()
 	{
@@ -458,22 +457,22 @@ public class ColorPaletteScrollViewPanel : MonoBehaviour
 		// SelectingList[0], so a non-empty pending set expects a selection.
 		if (this.updateTileSet_Price.Count != 0)
 		{
-			HashSet<ColorTile> hashSet = new HashSet<ColorTile>();
-			foreach (ColorTile current in this.updateTileSet_Price)
+			HashSet<ColorTile> pricedTiles = new HashSet<ColorTile>();
+			foreach (ColorTile tile in this.updateTileSet_Price)
 			{
-				BLBrickPriceInfo bLBrickPriceInfo = BLBrickMetaInfoManager.Instacne.getBLBrickPriceInfo(SelectionManager.Instance.SelectingList[0].Model.ModelName, ColorLibrary.Instance.GetBLColorIdFromLDrawId(current.LDrawColorCode));
-				if (bLBrickPriceInfo != null)
+				BLBrickPriceInfo priceInfo = BLBrickMetaInfoManager.Instacne.getBLBrickPriceInfo(SelectionManager.Instance.SelectingList[0].Model.ModelName, ColorLibrary.Instance.GetBLColorIdFromLDrawId(tile.LDrawColorCode));
+				if (priceInfo != null)
 				{
-					string marksForPrice = ColorLibrary.Instance.GetMarksForPrice((float)bLBrickPriceInfo.getPrice(Preferences.Instance.BelleMexConfig.PriceGuideIsUsingStock));
+					string marksForPrice = ColorLibrary.Instance.GetMarksForPrice((float)priceInfo.getPrice(Preferences.Instance.BelleMexConfig.PriceGuideIsUsingStock));
 					CurrencyInfo defaultCurrency = Preferences.Instance.BelleMexConfig.DefaultCurrency;
-					current.PriceStr = string.Format("Price: {0:0.###} {1}", bLBrickPriceInfo.getPrice(Preferences.Instance.BelleMexConfig.PriceGuideIsUsingStock) * defaultCurrency.exRate, defaultCurrency.code);
-					current.m_Label_SubText.text = marksForPrice;
-					hashSet.Add(current);
+					tile.PriceStr = string.Format("Price: {0:0.###} {1}", priceInfo.getPrice(Preferences.Instance.BelleMexConfig.PriceGuideIsUsingStock) * defaultCurrency.exRate, defaultCurrency.code);
+					tile.m_Label_SubText.text = marksForPrice;
+					pricedTiles.Add(tile);
 				}
 			}
-			foreach (ColorTile current2 in hashSet)
+			foreach (ColorTile tile in pricedTiles)
 			{
-				this.updateTileSet_Price.Remove(current2);
+				this.updateTileSet_Price.Remove(tile);
 			}
 		}
 	}
@@ -484,13 +483,13 @@ public class ColorPaletteScrollViewPanel : MonoBehaviour
 			this.onHoverColor(isOver, colorCode);
 		}
 	}
-	private void OnColorSelected(GameObject obj, bool isSelected)
+	private void OnColorSelected(GameObject tileGO, bool isSelected)
 	{
 		if (isSelected)
 		{
 			if (this.onColorSelected != null)
 			{
-				this.onColorSelected(obj.GetComponent<ColorTile>());
+				this.onColorSelected(tileGO.GetComponent<ColorTile>());
 			}
 		}
 	}
