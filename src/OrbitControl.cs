@@ -167,7 +167,7 @@ public class OrbitControl : MonoBehaviour
 			break;
 		case CameraOrientationT.Top:
 			theta = 0f;
-			fai = 0f - (float)Math.PI / 2f;
+			fai = -(float)Math.PI / 2f;
 			break;
 		case CameraOrientationT.Bottom:
 			theta = 0f;
@@ -196,9 +196,9 @@ public class OrbitControl : MonoBehaviour
 		UICamera.onScroll -= OnScroll;
 	}
 
-	private void OnScroll(GameObject obj, float delta)
+	private void OnScroll(GameObject scrolledGO, float delta)
 	{
-		if (obj != parentGO)
+		if (scrolledGO != parentGO)
 		{
 			return;
 		}
@@ -207,16 +207,15 @@ public class OrbitControl : MonoBehaviour
 			// Mac scrolls are damped to 0.2 and never step less than 0.005. Elsewhere the step is
 			// proportional: delta 0.1 at distance 400 gives 360. A delta of 1 or more drives the
 			// distance to zero or below, and setTransform clamps that to ZOOM_DISTANCE_MIN.
-			float num = delta * 0.2f * zoomDistance;
-			num = ((num > 0f) ? Mathf.Max(num, 0.005f) : Mathf.Min(num, -0.005f));
+			float step = delta * 0.2f * zoomDistance;
+			step = ((step > 0f) ? Mathf.Max(step, 0.005f) : Mathf.Min(step, -0.005f));
 			// This writes the field directly, bypassing the ZoomDistance setter, so onChangeZoom
 			// is raised here by hand.
-			zoomDistance -= num;
+			zoomDistance -= step;
 		}
 		else
 		{
-			float num2 = delta * zoomDistance;
-			zoomDistance -= num2;
+			zoomDistance -= delta * zoomDistance;
 		}
 		setTransform();
 		if (onChangeZoom != null)
@@ -225,24 +224,24 @@ public class OrbitControl : MonoBehaviour
 		}
 	}
 
-	private void OnPress(GameObject obj, bool isPress)
+	private void OnPress(GameObject pressedGO, bool isPress)
 	{
-		if (obj != parentGO)
+		if (pressedGO != parentGO)
 		{
 			return;
 		}
-		GameObject gameObject = obj;
+		GameObject ancestorGO = pressedGO;
 		while (true)
 		{
-			if (gameObject == parentGO)
+			if (ancestorGO == parentGO)
 			{
 				isPressed = isPress;
 			}
 			else
 			{
-				if (!(gameObject.transform.parent == null))
+				if (!(ancestorGO.transform.parent == null))
 				{
-					gameObject = gameObject.transform.parent.gameObject;
+					ancestorGO = ancestorGO.transform.parent.gameObject;
 					continue;
 				}
 			}
@@ -279,8 +278,8 @@ public class OrbitControl : MonoBehaviour
 		{
 			return;
 		}
-		bool flag = false;
-		bool flag2 = false;
+		bool hasMoved = false;
+		bool hasRotated = false;
 		if ((Input.GetMouseButton(1) && !KeyboardShortCutManager.IsShift && !Input.GetKey(KeyCode.Space)) || (Input.GetMouseButton(0) && KeyboardShortCutManager.IsCtrl))
 		{
 			if (!isAllowRotation)
@@ -288,9 +287,9 @@ public class OrbitControl : MonoBehaviour
 				ProgressMsg.Show("The viewport rotation lock is on.", 0.3f);
 				return;
 			}
-			f0Dir = new Vector3(0f - delta.x, 0f - delta.y, 0f);
-			flag = true;
-			flag2 = true;
+			f0Dir = new Vector3(-delta.x, -delta.y, 0f);
+			hasMoved = true;
+			hasRotated = true;
 		}
 		else if (Input.GetMouseButton(2) || ((KeyboardShortCutManager.IsShift || Input.GetKey(KeyCode.Space)) && (Input.GetMouseButton(1) || Input.GetMouseButton(0))) || (isViewerMode && Input.GetMouseButton(0)))
 		{
@@ -298,16 +297,16 @@ public class OrbitControl : MonoBehaviour
 			{
 				return;
 			}
-			loc_x = (0f - delta.x) * panWeight * zoomDistance * 0.5f / 800f;
-			loc_y = (0f - delta.y) * panWeight * zoomDistance * 0.5f / 800f;
-			flag = true;
+			loc_x = -delta.x * panWeight * zoomDistance * 0.5f / 800f;
+			loc_y = -delta.y * panWeight * zoomDistance * 0.5f / 800f;
+			hasMoved = true;
 			if (onChangePan != null)
 			{
 				onChangePan();
 			}
 		}
 		setTransform();
-		if (flag2)
+		if (hasRotated)
 		{
 			if (onChangeRotation != null)
 			{
@@ -318,11 +317,11 @@ public class OrbitControl : MonoBehaviour
 				onChangeRotationByMouse();
 			}
 		}
-		if (onChangePosition != null && flag)
+		if (onChangePosition != null && hasMoved)
 		{
 			onChangePosition();
 		}
-		IsOnControlOrbitControl = flag;
+		IsOnControlOrbitControl = hasMoved;
 	}
 
 	private void LateUpdate()
@@ -423,29 +422,27 @@ public class OrbitControl : MonoBehaviour
 		// through the origin. The new zoomDistance is the camera's distance to that point.
 		if (zoomDistance < ZOOM_DISTANCE_MIN && isAllowMoveTargetPos)
 		{
-			Vector3 zero = Vector3.zero;
 			Ray ray = new Ray(base.transform.position, (targetPos - base.transform.position).normalized);
 			RaycastHit hitInfo;
 			if (Physics.Raycast(ray, out hitInfo, float.PositiveInfinity, 1 << LayerMask.NameToLayer("GameWorld") | (1 << LayerMask.NameToLayer("Default")) | (1 << LayerMask.NameToLayer("Ignore Raycast"))))
 			{
-				zero = hitInfo.point;
-				targetPos = zero;
+				targetPos = hitInfo.point;
 				zoomDistance = (base.transform.position - targetPos).magnitude;
 			}
 			else
 			{
-				Vector3 vector = base.transform.position + (targetPos - base.transform.position).normalized * 500000f;
-				bool flag;
-				Vector3 vector2 = Viewport_BrickControl.lineToPlaneIntersection(Vector3.zero, Vector3.down, base.transform.position, vector, out flag);
+				Vector3 farPoint = base.transform.position + (targetPos - base.transform.position).normalized * 500000f;
+				bool isIntersecting;
+				Vector3 groundPoint = Viewport_BrickControl.lineToPlaneIntersection(Vector3.zero, Vector3.down, base.transform.position, farPoint, out isIntersecting);
 				// A result equal to the far end point, or one landing within ZOOM_DISTANCE_MIN of
 				// the current target, keeps the target and holds zoom at the minimum.
-				if (vector2 == vector || (vector2 - targetPos).magnitude < ZOOM_DISTANCE_MIN)
+				if (groundPoint == farPoint || (groundPoint - targetPos).magnitude < ZOOM_DISTANCE_MIN)
 				{
 					zoomDistance = ZOOM_DISTANCE_MIN;
 				}
 				else
 				{
-					targetPos = vector2;
+					targetPos = groundPoint;
 					zoomDistance = (base.transform.position - targetPos).magnitude;
 				}
 			}
@@ -466,28 +463,28 @@ public class OrbitControl : MonoBehaviour
 		// The pan offset uses the camera's up and right axes from before this call repositions it,
 		// so panning follows screen directions.
 		Vector3 up = base.transform.up;
-		Vector3 vector3 = loc_y * up + loc_x * base.transform.right;
-		targetPos += vector3;
+		Vector3 panOffset = loc_y * up + loc_x * base.transform.right;
+		targetPos += panOffset;
 		// For any orientation other than the enum's zero value, the camera sits a fixed 25000
 		// units from the target and zoomDistance does not move it.
 		base.transform.position = targetPos + ((prevOrientation != 0) ? 25000f : zoomDistance) * Vector3.forward;
 		base.transform.rotation = default(Quaternion);
-		base.transform.RotateAround(targetPos, Vector3.up, theta * 57.29578f);
-		base.transform.RotateAround(targetPos, base.transform.right, (0f - fai) * 57.29578f);
-		Vector3 up2 = Vector3.up;
-		int num = (int)Math.Truncate(fai / ((float)Math.PI * 2f));
-		float num2 = fai - (float)num * ((float)Math.PI * 2f);
+		base.transform.RotateAround(targetPos, Vector3.up, theta * Mathf.Rad2Deg);
+		base.transform.RotateAround(targetPos, base.transform.right, -fai * Mathf.Rad2Deg);
+		Vector3 lookUp = Vector3.up;
+		int turns = (int)Math.Truncate(fai / ((float)Math.PI * 2f));
+		float wrappedFai = fai - (float)turns * ((float)Math.PI * 2f);
 		// Looking straight down or up makes LookAt's world-up degenerate, so up is taken from the
 		// heading theta instead.
-		if (Vertex.FastApproximately(num2, (float)(-Math.PI / 2.0), 1E-05f) || Vertex.FastApproximately(num2, (float)Math.PI * 3f, 1E-05f))
+		if (Vertex.FastApproximately(wrappedFai, (float)(-Math.PI / 2.0), 1E-05f) || Vertex.FastApproximately(wrappedFai, (float)Math.PI * 3f, 1E-05f))
 		{
-			up2 = Quaternion.Euler(0f, theta * 57.29578f, 0f) * new Vector3(0f, 0f, -1f);
+			lookUp = Quaternion.Euler(0f, theta * Mathf.Rad2Deg, 0f) * new Vector3(0f, 0f, -1f);
 		}
-		else if (Vertex.FastApproximately(num2, (float)Math.PI / 2f, 1E-05f) || Vertex.FastApproximately(num2, -(float)Math.PI * 3f, 1E-05f))
+		else if (Vertex.FastApproximately(wrappedFai, (float)Math.PI / 2f, 1E-05f) || Vertex.FastApproximately(wrappedFai, -(float)Math.PI * 3f, 1E-05f))
 		{
-			up2 = Quaternion.Euler(0f, theta * 57.29578f, 0f) * new Vector3(0f, 0f, 1f);
+			lookUp = Quaternion.Euler(0f, theta * Mathf.Rad2Deg, 0f) * new Vector3(0f, 0f, 1f);
 		}
-		base.transform.LookAt(targetPos, up2);
+		base.transform.LookAt(targetPos, lookUp);
 		if (!m_isInverted)
 		{
 			base.transform.RotateAround(targetPos, base.transform.forward, 180f);
