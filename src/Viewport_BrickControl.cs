@@ -1482,7 +1482,7 @@ public class Viewport_BrickControl : MonoBehaviour
         // use ray to get mousepos's closet pos. 
         if (orbitControl.fai == 0)
         {
-            float xInRadianAngle = orbitControl.theta * 57.29578F / 90f % 2;
+            float xInRadianAngle = orbitControl.theta * Mathf.Rad2Deg / 90f % 2;
             bool isSpecialAngleForOthogonal = false;
             if (xInRadianAngle.FastApproximately(0, 0.001f))
             {
