@@ -1482,15 +1482,15 @@ public class Viewport_BrickControl : MonoBehaviour
         // use ray to get mousepos's closet pos. 
         if (orbitControl.fai == 0)
         {
-            float xInRadianAngle = orbitControl.theta * Mathf.Rad2Deg / 90f % 2;
+            float quarterTurns = orbitControl.theta * Mathf.Rad2Deg / 90f % 2;
             bool isSpecialAngleForOthogonal = false;
-            if (xInRadianAngle.FastApproximately(0, 0.001f))
+            if (quarterTurns.FastApproximately(0, 0.001f))
             {
                 targetPos = viewportCamera.ScreenToWorldPoint(Input.mousePosition);
                 targetPos.z = SelectionManager.Instance.DraggingBrick.Position.z;
                 isSpecialAngleForOthogonal = true;
             }
-            else if (Mathf.Abs(xInRadianAngle).FastApproximately( 1, 0.001f))
+            else if (Mathf.Abs(quarterTurns).FastApproximately( 1, 0.001f))
             {
                 targetPos = viewportCamera.ScreenToWorldPoint(Input.mousePosition);
                 targetPos.x = SelectionManager.Instance.DraggingBrick.Position.x;
