@@ -183,26 +183,13 @@ public class InstructionMakerTests
 			file.InsData.PageDataList.RemoveRange(2, 2);
 			file.InsData.UpdateFromLDrawStep(file);
 			Assert.Equal(new[] { "1 ", "2 " + id, "2 " + id }, file.InsData.PageDataList.ConvertAll(p => p.GetNumSlotsNonEmpty + " " + p.CustomLayoutId));
+			// With the layout deleted, the steps added since are laid out again.
+			pref.RemoveCustomLayout(id);
+			file.InsData.PageDataList.RemoveRange(2, 1);
+			file.InsData.UpdateFromLDrawStep(file);
+			Assert.Equal(5, file.InsData.PageDataList.Sum(p => p.GetNumSlotsNonEmpty));
 		}
 		finally { pref.RemoveCustomLayout(id); }
-	}
-
-	// Pages of a custom layout that has since been deleted are laid out again when the steps change.
-	[Fact]
-	public void PagesOfADeletedCustomLayoutAreLaidOutAgain()
-	{
-		LDrawFile file = OpenHouse();
-		file.InsData = new Ins_InsData();
-		file.InsData.InitWithLDrawFile(file);
-		Ins_StepItemDataManager.Instance.Rebuild(file, null);
-		InstructionMakerPref pref = Preferences.Instance.InstructionMakerPref;
-		string id = pref.AddCustomLayout("Two", new List<Vector4> { new Vector4(-1, 0, -1, -1), new Vector4(0, -1, -1, -1) });
-		List<Ins_PageItemData> pages = file.InsData.PageDataList;
-		BelleMexWrapper.Instance.Ins_PageDesign_PageItem_ApplyTemplate(new List<Ins_PageItemData> { pages[1] }, Ins_PageDesign_TemplateT.Custom, id, Color.white, true, false);
-		pref.RemoveCustomLayout(id);
-		file.InsData.PageDataList.RemoveRange(2, 2);
-		file.InsData.UpdateFromLDrawStep(file);
-		Assert.Equal(5, file.InsData.PageDataList.Sum(p => p.GetNumSlotsNonEmpty));
 	}
 
 	[Fact]
