@@ -71,28 +71,7 @@ public class InstructionGuideTests
 			UICamera.Click(panel.m_PopUpRoot_Weight.gameObject);
 			UICamera.Click(panel.m_PopUpRoot_Weight.PopUpGO.transform.Find("FlowLayout/Bold").gameObject);
 			Assert.Equal(FontStyle.Bold, file.InsData.StyleData.PartsListFontStyle);
-		}
-		finally { Object.DestroyImmediate(root); Object.DestroyImmediate(pageView); Ins_PageDesign_PageView.Current = null; File.Delete(path); }
-	}
-
-	[Fact]
-	public void PartsListGlobalStyleBorderThicknessTypedBesideItsPxSuffixIsKept()
-	{
-		TestWindows.CloseAll();
-		string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".ldr");
-		File.WriteAllText(path, "0 FILE m.ldr\n1 4 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n");
-		LDrawFile file = ExportTests.Load(path, true);
-		GameObject pageView = InstructionMakerTests.PageDesignOf(file);
-		StartScene.Build("InstructionMakerScene", path => path == "UI Root/Camera_UI" || path.StartsWith("UI Root/InstructionMode/PageDesign/Properties") || path.StartsWith("UI Root/InstructionMode/PageDesign/LeftPanel"));
-		Transform properties = Ins_PageDesign_Properties.current.transform;
-		GameObject root = properties.root.gameObject;
-		try
-		{
-			PlayerLoopHost.RunFrame(0.02f);
-			UICamera.Click(properties.Find("TabControl/m_tabButtonList1").gameObject);
-			PlayerLoopHost.RunFrame(0.02f);
-			Ins_PageDesign_GlobalStyle_PartList panel = root.GetComponentInChildren<Ins_PageDesign_GlobalStyle_PartList>();
-			// The field shows "2px"; the user types 5 in place of the 2 and leaves the field.
+			// The border field shows "2px"; the user types 5 in place of the 2 and leaves the field.
 			UIInput thickness = panel.m_Input_Colors_Border;
 			Assert.Equal("2px", thickness.value);
 			UICamera.Click(thickness.gameObject);
