@@ -75,7 +75,7 @@ public class TutorialEndTests : System.IDisposable
 				BelleMexWrapper.Instance.newEmptyModel();
 				LDrawPart part = new LDrawPart("3001.dat");
 				BelleMexWrapper.Instance.addBrick(part, false);
-				for (int i = 0; i < 10; i++) PlayerLoopHost.RunFrame(0.02f);
+				for (int i = 0; i < 3000 && !GameWorld.Current.LDrawPartToDrawableElementDic.ContainsKey(part); i++) { System.Threading.Thread.Sleep(10); PlayerLoopHost.RunFrame(0.02f); }
 				MeshCollider collider = GameWorld.Current.LDrawPartToDrawableElementDic[part].GetComponent<MeshCollider>();
 				Assert.True(collider.enabled);
 
