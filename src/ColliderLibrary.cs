@@ -102,26 +102,7 @@ public class ColliderLibrary
         if (model.FileName == null)
             return null;
 
-        PartInfo pi = PartIdInfoManager.Instance.GetFirstMappingInfoFromLDraw(model.FileName);
-        string key = model.FileName.ToLower();
-
-        #region Patch for variual parts
-        if(pi != null)
-        {
-            PartInfo baseInfo = pi;
-            // Follows the base-item chain up to the root, so variant parts share the base part's
-            // collider file.
-            while(baseInfo != null && baseInfo.studioItemNo.Equals(baseInfo.baseStudioItemNo) == false)
-            {
-                baseInfo = PartIdInfoManager.Instance.GetMappingInfoFromStudioItemNo(baseInfo.baseStudioItemNo);
-                if (baseInfo != null)
-                    key = baseInfo.ldrawItemNo;
-            }
-        }
-        #endregion
-
-        if (key.EndsWith(".dat"))
-            key = key.Replace(".dat", ".col");
+        string key = getKey(model.FileName);
 
         List<ICollider> res = null;
         lock (syncRoot)
@@ -139,6 +120,34 @@ public class ColliderLibrary
         }
 
         return res;
+    }
+
+    /// <summary>
+    /// The .col key of a model file name. Variant parts follow the base-item chain up to the root,
+    /// so they share the base part's collider file.
+    /// </summary>
+    string getKey(string modelFileName)
+    {
+        PartInfo pi = PartIdInfoManager.Instance.GetFirstMappingInfoFromLDraw(modelFileName);
+        string key = modelFileName.ToLower();
+
+        #region Patch for variual parts
+        if(pi != null)
+        {
+            PartInfo baseInfo = pi;
+            while(baseInfo != null && baseInfo.studioItemNo.Equals(baseInfo.baseStudioItemNo) == false)
+            {
+                baseInfo = PartIdInfoManager.Instance.GetMappingInfoFromStudioItemNo(baseInfo.baseStudioItemNo);
+                if (baseInfo != null)
+                    key = baseInfo.ldrawItemNo;
+            }
+        }
+        #endregion
+
+        if (key.EndsWith(".dat"))
+            key = key.Replace(".dat", ".col");
+
+        return key;
     }
 
     void initModelNameToPathMap()
@@ -168,26 +177,8 @@ public class ColliderLibrary
     public bool isColliderForModelLoaded(string modelFileName)
     {
         if (modelFileName == null) return true;
-        string key = modelFileName.ToLower();
-        PartInfo pi = PartIdInfoManager.Instance.GetFirstMappingInfoFromLDraw(modelFileName);
-
-        if (pi != null)
-        {
-            // Like getColliderForModel, this follows the base-item chain up to the root, so both
-            // use the same key.
-            PartInfo baseInfo = pi;
-            while (baseInfo != null && baseInfo.studioItemNo.Equals(baseInfo.baseStudioItemNo) == false)
-            {
-                baseInfo = PartIdInfoManager.Instance.GetMappingInfoFromStudioItemNo(baseInfo.baseStudioItemNo);
-                if (baseInfo != null)
-                    key = baseInfo.ldrawItemNo;
-            }
-        }
-
-        if (key.EndsWith(".dat"))
-        {
-            key = key.Replace(".dat", ".col");
-        }
+        // The same key as getColliderForModel.
+        string key = getKey(modelFileName);
 
         lock (syncRoot)
         {
