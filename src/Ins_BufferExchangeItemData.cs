@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Xml;
 using System.Globalization;
+using Ins_StyleHelper;
 
 /// <summary>
 /// Step record that shifts one model part by a displacement and can draw an arrow for it. The part
@@ -247,13 +248,13 @@ public class Ins_BufferExchangeItemData : Ins_IContentItemData
         string[] strVector;
         if (!string.IsNullOrEmpty(strAttr)) {
             strVector = strAttr.Split(' ');
-            TargetPartPosition = new Vector3(ParseFloat(strVector[0]), ParseFloat(strVector[1]), ParseFloat(strVector[2]));
+            TargetPartPosition = new Vector3(StringFormatter.ParseFloat(strVector[0]), StringFormatter.ParseFloat(strVector[1]), StringFormatter.ParseFloat(strVector[2]));
         }
 
         strAttr = xmlElement.GetAttribute("targetPartDirection");
         if (!string.IsNullOrEmpty(strAttr)) {
             strVector = strAttr.Split(' ');
-            TargetPartDirection = new Vector3(ParseFloat(strVector[0]), ParseFloat(strVector[1]), ParseFloat(strVector[2]));
+            TargetPartDirection = new Vector3(StringFormatter.ParseFloat(strVector[0]), StringFormatter.ParseFloat(strVector[1]), StringFormatter.ParseFloat(strVector[2]));
         }
 
         strAttr = xmlElement.GetAttribute("showArrow");
@@ -265,8 +266,8 @@ public class Ins_BufferExchangeItemData : Ins_IContentItemData
         if (!string.IsNullOrEmpty(strAttr)) {
             strVector = strAttr.Split(' ');
             PrevScreenSpacePartStart = new Vector2(
-                ParseFloat(strVector[0]),
-                ParseFloat(strVector[1]));
+                StringFormatter.ParseFloat(strVector[0]),
+                StringFormatter.ParseFloat(strVector[1]));
             // Either screen-space point on its own is enough to mark the pair as loaded.
             IsInitializedPrevScrrenSpacePart = true;
         }
@@ -275,8 +276,8 @@ public class Ins_BufferExchangeItemData : Ins_IContentItemData
         if (!string.IsNullOrEmpty(strAttr)) {
             strVector = strAttr.Split(' ');
             PrevScreenSpacePartEnd = new Vector2(
-                ParseFloat(strVector[0]),
-                ParseFloat(strVector[1]));
+                StringFormatter.ParseFloat(strVector[0]),
+                StringFormatter.ParseFloat(strVector[1]));
             IsInitializedPrevScrrenSpacePart = true;
         }
 
@@ -290,9 +291,9 @@ public class Ins_BufferExchangeItemData : Ins_IContentItemData
                 strVector = strAttr.Split(' ');
                 // These go through the property setters, so loading leaves
                 // IsNeedUpdateArrowPosition set.
-                DisplacementX = ParseFloat(strVector[0]);
-                DisplacementY = ParseFloat(strVector[1]);
-                DisplacementZ = ParseFloat(strVector[2]);
+                DisplacementX = StringFormatter.ParseFloat(strVector[0]);
+                DisplacementY = StringFormatter.ParseFloat(strVector[1]);
+                DisplacementZ = StringFormatter.ParseFloat(strVector[2]);
             }
         }
 
@@ -304,14 +305,6 @@ public class Ins_BufferExchangeItemData : Ins_IContentItemData
             IsInitializedArrowPosition = true;
         }
 
-    }
-
-    private static float ParseFloat(string s) {
-        float f;
-        if (float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out f)) {
-            return f;
-        }
-        return float.Parse(s);
     }
 
     /// <summary>

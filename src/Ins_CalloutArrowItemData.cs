@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Xml;
 using System.Globalization;
+using Ins_StyleHelper;
 
 /// <summary>
 /// Stores where a callout's arrow points, as four floats. They are saved as one space-separated
@@ -63,19 +64,11 @@ public class Ins_CalloutArrowItemData : Ins_IContentItemData {
             if (strParts.Length == 4) {
                 try {
                     // The field is set directly, so loading sends no change notification.
-                    m_calloutArrowPosition = new Vector4(ParseFloat(strParts[0]), ParseFloat(strParts[1]), ParseFloat(strParts[2]), ParseFloat(strParts[3]));
+                    m_calloutArrowPosition = new Vector4(StringFormatter.ParseFloat(strParts[0]), StringFormatter.ParseFloat(strParts[1]), StringFormatter.ParseFloat(strParts[2]), StringFormatter.ParseFloat(strParts[3]));
                 } catch {
                 }
             }
         }
-    }
-
-    private static float ParseFloat(string s) {
-        float f;
-        if (float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out f)) {
-            return f;
-        }
-        return float.Parse(s);
     }
 
     public void WriteToXML(XmlDocument xmlDoc, XmlNode parentNode) {

@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using Ins_StyleHelper;
 using System.Xml;
 using UnityEngine;
 
@@ -310,12 +311,12 @@ public class Ins_TextItemData : Ins_IContentItemData
         split = s.Split(' ');
         if (split.Length == 4)
         {
-            m_ContentRect = new Rect(ParseFloat(split[0]), ParseFloat(split[1]), ParseFloat(split[2]), ParseFloat(split[3]));
+            m_ContentRect = new Rect(StringFormatter.ParseFloat(split[0]), StringFormatter.ParseFloat(split[1]), StringFormatter.ParseFloat(split[2]), StringFormatter.ParseFloat(split[3]));
         }
 
         s = xmlElement.GetAttribute("Rotation");
         float rotationTemp;
-        if (TryParseFloat(s, out rotationTemp))
+        if (StringFormatter.TryParseFloat(s, out rotationTemp))
         {
             m_rotation = rotationTemp;
         }
@@ -352,7 +353,7 @@ public class Ins_TextItemData : Ins_IContentItemData
         split = s.Split(' ');
         // Colours are stored as "r g b" with no alpha, so the loaded colour always has alpha 1.
         if (split.Length == 3)
-            m_fontColor = new Color(ParseFloat(split[0]), ParseFloat(split[1]), ParseFloat(split[2]));
+            m_fontColor = new Color(StringFormatter.ParseFloat(split[0]), StringFormatter.ParseFloat(split[1]), StringFormatter.ParseFloat(split[2]));
 
         if (int.TryParse(xmlElement.GetAttribute("LetterSpacing"), out temp))
         {
@@ -371,7 +372,7 @@ public class Ins_TextItemData : Ins_IContentItemData
         s = xmlElement.GetAttribute("BorderColor");
         split = s.Split(' ');
         if (split.Length == 3)
-            m_borderColor = new Color(ParseFloat(split[0]), ParseFloat(split[1]), ParseFloat(split[2]));
+            m_borderColor = new Color(StringFormatter.ParseFloat(split[0]), StringFormatter.ParseFloat(split[1]), StringFormatter.ParseFloat(split[2]));
         s = xmlElement.GetAttribute("ShowBorder");
 
 		bool temp2;
@@ -388,17 +389,6 @@ public class Ins_TextItemData : Ins_IContentItemData
             m_borderRadius = temp;
         else
             m_borderRadius = 0;
-    }
-
-    private static bool TryParseFloat(string s, out float value)
-    {
-        return float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out value) || float.TryParse(s, out value);
-    }
-
-    private static float ParseFloat(string s)
-    {
-        float value;
-        return TryParseFloat(s, out value) ? value : float.Parse(s);
     }
 
     /// <summary>

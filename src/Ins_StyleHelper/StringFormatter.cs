@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 
 namespace Ins_StyleHelper
@@ -16,6 +17,24 @@ namespace Ins_StyleHelper
 		public static string Vector2(Vector2 vec)
 		{
 			return string.Format("{0} {1}", vec.x, vec.y);
+		}
+
+		/// <summary>
+		/// Reads a number written with the invariant culture, or else with the current culture's
+		/// decimal separator, as files saved on such a machine hold it.
+		/// </summary>
+		public static bool TryParseFloat(string s, out float value)
+		{
+			return float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out value) || float.TryParse(s, out value);
+		}
+
+		/// <summary>
+		/// As TryParseFloat; text that reads neither way throws, as float.Parse does.
+		/// </summary>
+		public static float ParseFloat(string s)
+		{
+			float value;
+			return TryParseFloat(s, out value) ? value : float.Parse(s);
 		}
 	}
 }
