@@ -1049,7 +1049,7 @@ public class Ins_PageDesign_Properties_PartsList : MonoBehaviour {
 
         // Reselecting the same step item returns here, so the data events are never subscribed
         // twice for one item and the inputs are not refreshed for nothing.
-        if (Ins_PageDesign_PageView.Current.SelectingStepItemMeta != null && CurrentStepItemData == Ins_PageDesign_PageView.Current.SelectingStepItemMeta.CachedStepItemData)
+        if (CurrentStepItemData == Ins_PageDesign_PageView.Current.SelectingStepItemMeta.CachedStepItemData)
             return;
 
         // The old item's handlers are removed before switching, so edits to a step item no longer
