@@ -120,10 +120,7 @@ public class Launcher_Page2 : MonoBehaviour
 
 				if(isSuccess == false)
 				{
-                    isAbortWithError = true;
-
-					msgString = "Unknown Error";
-					remainingTimeString = "Updating is aborted";
+                    setAbortedWithError();
 
 					isNeedUpdateState = true;
 
@@ -187,19 +184,26 @@ public class Launcher_Page2 : MonoBehaviour
 			Thread newThead = new Thread(unzipWorker.doWork);
 			newThead.Start();
 		}        
+		else
+		{
+			setAbortedWithError();
+		}
         
         // Reached on both success and failure of the download; with state false nothing is started
         // and the queue stops here.
-        if (!state)
-        {
-            isAbortWithError = true;
-
-            msgString = "Unknown Error";
-            remainingTimeString = "Updating is aborted";
-        }
-
         isNeedUpdateState = true;
 	}
+
+    /// <summary>
+    /// The page shows that the update stopped on an error.
+    /// </summary>
+    private void setAbortedWithError()
+    {
+        isAbortWithError = true;
+
+        msgString = "Unknown Error";
+        remainingTimeString = "Updating is aborted";
+    }
 
     private void OnCompleteDownloadUpdatingData(bool state, string downloadPath)
     {
@@ -211,10 +215,7 @@ public class Launcher_Page2 : MonoBehaviour
 
                 if (isSuccess == false)
                 {
-                    isAbortWithError = true;
-
-                    msgString = "Unknown Error";
-                    remainingTimeString = "Updating is aborted";
+                    setAbortedWithError();
 
                     isNeedUpdateState = true;
                     EventTrackingHelper.Instance.sendExceptionLog();
@@ -277,10 +278,7 @@ public class Launcher_Page2 : MonoBehaviour
         }
         else
         {
-            isAbortWithError = true;
-
-            msgString = "Unknown Error";
-            remainingTimeString = "Updating is aborted";
+            setAbortedWithError();
         }
         
         isNeedUpdateState = true;
