@@ -106,9 +106,9 @@ public class SBRoundedRect : MonoBehaviour
             int sliceOffset = borderSize + realRoundSizeInner;
             int sliceFix = 1;
             m_uiTexture.border = new Vector4(sliceOffset + sliceFix, sliceOffset + sliceFix, sliceOffset + sliceFix, sliceOffset + sliceFix);
-            // The shared built-in white texture must not be destroyed. Any earlier generated
-            // texture is freed before it is replaced.
-            if (m_uiTexture.mainTexture != null && m_uiTexture.mainTexture != Texture2D.whiteTexture && m_uiTexture.mainTexture == m_generatedTex)
+            // Only a texture this component generated is freed before it is replaced, never the
+            // shared built-in white texture or one set from outside.
+            if (m_uiTexture.mainTexture != null && m_uiTexture.mainTexture == m_generatedTex)
             {
                 DestroyImmediate(m_uiTexture.mainTexture, true);
             }
@@ -131,7 +131,7 @@ public class SBRoundedRect : MonoBehaviour
 
                 int sliceFix = 1;
                 m_uiTexture.border = new Vector4(roundSize + sliceFix, roundSize + sliceFix, roundSize + sliceFix, roundSize + sliceFix);
-                if (m_uiTexture.mainTexture != null && m_uiTexture.mainTexture != Texture2D.whiteTexture && m_uiTexture.mainTexture == m_generatedTex)
+                if (m_uiTexture.mainTexture != null && m_uiTexture.mainTexture == m_generatedTex)
                 {
                     DestroyImmediate(m_uiTexture.mainTexture, true);
                 }
