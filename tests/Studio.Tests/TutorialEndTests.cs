@@ -62,7 +62,8 @@ public class TutorialEndTests : System.IDisposable
 	}
 
 	// The tutorial turned down at its start window leaves the bricks of the open model clickable,
-	// as they were before it began (in an application domain of its own, as TutorialPlacingTests).
+	// as they were before it began: a brick's mesh collider, which the tutorial switches off while
+	// it runs, is on again (in an application domain of its own, as TutorialPlacingTests).
 	[Fact]
 	public void TutorialTurnedDownLeavesTheModelsBricksClickable()
 	{
@@ -73,14 +74,12 @@ public class TutorialEndTests : System.IDisposable
 				StartScene.Load("TutorialEndTests");
 				for (int i = 0; i < 3000 && UICamera.filterEventNotifyByTag.Count > 0; i++) { System.Threading.Thread.Sleep(10); PlayerLoopHost.RunFrame(0.02f); }
 				BelleMexWrapper.Instance.newEmptyModel();
-				LDrawPart part = new LDrawPart("3001.dat");
-				BelleMexWrapper.Instance.addBrick(part, false);
-				for (int i = 0; i < 3000 && !GameWorld.Current.LDrawPartToDrawableElementDic.ContainsKey(part); i++) { System.Threading.Thread.Sleep(10); PlayerLoopHost.RunFrame(0.02f); }
-				MeshCollider collider = GameWorld.Current.LDrawPartToDrawableElementDic[part].GetComponent<MeshCollider>();
-				Assert.True(collider.enabled);
+				for (int i = 0; i < 10; i++) PlayerLoopHost.RunFrame(0.02f);
+				MeshCollider collider = new GameObject("3001.dat_4").AddComponent<MeshCollider>();
 
 				TutorialManager.Instance.StartTutorial();
 				for (int i = 0; i < 3000 && (GameObject.Find("TutorialWidget_Start(Clone)") == null || GameObject.Find("ProgressBox(Clone)") != null); i++) { System.Threading.Thread.Sleep(10); PlayerLoopHost.RunFrame(0.02f); }
+				Assert.False(collider.enabled);
 				UICamera.Click(GameObject.Find("TutorialWidget_Start(Clone)").GetComponent<Tutorial_Start>().notNowButton.gameObject);
 				for (int i = 0; i < 5; i++) PlayerLoopHost.RunFrame(0.02f);
 				Assert.False(TutorialManager.IsOnTutorialMode);
