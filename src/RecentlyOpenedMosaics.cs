@@ -19,18 +19,19 @@ public class RecentlyOpenedMosaics {
 	}
 	
 	/// <summary>
-	/// Reads the "path:config:path:config" text that ToString writes. Empty or null text seeds the
-	/// bundled samples instead.
+	/// Reads the "path\tconfig\tpath\tconfig" text that ToString writes. Paths may hold ':' (drive
+	/// letters), so fields are separated by tabs; text without a tab is read as the older
+	/// "path:config:path:config" form. Empty or null text seeds the bundled samples instead.
 	/// </summary>
 	public RecentlyOpenedMosaics( string contents ) : this() {
 		if( string.IsNullOrEmpty( contents ) ) {
 			initSamples();
 			return;
 		}
-		var modelCache = contents.Split( ':' );
-		// Each odd index is a config and the index before it is its path, so "a:c1:b:c2" gives
-		// pairs (a,c1) and (b,c2). A trailing unpaired path is dropped. A path containing ':'
-		// would shift every later pair.
+		var modelCache = contents.Split( contents.IndexOf( '\t' ) >= 0 ? '\t' : ':' );
+		// Each odd index is a config and the index before it is its path, so "a\tc1\tb\tc2" gives
+		// pairs (a,c1) and (b,c2). A trailing unpaired path is dropped. In the older ':' form a
+		// path containing ':' would shift every later pair.
 		for( int i=1 ; i<modelCache.Length ; i++ ) {
 			string line = modelCache[i];
 			if( i%2 == 1 ) {
@@ -256,12 +257,12 @@ public class RecentlyOpenedMosaics {
 		for( int i=0 ; i<recentlyOpenedMosaicPathList.Count ; i++ ) {
 			string path = recentlyOpenedMosaicPathList[i];
 			str += path;
-			str += ":";
+			str += "\t";
 			str += recentlyOpenedMosaicConfigList[i].WriteToString();
-			str += ":";
+			str += "\t";
 		}
 
-		// Drops the trailing ':' so the text splits back into an even count of fields. An empty
+		// Drops the trailing tab so the text splits back into an even count of fields. An empty
 		// list gives "", which the constructor reads as "seed the samples".
 		if( str.Length > 0 ) {
 			return str.Substring( 0, str.Length-1 );

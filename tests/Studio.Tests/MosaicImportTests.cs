@@ -83,6 +83,24 @@ public class MosaicImportTests
 		Assert.False(back.OptimizeParts);
 	}
 
+	// Paths with a drive letter keep their place and their settings through the text; text the list
+	// wrote with ':' between its fields still reads.
+	[Fact]
+	public void MosaicPathsWithADriveLetterSurviveTheRecentListsText()
+	{
+		MosaicConfig config = new MosaicConfig { Width = 32 };
+		RecentlyOpenedMosaics recent = new RecentlyOpenedMosaics();
+		recent.addMosaic("C:/images/a.png");
+		recent.addMosaic("D:/images/b.png", config);
+		RecentlyOpenedMosaics read = new RecentlyOpenedMosaics(recent.ToString());
+		Assert.Equal(new List<string> { "C:/images/a.png", "D:/images/b.png" }, read.RecentlyOpenedMosaicPathList);
+		Assert.Equal(32, read.RecentlyOpenedMosaicConfigList[1].Width);
+
+		RecentlyOpenedMosaics old = new RecentlyOpenedMosaics("/images/a.png:" + config.WriteToString());
+		Assert.Equal(new List<string> { "/images/a.png" }, old.RecentlyOpenedMosaicPathList);
+		Assert.Equal(32, old.RecentlyOpenedMosaicConfigList[0].Width);
+	}
+
 	// A setting changed in the mosaic's panels is undone and redone, each time asking the window to
 	// rebuild its preview.
 	[Fact]
