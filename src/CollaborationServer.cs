@@ -69,9 +69,12 @@ public class CollaborationServer
 
     public void sendToAll(Collaboration_MessageA msg)
     {
-        foreach (CollaborationClientHandler client in clientHandlerSet)
+        lock (clientHandlerSet)
         {
-            client.send(msg);
+            foreach (CollaborationClientHandler client in clientHandlerSet)
+            {
+                client.send(msg);
+            }
         }
 
         if (handlerForGameServer != null && isNeedToSendtoGameServer)
@@ -84,15 +87,18 @@ public class CollaborationServer
         List<Collaboration_MessageA> msgList = new List<Collaboration_MessageA>();
         msgList.Add(msg);
 
-        foreach (CollaborationClientHandler client in clientHandlerSet)
+        lock (clientHandlerSet)
         {
-            try
+            foreach (CollaborationClientHandler client in clientHandlerSet)
             {
-                client.sendImmediate(msgList);
-            }
-            catch
-            {
+                try
+                {
+                    client.sendImmediate(msgList);
+                }
+                catch
+                {
 
+                }
             }
         }
 
@@ -151,7 +157,8 @@ public class CollaborationServer
             handler.onReceiveMsg = OnReceivedMsg;
             handler.onDisconnected = OnDisconnected;
 
-            clientHandlerSet.Add(handler);
+            lock (clientHandlerSet)
+                clientHandlerSet.Add(handler);
 
             if (onConnected != null)
             {
@@ -201,9 +208,12 @@ public class CollaborationServer
     {
         isTerminated = true;
 
-        foreach (CollaborationClientHandler client in clientHandlerSet)
+        lock (clientHandlerSet)
         {
-            client.terminate();
+            foreach (CollaborationClientHandler client in clientHandlerSet)
+            {
+                client.terminate();
+            }
         }
 
         serverSocket.Stop();
@@ -214,7 +224,8 @@ public class CollaborationServer
             handlerForGameServer.terminate();
         }
 
-        clientHandlerSet.Clear();
+        lock (clientHandlerSet)
+            clientHandlerSet.Clear();
     }
 
 }

@@ -99,6 +99,36 @@ public class CollaborationTests : IDisposable
 		}
 	}
 
+	// Builders connecting while the host sends: each is taken into the host's set on the listening
+	// thread as the host's own edits and chat go out to the set on the main thread.
+	[Fact]
+	public void HostSendsWhileBuildersConnect()
+	{
+		int port = StandIn.FreePort();
+		CollaborationManager.current = host;
+		host.host(port, "pw");
+		RunFramesUntil(() => Array.Exists(System.Net.NetworkInformation.IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpListeners(), e => e.Port == port));
+		var sockets = new System.Collections.Generic.List<System.Net.Sockets.TcpClient>();
+		var connecting = new System.Threading.Thread(() => {
+			for (int i = 0; i < 20; i++)
+			{
+				sockets.Add(new System.Net.Sockets.TcpClient("127.0.0.1", port));
+				System.Threading.Thread.Sleep(20);
+			}
+		});
+		try
+		{
+			connecting.Start();
+			for (DateTime end = DateTime.Now.AddSeconds(2); DateTime.Now < end; )
+				host.sendChatMessage("hello");
+		}
+		finally
+		{
+			connecting.Join();
+			sockets.ForEach(s => s.Close());
+		}
+	}
+
 	// The other way: the host applies a builder's change (and passes it on); a builder who leaves
 	// is dropped from the host's list.
 	[Fact]
