@@ -316,7 +316,7 @@ public class RenderImage_Contents_Eyesight : MonoBehaviour
 				// Plain assignment replaces any earlier handler, so repeated calls do not stack
 				// duplicate click handlers.
 				item.GetComponent<UIEventListener>().onClick = OnClickFavColor;
-				item.GetComponent<SBPopupListRoot>().onSelectMenuItem = OnSelectItemFavColor;
+				item.GetComponent<SBPopupListRoot>().onSelectMenuItem = (SBMenuItem menuItem) => OnSelectItemFavColor(_item, menuItem);
 			}
 
 			EventDelegate.Add(m_FloorTransShadowOnOff.onClick, () =>
@@ -1192,13 +1192,17 @@ public class RenderImage_Contents_Eyesight : MonoBehaviour
 		IsModifiedCameraSetting = true;
 	}
 
-	void OnSelectItemFavColor(SBMenuItem item)
+	void OnSelectItemFavColor(GameObject go, SBMenuItem item)
 	{
 		if (item.OriginalText == "Remove")
 		{
-			// Removes the selected favourite, not necessarily the tile whose menu was opened; with
-			// no selection the index is -1.
-			RenderPref.Instance.Remove_Eyesight_FloorColorFav(m_FloorColorFavSelectedIndex);
+			// Removes the favourite whose menu was opened; the selection stays on its own colour.
+			int index = m_FloorColorFavItems.IndexOf(go);
+			RenderPref.Instance.Remove_Eyesight_FloorColorFav(index);
+			if (index == m_FloorColorFavSelectedIndex)
+				m_FloorColorFavSelectedIndex = -1;
+			else if (index < m_FloorColorFavSelectedIndex)
+				m_FloorColorFavSelectedIndex--;
 			UpdateFloorColor();
 		}
 	}
