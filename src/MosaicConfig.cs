@@ -4,7 +4,7 @@ using System.Globalization;
 /// <summary>
 /// Settings of one mosaic: size in studs, brick type, colour palette, colour adjustments and the
 /// crop area (x, y, width, height). RecentlyOpenedMosaics keeps it as the text WriteToString
-/// writes; that text holds no ':' since the list separates its entries with it.
+/// writes; that text holds no ':', which the list's older form separated its entries with.
 /// </summary>
 public class MosaicConfig
 {
