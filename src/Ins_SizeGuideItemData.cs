@@ -1245,7 +1245,7 @@ public class Ins_SizeGuideItemData : Ins_IContentItemData
 
     /// <summary>
     /// Copies the parts and the style fields into a new item one depth step above this one, so the
-    /// copy draws over the source. The texture size list is not carried over, and the copy starts
+    /// copy draws over the source. The texture sizes are copied with the parts, and the copy starts
     /// with no parent slot and no handlers.
     /// </summary>
     public Ins_SizeGuideItemData Clone()
@@ -1281,6 +1281,7 @@ public class Ins_SizeGuideItemData : Ins_IContentItemData
             m_PartSizeGuideLengthFontStyle = this.m_PartSizeGuideLengthFontStyle,
 
             m_parts = new List<LDrawPart>(m_parts),
+            m_textureSizeList = new List<Vector2>(m_textureSizeList),
             
             m_Depth = this.m_Depth + 1
         };

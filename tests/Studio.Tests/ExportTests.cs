@@ -119,6 +119,25 @@ public class ExportTests : IDisposable
 		Assert.Contains("<CustomLayouts><CustomLayout Id=\"" + id + "\" Name=\"Single\"><Rects><Rect>-1 -1 -1 -1</Rect></Rects></CustomLayout></CustomLayouts>", read.write());
 	}
 
+	// A size guide copied and pasted is saved with its parts and their sizes.
+	[Fact]
+	public void ACopiedSizeGuideIsSavedWithItsParts()
+	{
+		LDrawFile file = Open(Model);
+		file.InsData = new Ins_InsData();
+		file.InsData.InitWithLDrawFile(file);
+		Ins_StepItemDataManager.Instance.Rebuild(file, null);
+		var guide = new Ins_SizeGuideItemData(new List<LDrawPart> { new LDrawPart("3001.dat") });
+		guide.TextureSizeList.Add(new Vector2(120, 80));
+		file.InsData.PageDataList[0].SlotDataList[0].AddContentData(guide.Clone());
+
+		BelleMexWrapper.Instance.saveModelToLocalFileSystem(dir + "m.io");
+		var read = (Ins_SizeGuideItemData)Assert.Single(Load(dir + "m.io", false).InsData.PageDataList[0].SlotDataList[0].ContentDataList, c => c is Ins_SizeGuideItemData);
+
+		Assert.Equal("3001.dat", Assert.Single(read.Parts).PartName);
+		Assert.Equal(new Vector2(120, 80), Assert.Single(read.TextureSizeList));
+	}
+
 	[Fact]
 	public void LDrawExportWritesTheModelAndItsSubmodel()
 	{
