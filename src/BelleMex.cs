@@ -2171,7 +2171,7 @@ public class BelleMex
     /// </summary>
     public void addBrick(LDrawFile targetFile, LDrawPart part)
     {
-        addBrick(loadedFile, part);
+        addBrick(part);
     }
     public void addBrick(LDrawPart part)
     {

@@ -69,6 +69,19 @@ public class PartPhysicsTests : IDisposable
 		Assert.Equal(DrawableElement.DrawableElementStateT.Collision, m_world.LDrawPartToDrawableElementDic[parts[2]].State);
 	}
 
+	// The overload naming the file adds to the open file, in its current step.
+	[Fact]
+	public void APartAddedToTheOpenFileGoesIntoItsCurrentStep()
+	{
+		BelleMexWrapper.Instance.newEmptyModel();
+		LDrawPart part = new LDrawPart("3001.dat");
+
+		BelleMex.Instance.addBrick(BelleMex.Instance.LoadedFile, part);
+
+		Assert.Same(BelleMex.Instance.CurrentStep, part.ParentStep);
+		Assert.Contains(part, BelleMex.Instance.CurrentStep.SubPrimitives);
+	}
+
 	// The result view as the start's builder scene gives it (its rows of start/Program.cs).
 	[Fact]
 	public void TheStabilityTestShowsALoosePartInItsView()
