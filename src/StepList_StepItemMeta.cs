@@ -173,7 +173,8 @@ public class StepList_StepItemMeta : StepList_ItemMeta
         else
         {
             // In an incremental update, existing metas are reused and only unknown parts get new
-            // ones; the order still follows the step's primitive list.
+            // ones; the order still follows the step's primitive list. Parts still in the step are
+            // taken off the invalid set, so the cleanup pass below keeps their metas.
             for (int i = 0; i < primitiveList.Count; ++i)
             {
                 if (primitiveList[i] is LDrawPart)
@@ -183,8 +184,8 @@ public class StepList_StepItemMeta : StepList_ItemMeta
                     if (!m_partToItemMetaDic.TryGetValue(part, out partItemMeta))
                     {
                         partItemMeta = AddPart(part, Depth + 1);
-                        invalidLdrawPartSet.Remove(part);
                     }
+                    invalidLdrawPartSet.Remove(part);
                     newPartItemMetaList.Add(partItemMeta);
                 }
             }

@@ -26,6 +26,29 @@ public class StepListTutorialTests
 		Assert.True(meta.IsNeedUpdateState);
 	}
 
+	// A brick deleted and put back by Undo before the list next updates (the list not showing)
+	// keeps its row's item, in the step's rows and in the model's map.
+	[Fact]
+	public void ABrickDeletedAndPutBackByUndoKeepsItsRow()
+	{
+		if (CollaborationManager.current == null)
+			new GameObject("CollaborationManager").AddComponent<CollaborationManager>();
+		BelleMexWrapper.Instance.newEmptyModel();
+		LDrawPart brick = new LDrawPart("3001.dat"), plate = new LDrawPart("3023.dat");
+		BelleMexWrapper.Instance.addBrick(brick, false);
+		BelleMexWrapper.Instance.addBrick(plate, false);
+		StepList_SubModelItemMeta model = new StepList_SubModelItemMeta(BelleMex.Instance.LoadedFile.ActiveModel, new CollapsingInfoSet());
+		StepList_StepItemMeta step = model.StepMetaList[0];
+		step.ApplyChanges();
+
+		BelleMexWrapper.Instance.removeBrick(brick);
+		UndoRedoManager.Instance.Undo();
+		step.ApplyChanges();
+
+		Assert.Equal(new[] { brick, plate }, step.SubItemMetaList.Select(m => m.Part));
+		Assert.Same(model.m_partToItemMap[brick], step.SubItemMetaList[0]);
+	}
+
 	[Fact]
 	public void ReturnToMainModelAfterViewSubmodel()
 	{
