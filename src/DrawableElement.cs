@@ -1342,6 +1342,19 @@ public class DrawableElement : MonoBehaviour {
         }
 	}
 
+    void OnEnable() {
+        // A colour change asked for while the object was inactive is applied once it is active.
+        if (s_isNeedUpdatePartColor) {
+            HandleUpdatePartColorByState();
+        }
+    }
+
+    void OnDisable() {
+        // Deactivation stops the coroutines, so the next request has to start them again.
+        IsStartedUpdatePartColorByState = false;
+        IsStartedRenderProveCoRoutine = false;
+    }
+
     public void OnDestroy() {
         if (part != null) {
 		    part.onTransformChanged -= OnUpdatePartTransform;
@@ -1573,7 +1586,7 @@ public class DrawableElement : MonoBehaviour {
         // Repeated requests within one frame are merged into a single RenderProbe call on the next
         // frame.
         s_isNeedRednerProbe = true;
-        if (IsStartedRenderProveCoRoutine) {
+        if (IsStartedRenderProveCoRoutine || !gameObject.activeInHierarchy) {
             return;
         }
 
@@ -1605,11 +1618,10 @@ public class DrawableElement : MonoBehaviour {
             return;
         }
 
-        IsStartedUpdatePartColorByState = true;
-
-        // A coroutine cannot start on an inactive object. In that case the started flag stays
-        // true, so later requests only set the pending flag until a coroutine runs and clears it.
-        if (gameObject.activeSelf) {
+        // A coroutine cannot start on an inactive object. In that case only the pending flag is
+        // set, and OnEnable starts the coroutine when the object is shown again.
+        if (gameObject.activeInHierarchy) {
+            IsStartedUpdatePartColorByState = true;
             StartCoroutine(HandleUpdatePartColorByState_CO());
         }
     }

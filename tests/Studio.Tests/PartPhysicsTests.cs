@@ -11,8 +11,8 @@ public class PartPhysicsTests : IDisposable
 	GameWorld m_world;
 	GameObject m_uiRoot;
 
-	// Each "x y z name" is put in a new model and drawn, once its model, colliders and connectivity
-	// are read.
+	// Each "x y z name [colour]" is put in a new model and drawn, once its model, colliders and
+	// connectivity are read.
 	List<LDrawPart> Place(params string[] parts)
 	{
 		BelleMexWrapper.Instance.newEmptyModel();
@@ -27,6 +27,8 @@ public class PartPhysicsTests : IDisposable
 			string[] t = line.Split(' ');
 			LDrawPart part = new LDrawPart(t[3]);
 			part.Position = new Vector3(float.Parse(t[0]), float.Parse(t[1]), float.Parse(t[2]));
+			if (t.Length > 4)
+				part.ColorCode = int.Parse(t[4]);
 			BelleMex.Instance.addBrick(part);
 			for (int wait = 0; (!ConnectivityLibrary.Instance.isConnectivityForModelLoaded(t[3]) || m_world.addPart(part) == null) && wait < 500; wait++)
 				Thread.Sleep(10);
@@ -80,6 +82,28 @@ public class PartPhysicsTests : IDisposable
 
 		Assert.Same(BelleMex.Instance.CurrentStep, part.ParentStep);
 		Assert.Contains(part, BelleMex.Instance.CurrentStep.SubPrimitives);
+	}
+
+	// A red brick hidden in the frame it met another, before its collision colour was painted,
+	// shows that colour once it is shown again.
+	[Fact]
+	public void ACollidingPartHiddenAndShownAgainTakesItsCollisionColour()
+	{
+		List<LDrawPart> parts = Place("0 0 0 3001.dat 4", "-20 8 300 3023.dat 4");
+		m_world.CheckUseCollision();
+		DrawableElement brick = m_world.LDrawPartToDrawableElementDic[parts[0]];
+		for (int i = 0; i < 12; i++) PlayerLoopHost.RunFrame(0.02f);
+		Material red = brick.face_Tr.GetComponent<MeshRenderer>().sharedMaterial;
+		parts[1].Position = new Vector3(-20, 8, 0);
+		PlayerLoopHost.RunFrame(0.02f);
+		Assert.Equal(DrawableElement.DrawableElementStateT.Collision, brick.State);
+
+		parts[0].IsHided = true;
+		PlayerLoopHost.RunFrame(0.02f);
+		parts[0].IsHided = false;
+		for (int i = 0; i < 12; i++) PlayerLoopHost.RunFrame(0.02f);
+
+		Assert.NotSame(red, brick.face_Tr.GetComponent<MeshRenderer>().sharedMaterial);
 	}
 
 	// The result view as the start's builder scene gives it (its rows of start/Program.cs).
