@@ -1510,8 +1510,9 @@ public class DrawableElement : MonoBehaviour {
 		}
 
 		// Exit is only processed from Collision. Parts that are Enable, ExitCollision or Disable
-		// stay unchanged.
-		if ((State == DrawableElementStateT.Enable || State == DrawableElementStateT.ExitCollision)) {
+		// stay unchanged. Divided pieces do not take the Collision state on entering, so they
+		// forward every exit to their parent.
+		if (!isDividedPart && (State == DrawableElementStateT.Enable || State == DrawableElementStateT.ExitCollision)) {
 			return;	
 		}
 

@@ -106,6 +106,26 @@ public class PartPhysicsTests : IDisposable
 		Assert.NotSame(red, brick.face_Tr.GetComponent<MeshRenderer>().sharedMaterial);
 	}
 
+	// A piece drawn divided (as an assembly's pieces are) passes its parent both the collision with
+	// another brick and its end, even when the brick leaves before the collision was painted.
+	[Fact]
+	public void ADividedPieceLeftByABrickTakesItsParentOutOfCollision()
+	{
+		List<LDrawPart> parts = Place("0 0 0 3001.dat 4", "200 0 0 3001.dat 4", "400 0 0 3023.dat 4");
+		DrawableElement parent = m_world.LDrawPartToDrawableElementDic[parts[0]];
+		LDrawPart piece = new LDrawPart("3023.dat");
+		piece.Position = new Vector3(180, 8, 0);
+		parent.drawSubPart(piece, true, 4, true, false);
+		m_world.CheckUseCollision();
+
+		PlayerLoopHost.RunFrame(0.02f);
+		Assert.Equal(DrawableElement.DrawableElementStateT.Collision, parent.State);
+		parts[1].Position = new Vector3(200, 0, 200);
+		for (int i = 0; i < 12; i++) PlayerLoopHost.RunFrame(0.02f);
+
+		Assert.Equal(DrawableElement.DrawableElementStateT.ExitCollision, parent.State);
+	}
+
 	// The result view as the start's builder scene gives it (its rows of start/Program.cs).
 	[Fact]
 	public void TheStabilityTestShowsALoosePartInItsView()
