@@ -139,17 +139,19 @@ public class StepList_StepItemMeta : StepList_ItemMeta
 
     void ApplySubPrimitiveChanged()
     {
-        StepList_PartItemMeta partItemMeta;
+        StepList_PartItemMeta partItemMeta, mappedItemMeta;
         List<StepList_PartItemMeta> newPartItemMetaList = new List<StepList_PartItemMeta>();
         List<LDrawPrimitive> primitiveList = Step.SubPrimitives;
 
         // A full rebuild destroys every existing part meta and recreates one for each part, in the
-        // step's order.
+        // step's order. A part moved to another step may be mapped to that step's meta already,
+        // so the model's map loses only entries that are this step's.
         if (IsInvalidAllPrimitive)
         {
             foreach (var part_item in m_partToItemMetaDic)
             {
-                ParentModelItemMeta.m_partToItemMap.Remove(part_item.Key);
+                if (ParentModelItemMeta.m_partToItemMap.TryGetValue(part_item.Key, out mappedItemMeta) && mappedItemMeta == part_item.Value)
+                    ParentModelItemMeta.m_partToItemMap.Remove(part_item.Key);
                 part_item.Value.OnDestroy();
             }
             m_partToItemMetaDic.Clear();
@@ -193,13 +195,14 @@ public class StepList_StepItemMeta : StepList_ItemMeta
 
         StepList_PartItemMeta item;
         // What remains in the set are parts that were changed but not recreated, such as removed
-        // parts. Their metas are dropped from both maps and destroyed.
+        // parts. Their metas are dropped from both maps (the model's map only where it still holds
+        // this step's meta, as above) and destroyed.
         foreach (LDrawPart part in invalidLdrawPartSet)
         {
-            ParentModelItemMeta.m_partToItemMap.Remove(part);
-
             if (m_partToItemMetaDic.TryGetValue(part, out item))
             {
+                if (ParentModelItemMeta.m_partToItemMap.TryGetValue(part, out mappedItemMeta) && mappedItemMeta == item)
+                    ParentModelItemMeta.m_partToItemMap.Remove(part);
                 m_partToItemMetaDic.Remove(part);
                 item.OnDestroy();
             }

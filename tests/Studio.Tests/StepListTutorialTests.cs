@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -47,6 +48,27 @@ public class StepListTutorialTests
 
 		Assert.Equal(new[] { brick, plate }, step.SubItemMetaList.Select(m => m.Part));
 		Assert.Same(model.m_partToItemMap[brick], step.SubItemMetaList[0]);
+	}
+
+	// A brick moved from the second step to the first as the list's Move To does (the steps' rows
+	// then update in order) stays in the model's map, with its new row.
+	[Fact]
+	public void ABrickMovedToAnEarlierStepStaysInTheModelsMap()
+	{
+		if (CollaborationManager.current == null)
+			new GameObject("CollaborationManager").AddComponent<CollaborationManager>();
+		BelleMexWrapper.Instance.newEmptyModel();
+		LDrawPart brick = new LDrawPart("3001.dat"), plate = new LDrawPart("3023.dat");
+		BelleMexWrapper.Instance.addBrick(brick, false);
+		BelleMexWrapper.Instance.addEmptyStep(false);
+		BelleMexWrapper.Instance.addBrick(plate, false);
+		StepList_SubModelItemMeta model = new StepList_SubModelItemMeta(BelleMex.Instance.LoadedFile.ActiveModel, new CollapsingInfoSet());
+		foreach (StepList_StepItemMeta step in model.StepMetaList) step.ApplyChanges();
+
+		BelleMexWrapper.Instance.updateStepInfo(brick.ParentStep, new List<LDrawPart> { brick, plate });
+		foreach (StepList_StepItemMeta step in model.StepMetaList) step.ApplyChanges();
+
+		Assert.Same(model.m_partToItemMap[plate], model.StepMetaList[0].SubItemMetaList[1]);
 	}
 
 	[Fact]
