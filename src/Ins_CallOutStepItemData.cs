@@ -3,7 +3,9 @@ using System.Collections.Generic;
 
 using System.Xml;
 using System;
+using System.Globalization;
 using System.Xml.Serialization;
+using Ins_StyleHelper;
 
 /// <summary>
 /// One step inside a callout, holding its own camera view or, when it has none, a default view
@@ -192,9 +194,7 @@ public class Ins_CalloutStepItemData : Ins_IContentItemData
                 {
                     m_cameraControlInfo = new CameraControlInfo();
                 }
-                // float.Parse follows the current culture, so a file written where the decimal
-                // separator is a comma reads back with different numbers.
-                float scale = float.Parse(str);
+                float scale = StringFormatter.ParseFloat(str);
                 // Files saved before 2.0.1_75 kept the scale on another basis. For example, a
                 // stored 3.5294118 is read as 2.0.
                 if (insData != null && insData.SaveVersion != null && Ins_VersionChecker.Compare(insData.SaveVersion, "2.0.1_75") < 0)
@@ -216,7 +216,7 @@ public class Ins_CalloutStepItemData : Ins_IContentItemData
                     {
                         m_cameraControlInfo = new CameraControlInfo();
                     }
-                    m_cameraControlInfo.targetPos = new Vector3(float.Parse(arr[0]), float.Parse(arr[1]), float.Parse(arr[2]));
+                    m_cameraControlInfo.targetPos = new Vector3(StringFormatter.ParseFloat(arr[0]), StringFormatter.ParseFloat(arr[1]), StringFormatter.ParseFloat(arr[2]));
                 }
             }
 
@@ -230,8 +230,8 @@ public class Ins_CalloutStepItemData : Ins_IContentItemData
                     {
                         m_cameraControlInfo = new CameraControlInfo();
                     }
-                    m_cameraControlInfo.fai = float.Parse(arr[0]);
-                    m_cameraControlInfo.theta = float.Parse(arr[1]);
+                    m_cameraControlInfo.fai = StringFormatter.ParseFloat(arr[0]);
+                    m_cameraControlInfo.theta = StringFormatter.ParseFloat(arr[1]);
                 }
             }
 
@@ -245,9 +245,9 @@ public class Ins_CalloutStepItemData : Ins_IContentItemData
                     {
                         m_cameraControlInfo = new CameraControlInfo();
                     }
-                    m_cameraControlInfo.rotationForModel_x = float.Parse(arr[0]);
-                    m_cameraControlInfo.rotationForModel_y = float.Parse(arr[1]);
-                    m_cameraControlInfo.rotationForModel_z = float.Parse(arr[2]);
+                    m_cameraControlInfo.rotationForModel_x = StringFormatter.ParseFloat(arr[0]);
+                    m_cameraControlInfo.rotationForModel_y = StringFormatter.ParseFloat(arr[1]);
+                    m_cameraControlInfo.rotationForModel_z = StringFormatter.ParseFloat(arr[2]);
                 }          
             }
         }
@@ -266,10 +266,10 @@ public class Ins_CalloutStepItemData : Ins_IContentItemData
         {
             XmlElement element = xmlDoc.CreateElement("Orientation");
             nextElement.AppendChild(element);
-            element.SetAttribute("cameraScale", "" + m_cameraControlInfo.orthographicScale);
-            element.SetAttribute("TargetPos", string.Format("{0} {1} {2}",m_cameraControlInfo.targetPos.x, m_cameraControlInfo.targetPos.y, m_cameraControlInfo.targetPos.z));
-            element.SetAttribute("cameraAngle", string.Format("{0} {1}",m_cameraControlInfo.fai, m_cameraControlInfo.theta));
-            element.SetAttribute("modelAngle", string.Format("{0} {1} {2}",m_cameraControlInfo.rotationForModel_x, m_cameraControlInfo.rotationForModel_y, m_cameraControlInfo.rotationForModel_z));
+            element.SetAttribute("cameraScale", m_cameraControlInfo.orthographicScale.ToString(CultureInfo.InvariantCulture));
+            element.SetAttribute("TargetPos", string.Format(CultureInfo.InvariantCulture, "{0} {1} {2}",m_cameraControlInfo.targetPos.x, m_cameraControlInfo.targetPos.y, m_cameraControlInfo.targetPos.z));
+            element.SetAttribute("cameraAngle", string.Format(CultureInfo.InvariantCulture, "{0} {1}",m_cameraControlInfo.fai, m_cameraControlInfo.theta));
+            element.SetAttribute("modelAngle", string.Format(CultureInfo.InvariantCulture, "{0} {1} {2}",m_cameraControlInfo.rotationForModel_x, m_cameraControlInfo.rotationForModel_y, m_cameraControlInfo.rotationForModel_z));
         }
         
 	}

@@ -1,5 +1,6 @@
 using System;
 using System.Xml;
+using System.Globalization;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -1666,10 +1667,10 @@ public class Ins_StepItemData : Ins_IContentItemData {
 			// fixed, so the order gives exact edges.
 			arrayTmp=	strTmp.Split (' ');
 			if(arrayTmp.Length == 4){
-				m_rectOffset.xMin = float.Parse(arrayTmp[0]);
-				m_rectOffset.xMax  = float.Parse(arrayTmp[1]);
-				m_rectOffset.yMin  = float.Parse(arrayTmp[2]);
-				m_rectOffset.yMax  = float.Parse(arrayTmp[3]);
+				m_rectOffset.xMin = Ins_StyleHelper.StringFormatter.ParseFloat(arrayTmp[0]);
+				m_rectOffset.xMax  = Ins_StyleHelper.StringFormatter.ParseFloat(arrayTmp[1]);
+				m_rectOffset.yMin  = Ins_StyleHelper.StringFormatter.ParseFloat(arrayTmp[2]);
+				m_rectOffset.yMax  = Ins_StyleHelper.StringFormatter.ParseFloat(arrayTmp[3]);
 			}
 		}
 		// Visibility attributes exist only for steps that override components, so reading them
@@ -1696,7 +1697,7 @@ public class Ins_StepItemData : Ins_IContentItemData {
 			if (!string.IsNullOrEmpty (strTmp)) {
 				arrayTmp = strTmp.Split (' ');
 				if (arrayTmp.Length == 3) {
-					TargetPosOffset = new Vector3 (float.Parse (arrayTmp [0]), float.Parse (arrayTmp [1]), float.Parse (arrayTmp [2]));
+					TargetPosOffset = new Vector3 (Ins_StyleHelper.StringFormatter.ParseFloat (arrayTmp [0]), Ins_StyleHelper.StringFormatter.ParseFloat (arrayTmp [1]), Ins_StyleHelper.StringFormatter.ParseFloat (arrayTmp [2]));
 				}
 			}
 			strTmp = stepPreviewElement.GetAttribute ("IsForcedTargetPosOffset");
@@ -1710,7 +1711,7 @@ public class Ins_StepItemData : Ins_IContentItemData {
 				if(m_cameraControlInfo==null){
 					m_cameraControlInfo=new CameraControlInfo();
 				}
-				fTmp = float.Parse(strTmp);
+				fTmp = Ins_StyleHelper.StringFormatter.ParseFloat(strTmp);
                 // Scales stored by saves older than 2.0.1_75 are divided by this factor on load.
                 // For example, 17.647059 becomes 10. Newer saves and a null SaveVersion are left
                 // as stored.
@@ -1723,7 +1724,7 @@ public class Ins_StepItemData : Ins_IContentItemData {
 			if (!string.IsNullOrEmpty (strTmp)) {
 				arrayTmp = strTmp.Split (' ');
 				if (arrayTmp.Length == 3) {
-					m_cameraControlInfo.targetPos = new Vector3 (float.Parse (arrayTmp [0]), float.Parse (arrayTmp [1]), float.Parse (arrayTmp [2]));
+					m_cameraControlInfo.targetPos = new Vector3 (Ins_StyleHelper.StringFormatter.ParseFloat (arrayTmp [0]), Ins_StyleHelper.StringFormatter.ParseFloat (arrayTmp [1]), Ins_StyleHelper.StringFormatter.ParseFloat (arrayTmp [2]));
 				}
 			}
 			strTmp = stepPreviewElement.GetAttribute ("cameraAngle");
@@ -1733,8 +1734,8 @@ public class Ins_StepItemData : Ins_IContentItemData {
 					if(m_cameraControlInfo==null){
 						m_cameraControlInfo=new CameraControlInfo();
 					}
-					m_cameraControlInfo.fai = float.Parse (arrayTmp [0]);
-					m_cameraControlInfo.theta = float.Parse (arrayTmp [1]);
+					m_cameraControlInfo.fai = Ins_StyleHelper.StringFormatter.ParseFloat (arrayTmp [0]);
+					m_cameraControlInfo.theta = Ins_StyleHelper.StringFormatter.ParseFloat (arrayTmp [1]);
 				}
 			}
 			strTmp = stepPreviewElement.GetAttribute ("modelAngle");
@@ -1744,9 +1745,9 @@ public class Ins_StepItemData : Ins_IContentItemData {
 					if(m_cameraControlInfo==null){
 						m_cameraControlInfo=new CameraControlInfo();
 					}
-					m_cameraControlInfo.rotationForModel_x = float.Parse (arrayTmp [0]);
-					m_cameraControlInfo.rotationForModel_y = float.Parse (arrayTmp [1]);
-					m_cameraControlInfo.rotationForModel_z = float.Parse(arrayTmp [2]);
+					m_cameraControlInfo.rotationForModel_x = Ins_StyleHelper.StringFormatter.ParseFloat (arrayTmp [0]);
+					m_cameraControlInfo.rotationForModel_y = Ins_StyleHelper.StringFormatter.ParseFloat (arrayTmp [1]);
+					m_cameraControlInfo.rotationForModel_z = Ins_StyleHelper.StringFormatter.ParseFloat(arrayTmp [2]);
 				}
 			}
 
@@ -1757,7 +1758,7 @@ public class Ins_StepItemData : Ins_IContentItemData {
 				if(DefaultCameraControlInfo==null){
 					DefaultCameraControlInfo=new CameraControlInfo();
 				}
-				fTmp = float.Parse(strTmp);
+				fTmp = Ins_StyleHelper.StringFormatter.ParseFloat(strTmp);
                 // Same old-save scale adjustment as the step camera, applied to the default
                 // camera.
                 if (insData != null && insData.SaveVersion != null && Ins_VersionChecker.Compare(insData.SaveVersion, "2.0.1_75") < 0) {
@@ -1772,7 +1773,7 @@ public class Ins_StepItemData : Ins_IContentItemData {
 					if(DefaultCameraControlInfo==null){
 						DefaultCameraControlInfo=new CameraControlInfo();
 					}
-					DefaultCameraControlInfo.targetPos = new Vector3 (float.Parse (arrayTmp [0]), float.Parse (arrayTmp [1]), float.Parse (arrayTmp [2]));
+					DefaultCameraControlInfo.targetPos = new Vector3 (Ins_StyleHelper.StringFormatter.ParseFloat (arrayTmp [0]), Ins_StyleHelper.StringFormatter.ParseFloat (arrayTmp [1]), Ins_StyleHelper.StringFormatter.ParseFloat (arrayTmp [2]));
 				}
 			}
 			strTmp = stepPreviewElement.GetAttribute ("DefaultCameraControlInfo_cameraAngle");
@@ -1782,8 +1783,8 @@ public class Ins_StepItemData : Ins_IContentItemData {
 					if(DefaultCameraControlInfo==null){
 						DefaultCameraControlInfo=new CameraControlInfo();
 					}
-					DefaultCameraControlInfo.fai = float.Parse (arrayTmp [0]);
-					DefaultCameraControlInfo.theta = float.Parse (arrayTmp [1]);
+					DefaultCameraControlInfo.fai = Ins_StyleHelper.StringFormatter.ParseFloat (arrayTmp [0]);
+					DefaultCameraControlInfo.theta = Ins_StyleHelper.StringFormatter.ParseFloat (arrayTmp [1]);
 				}
 			}
 			strTmp = stepPreviewElement.GetAttribute ("DefaultCameraControlInfo_modelAngle");
@@ -1793,9 +1794,9 @@ public class Ins_StepItemData : Ins_IContentItemData {
 					if(DefaultCameraControlInfo==null){
 						DefaultCameraControlInfo=new CameraControlInfo();
 					}
-					DefaultCameraControlInfo.rotationForModel_x = float.Parse (arrayTmp [0]);
-					DefaultCameraControlInfo.rotationForModel_y = float.Parse (arrayTmp [1]);
-					DefaultCameraControlInfo.rotationForModel_z = float.Parse(arrayTmp [2]);
+					DefaultCameraControlInfo.rotationForModel_x = Ins_StyleHelper.StringFormatter.ParseFloat (arrayTmp [0]);
+					DefaultCameraControlInfo.rotationForModel_y = Ins_StyleHelper.StringFormatter.ParseFloat (arrayTmp [1]);
+					DefaultCameraControlInfo.rotationForModel_z = Ins_StyleHelper.StringFormatter.ParseFloat(arrayTmp [2]);
 				}
 			}
 		}
@@ -1833,16 +1834,16 @@ public class Ins_StepItemData : Ins_IContentItemData {
 				if (!string.IsNullOrEmpty (strTmp)) {
 					arrayTmp = strTmp.Split (' ');
 					if (arrayTmp.Length == 4) {
-						StepNumberPaddingInMili = new Vector4 (float.Parse (arrayTmp [0]), float.Parse (arrayTmp [1]), float.Parse (arrayTmp [2]), float.Parse (arrayTmp [3]));
+						StepNumberPaddingInMili = new Vector4 (Ins_StyleHelper.StringFormatter.ParseFloat (arrayTmp [0]), Ins_StyleHelper.StringFormatter.ParseFloat (arrayTmp [1]), Ins_StyleHelper.StringFormatter.ParseFloat (arrayTmp [2]), Ins_StyleHelper.StringFormatter.ParseFloat (arrayTmp [3]));
 					}
 				} else {// Version DF1.3と古いバージョン
 					Vector4 v4 = new Vector4 ();
 					strTmp = stepNumberPaddingNode.GetAttribute ("Horizontal");
-					if (float.TryParse (strTmp, out fTmp)) {
+					if (Ins_StyleHelper.StringFormatter.TryParseFloat (strTmp, out fTmp)) {
 						v4.x = v4.y = fTmp; 
 					}
 					strTmp = stepNumberPaddingNode.GetAttribute ("Vertical");
-					if (float.TryParse (strTmp, out fTmp)) {
+					if (Ins_StyleHelper.StringFormatter.TryParseFloat (strTmp, out fTmp)) {
 						v4.z = v4.w = fTmp; 
 					}
 					StepNumberPaddingInMili = v4;
@@ -1859,7 +1860,7 @@ public class Ins_StepItemData : Ins_IContentItemData {
 			if (!string.IsNullOrEmpty (strTmp)) {
 				arrayTmp = strTmp.Split (' ');
 				if (arrayTmp.Length == 4) {
-					PartListRect = new Rect (float.Parse (arrayTmp [0]), float.Parse (arrayTmp [1]), float.Parse (arrayTmp [2]), float.Parse (arrayTmp [3]));
+					PartListRect = new Rect (Ins_StyleHelper.StringFormatter.ParseFloat (arrayTmp [0]), Ins_StyleHelper.StringFormatter.ParseFloat (arrayTmp [1]), Ins_StyleHelper.StringFormatter.ParseFloat (arrayTmp [2]), Ins_StyleHelper.StringFormatter.ParseFloat (arrayTmp [3]));
 				}
 			}
 			XmlElement partListStyleNode = partListElement.SelectSingleNode ("Colors") as XmlElement;
@@ -1901,7 +1902,7 @@ public class Ins_StepItemData : Ins_IContentItemData {
 			XmlElement partListPartSizeNode = partListElement.SelectSingleNode ("PartSize") as XmlElement;
 			if (partListPartSizeNode != null) {
 				strTmp = partListPartSizeNode.GetAttribute ("Scale");
-				if(float.TryParse(strTmp,out fTmp)){
+				if(Ins_StyleHelper.StringFormatter.TryParseFloat(strTmp,out fTmp)){
 					PartsListPartScale=fTmp;
 				}
 
@@ -1930,7 +1931,7 @@ public class Ins_StepItemData : Ins_IContentItemData {
 				if (!string.IsNullOrEmpty (strTmp)) {
 					arrayTmp = strTmp.Split (' ');
 					if (arrayTmp.Length == 2) {
-						PartsListFontOffsetInMili = new Vector2 (float.Parse (arrayTmp [0]), float.Parse (arrayTmp [1]));
+						PartsListFontOffsetInMili = new Vector2 (Ins_StyleHelper.StringFormatter.ParseFloat (arrayTmp [0]), Ins_StyleHelper.StringFormatter.ParseFloat (arrayTmp [1]));
 					}
 				}
 			}
@@ -1940,16 +1941,16 @@ public class Ins_StepItemData : Ins_IContentItemData {
 				if (!string.IsNullOrEmpty (strTmp)) {
 					arrayTmp = strTmp.Split (' ');
 					if (arrayTmp.Length == 4) {
-						PartsListPaddingInMili = new Vector4 (float.Parse (arrayTmp [0]), float.Parse (arrayTmp [1]), float.Parse (arrayTmp [2]), float.Parse (arrayTmp [3]));
+						PartsListPaddingInMili = new Vector4 (Ins_StyleHelper.StringFormatter.ParseFloat (arrayTmp [0]), Ins_StyleHelper.StringFormatter.ParseFloat (arrayTmp [1]), Ins_StyleHelper.StringFormatter.ParseFloat (arrayTmp [2]), Ins_StyleHelper.StringFormatter.ParseFloat (arrayTmp [3]));
 					}
 				} else { // Version DF1.3 と古いバージョン
 					Vector4 v4 = new Vector4 ();
 					strTmp = partListPaddingNode.GetAttribute ("Horizontal");
-					if (float.TryParse (strTmp, out fTmp)) {
+					if (Ins_StyleHelper.StringFormatter.TryParseFloat (strTmp, out fTmp)) {
 						v4.x = v4.y = fTmp / 2; 
 					}
 					strTmp = partListPaddingNode.GetAttribute ("Vertical");
-					if (float.TryParse (strTmp, out fTmp)) {
+					if (Ins_StyleHelper.StringFormatter.TryParseFloat (strTmp, out fTmp)) {
 						v4.z = v4.w = fTmp / 2; 
 					}
 					PartsListPaddingInMili = v4;
@@ -1960,11 +1961,11 @@ public class Ins_StepItemData : Ins_IContentItemData {
 			if (partListSpacingNode != null) {
 				Vector2 v2 = new Vector2 ();
 				strTmp = partListSpacingNode.GetAttribute ("Horizontal");
-				if (float.TryParse (strTmp, out fTmp)) {
+				if (Ins_StyleHelper.StringFormatter.TryParseFloat (strTmp, out fTmp)) {
 					v2.x = fTmp;
 				}
 				strTmp = partListSpacingNode.GetAttribute ("Vertical");
-				if (float.TryParse (strTmp, out fTmp)) {
+				if (Ins_StyleHelper.StringFormatter.TryParseFloat (strTmp, out fTmp)) {
 					v2.y = fTmp;
 				}
 				PartsListSpacingInMili = v2;
@@ -1982,7 +1983,7 @@ public class Ins_StepItemData : Ins_IContentItemData {
 			if (!string.IsNullOrEmpty (strTmp)) {
 				arrayTmp = strTmp.Split (' ');
 				if (arrayTmp.Length == 2) {
-					SubModelPreviewPos = new Vector2 (float.Parse (arrayTmp [0]), float.Parse (arrayTmp [1]));
+					SubModelPreviewPos = new Vector2 (Ins_StyleHelper.StringFormatter.ParseFloat (arrayTmp [0]), Ins_StyleHelper.StringFormatter.ParseFloat (arrayTmp [1]));
 				}
 			}
 			XmlElement subModePreviewOrientationElement = submodelPreviewElement.SelectSingleNode ("Orientation") as XmlElement;
@@ -1992,7 +1993,7 @@ public class Ins_StepItemData : Ins_IContentItemData {
 					if(m_subModelPreviewCameraControlInfo==null){
 						m_subModelPreviewCameraControlInfo=new CameraControlInfo();
 					}
-					fTmp = float.Parse(strTmp);
+					fTmp = Ins_StyleHelper.StringFormatter.ParseFloat(strTmp);
                     // Same old-save scale adjustment, applied to the sub-model preview camera.
                     if (insData != null && insData.SaveVersion != null && Ins_VersionChecker.Compare(insData.SaveVersion, "2.0.1_75") < 0) {
                         fTmp /= 1.7647059f;
@@ -2006,7 +2007,7 @@ public class Ins_StepItemData : Ins_IContentItemData {
 						if(m_subModelPreviewCameraControlInfo==null){
 							m_subModelPreviewCameraControlInfo=new CameraControlInfo();
 						}
-						m_subModelPreviewCameraControlInfo.targetPos = new Vector3 (float.Parse (arrayTmp [0]), float.Parse (arrayTmp [1]), float.Parse (arrayTmp [2]));
+						m_subModelPreviewCameraControlInfo.targetPos = new Vector3 (Ins_StyleHelper.StringFormatter.ParseFloat (arrayTmp [0]), Ins_StyleHelper.StringFormatter.ParseFloat (arrayTmp [1]), Ins_StyleHelper.StringFormatter.ParseFloat (arrayTmp [2]));
 					}
 				}
 				strTmp = subModePreviewOrientationElement.GetAttribute ("cameraAngle");
@@ -2016,8 +2017,8 @@ public class Ins_StepItemData : Ins_IContentItemData {
 						if(m_subModelPreviewCameraControlInfo==null){
 							m_subModelPreviewCameraControlInfo=new CameraControlInfo();
 						}
-						m_subModelPreviewCameraControlInfo.fai = float.Parse (arrayTmp [0]);
-						m_subModelPreviewCameraControlInfo.theta = float.Parse (arrayTmp [1]);
+						m_subModelPreviewCameraControlInfo.fai = Ins_StyleHelper.StringFormatter.ParseFloat (arrayTmp [0]);
+						m_subModelPreviewCameraControlInfo.theta = Ins_StyleHelper.StringFormatter.ParseFloat (arrayTmp [1]);
 					}
 				}
 				strTmp = subModePreviewOrientationElement.GetAttribute ("modelAngle");
@@ -2027,9 +2028,9 @@ public class Ins_StepItemData : Ins_IContentItemData {
 						if(m_subModelPreviewCameraControlInfo==null){
 							m_subModelPreviewCameraControlInfo=new CameraControlInfo();
 						}
-						m_subModelPreviewCameraControlInfo.rotationForModel_x = float.Parse (arrayTmp [0]);
-						m_subModelPreviewCameraControlInfo.rotationForModel_y = float.Parse (arrayTmp [1]);
-						m_subModelPreviewCameraControlInfo.rotationForModel_z = float.Parse (arrayTmp [2]);
+						m_subModelPreviewCameraControlInfo.rotationForModel_x = Ins_StyleHelper.StringFormatter.ParseFloat (arrayTmp [0]);
+						m_subModelPreviewCameraControlInfo.rotationForModel_y = Ins_StyleHelper.StringFormatter.ParseFloat (arrayTmp [1]);
+						m_subModelPreviewCameraControlInfo.rotationForModel_z = Ins_StyleHelper.StringFormatter.ParseFloat (arrayTmp [2]);
 					}
 				}
 			}
@@ -2076,7 +2077,7 @@ public class Ins_StepItemData : Ins_IContentItemData {
 					if (arrayTmp.Length == 2) {
 						// Set on the field so the global-style flag and the camera scale ratio are
 						// not touched. The position is marked initialized so it is not re-centred.
-						m_SubmodelPreviewMultiplierPos = new Vector2 (float.Parse (arrayTmp [0]), float.Parse (arrayTmp [1]));
+						m_SubmodelPreviewMultiplierPos = new Vector2 (Ins_StyleHelper.StringFormatter.ParseFloat (arrayTmp [0]), Ins_StyleHelper.StringFormatter.ParseFloat (arrayTmp [1]));
 						m_IsInitializedSubmodelPreviewMultiplierPos = true;
 					}
 				}
@@ -2110,16 +2111,16 @@ public class Ins_StepItemData : Ins_IContentItemData {
 				if (!string.IsNullOrEmpty (strTmp)) {
 					arrayTmp = strTmp.Split (' ');
 					if (arrayTmp.Length == 4) {
-						SubmodelPreviewPaddingInMili = new Vector4 (float.Parse (arrayTmp [0]), float.Parse (arrayTmp [1]), float.Parse (arrayTmp [2]), float.Parse (arrayTmp [3]));
+						SubmodelPreviewPaddingInMili = new Vector4 (Ins_StyleHelper.StringFormatter.ParseFloat (arrayTmp [0]), Ins_StyleHelper.StringFormatter.ParseFloat (arrayTmp [1]), Ins_StyleHelper.StringFormatter.ParseFloat (arrayTmp [2]), Ins_StyleHelper.StringFormatter.ParseFloat (arrayTmp [3]));
 					}
 				} else {// Version DF1.3 と古いバージョン
 					Vector4 v4 = new Vector4 ();
 					strTmp = subModelPreviewPaddingNode.GetAttribute ("Horizontal");
-					if (float.TryParse (strTmp, out fTmp)) {
+					if (Ins_StyleHelper.StringFormatter.TryParseFloat (strTmp, out fTmp)) {
 						v4.x = v4.y = fTmp; 
 					}
 					strTmp = subModelPreviewPaddingNode.GetAttribute ("Vertical");
-					if (float.TryParse (strTmp, out fTmp)) {
+					if (Ins_StyleHelper.StringFormatter.TryParseFloat (strTmp, out fTmp)) {
 						v4.z = v4.w = fTmp; 
 					}
 					SubmodelPreviewPaddingInMili = v4;
@@ -2163,7 +2164,7 @@ public class Ins_StepItemData : Ins_IContentItemData {
 		parentNode = stepElement;
 
 		stepElement.SetAttribute ("SerializedIndex", string.Format("{0}",SerializedStepIndex));
-		stepElement.SetAttribute ("RectOffset", string.Format("{0} {1} {2} {3}",m_rectOffset.xMin,m_rectOffset.xMax,m_rectOffset.yMin,m_rectOffset.yMax));
+		stepElement.SetAttribute ("RectOffset", string.Format(CultureInfo.InvariantCulture, "{0} {1} {2} {3}",m_rectOffset.xMin,m_rectOffset.xMax,m_rectOffset.yMin,m_rectOffset.yMax));
 		// Visibility is written only for local overrides. Reading it back sets the local flags
 		// again.
 		if(!m_stepComponentsUseGlobalStyle){
@@ -2175,27 +2176,27 @@ public class Ins_StepItemData : Ins_IContentItemData {
 		if (IsShowRotationIndicator) {
 			XmlElement flipIndicationElement= xmlDoc.CreateElement ("FlipIndicator");
 			parentNode.AppendChild (flipIndicationElement);
-			flipIndicationElement.SetAttribute ("rect", string.Format ("{0} {1} {2} {3}", RotationIndicationRect.x, RotationIndicationRect.y, RotationIndicationRect.width, RotationIndicationRect.height));
+			flipIndicationElement.SetAttribute ("rect", string.Format (CultureInfo.InvariantCulture, "{0} {1} {2} {3}", RotationIndicationRect.x, RotationIndicationRect.y, RotationIndicationRect.width, RotationIndicationRect.height));
 		}
 
 
 		XmlElement stepPreviewElement = xmlDoc.CreateElement ("StepPreview");
 		parentNode.AppendChild (stepPreviewElement);
 		stepPreviewElement.SetAttribute ("Depth", string.Format ("{0}", StepPreviewDepth));
-		stepPreviewElement.SetAttribute ("targetPosOffset", string.Format ("{0} {1} {2}", TargetPosOffset.x, TargetPosOffset.y, TargetPosOffset.z));
+		stepPreviewElement.SetAttribute ("targetPosOffset", string.Format (CultureInfo.InvariantCulture, "{0} {1} {2}", TargetPosOffset.x, TargetPosOffset.y, TargetPosOffset.z));
 		stepPreviewElement.SetAttribute ("IsForcedTargetPosOffset", string.Format("{0}",IsForcedTargetPosOffset));
 		// Only one camera set is saved: the explicit one, otherwise the default one under prefixed
 		// names.
 		if (m_cameraControlInfo != null) {
-			stepPreviewElement.SetAttribute ("cameraScale", string.Format ("{0}", m_cameraControlInfo.orthographicScale));
-			stepPreviewElement.SetAttribute ("TargetPos", string.Format ("{0} {1} {2}", m_cameraControlInfo.targetPos.x, m_cameraControlInfo.targetPos.y, m_cameraControlInfo.targetPos.z));
-			stepPreviewElement.SetAttribute ("cameraAngle", string.Format ("{0} {1}", m_cameraControlInfo.fai, m_cameraControlInfo.theta));
-			stepPreviewElement.SetAttribute ("modelAngle", string.Format ("{0} {1} {2}", m_cameraControlInfo.rotationForModel_x, m_cameraControlInfo.rotationForModel_y, m_cameraControlInfo.rotationForModel_z));
+			stepPreviewElement.SetAttribute ("cameraScale", string.Format (CultureInfo.InvariantCulture, "{0}", m_cameraControlInfo.orthographicScale));
+			stepPreviewElement.SetAttribute ("TargetPos", string.Format (CultureInfo.InvariantCulture, "{0} {1} {2}", m_cameraControlInfo.targetPos.x, m_cameraControlInfo.targetPos.y, m_cameraControlInfo.targetPos.z));
+			stepPreviewElement.SetAttribute ("cameraAngle", string.Format (CultureInfo.InvariantCulture, "{0} {1}", m_cameraControlInfo.fai, m_cameraControlInfo.theta));
+			stepPreviewElement.SetAttribute ("modelAngle", string.Format (CultureInfo.InvariantCulture, "{0} {1} {2}", m_cameraControlInfo.rotationForModel_x, m_cameraControlInfo.rotationForModel_y, m_cameraControlInfo.rotationForModel_z));
 		} else if (DefaultCameraControlInfo != null) {
-			stepPreviewElement.SetAttribute ("DefaultCameraControlInfo_cameraScale", string.Format ("{0}", DefaultCameraControlInfo.orthographicScale));
-			stepPreviewElement.SetAttribute ("DefaultCameraControlInfo_TargetPos", string.Format ("{0} {1} {2}", DefaultCameraControlInfo.targetPos.x, DefaultCameraControlInfo.targetPos.y, DefaultCameraControlInfo.targetPos.z));
-			stepPreviewElement.SetAttribute ("DefaultCameraControlInfo_cameraAngle", string.Format ("{0} {1}", DefaultCameraControlInfo.fai, DefaultCameraControlInfo.theta));
-			stepPreviewElement.SetAttribute ("DefaultCameraControlInfo_modelAngle", string.Format ("{0} {1} {2}", DefaultCameraControlInfo.rotationForModel_x, DefaultCameraControlInfo.rotationForModel_y, DefaultCameraControlInfo.rotationForModel_z));
+			stepPreviewElement.SetAttribute ("DefaultCameraControlInfo_cameraScale", string.Format (CultureInfo.InvariantCulture, "{0}", DefaultCameraControlInfo.orthographicScale));
+			stepPreviewElement.SetAttribute ("DefaultCameraControlInfo_TargetPos", string.Format (CultureInfo.InvariantCulture, "{0} {1} {2}", DefaultCameraControlInfo.targetPos.x, DefaultCameraControlInfo.targetPos.y, DefaultCameraControlInfo.targetPos.z));
+			stepPreviewElement.SetAttribute ("DefaultCameraControlInfo_cameraAngle", string.Format (CultureInfo.InvariantCulture, "{0} {1}", DefaultCameraControlInfo.fai, DefaultCameraControlInfo.theta));
+			stepPreviewElement.SetAttribute ("DefaultCameraControlInfo_modelAngle", string.Format (CultureInfo.InvariantCulture, "{0} {1} {2}", DefaultCameraControlInfo.rotationForModel_x, DefaultCameraControlInfo.rotationForModel_y, DefaultCameraControlInfo.rotationForModel_z));
 		}
 
 		XmlElement stepNumElement = xmlDoc.CreateElement ("StepNumber");
@@ -2218,7 +2219,7 @@ public class Ins_StepItemData : Ins_IContentItemData {
 
 		XmlElement partListElement = xmlDoc.CreateElement ("PartList");
 		parentNode.AppendChild (partListElement);
-		partListElement.SetAttribute ("Rect", string.Format ("{0} {1} {2} {3}", PartListRect.x, PartListRect.y, PartListRect.width, PartListRect.height));
+		partListElement.SetAttribute ("Rect", string.Format (CultureInfo.InvariantCulture, "{0} {1} {2} {3}", PartListRect.x, PartListRect.y, PartListRect.width, PartListRect.height));
 		partListElement.SetAttribute ("Depth", string.Format ("{0}", PartsListDepth));
 		// Parts list style is saved only when it is local and visible. All of its child elements
 		// are written together.
@@ -2238,7 +2239,7 @@ public class Ins_StepItemData : Ins_IContentItemData {
 
 			XmlElement partListPartSizeNode=xmlDoc.CreateElement ("PartSize");
 			partListElement.AppendChild (partListPartSizeNode);
-			partListPartSizeNode.SetAttribute ("Scale", PartsListPartScale.ToString());
+			partListPartSizeNode.SetAttribute ("Scale", PartsListPartScale.ToString(CultureInfo.InvariantCulture));
 
 			partListPartSizeNode=xmlDoc.CreateElement ("PartCount");
 			partListElement.AppendChild (partListPartSizeNode);
@@ -2255,40 +2256,40 @@ public class Ins_StepItemData : Ins_IContentItemData {
 			//Spacing
 			XmlElement partListSpacingNode = xmlDoc.CreateElement ("Spacing");
 			partListElement.AppendChild (partListSpacingNode);
-			partListSpacingNode.SetAttribute ("Horizontal", PartsListSpacingInMili.x.ToString ());
-			partListSpacingNode.SetAttribute ("Vertical", PartsListSpacingInMili.y.ToString ());
+			partListSpacingNode.SetAttribute ("Horizontal", PartsListSpacingInMili.x.ToString (CultureInfo.InvariantCulture));
+			partListSpacingNode.SetAttribute ("Vertical", PartsListSpacingInMili.y.ToString (CultureInfo.InvariantCulture));
 		}
 
 		if (IsShowSubmodelPreview) {
 			XmlElement submodelPreviewElement=xmlDoc.CreateElement ("SubmodelPreview");
 			parentNode.AppendChild (submodelPreviewElement);
 			submodelPreviewElement.SetAttribute ("Depth",  string.Format ("{0}", SubModelPreviewDepth));
-			submodelPreviewElement.SetAttribute ("Position", string.Format ("{0} {1}", SubModelPreviewPos.x, SubModelPreviewPos.y));
+			submodelPreviewElement.SetAttribute ("Position", string.Format (CultureInfo.InvariantCulture, "{0} {1}", SubModelPreviewPos.x, SubModelPreviewPos.y));
 			// In global style only the camera and the multiplier position are saved. The position
 			// is read back without switching to local style.
 			if (m_IsSubModelPreviewUseGlobalStyle) {
 				if (m_subModelPreviewCameraControlInfo != null) {
 					XmlElement submodePreviewOrientationElement = xmlDoc.CreateElement ("Orientation");
 					submodelPreviewElement.AppendChild (submodePreviewOrientationElement);
-					submodePreviewOrientationElement.SetAttribute ("cameraScale", m_subModelPreviewCameraControlInfo.orthographicScale + "");
-					submodePreviewOrientationElement.SetAttribute ("TargetPos", string.Format ("{0} {1} {2}", m_subModelPreviewCameraControlInfo.targetPos.x, m_subModelPreviewCameraControlInfo.targetPos.y, m_subModelPreviewCameraControlInfo.targetPos.z));
-					submodePreviewOrientationElement.SetAttribute ("cameraAngle", string.Format ("{0} {1}", m_subModelPreviewCameraControlInfo.fai, m_subModelPreviewCameraControlInfo.theta));
-					submodePreviewOrientationElement.SetAttribute ("modelAngle", string.Format ("{0} {1} {2}",  m_subModelPreviewCameraControlInfo.rotationForModel_x,  m_subModelPreviewCameraControlInfo.rotationForModel_y,  m_subModelPreviewCameraControlInfo.rotationForModel_z));
+					submodePreviewOrientationElement.SetAttribute ("cameraScale", m_subModelPreviewCameraControlInfo.orthographicScale.ToString (CultureInfo.InvariantCulture));
+					submodePreviewOrientationElement.SetAttribute ("TargetPos", string.Format (CultureInfo.InvariantCulture, "{0} {1} {2}", m_subModelPreviewCameraControlInfo.targetPos.x, m_subModelPreviewCameraControlInfo.targetPos.y, m_subModelPreviewCameraControlInfo.targetPos.z));
+					submodePreviewOrientationElement.SetAttribute ("cameraAngle", string.Format (CultureInfo.InvariantCulture, "{0} {1}", m_subModelPreviewCameraControlInfo.fai, m_subModelPreviewCameraControlInfo.theta));
+					submodePreviewOrientationElement.SetAttribute ("modelAngle", string.Format (CultureInfo.InvariantCulture, "{0} {1} {2}",  m_subModelPreviewCameraControlInfo.rotationForModel_x,  m_subModelPreviewCameraControlInfo.rotationForModel_y,  m_subModelPreviewCameraControlInfo.rotationForModel_z));
 				}
 					
 				XmlElement subModelPreviewMultiplierNode = xmlDoc.CreateElement ("Multiplier");
 				submodelPreviewElement.AppendChild (subModelPreviewMultiplierNode);
-				subModelPreviewMultiplierNode.SetAttribute ("Position", string.Format ("{0} {1}", SubModelPreviewMultiplierPos.x, SubModelPreviewMultiplierPos.y));
+				subModelPreviewMultiplierNode.SetAttribute ("Position", string.Format (CultureInfo.InvariantCulture, "{0} {1}", SubModelPreviewMultiplierPos.x, SubModelPreviewMultiplierPos.y));
 
 
 			} else {
 				if (m_subModelPreviewCameraControlInfo != null) {
 					XmlElement submodePreviewOrientationElement = xmlDoc.CreateElement ("Orientation");
 					submodelPreviewElement.AppendChild (submodePreviewOrientationElement);
-					submodePreviewOrientationElement.SetAttribute ("cameraScale", m_subModelPreviewCameraControlInfo.orthographicScale + "");
-					submodePreviewOrientationElement.SetAttribute ("TargetPos", string.Format ("{0} {1} {2}", m_subModelPreviewCameraControlInfo.targetPos.x, m_subModelPreviewCameraControlInfo.targetPos.y, m_subModelPreviewCameraControlInfo.targetPos.z));
-					submodePreviewOrientationElement.SetAttribute ("cameraAngle", string.Format ("{0} {1}", m_subModelPreviewCameraControlInfo.fai, m_subModelPreviewCameraControlInfo.theta));
-					submodePreviewOrientationElement.SetAttribute ("modelAngle", string.Format ("{0} {1} {2}",  m_subModelPreviewCameraControlInfo.rotationForModel_x,  m_subModelPreviewCameraControlInfo.rotationForModel_y,  m_subModelPreviewCameraControlInfo.rotationForModel_z));
+					submodePreviewOrientationElement.SetAttribute ("cameraScale", m_subModelPreviewCameraControlInfo.orthographicScale.ToString (CultureInfo.InvariantCulture));
+					submodePreviewOrientationElement.SetAttribute ("TargetPos", string.Format (CultureInfo.InvariantCulture, "{0} {1} {2}", m_subModelPreviewCameraControlInfo.targetPos.x, m_subModelPreviewCameraControlInfo.targetPos.y, m_subModelPreviewCameraControlInfo.targetPos.z));
+					submodePreviewOrientationElement.SetAttribute ("cameraAngle", string.Format (CultureInfo.InvariantCulture, "{0} {1}", m_subModelPreviewCameraControlInfo.fai, m_subModelPreviewCameraControlInfo.theta));
+					submodePreviewOrientationElement.SetAttribute ("modelAngle", string.Format (CultureInfo.InvariantCulture, "{0} {1} {2}",  m_subModelPreviewCameraControlInfo.rotationForModel_x,  m_subModelPreviewCameraControlInfo.rotationForModel_y,  m_subModelPreviewCameraControlInfo.rotationForModel_z));
 				}
 
 				XmlElement submodePreviewColorStyleNode = xmlDoc.CreateElement ("Colors");
@@ -2310,7 +2311,7 @@ public class Ins_StepItemData : Ins_IContentItemData {
 				// Hidden multipliers save no position, so on load the position stays
 				// uninitialized.
 				if (m_IsShowSubmodelPreviewMultiplier) {
-					subModelPreviewMultiplierNode.SetAttribute ("Position", string.Format ("{0} {1}", SubModelPreviewMultiplierPos.x, SubModelPreviewMultiplierPos.y));
+					subModelPreviewMultiplierNode.SetAttribute ("Position", string.Format (CultureInfo.InvariantCulture, "{0} {1}", SubModelPreviewMultiplierPos.x, SubModelPreviewMultiplierPos.y));
 					subModelPreviewMultiplierNode.SetAttribute ("FontSize", SubModelPreviewFontSize.ToString ());
 					subModelPreviewMultiplierNode.SetAttribute ("FontColor", MyColorUtil.ColorToString (SubModelPreviewFontColor));
 					subModelPreviewMultiplierNode.SetAttribute ("FontFamily", SubModelPreviewFontFamily);

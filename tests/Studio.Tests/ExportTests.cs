@@ -1,7 +1,9 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -136,6 +138,41 @@ public class ExportTests : IDisposable
 
 		Assert.Equal("3001.dat", Assert.Single(read.Parts).PartName);
 		Assert.Equal(new Vector2(120, 80), Assert.Single(read.TextureSizeList));
+	}
+
+	// Instructions saved where the decimal separator is a comma open with the same step and
+	// callout views where it is a point.
+	[Fact]
+	public void InstructionViewsSavedUnderACommaCultureReadBackElsewhere()
+	{
+		LDrawFile file = Open(Model);
+		file.InsData = new Ins_InsData();
+		file.InsData.InitWithLDrawFile(file);
+		Ins_StepItemDataManager.Instance.Rebuild(file, null);
+		Ins_StepItemData subStep = file.InsData.PageDataList.Find(p => p.SlotDataList[0].StepItemData.SerializedStep.AccessPath?.Count > 0).SlotDataList[0].StepItemData;
+		Ins_SerializedLDrawStep root;
+		int page, slot;
+		file.InsData.SimulateConvertSubmodelStepsToCallout(subStep, out root, out page, out slot);
+		Ins_CallOutItemData callout = file.InsData.ConvertSubmodelStepsToCallout(root, page, slot);
+		callout.GetCalloutStepDataList()[0].CameraControlInfo = new CameraControlInfo { orthographicScale = 2.5f, fai = 12.5f };
+		file.InsData.PageDataList[0].SlotDataList[0].StepItemData.CameraControlInfo = new CameraControlInfo { orthographicScale = 2.5f, fai = 12.5f };
+
+		var culture = Thread.CurrentThread.CurrentCulture;
+		try
+		{
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			BelleMexWrapper.Instance.saveModelToLocalFileSystem(dir + "m.io");
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+			Ins_InsData read = Load(dir + "m.io", false).InsData;
+
+			CameraControlInfo step = read.PageDataList[0].SlotDataList[0].StepItemData.CameraControlInfo;
+			CameraControlInfo calloutStep = read.PageDataList.Find(p => p.SlotDataList[0].StepItemData.HasCalloutSteps()).SlotDataList[0].StepItemData.GetCallouts()[0].GetCalloutStepDataList()[0].CameraControlInfo;
+			Assert.Equal(new[] { 2.5f, 12.5f, 2.5f, 12.5f }, new[] { step.orthographicScale, step.fai, calloutStep.orthographicScale, calloutStep.fai });
+		}
+		finally
+		{
+			Thread.CurrentThread.CurrentCulture = culture;
+		}
 	}
 
 	[Fact]
