@@ -11,6 +11,14 @@ public class PartPhysicsTests : IDisposable
 	GameWorld m_world;
 	GameObject m_uiRoot;
 
+	// The parts meet only each other: objects with colliders that other tests left (such as a render
+	// queue's row, at the origin) are taken away.
+	public PartPhysicsTests()
+	{
+		foreach (Collider c in UnityEngine.Object.FindObjectsOfType<Collider>())
+			if (c != null) UnityEngine.Object.DestroyImmediate(c.transform.root.gameObject);
+	}
+
 	// Each "x y z name [colour]" is put in a new model and drawn, once its model, colliders and
 	// connectivity are read.
 	List<LDrawPart> Place(params string[] parts)
