@@ -107,10 +107,8 @@ public class Change_Ins_PageDesign_CallOutStyleAction : Ins_PageDesign_UndoActio
         m_oldIsShowMultiplier = styleData.IsVisibleCallOutMultiplier;
         m_oldMultiplierFontFamily = styleData.CallOutMultiplierFontFamily;
         m_oldMultiplierFontStyle = styleData.CallOutMultiplierFontStyle;
-        // The multiplier's old size and color are read from the step-number font size and color,
-        // not from separate multiplier fields.
-        m_oldMultiplierFontSize = styleData.CallOutFontSize;
-        m_oldMultiplierFontColor = styleData.CallOutFontColor;
+        m_oldMultiplierFontSize = styleData.CallOutMultiplierFontSize;
+        m_oldMultiplierFontColor = styleData.CallOutMultiplierFontColor;
 
         m_oldArrowStyle = styleData.CalloutArrowStyle;
         m_oldArrowThickness = styleData.CalloutArrowThickness;
@@ -192,10 +190,8 @@ public class Change_Ins_PageDesign_CallOutStyleAction : Ins_PageDesign_UndoActio
         m_styleData.IsVisibleCallOutMultiplier = m_oldIsShowMultiplier;
         m_styleData.CallOutMultiplierFontFamily = m_oldMultiplierFontFamily;
         m_styleData.CallOutMultiplierFontStyle = m_oldMultiplierFontStyle;
-        // These two writes reuse the step-number font fields, so they overwrite the step-number
-        // size and color set a few lines above with the multiplier values.
-        m_styleData.CallOutFontSize = m_oldMultiplierFontSize;
-        m_styleData.CallOutFontColor = m_oldMultiplierFontColor;
+        m_styleData.CallOutMultiplierFontSize = m_oldMultiplierFontSize;
+        m_styleData.CallOutMultiplierFontColor = m_oldMultiplierFontColor;
 
         m_styleData.CalloutArrowStyle = m_oldArrowStyle;
         m_styleData.CalloutArrowThickness = m_oldArrowThickness;
@@ -282,10 +278,8 @@ public class Change_Ins_PageDesign_CallOutStyleAction : Ins_PageDesign_UndoActio
         m_styleData.IsVisibleCallOutMultiplier = m_newIsShowMultiplier;
         m_styleData.CallOutMultiplierFontFamily = m_newMultiplierFontFamily;
         m_styleData.CallOutMultiplierFontStyle = m_newMultiplierFontStyle;
-        // As in undo, the multiplier size and color go into the step-number font fields and
-        // replace the values written just before.
-        m_styleData.CallOutFontSize = m_newMultiplierFontSize;
-        m_styleData.CallOutFontColor = m_newMultiplierFontColor;
+        m_styleData.CallOutMultiplierFontSize = m_newMultiplierFontSize;
+        m_styleData.CallOutMultiplierFontColor = m_newMultiplierFontColor;
 
         m_styleData.CalloutArrowStyle = m_newArrowStyle;
         m_styleData.CalloutArrowThickness = m_newArrowThickness;
