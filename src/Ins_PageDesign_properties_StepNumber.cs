@@ -244,18 +244,6 @@ public class Ins_PageDesign_properties_StepNumber : MonoBehaviour
 			                                                       CurrentStepItemData.StepNumberPaddingInMili.y,
 			                                                       CurrentStepItemData.StepNumberPaddingInMili.z,
 			                                                       CurrentStepItemData.StepNumberPaddingInMili.w);
-			
-			// Left and bottom commit through the wrapper on every keystroke as well as on
-			// deselect; right and top only preview until deselect.
-			BelleMexWrapper.Instance.Ins_PageDesign_StepItem_ChangeStepNumber(CurrentStepItemData,
-			                                                              false,
-			                                                              CurrentStepItemData.StepNumberFontFamily,
-			                                                              CurrentStepItemData.StepNumberFontStyle,
-			                                                              CurrentStepItemData.StepNumberFontSize,
-			                                                              CurrentStepItemData.StepNumberFontColor,
-			                                                              CurrentStepItemData.StepNumberPaddingInMili,
-			                                                              CurrentStepItemData.PaddingUnit,
-			                                                              true);
 		});
 		
 		EventDelegate.Add(m_Input_PaddingLeft.onSelected, () => {
@@ -339,16 +327,6 @@ public class Ins_PageDesign_properties_StepNumber : MonoBehaviour
 			                                                       CurrentStepItemData.StepNumberPaddingInMili.y,
 			                                                       paddingBottom,
 			                                                       CurrentStepItemData.StepNumberPaddingInMili.w);
-			
-			BelleMexWrapper.Instance.Ins_PageDesign_StepItem_ChangeStepNumber(CurrentStepItemData,
-			                                                              false,
-			                                                              CurrentStepItemData.StepNumberFontFamily,
-			                                                              CurrentStepItemData.StepNumberFontStyle,
-			                                                              CurrentStepItemData.StepNumberFontSize,
-			                                                              CurrentStepItemData.StepNumberFontColor,
-			                                                              CurrentStepItemData.StepNumberPaddingInMili,
-			                                                              CurrentStepItemData.PaddingUnit,
-			                                                              true);
 		});
 		
 		EventDelegate.Add(m_Input_PaddingBottom.onSelected, () => {

@@ -131,4 +131,58 @@ public class PagePropertiesTests : IDisposable
 		EmptyModelScene.Frames(2);
 		Assert.NotNull(Ins_PageDesign_Properties.current.GetComponentInChildren<Ins_PageDesign_Properties_Page>());
 	}
+
+	// An edit in the global callout style and one typed in a step number's left padding: each undo
+	// takes back one whole edit, and redo puts the style's font and multiplier sizes back in their own fields.
+	[Fact]
+	public void EachUndoTakesBackOneWholeStyleEditAndRedoKeepsEachSizeInItsField()
+	{
+		AppDomain domain = AppDomain.CreateDomain("PageProperties", null, AppDomain.CurrentDomain.SetupInformation);
+		try { domain.DoCallBack(UndoRedoStyleEdits); }
+		finally { AppDomain.Unload(domain); }
+	}
+
+	static void UndoRedoStyleEdits()
+	{
+		InstructionMakerTests.OpenPageDesign(() => {
+			string path = System.IO.Path.GetTempFileName() + ".mpd";
+			System.IO.File.WriteAllText(path, "0 FILE h.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n0 NOFILE\n");
+			ExportTests.Load(path, true);
+			System.IO.File.Delete(path);
+		});
+		Ins_StyleData style = Ins_InsData.Current.StyleData;
+		Transform properties = Ins_PageDesign_Properties.current.transform;
+
+		// The callout's font size typed in the global style tab: the multiplier keeps its own size.
+		UICamera.Click(properties.Find("TabControl/m_tabButtonList1").gameObject);
+		EmptyModelScene.Frames(2);
+		UIInput size = properties.GetComponentInChildren<Ins_PageDesign_GlobalStyle_CallOut>().m_Input_Size;
+		UICamera.Click(size.gameObject);
+		size.value = "40";
+		size.RemoveFocus();
+		UndoRedoManager.Instance.Undo();
+		UndoRedoManager.Instance.Redo();
+		Assert.Equal(40, style.CallOutFontSize);
+		Assert.Equal(28, style.CallOutMultiplierFontSize);
+
+		// A step number's left padding typed key by key and left: one undo takes it all back, the
+		// next one the callout's size.
+		UICamera.Click(properties.Find("TabControl/m_tabButtonList0").gameObject);
+		Ins_PageDesign_StepItem step = Ins_PageDesign_PageView.Current.GetComponentInChildren<Ins_PageDesign_StepItem>();
+		UICamera.Click(step.m_StepNoEventListener.gameObject);
+		EmptyModelScene.Frames(2);
+		Ins_StepItemData data = (Ins_StepItemData)step.StepItemMeta.ContentsItemData;
+		Vector4 padding = data.StepNumberPaddingInMili;
+		UIInput left = properties.GetComponentInChildren<Ins_PageDesign_properties_StepNumber>().m_Input_PaddingLeft;
+		UICamera.Click(left.gameObject);
+		left.Insert("1");
+		left.Insert("2");
+		left.RemoveFocus();
+		Assert.NotEqual(padding, data.StepNumberPaddingInMili);
+		UndoRedoManager.Instance.Undo();
+		Assert.Equal(padding, data.StepNumberPaddingInMili);
+		Assert.True(data.IsStepNumberUseGlobalStyle);
+		UndoRedoManager.Instance.Undo();
+		Assert.Equal(28, style.CallOutFontSize);
+	}
 }
