@@ -465,10 +465,11 @@ public class Ins_PageDesign_Properties_Text : MonoBehaviour
         if (CurrentItemData != null)
             CurrentItemData.onDataChanged -= initComponent;
 
-        // With no text item selected, the panel stays detached but keeps its previous
-        // CurrentItemData reference.
+        // With no text item selected, the panel stays detached and lets go of the old item, so
+        // selecting that item again attaches to it anew.
         if (Ins_PageDesign_PageView.Current.SelectingTextItemMeta == null)
         {
+            CurrentItemData = null;
             return;
         }
         CurrentItemData = Ins_PageDesign_PageView.Current.SelectingTextItemMeta.ItemData;
