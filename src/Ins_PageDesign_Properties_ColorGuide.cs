@@ -428,8 +428,8 @@ public class Ins_PageDesign_Properties_ColorGuide : MonoBehaviour
             );
         };
         // Applies typed thickness live, but only while the field has focus, so that programmatic
-        // refreshes from initComponent do not write back into the item. Text that does not parse,
-        // such as an empty field or "3px", becomes 0.
+        // refreshes from initComponent do not write back into the item. The "px" suffix the field
+        // shows is ignored; text that does not parse, such as an empty field, becomes 0.
         EventDelegate.Add(m_Input_Colors_Border.onChange, () =>
         {
             if (m_Input_Colors_Border.isSelected == false)
@@ -439,7 +439,7 @@ public class Ins_PageDesign_Properties_ColorGuide : MonoBehaviour
 
             try
             {
-                CurrentColorGuideItemData.PartColorGuideBorderThickness = Int32.Parse(m_Input_Colors_Border.value);
+                CurrentColorGuideItemData.PartColorGuideBorderThickness = Int32.Parse(m_Input_Colors_Border.value.Replace("px", ""));
             }
             catch
             {

@@ -81,4 +81,32 @@ public class InstructionGuideTests
 		}
 		finally { Object.DestroyImmediate(root); Object.DestroyImmediate(pageView); Ins_PageDesign_PageView.Current = null; File.Delete(path); }
 	}
+
+	[Fact]
+	public void ASelectedColourGuidesBorderFieldTakesTheThicknessTypedBesideItsPxSuffix()
+	{
+		TestWindows.CloseAll();
+		string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".ldr");
+		File.WriteAllText(path, "0 FILE m.ldr\n1 4 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n");
+		LDrawFile file = ExportTests.Load(path, true);
+		GameObject pageView = InstructionMakerTests.PageDesignOf(file);
+		StartScene.Build("InstructionMakerScene", path => path == "UI Root/Camera_UI" || path.StartsWith("UI Root/InstructionMode/PageDesign/Properties"));
+		GameObject root = Ins_PageDesign_Properties.current.transform.root.gameObject;
+		try
+		{
+			PlayerLoopHost.RunFrame(0.02f);
+			Ins_ColorGuideItemData guide = new Ins_ColorGuideItemData();
+			guide.ParentSlotItemData = file.InsData.PageDataList[0].SlotDataList[0];
+			Ins_PageDesign_PageView.Current.SetSelectedComponent(new Ins_PageDesign_ColorGuideItemMeta(guide), Ins_PageDesign_PageView.SelectingComponentT.ColorGuide);
+			PlayerLoopHost.RunFrame(0.02f);
+			// The field shows "2px"; the user types 5 in place of the 2 and leaves the field.
+			UIInput thickness = root.GetComponentInChildren<Ins_PageDesign_Properties_ColorGuide>().m_Input_Colors_Border;
+			Assert.Equal("2px", thickness.value);
+			UICamera.Click(thickness.gameObject);
+			thickness.value = "5px";
+			thickness.RemoveFocus();
+			Assert.Equal(5, guide.PartColorGuideBorderThickness);
+		}
+		finally { Object.DestroyImmediate(root); Object.DestroyImmediate(pageView); Ins_PageDesign_PageView.Current = null; File.Delete(path); }
+	}
 }
