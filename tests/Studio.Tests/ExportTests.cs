@@ -98,13 +98,20 @@ public class ExportTests : IDisposable
 		Assert.Contains("object {\n\tstudio_root\n", pov);
 	}
 
-	[Fact]
-	public void InstructionsSavedInAModelKeepTheirPagesAndCustomLayout()
+	// The model, with instructions made for it as the instruction maker makes them.
+	LDrawFile OpenWithInstructions()
 	{
 		LDrawFile file = Open(Model);
 		file.InsData = new Ins_InsData();
 		file.InsData.InitWithLDrawFile(file);
 		Ins_StepItemDataManager.Instance.Rebuild(file, null);
+		return file;
+	}
+
+	[Fact]
+	public void InstructionsSavedInAModelKeepTheirPagesAndCustomLayout()
+	{
+		LDrawFile file = OpenWithInstructions();
 		var pref = Preferences.Instance.InstructionMakerPref;
 		string id = pref.AddCustomLayout("Single", new List<Vector4> { new Vector4(-1, -1, -1, -1) });
 		file.InsData.PageDataList[1].Template = Ins_PageDesign_TemplateT.Custom;
@@ -125,10 +132,7 @@ public class ExportTests : IDisposable
 	[Fact]
 	public void ACopiedSizeGuideIsSavedWithItsParts()
 	{
-		LDrawFile file = Open(Model);
-		file.InsData = new Ins_InsData();
-		file.InsData.InitWithLDrawFile(file);
-		Ins_StepItemDataManager.Instance.Rebuild(file, null);
+		LDrawFile file = OpenWithInstructions();
 		var guide = new Ins_SizeGuideItemData(new List<LDrawPart> { new LDrawPart("3001.dat") });
 		guide.TextureSizeList.Add(new Vector2(120, 80));
 		file.InsData.PageDataList[0].SlotDataList[0].AddContentData(guide.Clone());
@@ -145,10 +149,7 @@ public class ExportTests : IDisposable
 	[Fact]
 	public void InstructionViewsSavedUnderACommaCultureReadBackElsewhere()
 	{
-		LDrawFile file = Open(Model);
-		file.InsData = new Ins_InsData();
-		file.InsData.InitWithLDrawFile(file);
-		Ins_StepItemDataManager.Instance.Rebuild(file, null);
+		LDrawFile file = OpenWithInstructions();
 		Ins_StepItemData subStep = file.InsData.PageDataList.Find(p => p.SlotDataList[0].StepItemData.SerializedStep.AccessPath?.Count > 0).SlotDataList[0].StepItemData;
 		Ins_SerializedLDrawStep root;
 		int page, slot;

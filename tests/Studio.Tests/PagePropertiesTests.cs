@@ -69,15 +69,8 @@ public class PagePropertiesTests : IDisposable
 		finally { UnityEngine.Object.DestroyImmediate(item); }
 	}
 
-	[Fact]
-	public void ThePagePanelsFillAndBorderRadiusChangeThePageAndAStepNumbersPanelItsSize()
-	{
-		AppDomain domain = AppDomain.CreateDomain("PageProperties", null, AppDomain.CurrentDomain.SetupInformation);
-		try { domain.DoCallBack(FillAndRadius); }
-		finally { AppDomain.Unload(domain); }
-	}
-
-	static void FillAndRadius()
+	// The page design of a model of one brick, as the instruction maker opens it.
+	static void OpenOneBrickInPageDesign()
 	{
 		InstructionMakerTests.OpenPageDesign(() => {
 			string path = System.IO.Path.GetTempFileName() + ".mpd";
@@ -85,6 +78,25 @@ public class PagePropertiesTests : IDisposable
 			ExportTests.Load(path, true);
 			System.IO.File.Delete(path);
 		});
+	}
+
+	// The test runs in an application domain of its own.
+	static void InOwnDomain(CrossAppDomainDelegate test)
+	{
+		AppDomain domain = AppDomain.CreateDomain("PageProperties", null, AppDomain.CurrentDomain.SetupInformation);
+		try { domain.DoCallBack(test); }
+		finally { AppDomain.Unload(domain); }
+	}
+
+	[Fact]
+	public void ThePagePanelsFillAndBorderRadiusChangeThePageAndAStepNumbersPanelItsSize()
+	{
+		InOwnDomain(FillAndRadius);
+	}
+
+	static void FillAndRadius()
+	{
+		OpenOneBrickInPageDesign();
 		Ins_PageItemData page = Ins_PageDesign_PageView.Current.CurrentPageMeta.PageData;
 		Ins_PageDesign_Properties_Page panel = Ins_PageDesign_Properties.current.GetComponentInChildren<Ins_PageDesign_Properties_Page>();
 		Assert.True(page.IsPageUseBgColor);
@@ -137,19 +149,12 @@ public class PagePropertiesTests : IDisposable
 	[Fact]
 	public void EachUndoTakesBackOneWholeStyleEditAndRedoKeepsEachSizeInItsField()
 	{
-		AppDomain domain = AppDomain.CreateDomain("PageProperties", null, AppDomain.CurrentDomain.SetupInformation);
-		try { domain.DoCallBack(UndoRedoStyleEdits); }
-		finally { AppDomain.Unload(domain); }
+		InOwnDomain(UndoRedoStyleEdits);
 	}
 
 	static void UndoRedoStyleEdits()
 	{
-		InstructionMakerTests.OpenPageDesign(() => {
-			string path = System.IO.Path.GetTempFileName() + ".mpd";
-			System.IO.File.WriteAllText(path, "0 FILE h.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n0 NOFILE\n");
-			ExportTests.Load(path, true);
-			System.IO.File.Delete(path);
-		});
+		OpenOneBrickInPageDesign();
 		Ins_StyleData style = Ins_InsData.Current.StyleData;
 		Transform properties = Ins_PageDesign_Properties.current.transform;
 
