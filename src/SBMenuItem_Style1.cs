@@ -113,6 +113,11 @@ public class SBMenuItem_Style1 : SBMenuItem
                     {
                         menuItemPrefab.GetComponent<SBMenuItem_Style1>().OriginalText = subItem.Text; //original text 설정
                     }
+                    if (subItem.IsDisabled)
+                    {
+                        // Greying out happens when the new item's init runs.
+                        menuItemPrefab.GetComponent<SBMenuItem_Style1>().IsDisable = true;
+                    }
                 }
 
                 if (mChild.transform.GetChild(0).name == "FlowLayout")

@@ -99,6 +99,32 @@ public class ViewTests
 		}
 	}
 
+	// A toolbar submenu entry built disabled is greyed out and takes no click.
+	[Fact]
+	public void ToolbarSubmenuEntryBuiltDisabledStaysDisabled()
+	{
+		GameObject[] scene = Scene();
+		GameObject go = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("UI Elements/PopUpList/MenuItem_Style1"));
+		go.transform.SetParent(scene[0].transform);
+		try
+		{
+			SBMenuItem_Style1 item = go.GetComponent<SBMenuItem_Style1>();
+			item.subItems.Add(new SBMenuItemInfo("Open", false, false));
+			item.subItems.Add(new SBMenuItemInfo("Clear", false, false, true));
+			PlayerLoopHost.RunFrame();
+			item.ShowChild();
+			PlayerLoopHost.RunFrame();
+
+			Transform list = Under("PanelForOverlay", "PopUpList(Clone)/FlowLayout").transform;
+			Assert.True(list.Find("Open").GetComponent<BoxCollider>().enabled);
+			Assert.False(list.Find("Clear").GetComponent<BoxCollider>().enabled);
+		}
+		finally
+		{
+			Done(scene);
+		}
+	}
+
 	[Fact]
 	public void PreferencePagesChangeGeneralAndAppearanceSettings()
 	{
