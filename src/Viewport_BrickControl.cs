@@ -1255,15 +1255,14 @@ public class Viewport_BrickControl : MonoBehaviour
         {
             LDrawPart tempPart = tempTransform.parent.GetComponent<DrawableElement>().LDrawPart;
 
-            if (tempPart.ColorCode != 16 && firstHitPartInSubModel == null)
-            {
-                firstHitPartInSubModel = tempPart;
-            }
-
-
             if (SubModelEditingManager.Instance.EditingPart == tempPart || AssemblyManager.Instance.EditingPart == tempPart)
             {
                 break;
+            }
+
+            if (tempPart.ColorCode != 16 && firstHitPartInSubModel == null)
+            {
+                firstHitPartInSubModel = tempPart;
             }
 
             tempTransform = tempTransform.parent;

@@ -4,9 +4,10 @@ using UnityEngine;
 using Xunit;
 
 // Views built from the prefab table as the program opens them: popup entries, the preference pages, the
-// chat window's builder list, captions and the contest build button. Clicks go through UICamera as a
-// user's would (button 1: a right-click).
-public class ViewTests
+// chat window's builder list, captions and the contest build button, and the part a click in the
+// builder's view finds (in the empty model scene). Clicks go through UICamera as a user's would
+// (button 1: a right-click).
+public class ViewTests : IClassFixture<EmptyModelScene>
 {
 	static List<string> s_Filter;
 
@@ -123,6 +124,37 @@ public class ViewTests
 		{
 			Done(scene);
 		}
+	}
+
+	// Inside an edited red submodel, a click on its part of inherited colour finds that part, and no
+	// part with a colour of its own on the way (the paint bucket and eyedropper then take the
+	// clicked part, not the edited submodel).
+	[Fact]
+	public void AClickInAnEditedSubmodelFindsThePartNotTheSubmodelsColour()
+	{
+		EmptyModelScene.In(() => {
+			string path = System.IO.Path.GetTempFileName() + ".mpd";
+			System.IO.File.WriteAllText(path, "0 FILE m.ldr\n0 Name: m.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 tower\n0 NOFILE\n" +
+				"0 FILE tower\n0 Name: tower\n1 16 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 NOFILE\n");
+			BelleMexWrapper.Instance.openModelByPath(path, false);
+			// Until it has opened and its progress window has gone.
+			for (int i = 0; i < 3000 && (BelleMex.Instance.LoadedFile.FilePath != path || UICamera.filterEventNotifyByTag.Count > 0); i++) { System.Threading.Thread.Sleep(10); EmptyModelScene.Frames(1); }
+			LDrawPart tower = (LDrawPart)BelleMex.Instance.LoadedFile.ActiveModel.LastStep.SubPrimitives[0];
+			LDrawPart brick = tower.Model.SubLDrawPartsList[0];
+			SubModelEditingManager.Instance.EditingPart = tower;
+			try
+			{
+				LDrawPart coloured, hit;
+				Transform found = Viewport_BrickControl.findPartTransform(GameWorld.Current.LDrawPartToDrawableElementDic[brick].transform, out coloured, out hit);
+				Assert.Same(brick, found.GetComponent<DrawableElement>().LDrawPart);
+				Assert.Null(coloured);
+			}
+			finally
+			{
+				SubModelEditingManager.Instance.EditingPart = null;
+				System.IO.File.Delete(path);
+			}
+		});
 	}
 
 	[Fact]
