@@ -157,7 +157,7 @@ public class RenderPrefAnim : KeyValuePreferences
 
     
     /// <summary>
-    /// Both PNG formats count as transparent output, not only the RGBA one.
+    /// Both PNG formats are RGBA and are offered as transparent-background output.
     /// </summary>
     public bool IsTransPng()
     {
