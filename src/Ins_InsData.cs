@@ -553,7 +553,7 @@ public class Ins_InsData
                 // 先填补reference页中的空白Slot
                 if (referenceOldPageData.GetNumSlotsNonEmpty != 0 && newStepListForPage.Count != 0)
                 {
-                    for (int handleEmptySlotIter = 0; handleEmptySlotIter < numSubItems; ++handleEmptySlotIter)
+                    for (int handleEmptySlotIter = 0; handleEmptySlotIter < numSubItems && newStepListForPage.Count != 0; ++handleEmptySlotIter)
                     {
                         if (referenceOldPageData.SlotDataList[handleEmptySlotIter].IsEmptySlot)
                         {

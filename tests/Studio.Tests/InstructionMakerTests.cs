@@ -192,6 +192,24 @@ public class InstructionMakerTests
 		finally { pref.RemoveCustomLayout(id); }
 	}
 
+	// A page of six slots holding one step takes the two steps added since before the next page,
+	// and keeps its other slots empty.
+	[Fact]
+	public void StepsAddedBeforeAPageFillFewerSlotsThanTheLayoutLeavesEmpty()
+	{
+		LDrawFile file = OpenHouse();
+		GameObject pageView = PageDesignOf(file);
+		try
+		{
+			List<Ins_PageItemData> pages = file.InsData.PageDataList;
+			BelleMexWrapper.Instance.Ins_PageDesign_PageItem_ApplyTemplate(new List<Ins_PageItemData> { pages[0] }, Ins_PageDesign_TemplateT.TwoByThree, "", Color.white, false, false);
+			file.InsData.PageDataList.RemoveRange(1, 2);
+			file.InsData.UpdateFromLDrawStep(file);
+			Assert.Equal(new[] { 3, 1, 1 }, file.InsData.PageDataList.ConvertAll(p => p.GetNumSlotsNonEmpty));
+		}
+		finally { Object.DestroyImmediate(pageView); Ins_PageDesign_PageView.Current = null; }
+	}
+
 	[Fact]
 	public void ThePagePanelLeavesTheShownPageInTheGlobalStyle()
 	{
