@@ -18,15 +18,15 @@ public class Ins_PageDesign_LeftPanel_Menu : MonoBehaviour
 		// new pages
 		EventDelegate.Add (m_Button_newPages.onClick, delegate() {
 			
-			// A new page goes after the current card, or after the last page when none is current;
-			// with no pages at all the index is -1 and throws.
+			// A new page goes after the current card, or last when none is current: AddEmptyPageBefore(null)
+			// appends, also to a document with no pages.
 			if(Ins_PageDesign_PageCardList.Current.CurrentPageCardMeta != null)
 			{
 				Ins_PageDesign_PageCardList.Current.AddEmptyPageAfter(Ins_PageDesign_PageCardList.Current.CurrentPageCardMeta.PageItemMeta, true);
 			}
 			else
 			{
-				Ins_PageDesign_PageCardList.Current.AddEmptyPageAfter(Ins_PageDesign_PageCardList.Current.PageItemMetaList[Ins_PageDesign_PageCardList.Current.PageItemMetaList.Count - 1], true);
+				Ins_PageDesign_PageCardList.Current.AddEmptyPageBefore(null);
 			}
 			
 		});

@@ -390,6 +390,29 @@ public class InstructionMakerTests
 		Assert.True(list.m_pageCardMetaList[list.GetPageIndex(page) + 1].PageItemMeta.IsEmptyPage());
 	}
 
+	// The add-page button adds a page to a document with no pages and no current card.
+	[Fact]
+	public void TheAddPageButtonAddsAPageToADocumentWithNone()
+	{
+		AppDomain domain = AppDomain.CreateDomain("NoPages", null, AppDomain.CurrentDomain.SetupInformation);
+		try { domain.DoCallBack(AddPageToNone); }
+		finally { AppDomain.Unload(domain); }
+	}
+
+	static void AddPageToNone()
+	{
+		LDrawFile file = null;
+		OpenPageDesign(() => file = OpenHouse());
+		Ins_PageDesign_PageCardList list = Ins_PageDesign_PageCardList.Current;
+		// No pages, and no current card, as a change of model leaves the list until it is rebuilt.
+		file.InsData.PageDataList.Clear();
+		list.UpdatePageMetaList();
+		list.ActiveModel = null;
+		UICamera.Click(Object.FindObjectOfType<Ins_PageDesign_LeftPanel_Menu>().m_Button_newPages.gameObject);
+		Assert.Equal(1, list.GetTotalNumPages());
+		Assert.True(list.PageItemMetaList[0].IsEmptyPage());
+	}
+
 	// A text item follows the pointer that drags it: the page fits the page view at scale 1, its
 	// items are on the page, and the pointer's place is taken back into the page's space. A step's
 	// picture dragged keeps its move (the render camera is orthographic); so does an arrow's point.
