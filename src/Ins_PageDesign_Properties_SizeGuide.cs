@@ -703,11 +703,14 @@ public class Ins_PageDesign_Properties_SizeGuide : MonoBehaviour {
 				                                                      CurrentSizeGuideItemData.PartSizeGuideLengthFontColor,
 				                                                      true);
 		};
-		// Font size is parsed without a fallback, unlike the thickness and radius inputs.
+		// Focus-gated live edit, as for thickness and radius. Unparsable text, such as an empty
+		// field, leaves the last valid size, as in the global size guide style.
 		EventDelegate.Add(m_Input_Size.onChange, () => {
 			if (!m_Input_Size.isSelected) return;
 
-			CurrentSizeGuideItemData.PartSizeGuideFontSize = int.Parse(m_Input_Size.value);
+			try {
+				CurrentSizeGuideItemData.PartSizeGuideFontSize = int.Parse(m_Input_Size.value);
+			} catch {}
 		});
 		EventDelegate.Add(m_Input_Size.onSelected, () => {
 			prevUseGlobal = CurrentSizeGuideItemData.IsPartSizeGuideUseGlobalStyle;
@@ -1570,11 +1573,13 @@ public class Ins_PageDesign_Properties_SizeGuide : MonoBehaviour {
 				                                                      CurrentSizeGuideItemData.PartSizeGuideLengthFontColor,
 				                                                      true);
 		};
-		// Live edit of the length font size with no parse fallback.
+		// Live edit of the length font size. Unparsable text leaves the last valid size.
 		EventDelegate.Add(m_Input_Length_Size.onChange, () => {
 			if (!m_Input_Length_Size.isSelected) return;
 
-			CurrentSizeGuideItemData.PartSizeGuideLengthFontSize = int.Parse(m_Input_Length_Size.value);
+			try {
+				CurrentSizeGuideItemData.PartSizeGuideLengthFontSize = int.Parse(m_Input_Length_Size.value);
+			} catch {}
 		});
 		EventDelegate.Add(m_Input_Length_Size.onSelected, () => {
 			prevUseGlobal = CurrentSizeGuideItemData.IsPartSizeGuideUseGlobalStyle;
