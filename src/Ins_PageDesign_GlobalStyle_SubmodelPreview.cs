@@ -238,9 +238,12 @@ public class Ins_PageDesign_GlobalStyle_SubmodelPreview : MonoBehaviour
 		
 		EventDelegate.Add (m_Input_Size.onChange, delegate() {
 			
-			// Unlike the other fields this parse is unguarded, so an empty or non-numeric size
-			// throws inside the change handler.
-			CurrentStyleData.SubModelPreviewFontSize = int.Parse (m_Input_Size.value);
+			// As in the other fields, text that does not parse leaves the size as it is.
+			try
+			{
+				CurrentStyleData.SubModelPreviewFontSize = int.Parse (m_Input_Size.value);
+			}
+			catch{}
 		});
 		
 		// Color
