@@ -689,9 +689,8 @@ public class Ins_PageDesign_Properties_ColorGuide : MonoBehaviour
                 true
             );
         };
-        // Applies typed font size live while focused. Unlike the thickness and radius fields,
-        // there is no fallback here, so text that does not parse throws from Int32.Parse and
-        // leaves the previous size on the item.
+        // Applies typed font size live while focused. Text that does not parse, such as an empty
+        // field, leaves the last valid size, as in the global colour guide panel.
         EventDelegate.Add(m_Input_FontSize.onChange, () =>
         {
             if (m_Input_FontSize.isSelected == false)
@@ -699,7 +698,11 @@ public class Ins_PageDesign_Properties_ColorGuide : MonoBehaviour
                 return;
             }
 
-            CurrentColorGuideItemData.PartColorGuideFontSize = Int32.Parse(m_Input_FontSize.value);
+            try
+            {
+                CurrentColorGuideItemData.PartColorGuideFontSize = Int32.Parse(m_Input_FontSize.value);
+            }
+            catch { }
         });
         EventDelegate.Add(m_Input_FontSize.onSelected, () =>
         {
