@@ -83,14 +83,14 @@ public class InstructionGuideTests
 	}
 
 	[Fact]
-	public void ASelectedColourGuidesBorderFieldTakesTheThicknessTypedBesideItsPxSuffix()
+	public void ASelectedColourGuidesFieldsTakeTheThicknessTypedBesideItsPxSuffixAndASizeTypedAfterClearing()
 	{
 		TestWindows.CloseAll();
 		string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".ldr");
 		File.WriteAllText(path, "0 FILE m.ldr\n1 4 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n");
 		LDrawFile file = ExportTests.Load(path, true);
 		GameObject pageView = InstructionMakerTests.PageDesignOf(file);
-		StartScene.Build("InstructionMakerScene", path => path == "UI Root/Camera_UI" || path.StartsWith("UI Root/InstructionMode/PageDesign/Properties"));
+		StartScene.Build("InstructionMakerScene", path => path == "UI Root/Camera_UI" || path.StartsWith("UI Root/InstructionMode/PageDesign/Properties") || path.StartsWith("UI Root/InstructionMode/PageDesign/LeftPanel"));
 		GameObject root = Ins_PageDesign_Properties.current.transform.root.gameObject;
 		try
 		{
@@ -106,6 +106,59 @@ public class InstructionGuideTests
 			thickness.value = "5px";
 			thickness.RemoveFocus();
 			Assert.Equal(5, guide.PartColorGuideBorderThickness);
+			// The font size field cleared and a new size typed in it.
+			TypeAfterClearing(root.GetComponentInChildren<Ins_PageDesign_Properties_ColorGuide>().m_Input_FontSize, "20");
+			Assert.Equal(20, guide.PartColorGuideFontSize);
+		}
+		finally { Object.DestroyImmediate(root); Object.DestroyImmediate(pageView); Ins_PageDesign_PageView.Current = null; File.Delete(path); }
+	}
+
+	// The user clicks the field, deletes its text, types the new text key by key and leaves it;
+	// no change handler throws on the way.
+	static void TypeAfterClearing(UIInput input, string text)
+	{
+		List<string> thrown = new List<string>();
+		Application.LogCallback log = (message, stack, type) => { if (type == LogType.Exception) thrown.Add(message); };
+		Application.logMessageReceived += log;
+		try
+		{
+			UICamera.Click(input.gameObject);
+			input.value = "";
+			foreach (char c in text) input.Insert(c.ToString());
+			input.RemoveFocus();
+		}
+		finally { Application.logMessageReceived -= log; }
+		Assert.Empty(thrown);
+	}
+
+	[Fact]
+	public void FontSizeFieldsOfASelectedSizeGuideAndTheSubmodelPreviewStyleTakeASizeTypedAfterClearing()
+	{
+		TestWindows.CloseAll();
+		string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".ldr");
+		File.WriteAllText(path, "0 FILE m.ldr\n1 4 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n");
+		LDrawFile file = ExportTests.Load(path, true);
+		GameObject pageView = InstructionMakerTests.PageDesignOf(file);
+		StartScene.Build("InstructionMakerScene", path => path == "UI Root/Camera_UI" || path.StartsWith("UI Root/InstructionMode/PageDesign/Properties") || path.StartsWith("UI Root/InstructionMode/PageDesign/LeftPanel"));
+		Transform properties = Ins_PageDesign_Properties.current.transform;
+		GameObject root = properties.root.gameObject;
+		try
+		{
+			PlayerLoopHost.RunFrame(0.02f);
+			Ins_SizeGuideItemData guide = new Ins_SizeGuideItemData(new List<LDrawPart> { file.SubModels[0].SubLDrawPartsList[0] });
+			guide.ParentSlotItemData = file.InsData.PageDataList[0].SlotDataList[0];
+			Ins_PageDesign_PageView.Current.SetSelectedComponent(new Ins_PageDesign_SizeGuideItemMeta(guide), Ins_PageDesign_PageView.SelectingComponentT.SizeGuide);
+			PlayerLoopHost.RunFrame(0.02f);
+			Ins_PageDesign_Properties_SizeGuide panel = root.GetComponentInChildren<Ins_PageDesign_Properties_SizeGuide>();
+			TypeAfterClearing(panel.m_Input_Size, "30");
+			Assert.Equal(30, guide.PartSizeGuideFontSize);
+			TypeAfterClearing(panel.m_Input_Length_Size, "12");
+			Assert.Equal(12, guide.PartSizeGuideLengthFontSize);
+			// The global style tab's submodel preview size.
+			UICamera.Click(properties.Find("TabControl/m_tabButtonList1").gameObject);
+			PlayerLoopHost.RunFrame(0.02f);
+			TypeAfterClearing(root.GetComponentInChildren<Ins_PageDesign_GlobalStyle_SubmodelPreview>().m_Input_Size, "16");
+			Assert.Equal(16, file.InsData.StyleData.SubModelPreviewFontSize);
 		}
 		finally { Object.DestroyImmediate(root); Object.DestroyImmediate(pageView); Ins_PageDesign_PageView.Current = null; File.Delete(path); }
 	}
