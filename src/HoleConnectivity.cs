@@ -392,9 +392,7 @@ public class Hinge : Connectivity
             return false;
         }
 
-        // Distance here is the signed gap along the hinge direction, not the full separation.
-        // Points offset sideways or lying behind the direction still pass.
-        float dist = Vector3.Dot(toConn.Position - testTransformOfPart.MultiplyPoint3x4(this.LocalPosition), testTransformOfPart.MultiplyVector(this.LocalDirectionVector));
+        float dist = (toConn.Position - testTransformOfPart.MultiplyPoint3x4(this.LocalPosition)).magnitude;
         if (dist > Extenstions.UnitValueXZ(GridType.Fine))
         {
             return false;

@@ -121,6 +121,10 @@ public class ConnectivityTests : System.IDisposable
 		Assert.True(fixed0.isConnectableWithTransform((Connectivity)Connectivity.parseConnectivity("4 1 0 0 0 1 0 0 0 1 0 0 0 1 0 a")));
 		Assert.False(fixed0.isConnectableWithTransform((Connectivity)Connectivity.parseConnectivity("4 0 0 0 0 1 0 0 0 1 0 0 0 1 0 a")));
 		Assert.False(fixed0.isConnectableWithTransform((Connectivity)Connectivity.parseConnectivity("4 3 0 0 0 1 0 0 0 1 0 0 0 1 0 a")));
+		// A hinge placed by a part's transform joins its pair where it is, not one 40 off behind it.
+		Connectivity hinge0 = (Connectivity)Connectivity.parseConnectivity("6 0 0 0 0 1 0 0 0 1 0 0 0 1 90.000 -90.000 45.000 -45.000 1 h");
+		Assert.True(hinge0.isConnectableWithTransform(Matrix4x4.identity, (Connectivity)Connectivity.parseConnectivity("6 1 0 0 0 1 0 0 0 1 0 0 0 1 90.000 -90.000 45.000 -45.000 1 h")));
+		Assert.False(hinge0.isConnectableWithTransform(Matrix4x4.identity, (Connectivity)Connectivity.parseConnectivity("6 1 -40 -40 -40 1 0 0 0 1 0 0 0 1 90.000 -90.000 45.000 -45.000 1 h")));
 	}
 
 	static MatrixItem Point(string line)
