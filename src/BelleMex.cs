@@ -1463,12 +1463,12 @@ public class BelleMex
             string minSubKey = null;
             int minCnt = int.MaxValue;
 
-            // Picks the key with the fewest parts. minSubKey keeps the previous candidate, giving
-            // a second key to try as the direction reference when the first has no second part far
-            // enough away.
+            // Picks the key with the fewest parts among those the main model also holds. minSubKey
+            // keeps the previous candidate, giving a second key to try as the direction reference
+            // when the first has no second part far enough away.
             foreach (KeyValuePair<string, List<LDrawPart>> pair in plainHierarchyDic)
             {
-                if (minCnt >= pair.Value.Count)
+                if (minCnt >= pair.Value.Count && mainHierarchyDic.ContainsKey(pair.Key))
                 {
                     minSubKey = minKey;
                     minCnt = pair.Value.Count;
@@ -1570,7 +1570,7 @@ public class BelleMex
                             return x.PartName.CompareTo(y.PartName);
                         });
 
-                        for (int i = 0; i < tempHierarchyList.Count; i++)
+                        for (int i = 0; i < tempHierarchyList.Count && i < mainHierarchyList.Count; i++)
                         {
                             string hierarchyKey = tempHierarchyList[i].generateKey();
                             string mainKey = mainHierarchyList[i].generateKey();

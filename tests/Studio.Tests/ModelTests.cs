@@ -156,4 +156,26 @@ public class ModelTests
 			Assert.Equal(expected, file.write(false));
 		}
 	}
+
+	[Fact]
+	public void ForcedLinkTakesASubmodelHoldingMoreThanTheMainOne()
+	{
+		// b.ldr holds a.ldr's two bricks and one more part beyond them: a third brick, or a plate
+		// that a.ldr does not hold.
+		foreach (string extra in new[] { "1 4 80 0 0 1 0 0 0 1 0 0 0 1 3001.dat", "1 1 80 0 0 1 0 0 0 1 0 0 0 1 3023.dat" })
+		{
+			const string Bricks = "1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat|1 4 40 0 0 1 0 0 0 1 0 0 0 1 3001.dat";
+			ModelLibrary.Instance.clearSubModelLibrary();
+			LDrawFile file = new LDrawFile();
+			file.initWithLines(("0 FILE m.ldr|0 Name: m.ldr|1 16 0 0 0 1 0 0 0 1 0 0 0 1 a.ldr|1 16 0 -100 0 1 0 0 0 1 0 0 0 1 b.ldr|" +
+				"0 FILE a.ldr|0 Name: a.ldr|" + Bricks + "|0 FILE b.ldr|0 Name: b.ldr|" + Bricks + "|" + extra).Split('|'));
+			BelleMex.Instance.openModelByLDrawFile(file);
+			var parts = new System.Collections.Generic.List<LDrawPart>(file.SubModels[0].SubLDrawPartsList);
+
+			BelleMex.Instance.forceLinkSubModels(file, parts[0].Model, parts);
+
+			Assert.Same(parts[0].Model, parts[1].Model);
+			Assert.Equal(new Vector3(0, -100, 0), parts[1].Position);
+		}
+	}
 }
