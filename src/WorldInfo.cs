@@ -48,9 +48,8 @@ public class WorldInfo
     {
         get
         {
-            // The direction is computed once from the summed normal and cached. Because combine
-            // adds to the vector without resetting the cache, later merges never change a
-            // direction already read.
+            // The direction is computed from the summed normal and cached until combine changes
+            // the sum.
             if ( normalDirection == NormalDirectionT.None )
                 normalDirection = GetNormalDirectionT( ref normalVector );
             return normalDirection;
@@ -142,6 +141,7 @@ public class WorldInfo
             return;
         }
         this.normalVector += normalVector;
+        this.normalDirection = NormalDirectionT.None;
         if ( Depth == null )
         {
             Depth = new bool[3, 3];

@@ -178,4 +178,15 @@ public class ModelTests
 			Assert.Equal(new Vector3(0, -100, 0), parts[1].Position);
 		}
 	}
+
+	[Fact]
+	public void SurfaceCellsDirectionFollowsTheNormalsCombinedAfterItWasRead()
+	{
+		WorldInfo cell = new WorldInfo(WorldStateT.Surface, Vector3.up, new[] { 1, 1, 1 }, Color.white);
+		Assert.Equal(NormalDirectionT.YPlus, cell.NormalDirection);
+
+		cell.combine(WorldStateT.Surface, new Vector3(0, -3, 0), new[] { 1, 1, 1 }, Color.white);
+
+		Assert.Equal(NormalDirectionT.YMinus, cell.NormalDirection);
+	}
 }
