@@ -518,9 +518,9 @@ public class Import3DModel
                         }
                         if (tex != null)
                         {
-                            // u and v are scaled to pixels, with v counted from the opposite edge.
-                            // Example: v = 0.25 on a 256-high texture reads row 192.
-                            outColor = tex.GetPixel(Mathf.RoundToInt(tex.width * uv.x), Mathf.RoundToInt(tex.height - tex.height * uv.y));
+                            // u and v are scaled to pixels; both v and the texture's rows count
+                            // from the bottom. Example: v = 0.25 on a 256-high texture reads row 64.
+                            outColor = tex.GetPixel(Mathf.RoundToInt(tex.width * uv.x), Mathf.RoundToInt(tex.height * uv.y));
                         }
                     }
 

@@ -189,4 +189,31 @@ public class ModelTests
 
 		Assert.Equal(NormalDirectionT.YMinus, cell.NormalDirection);
 	}
+
+	[Fact]
+	public void TexturedObjColoursItsCellsFromTheRowsItsVCountsUpTo()
+	{
+		// A box whose corners all read the texture at v 0.25, in the lower half; the texture's
+		// lower two rows are blue and its upper two red.
+		string obj = TempPath("box.obj");
+		string dir = Path.GetDirectoryName(obj) + "/";
+		Texture2D tex = new Texture2D(1, 4);
+		for (int y = 0; y < 4; y++)
+			tex.SetPixel(0, y, y < 2 ? Color.blue : Color.red);
+		File.WriteAllBytes(dir + "box.png", tex.EncodeToPNG());
+		File.WriteAllText(dir + "box.mtl", "newmtl skin\nmap_Kd box.png\n");
+		File.WriteAllText(obj, "v 0 0 0\nv 11 0 0\nv 11 0 11\nv 0 0 11\nv 0 13.2 0\nv 11 13.2 0\nv 11 13.2 11\nv 0 13.2 11\nvt 0.5 0.25\nusemtl skin\n" +
+			"f 1/1 2/1 3/1 4/1\nf 5/1 8/1 7/1 6/1\nf 1/1 5/1 6/1 2/1\nf 2/1 6/1 7/1 3/1\nf 3/1 7/1 8/1 4/1\nf 4/1 8/1 5/1 1/1\n");
+
+		WorldInfo[,,] world = Import3DModel.Voxelize(obj, 12, 1, 4, true, 1);
+
+		int surface = 0;
+		foreach (WorldInfo cell in world)
+			if (cell != null && cell.state == WorldStateT.Surface)
+			{
+				surface++;
+				Assert.Equal(Color.blue, cell.color);
+			}
+		Assert.NotEqual(0, surface);
+	}
 }
