@@ -56,6 +56,8 @@ public class CollaborationClientHandler
 
     public CollaborationClientHandler(string uri)
     {
+        System.Uri address = new System.Uri(uri);
+        mSocket = new TcpClient(address.Host, address.Port);
         mSocket.SendBufferSize = 8192;
         mSocket.ReceiveBufferSize = 8192;
         stream = mSocket.GetStream();

@@ -224,4 +224,28 @@ public class CollaborationTests : IDisposable
 		RunFramesUntil(() => closed);
 		Assert.False(builder.isConnected);
 	}
+
+	// A connection made from an address ("tcp://host:port") carries messages as one made from a socket.
+	[Fact]
+	public void ConnectionMadeFromAnAddressCarriesAChatLine()
+	{
+		var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+		listener.Start();
+		CollaborationClientHandler sender = new CollaborationClientHandler("tcp://127.0.0.1:" + ((System.Net.IPEndPoint)listener.LocalEndpoint).Port);
+		CollaborationClientHandler receiver = new CollaborationClientHandler(listener.AcceptTcpClient());
+		Collaboration_Chat received = null;
+		receiver.onReceiveMsg = msg => received = (Collaboration_Chat)msg.messageA;
+		try
+		{
+			sender.send(new Collaboration_Chat { initiatorId = "builder", chatString = "hello" });
+			RunFramesUntil(() => received != null);
+			Assert.Equal("hello", received.chatString);
+		}
+		finally
+		{
+			sender.terminate();
+			receiver.terminate();
+			listener.Stop();
+		}
+	}
 }
