@@ -44,6 +44,7 @@ public class CategoryGenerator {
 
         loadCategoryIndex();
         loadBrickToCategoryInfo();
+        loadBLToLDrawMapping();
         
         //generate indexes
         string content;
@@ -100,7 +101,7 @@ public class CategoryGenerator {
                 }
             }
 
-            content = "0 " + blToLDrawMappingMap[blItemNoLC].ldrawItemNo + ".dat" + "\r\n";
+            content = "0 " + blToLDrawMappingMap[blItemNoLC].ldrawItemNo + "\r\n";
             content += "1 " + lDrawModelName + "\r\n";
             
             File.AppendAllText(writtenCategories[categoryName], content);
@@ -187,6 +188,18 @@ public class CategoryGenerator {
         Debug.Log("Completed Loading Category Info.: " + blItemNoToCategoryNameDic.Count);
     }
 
+    /// <summary>
+    ///  Loads the part mapping: Item No. --> its first entry in the part catalog (LDraw item no., description)
+    /// </summary>
+    static void loadBLToLDrawMapping()
+    {
+        blToLDrawMappingMap = new Dictionary<string, PartInfo>();
+        foreach (string blItemNo in PartIdInfoManager.Instance.mappingsMapFromBLItemNo.Keys)
+        {
+            blToLDrawMappingMap.Add(blItemNo, PartIdInfoManager.Instance.GetFirstMappingInfoFromBLItemNo(blItemNo));
+        }
+    }
+
     public static void generateBrickListPerCategory()
     {
         string connectivityFilePath = StudioPathInfoManager.MappingInfoDirectory + "ConnectivityWriting.txt";
@@ -224,6 +237,7 @@ public class CategoryGenerator {
 
         loadCategoryIndex();
         loadBrickToCategoryInfo();
+        loadBLToLDrawMapping();
 
         foreach (string blItemNoLC in blToLDrawMappingMap.Keys)
         {
@@ -237,7 +251,7 @@ public class CategoryGenerator {
             CategoryInfo categoryInfo = categoryNameToCategoryInfoDic[categoryName];
             string folderType = categoryInfo.easyModeName;
 
-            string lDrawModelName = blToLDrawMappingMap[blItemNoLC].ldrawItemNo + ".dat";
+            string lDrawModelName = blToLDrawMappingMap[blItemNoLC].ldrawItemNo;
             if (!existingItemDic.ContainsKey(lDrawModelName))
             {
                 string newLine = string.Empty;
