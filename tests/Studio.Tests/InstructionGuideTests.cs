@@ -44,15 +44,24 @@ public class InstructionGuideTests
 		finally { Object.DestroyImmediate(go); }
 	}
 
+	// The model opened in page design, with its properties and left panels built from the scene.
+	static LDrawFile OpenInPageDesign(string model, out string path, out GameObject pageView)
+	{
+		TestWindows.CloseAll();
+		path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".ldr");
+		File.WriteAllText(path, model);
+		LDrawFile file = ExportTests.Load(path, true);
+		pageView = InstructionMakerTests.PageDesignOf(file);
+		StartScene.Build("InstructionMakerScene", p => p == "UI Root/Camera_UI" || p.StartsWith("UI Root/InstructionMode/PageDesign/Properties") || p.StartsWith("UI Root/InstructionMode/PageDesign/LeftPanel"));
+		return file;
+	}
+
 	[Fact]
 	public void PartsListGlobalStyleSwitchedOffHidesThePartsListsAndItsWeightPopupSetsTheirWeight()
 	{
-		TestWindows.CloseAll();
-		string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".ldr");
-		File.WriteAllText(path, "0 FILE m.ldr\n1 4 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n1 1 0 -48 0 1 0 0 0 1 0 0 0 1 3023.dat\n0 STEP\n");
-		LDrawFile file = ExportTests.Load(path, true);
-		GameObject pageView = InstructionMakerTests.PageDesignOf(file);
-		StartScene.Build("InstructionMakerScene", path => path == "UI Root/Camera_UI" || path.StartsWith("UI Root/InstructionMode/PageDesign/Properties") || path.StartsWith("UI Root/InstructionMode/PageDesign/LeftPanel"));
+		string path;
+		GameObject pageView;
+		LDrawFile file = OpenInPageDesign("0 FILE m.ldr\n1 4 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n1 1 0 -48 0 1 0 0 0 1 0 0 0 1 3023.dat\n0 STEP\n", out path, out pageView);
 		Transform properties = Ins_PageDesign_Properties.current.transform;
 		GameObject root = properties.root.gameObject;
 		try
@@ -85,12 +94,9 @@ public class InstructionGuideTests
 	[Fact]
 	public void ASelectedColourGuidesFieldsTakeTheThicknessTypedBesideItsPxSuffixAndASizeTypedAfterClearing()
 	{
-		TestWindows.CloseAll();
-		string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".ldr");
-		File.WriteAllText(path, "0 FILE m.ldr\n1 4 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n");
-		LDrawFile file = ExportTests.Load(path, true);
-		GameObject pageView = InstructionMakerTests.PageDesignOf(file);
-		StartScene.Build("InstructionMakerScene", path => path == "UI Root/Camera_UI" || path.StartsWith("UI Root/InstructionMode/PageDesign/Properties") || path.StartsWith("UI Root/InstructionMode/PageDesign/LeftPanel"));
+		string path;
+		GameObject pageView;
+		LDrawFile file = OpenInPageDesign("0 FILE m.ldr\n1 4 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n", out path, out pageView);
 		GameObject root = Ins_PageDesign_Properties.current.transform.root.gameObject;
 		try
 		{
@@ -134,12 +140,9 @@ public class InstructionGuideTests
 	[Fact]
 	public void FontSizeFieldsOfASelectedSizeGuideAndTheSubmodelPreviewStyleTakeASizeTypedAfterClearing()
 	{
-		TestWindows.CloseAll();
-		string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".ldr");
-		File.WriteAllText(path, "0 FILE m.ldr\n1 4 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n");
-		LDrawFile file = ExportTests.Load(path, true);
-		GameObject pageView = InstructionMakerTests.PageDesignOf(file);
-		StartScene.Build("InstructionMakerScene", path => path == "UI Root/Camera_UI" || path.StartsWith("UI Root/InstructionMode/PageDesign/Properties") || path.StartsWith("UI Root/InstructionMode/PageDesign/LeftPanel"));
+		string path;
+		GameObject pageView;
+		LDrawFile file = OpenInPageDesign("0 FILE m.ldr\n1 4 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n", out path, out pageView);
 		Transform properties = Ins_PageDesign_Properties.current.transform;
 		GameObject root = properties.root.gameObject;
 		try
