@@ -1555,7 +1555,8 @@ public class DrawableElement : MonoBehaviour {
     }
 
 	/// <summary>
-	/// Recolours with normal materials, ignoring any collision state. User submodels pass this to
+	/// In preview mode recolours with normal materials, ignoring the state; otherwise repaints by
+	/// each part's own state (after the preview). User submodels pass this to
 	/// their visible children, with colour 16 inheriting parentColorCode. Hidden elements and
 	/// divided parts are skipped.
 	/// </summary>
@@ -1578,7 +1579,7 @@ public class DrawableElement : MonoBehaviour {
 				if (State == DrawableElementStateT.Hide) {
 					return;
 				}
-				updatePartColorRecursively(DrawableElementStateT.Enable, ((part.ColorCode == 16) ? parentColorCode : part.ColorCode), part.IsEnabled);
+				updatePartColorRecursively(IsPreviewMode ? DrawableElementStateT.Enable : State, ((part.ColorCode == 16) ? parentColorCode : part.ColorCode), part.IsEnabled);
 			}
 		}
     }

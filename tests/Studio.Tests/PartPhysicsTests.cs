@@ -79,6 +79,22 @@ public class PartPhysicsTests : IDisposable
 		Assert.Equal(DrawableElement.DrawableElementStateT.Collision, m_world.LDrawPartToDrawableElementDic[parts[2]].State);
 	}
 
+	// A disabled part (as parts outside an edited submodel are) stays disabled, its collider off,
+	// once the render image window's preview is turned on and off again.
+	[Fact]
+	public void ADisabledPartStaysDisabledAfterThePreview()
+	{
+		List<LDrawPart> parts = Place("0 0 0 3001.dat 4");
+		DrawableElement brick = m_world.LDrawPartToDrawableElementDic[parts[0]];
+		brick.UpdateEnableState(DrawableElement.DrawableElementStateT.Disable);
+
+		DrawableElement.IsPreviewMode = true;
+		DrawableElement.IsPreviewMode = false;
+
+		Assert.Equal(DrawableElement.DrawableElementStateT.Disable, brick.State);
+		Assert.False(brick.meshCollider.enabled);
+	}
+
 	// The overload naming the file adds to the open file, in its current step.
 	[Fact]
 	public void APartAddedToTheOpenFileGoesIntoItsCurrentStep()
