@@ -71,7 +71,8 @@ public class Ins_PageDesign_StepProperties_SubModel_Style : MonoBehaviour
 	
 	/// <summary>
 	/// Step item whose sub-assembly preview is being edited. It is null until a sub-assembly
-	/// preview has been selected, and every handler below dereferences it.
+	/// preview has been selected, and while one with no step item is selected, and every handler
+	/// below dereferences it.
 	/// </summary>
 	Ins_StepItemData CurrentStepItemData { get; set; }
 	
@@ -988,10 +989,11 @@ public class Ins_PageDesign_StepProperties_SubModel_Style : MonoBehaviour
 			CurrentStepItemData.onSubModelStyleChanged -= initComponent;
 		}
 		
-		// With a sub-assembly preview selected but no step item, the panel returns here.
-		// CurrentStepItemData still points at the old item, which is no longer subscribed.
+		// With a sub-assembly preview selected but no step item, the panel drops the old item and
+		// returns here, so selecting that item again subscribes it anew.
 		if(Ins_PageDesign_PageView.Current.SelectingStepItemMeta == null)
 		{
+			CurrentStepItemData = null;
 			return;
 		}
 		

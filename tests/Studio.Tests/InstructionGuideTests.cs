@@ -165,4 +165,33 @@ public class InstructionGuideTests
 		}
 		finally { Object.DestroyImmediate(root); Object.DestroyImmediate(pageView); Ins_PageDesign_PageView.Current = null; File.Delete(path); }
 	}
+
+	[Fact]
+	public void ASubmodelPreviewStylePanelFollowsItsStepAgainWhenTheStepIsReselectedAfterAPreviewWithNoStep()
+	{
+		string path;
+		GameObject pageView;
+		LDrawFile file = OpenInPageDesign("0 FILE m.ldr\n1 4 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n", out path, out pageView);
+		GameObject root = Ins_PageDesign_Properties.current.transform.root.gameObject;
+		try
+		{
+			PlayerLoopHost.RunFrame(0.02f);
+			Ins_PageDesign_PageView view = Ins_PageDesign_PageView.Current;
+			Ins_PageDesign_StepItemMeta step = new Ins_PageDesign_StepItemMeta(file.InsData.PageDataList[0].SlotDataList[0].StepItemData);
+			view.SetSelectedComponent(step, Ins_PageDesign_PageView.SelectingComponentT.SubmodelPreview);
+			PlayerLoopHost.RunFrame(0.02f);
+			// The step is dropped while the submodel preview stays selected, then the step is selected again.
+			view.SelectingStepItemMeta = null;
+			view.SetSelectedComponent(null, Ins_PageDesign_PageView.SelectingComponentT.SubmodelPreview);
+			view.SetSelectedComponent(step, Ins_PageDesign_PageView.SelectingComponentT.SubmodelPreview);
+			PlayerLoopHost.RunFrame(0.02f);
+			Ins_PageDesign_StepProperties_SubModel_Style panel = root.GetComponentInChildren<Ins_PageDesign_StepProperties_SubModel_Style>();
+			Assert.False(panel.m_Button_Revert.isEnabled);
+			// The fill switched on the step's own style: the panel offers to revert it to the global one.
+			UICamera.Click(panel.m_Button_Colors_Fill_CheckBox.gameObject);
+			Assert.False(step.CachedStepItemData.IsSubModelPreviewUseGlobalStyle);
+			Assert.True(panel.m_Button_Revert.isEnabled);
+		}
+		finally { Object.DestroyImmediate(root); Object.DestroyImmediate(pageView); Ins_PageDesign_PageView.Current = null; File.Delete(path); }
+	}
 }
