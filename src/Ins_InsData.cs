@@ -1404,7 +1404,7 @@ public class Ins_InsData
         for (int i = 0; i < slotIter_StartIter; ++i)
         {
 
-            collectPageBeforeAffected.Add(pageData.SlotDataList[i]);
+            collectPageBeforeAffected.Add(m_pageDataList[pageIter_StartIter].SlotDataList[i]);
         }
         for (; pageIter < m_pageDataList.Count; ++pageIter)
         {

@@ -210,6 +210,34 @@ public class InstructionMakerTests
 		finally { Object.DestroyImmediate(pageView); Ins_PageDesign_PageView.Current = null; }
 	}
 
+	// A submodel's step alone on its page, its sub-submodel's step the third slot of the page
+	// before: the callout starts at that third slot.
+	[Fact]
+	public void ASubmodelsCalloutStartsAtItsNestedStepOnAnEarlierPageOfMoreSlots()
+	{
+		string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".mpd");
+		File.WriteAllText(path, "0 FILE m.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n1 4 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n" +
+			"1 16 0 -48 0 1 0 0 0 1 0 0 0 1 s.ldr\n0 STEP\n0 NOFILE\n0 FILE s.ldr\n1 16 0 0 0 1 0 0 0 1 0 0 0 1 t.ldr\n0 STEP\n0 NOFILE\n" +
+			"0 FILE t.ldr\n1 1 0 0 0 1 0 0 0 1 0 0 0 1 3004.dat\n0 NOFILE\n");
+		LDrawFile file = ExportTests.Load(path, false);
+		File.Delete(path);
+		BelleMex.Instance.openModelByLDrawFile(file);
+		GameObject pageView = PageDesignOf(file);
+		try
+		{
+			// Pages [main, main, t] [s] [main].
+			List<Ins_PageItemData> pages = file.InsData.PageDataList;
+			BelleMexWrapper.Instance.Ins_PageDesign_PageItem_ApplyTemplate(pages.GetRange(0, 3), Ins_PageDesign_TemplateT.TwoByThree, "", Color.white, false, false);
+			Ins_StepItemData sStep = file.InsData.PageDataList[1].SlotDataList[0].StepItemData;
+			Ins_SerializedLDrawStep root;
+			int page, slot;
+			file.InsData.SimulateConvertSubmodelStepsToCallout(sStep, out root, out page, out slot);
+			Assert.Equal((0, 2), (page, slot));
+			Assert.Equal(2, file.InsData.ConvertSubmodelStepsToCallout(root, page, slot).GetCalloutSteps().Count);
+		}
+		finally { Object.DestroyImmediate(pageView); Ins_PageDesign_PageView.Current = null; }
+	}
+
 	[Fact]
 	public void ThePagePanelLeavesTheShownPageInTheGlobalStyle()
 	{
