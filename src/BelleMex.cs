@@ -984,25 +984,30 @@ public class BelleMex
                         }
                     }
 
-                    for (int i = 0; i < loadedFile.SubModels.Count; i++)
+                    try
                     {
-                        if (i == 0)
+                        for (int i = 0; i < loadedFile.SubModels.Count; i++)
                         {
-                            File.WriteAllText(newFilePath, loadedFile.SubModels[0].write(isStudioMeta));
-                        }
-                        else
-                        {
-                            // The submodel path is built by replacing the main file's name inside
-                            // the full path with the submodel's name.
-                            string subModelFilePath = newFilePath.Replace(LDrawPathLibrary.extractFileNameFromPath(newFilePath), loadedFile.SubModels[i].FileName);
-                            File.WriteAllText(subModelFilePath, loadedFile.SubModels[i].write(isStudioMeta));
+                            if (i == 0)
+                            {
+                                File.WriteAllText(newFilePath, loadedFile.SubModels[0].write(isStudioMeta));
+                            }
+                            else
+                            {
+                                // The submodel path is built by replacing the main file's name inside
+                                // the full path with the submodel's name.
+                                string subModelFilePath = newFilePath.Replace(LDrawPathLibrary.extractFileNameFromPath(newFilePath), loadedFile.SubModels[i].FileName);
+                                File.WriteAllText(subModelFilePath, loadedFile.SubModels[i].write(isStudioMeta));
+                            }
                         }
                     }
-
-                    for (int i = 1; i < submodelList.Count; i++)
+                    finally
                     {
-                        if (submodelExtPairList.ContainsKey(submodelList[i].FileName))
-                            renameModel(submodelList[i], submodelExtPairList[submodelList[i].FileName]);
+                        for (int i = 1; i < submodelList.Count; i++)
+                        {
+                            if (submodelExtPairList.ContainsKey(submodelList[i].FileName))
+                                renameModel(submodelList[i], submodelExtPairList[submodelList[i].FileName]);
+                        }
                     }
                 }
                 else
@@ -1012,8 +1017,10 @@ public class BelleMex
                 }
                 Preferences.Instance.RecentlyOpenedModels.addModel(newFilePath, true);
             }
-            catch
+            catch (Exception e)
             {
+                Debug.LogException(e);
+                OkayWindow.Instantiate("Fail to export this model.", "Export");
             }
         }
     }

@@ -132,6 +132,21 @@ public class RenderTests : IDisposable, IClassFixture<EmptyModelScene>
 		Assert.Contains(dir + "out.mpd", Preferences.Instance.RecentlyOpenedModels.RecentlyOpenedModelPathList);
 	}
 
+	// An .mpd export into a folder that is not there gives the names back and says it failed.
+	[Fact]
+	public void MpdExportThatCannotWriteGivesBackTheNamesAndSaysSo()
+	{
+		if (UIRoot.list.Count == 0)
+			new GameObject("UI Root", typeof(UIRoot), typeof(UIPanel));
+		LDrawFile file = Open(Model);
+		BelleMexWrapper.Instance.exportModelToLocalFileSystemAsLDraw(dir + "missing/out.mpd");
+
+		Assert.Contains(file.SubModels, s => s.FileName == "tower");
+		OkayWindow window = UnityEngine.Object.FindObjectOfType<OkayWindow>();
+		Assert.NotNull(window);
+		UnityEngine.Object.DestroyImmediate(window.gameObject);
+	}
+
 	// The mosaic export draws its thumbnail through the submodel, whose part of colour 16 takes the
 	// placed colour only while it is drawn: the model keeps 16.
 	[Fact]
