@@ -44,29 +44,31 @@ public class InstructionGuideTests
 		finally { Object.DestroyImmediate(go); }
 	}
 
-	// The model opened in page design, with its properties and left panels built from the scene.
-	static LDrawFile OpenInPageDesign(string model, out string path, out GameObject pageView)
+	// The model opened in page design, with its properties and left panels built from the scene; body
+	// runs after a frame, given the file and the properties panel, and all of it is taken down after.
+	static void InPageDesign(string model, System.Action<LDrawFile, Transform> body)
 	{
 		TestWindows.CloseAll();
-		path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".ldr");
+		string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".ldr");
 		File.WriteAllText(path, model);
 		LDrawFile file = ExportTests.Load(path, true);
-		pageView = InstructionMakerTests.PageDesignOf(file);
+		GameObject pageView = InstructionMakerTests.PageDesignOf(file);
 		StartScene.Build("InstructionMakerScene", p => p == "UI Root/Camera_UI" || p.StartsWith("UI Root/InstructionMode/PageDesign/Properties") || p.StartsWith("UI Root/InstructionMode/PageDesign/LeftPanel"));
-		return file;
+		Transform properties = Ins_PageDesign_Properties.current.transform;
+		try
+		{
+			PlayerLoopHost.RunFrame(0.02f);
+			body(file, properties);
+		}
+		finally { Object.DestroyImmediate(properties.root.gameObject); Object.DestroyImmediate(pageView); Ins_PageDesign_PageView.Current = null; File.Delete(path); }
 	}
 
 	[Fact]
 	public void PartsListGlobalStyleSwitchedOffHidesThePartsListsAndItsWeightPopupSetsTheirWeight()
 	{
-		string path;
-		GameObject pageView;
-		LDrawFile file = OpenInPageDesign("0 FILE m.ldr\n1 4 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n1 1 0 -48 0 1 0 0 0 1 0 0 0 1 3023.dat\n0 STEP\n", out path, out pageView);
-		Transform properties = Ins_PageDesign_Properties.current.transform;
-		GameObject root = properties.root.gameObject;
-		try
+		InPageDesign("0 FILE m.ldr\n1 4 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n1 1 0 -48 0 1 0 0 0 1 0 0 0 1 3023.dat\n0 STEP\n", (file, properties) =>
 		{
-			PlayerLoopHost.RunFrame(0.02f);
+			GameObject root = properties.root.gameObject;
 			UICamera.Click(properties.Find("TabControl/m_tabButtonList1").gameObject);
 			PlayerLoopHost.RunFrame(0.02f);
 			Ins_PageDesign_GlobalStyle_PartList panel = root.GetComponentInChildren<Ins_PageDesign_GlobalStyle_PartList>();
@@ -87,20 +89,15 @@ public class InstructionGuideTests
 			thickness.value = "5px";
 			thickness.RemoveFocus();
 			Assert.Equal(5, file.InsData.StyleData.PartsListBorderThickness);
-		}
-		finally { Object.DestroyImmediate(root); Object.DestroyImmediate(pageView); Ins_PageDesign_PageView.Current = null; File.Delete(path); }
+		});
 	}
 
 	[Fact]
 	public void ASelectedColourGuidesFieldsTakeTheThicknessTypedBesideItsPxSuffixAndASizeTypedAfterClearing()
 	{
-		string path;
-		GameObject pageView;
-		LDrawFile file = OpenInPageDesign("0 FILE m.ldr\n1 4 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n", out path, out pageView);
-		GameObject root = Ins_PageDesign_Properties.current.transform.root.gameObject;
-		try
+		InPageDesign("0 FILE m.ldr\n1 4 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n", (file, properties) =>
 		{
-			PlayerLoopHost.RunFrame(0.02f);
+			GameObject root = properties.root.gameObject;
 			Ins_ColorGuideItemData guide = new Ins_ColorGuideItemData();
 			guide.ParentSlotItemData = file.InsData.PageDataList[0].SlotDataList[0];
 			Ins_PageDesign_PageView.Current.SetSelectedComponent(new Ins_PageDesign_ColorGuideItemMeta(guide), Ins_PageDesign_PageView.SelectingComponentT.ColorGuide);
@@ -115,8 +112,7 @@ public class InstructionGuideTests
 			// The font size field cleared and a new size typed in it.
 			TypeAfterClearing(root.GetComponentInChildren<Ins_PageDesign_Properties_ColorGuide>().m_Input_FontSize, "20");
 			Assert.Equal(20, guide.PartColorGuideFontSize);
-		}
-		finally { Object.DestroyImmediate(root); Object.DestroyImmediate(pageView); Ins_PageDesign_PageView.Current = null; File.Delete(path); }
+		});
 	}
 
 	// The user clicks the field, deletes its text, types the new text key by key and leaves it;
@@ -140,14 +136,9 @@ public class InstructionGuideTests
 	[Fact]
 	public void FontSizeFieldsOfASelectedSizeGuideAndTheSubmodelPreviewStyleTakeASizeTypedAfterClearing()
 	{
-		string path;
-		GameObject pageView;
-		LDrawFile file = OpenInPageDesign("0 FILE m.ldr\n1 4 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n", out path, out pageView);
-		Transform properties = Ins_PageDesign_Properties.current.transform;
-		GameObject root = properties.root.gameObject;
-		try
+		InPageDesign("0 FILE m.ldr\n1 4 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n", (file, properties) =>
 		{
-			PlayerLoopHost.RunFrame(0.02f);
+			GameObject root = properties.root.gameObject;
 			Ins_SizeGuideItemData guide = new Ins_SizeGuideItemData(new List<LDrawPart> { file.SubModels[0].SubLDrawPartsList[0] });
 			guide.ParentSlotItemData = file.InsData.PageDataList[0].SlotDataList[0];
 			Ins_PageDesign_PageView.Current.SetSelectedComponent(new Ins_PageDesign_SizeGuideItemMeta(guide), Ins_PageDesign_PageView.SelectingComponentT.SizeGuide);
@@ -162,20 +153,15 @@ public class InstructionGuideTests
 			PlayerLoopHost.RunFrame(0.02f);
 			TypeAfterClearing(root.GetComponentInChildren<Ins_PageDesign_GlobalStyle_SubmodelPreview>().m_Input_Size, "16");
 			Assert.Equal(16, file.InsData.StyleData.SubModelPreviewFontSize);
-		}
-		finally { Object.DestroyImmediate(root); Object.DestroyImmediate(pageView); Ins_PageDesign_PageView.Current = null; File.Delete(path); }
+		});
 	}
 
 	[Fact]
 	public void ASubmodelPreviewStylePanelFollowsItsStepAgainWhenTheStepIsReselectedAfterAPreviewWithNoStep()
 	{
-		string path;
-		GameObject pageView;
-		LDrawFile file = OpenInPageDesign("0 FILE m.ldr\n1 4 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n", out path, out pageView);
-		GameObject root = Ins_PageDesign_Properties.current.transform.root.gameObject;
-		try
+		InPageDesign("0 FILE m.ldr\n1 4 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n", (file, properties) =>
 		{
-			PlayerLoopHost.RunFrame(0.02f);
+			GameObject root = properties.root.gameObject;
 			Ins_PageDesign_PageView view = Ins_PageDesign_PageView.Current;
 			Ins_PageDesign_StepItemMeta step = new Ins_PageDesign_StepItemMeta(file.InsData.PageDataList[0].SlotDataList[0].StepItemData);
 			view.SetSelectedComponent(step, Ins_PageDesign_PageView.SelectingComponentT.SubmodelPreview);
@@ -191,7 +177,6 @@ public class InstructionGuideTests
 			UICamera.Click(panel.m_Button_Colors_Fill_CheckBox.gameObject);
 			Assert.False(step.CachedStepItemData.IsSubModelPreviewUseGlobalStyle);
 			Assert.True(panel.m_Button_Revert.isEnabled);
-		}
-		finally { Object.DestroyImmediate(root); Object.DestroyImmediate(pageView); Ins_PageDesign_PageView.Current = null; File.Delete(path); }
+		});
 	}
 }

@@ -96,10 +96,16 @@ public class InstructionMakerTests
 	// Three steps, the third placing two submodels of a step each: five steps, a page each.
 	static LDrawFile OpenHouse()
 	{
-		string path = Path.Combine(Path.GetTempPath(), "house-" + Guid.NewGuid().ToString("N") + ".mpd");
-		File.WriteAllText(path, "0 FILE h.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n1 4 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n" +
+		return OpenMpd("0 FILE h.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n1 4 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n" +
 			"1 16 0 -48 0 1 0 0 0 1 0 0 0 1 r1.ldr\n1 16 0 -48 40 1 0 0 0 1 0 0 0 1 r2.ldr\n0 STEP\n0 NOFILE\n" +
 			"0 FILE r1.ldr\n1 1 0 0 0 1 0 0 0 1 0 0 0 1 3004.dat\n0 NOFILE\n0 FILE r2.ldr\n1 14 0 0 0 1 0 0 0 1 0 0 0 1 3023.dat\n0 NOFILE\n");
+	}
+
+	// The model text written to an .mpd file and opened, as the program opens a file.
+	static LDrawFile OpenMpd(string model)
+	{
+		string path = Path.Combine(Path.GetTempPath(), "model-" + Guid.NewGuid().ToString("N") + ".mpd");
+		File.WriteAllText(path, model);
 		LDrawFile file = ExportTests.Load(path, false);
 		File.Delete(path);
 		BelleMex.Instance.openModelByLDrawFile(file);
@@ -215,13 +221,9 @@ public class InstructionMakerTests
 	[Fact]
 	public void ASubmodelsCalloutStartsAtItsNestedStepOnAnEarlierPageOfMoreSlots()
 	{
-		string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".mpd");
-		File.WriteAllText(path, "0 FILE m.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n1 4 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n" +
+		LDrawFile file = OpenMpd("0 FILE m.ldr\n1 4 0 0 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n1 4 0 -24 0 1 0 0 0 1 0 0 0 1 3001.dat\n0 STEP\n" +
 			"1 16 0 -48 0 1 0 0 0 1 0 0 0 1 s.ldr\n0 STEP\n0 NOFILE\n0 FILE s.ldr\n1 16 0 0 0 1 0 0 0 1 0 0 0 1 t.ldr\n0 STEP\n0 NOFILE\n" +
 			"0 FILE t.ldr\n1 1 0 0 0 1 0 0 0 1 0 0 0 1 3004.dat\n0 NOFILE\n");
-		LDrawFile file = ExportTests.Load(path, false);
-		File.Delete(path);
-		BelleMex.Instance.openModelByLDrawFile(file);
 		GameObject pageView = PageDesignOf(file);
 		try
 		{
@@ -375,8 +377,14 @@ public class InstructionMakerTests
 	[Fact]
 	public void APageCardsInsertAfterTakesAClickWithThePointerOnIt()
 	{
-		AppDomain domain = AppDomain.CreateDomain("PageCard", null, AppDomain.CurrentDomain.SetupInformation);
-		try { domain.DoCallBack(InsertAfter); }
+		InOwnDomain("PageCard", InsertAfter);
+	}
+
+	// The test body in an application domain of its own, for a scene of its own.
+	static void InOwnDomain(string name, CrossAppDomainDelegate body)
+	{
+		AppDomain domain = AppDomain.CreateDomain(name, null, AppDomain.CurrentDomain.SetupInformation);
+		try { domain.DoCallBack(body); }
 		finally { AppDomain.Unload(domain); }
 	}
 
@@ -422,9 +430,7 @@ public class InstructionMakerTests
 	[Fact]
 	public void TheAddPageButtonAddsAPageToADocumentWithNone()
 	{
-		AppDomain domain = AppDomain.CreateDomain("NoPages", null, AppDomain.CurrentDomain.SetupInformation);
-		try { domain.DoCallBack(AddPageToNone); }
-		finally { AppDomain.Unload(domain); }
+		InOwnDomain("NoPages", AddPageToNone);
 	}
 
 	static void AddPageToNone()
@@ -447,9 +453,7 @@ public class InstructionMakerTests
 	[Fact]
 	public void APageItemFollowsThePointerThatDragsIt()
 	{
-		AppDomain domain = AppDomain.CreateDomain("PageItem", null, AppDomain.CurrentDomain.SetupInformation);
-		try { domain.DoCallBack(DragText); }
-		finally { AppDomain.Unload(domain); }
+		InOwnDomain("PageItem", DragText);
 	}
 
 	// A text item's typed text left for a field of the properties panel is kept, and the field keeps the
@@ -457,9 +461,7 @@ public class InstructionMakerTests
 	[Fact]
 	public void ATextItemLeftForAPropertiesFieldStaysOutOfEditing()
 	{
-		AppDomain domain = AppDomain.CreateDomain("TextItem", null, AppDomain.CurrentDomain.SetupInformation);
-		try { domain.DoCallBack(LeaveText); }
-		finally { AppDomain.Unload(domain); }
+		InOwnDomain("TextItem", LeaveText);
 	}
 
 	static void LeaveText()
